@@ -1,0 +1,12 @@
+namespace Hotfix.Common.Constant.ViewDef
+{
+    /// <summary>
+    /// Absolute versus relative weighting of drop chances.
+    /// </summary>
+    public enum DropProbabilityType
+    {
+        // 绝对
+        Absolute = 1,
+        Relative = 2,
+    }
+}

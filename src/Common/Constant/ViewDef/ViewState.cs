@@ -1,0 +1,13 @@
+namespace Hotfix.Common.Constant.ViewDef
+{
+    /// <summary>
+    /// Loading is 0, so a fresh view starts in Loading.
+    /// </summary>
+    public enum ViewState
+    {
+        Loading,
+        Activated,
+        Opened,
+        Closed,
+    }
+}

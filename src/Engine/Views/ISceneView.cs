@@ -1,0 +1,10 @@
+using Hotfix.Engine.Base;
+using Hotfix.Engine.Views.Attributes;
+
+namespace Hotfix.Engine.Views
+{
+    public interface ISceneView : IView
+    {
+        SceneAttribute GetSceneAttribute();
+    }
+}

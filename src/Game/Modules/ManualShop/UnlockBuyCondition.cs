@@ -1,0 +1,10 @@
+namespace Hotfix.Game.Modules.ManualShop
+{
+    public enum UnlockBuyCondition
+    {
+        /// <summary>
+        /// The only unlock condition defined.
+        /// </summary>
+        Area = 1
+    }
+}

@@ -1,0 +1,11 @@
+namespace Hotfix.Game.Modules.Spirit
+{
+    /// <summary>
+    /// Normal is 1 and Ad is 2.
+    /// </summary>
+    public enum SpiritType
+    {
+        Normal = 1,
+        Ad = 2
+    }
+}

@@ -1,0 +1,12 @@
+namespace Hotfix.Game.Modules.Task
+{
+    /// <summary>
+    /// Received is 0, so a default task reads as received.
+    /// </summary>
+    public enum TaskState
+    {
+        Received = 0,
+        Available = 1,
+        UnClaimable = 2
+    }
+}

@@ -1,0 +1,18 @@
+namespace Hotfix.Game.Modules.UniversalTriggers.Args.Impls
+{
+    /// <summary>
+    /// Argument that names the guide group whose completion should fire the trigger.
+    /// </summary>
+    public class UTACompleteGuideGroup : UniversalTriggerArgs
+    {
+        public int CompleteGuideGroupId;
+
+        public UTACompleteGuideGroup(int completeGuideGroupId) {
+            CompleteGuideGroupId = completeGuideGroupId;
+        }
+
+        public override string ToString() {
+            return $"{{ CompleteGuideGroupId: {CompleteGuideGroupId}}}";
+        }
+    }
+}

@@ -1,0 +1,14 @@
+namespace Hotfix.Game.Modules.UniversalTriggers.Results.Impls
+{
+    /// <summary>
+    /// Result carrying the id of the specific area that was activated.
+    /// </summary>
+    public class UTRActiveSpecifiedArea : UniversalTriggerResult
+    {
+        public int AreaId;
+
+        public override string ToString() {
+            return $"AreaId: {AreaId}";
+        }
+    }
+}

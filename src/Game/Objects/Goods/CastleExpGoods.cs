@@ -1,0 +1,37 @@
+using Cysharp.Threading.Tasks;
+using Hotfix.Engine.Views;
+using Hotfix.Game.Modules.Goods;
+using Hotfix.Game.UI.Castle;
+
+namespace Hotfix.Game.Objects.Goods
+{
+    /// <summary>
+    /// Castle exp item: a click on an activated item opens its help dialog.
+    /// </summary>
+    public class CastleExpGoods : GoodsView
+    {
+        private readonly GoodsModule _goodsModule = View.GetModule<GoodsModule>();
+
+        public override async UniTask OnClick()
+        {
+            await base.OnClick();
+            if (Entity.State == Common.Constant.GoodsState.Unactivated)
+            {
+                return;
+            }
+            await View.CreateTopView<CastleExpHelpDialog>(GetDestroyCancellationToken(), Transform);
+        }
+
+        protected override int GetBindingDepth()
+        {
+            return 2;
+        }
+
+        public override async UniTask MovingComplete()
+        {
+            // Refreshes before the base move completion, the reverse of the other goods views.
+            await Refresh();
+            await base.MovingComplete();
+        }
+    }
+}
