@@ -1,0 +1,522 @@
+// The engine stand-in's driver (not Unity API): one main thread, a SynchronizationContext that posts to the loop,
+// frames run by Step (Time, Start, Update, LateUpdate, OnFrame hooks, posted actions, deferred Destroy), application
+// focus/pause/quit, and input/screen helpers (Click, Drag, DumpScreen) for hosts and tests.
+using System;
+using System.Collections.Generic;
+using System.Text;
+using System.Threading;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine
+{
+    public static class EngineLoop
+    {
+        private sealed class LoopContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                EngineLoop.Post(() => d(state));
+            }
+
+            public override void Send(SendOrPostCallback d, object state)
+            {
+                if (IsMainThread)
+                {
+                    d(state);
+                    return;
+                }
+                using (var done = new ManualResetEventSlim(false))
+                {
+                    Exception error = null;
+                    EngineLoop.Post(() =>
+                    {
+                        try
+                        {
+                            d(state);
+                        }
+                        catch (Exception e)
+                        {
+                            error = e;
+                        }
+                        finally
+                        {
+                            done.Set();
+                        }
+                    });
+                    done.Wait();
+                    if (error != null)
+                    {
+                        throw error;
+                    }
+                }
+            }
+
+            public override SynchronizationContext CreateCopy()
+            {
+                return this;
+            }
+        }
+
+        private static readonly LoopContext s_Context = new LoopContext();
+        private static readonly object s_PostLock = new object();
+        private static List<Action> s_Posted = new List<Action>();
+        private static int s_MainThreadId = -1;
+        private static readonly List<GameObject> s_Roots = new List<GameObject>();
+        private static readonly List<MonoBehaviour> s_Behaviours = new List<MonoBehaviour>();
+        private static readonly List<KeyValuePair<Object, float>> s_PendingDestroy = new List<KeyValuePair<Object, float>>();
+
+        public static SynchronizationContext Context
+        {
+            get { return s_Context; }
+        }
+
+        public static bool IsMainThread
+        {
+            get { return Thread.CurrentThread.ManagedThreadId == s_MainThreadId; }
+        }
+
+        // Per-frame hook for UniTask and DOTween; runs after Update and before the posted actions.
+        public static event Action OnFrame;
+
+        public static void Init()
+        {
+            s_MainThreadId = Thread.CurrentThread.ManagedThreadId;
+            SynchronizationContext.SetSynchronizationContext(s_Context);
+            foreach (var root in s_Roots.ToArray())
+            {
+                MarkDestroyed(root);
+            }
+            s_Roots.Clear();
+            s_Behaviours.Clear();
+            s_PendingDestroy.Clear();
+            lock (s_PostLock)
+            {
+                s_Posted = new List<Action>();
+            }
+            Time.Reset();
+            Resources.Reset();
+            PlayerPrefs.Reset();
+            Application.Reset();
+        }
+
+        private static void MarkDestroyed(GameObject go)
+        {
+            foreach (var c in go.m_Components)
+            {
+                c.m_Destroyed = true;
+            }
+            foreach (var child in go.transform.m_Children)
+            {
+                MarkDestroyed(child.gameObject);
+            }
+            go.m_Destroyed = true;
+        }
+
+        public static void Post(Action action)
+        {
+            if (action == null)
+            {
+                return;
+            }
+            lock (s_PostLock)
+            {
+                s_Posted.Add(action);
+            }
+        }
+
+        public static void Step(float deltaTime = 1f / 60f)
+        {
+            if (s_MainThreadId < 0)
+            {
+                Init();
+            }
+            Time.Advance(deltaTime);
+            var behaviours = s_Behaviours.ToArray();
+            foreach (var b in behaviours)
+            {
+                if (b.m_EnableCalled && !b.m_Started && !b.m_Destroyed)
+                {
+                    b.m_Started = true;
+                    b.Call(MonoBehaviour.Callbacks.Of(b.GetType()).Start);
+                }
+            }
+            foreach (var b in behaviours)
+            {
+                if (b.m_EnableCalled && b.m_Started && !b.m_Destroyed)
+                {
+                    b.Call(MonoBehaviour.Callbacks.Of(b.GetType()).Update);
+                }
+            }
+            foreach (var b in behaviours)
+            {
+                if (b.m_EnableCalled && b.m_Started && !b.m_Destroyed)
+                {
+                    b.Call(MonoBehaviour.Callbacks.Of(b.GetType()).LateUpdate);
+                }
+            }
+            var onFrame = OnFrame;
+            if (onFrame != null)
+            {
+                foreach (Action handler in onFrame.GetInvocationList())
+                {
+                    Run(handler);
+                }
+            }
+            List<Action> posted;
+            lock (s_PostLock)
+            {
+                posted = s_Posted;
+                s_Posted = new List<Action>();
+            }
+            foreach (var action in posted)
+            {
+                Run(action);
+            }
+            RunPendingDestroy();
+        }
+
+        private static void Run(Action action)
+        {
+            try
+            {
+                action();
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+            }
+        }
+
+        public static void RunFor(float seconds, float deltaTime = 1f / 60f)
+        {
+            float end = Time.time + seconds;
+            while (Time.time < end - deltaTime * 0.01f)
+            {
+                Step(deltaTime);
+            }
+        }
+
+        public static bool RunUntil(Func<bool> done, float maxSeconds, float deltaTime = 1f / 60f)
+        {
+            float end = Time.time + maxSeconds;
+            while (!done())
+            {
+                if (Time.time >= end)
+                {
+                    return false;
+                }
+                Step(deltaTime);
+            }
+            return true;
+        }
+
+        // ---- application events ----
+
+        public static void SetFocus(bool focus)
+        {
+            Application.RaiseFocus(focus);
+            foreach (var b in s_Behaviours.ToArray())
+            {
+                if (b.m_Awoken && !b.m_Destroyed)
+                {
+                    b.Call(MonoBehaviour.Callbacks.Of(b.GetType()).OnApplicationFocus, focus);
+                }
+            }
+        }
+
+        public static void SetPause(bool pause)
+        {
+            foreach (var b in s_Behaviours.ToArray())
+            {
+                if (b.m_Awoken && !b.m_Destroyed)
+                {
+                    b.Call(MonoBehaviour.Callbacks.Of(b.GetType()).OnApplicationPause, pause);
+                }
+            }
+        }
+
+        public static void Quit()
+        {
+            if (!Application.VoteQuit())
+            {
+                return;
+            }
+            foreach (var b in s_Behaviours.ToArray())
+            {
+                if (b.m_Awoken && !b.m_Destroyed)
+                {
+                    b.Call(MonoBehaviour.Callbacks.Of(b.GetType()).OnApplicationQuit);
+                }
+            }
+            Application.RaiseQuitting();
+        }
+
+        // ---- objects ----
+
+        internal static void AddRoot(GameObject go)
+        {
+            if (!s_Roots.Contains(go))
+            {
+                s_Roots.Add(go);
+            }
+        }
+
+        internal static void RemoveRoot(GameObject go)
+        {
+            s_Roots.Remove(go);
+        }
+
+        internal static int RootIndex(GameObject go)
+        {
+            return s_Roots.IndexOf(go);
+        }
+
+        internal static void SetRootIndex(GameObject go, int index)
+        {
+            if (s_Roots.Remove(go))
+            {
+                s_Roots.Insert(Math.Max(0, Math.Min(index, s_Roots.Count)), go);
+            }
+        }
+
+        internal static GameObject[] Roots()
+        {
+            return s_Roots.ToArray();
+        }
+
+        internal static void Register(MonoBehaviour b)
+        {
+            s_Behaviours.Add(b);
+        }
+
+        internal static void Unregister(MonoBehaviour b)
+        {
+            s_Behaviours.Remove(b);
+        }
+
+        internal static void QueueDestroy(Object obj, float delay)
+        {
+            s_PendingDestroy.Add(new KeyValuePair<Object, float>(obj, Time.time + Math.Max(0f, delay)));
+        }
+
+        private static void RunPendingDestroy()
+        {
+            if (s_PendingDestroy.Count == 0)
+            {
+                return;
+            }
+            var due = new List<Object>();
+            for (int i = 0; i < s_PendingDestroy.Count; i++)
+            {
+                if (s_PendingDestroy[i].Value <= Time.time)
+                {
+                    due.Add(s_PendingDestroy[i].Key);
+                    s_PendingDestroy.RemoveAt(i--);
+                }
+            }
+            foreach (var obj in due)
+            {
+                Object.DestroyNow(obj);
+            }
+        }
+
+        // ---- input and screen ----
+
+        private static GameObject FindActive(string path)
+        {
+            if (string.IsNullOrEmpty(path))
+            {
+                return null;
+            }
+            path = path.Trim().Trim('/');
+            int slash = path.IndexOf('/');
+            string rootName = slash < 0 ? path : path.Substring(0, slash);
+            foreach (var root in s_Roots.ToArray())
+            {
+                if (root.name != rootName || !root.activeInHierarchy)
+                {
+                    continue;
+                }
+                var found = slash < 0 ? root : FindActiveChild(root.transform, path.Substring(slash + 1).Split('/'), 0);
+                if (found != null)
+                {
+                    return found;
+                }
+            }
+            return null;
+        }
+
+        private static GameObject FindActiveChild(Transform t, string[] parts, int index)
+        {
+            if (index == parts.Length)
+            {
+                return t.gameObject;
+            }
+            foreach (var child in t.m_Children.ToArray())
+            {
+                if (child.name == parts[index] && child.gameObject.activeInHierarchy)
+                {
+                    var found = FindActiveChild(child, parts, index + 1);
+                    if (found != null)
+                    {
+                        return found;
+                    }
+                }
+            }
+            return null;
+        }
+
+        // Sends an event to the first object from go upwards that has an active handler for it (as Unity does).
+        private static GameObject Send<T>(GameObject go, Action<T> call) where T : class
+        {
+            for (var t = go != null ? go.transform : null; t != null; t = t.m_Parent)
+            {
+                bool handled = false;
+                foreach (var c in t.gameObject.m_Components.ToArray())
+                {
+                    if (c is T handler && !c.m_Destroyed && (!(c is Behaviour b) || b.isActiveAndEnabled))
+                    {
+                        handled = true;
+                        try
+                        {
+                            call(handler);
+                        }
+                        catch (Exception e)
+                        {
+                            Debug.LogException(e);
+                        }
+                    }
+                }
+                if (handled)
+                {
+                    return t.gameObject;
+                }
+            }
+            return null;
+        }
+
+        private static Vector2 ScreenPos(GameObject go)
+        {
+            var p = go.transform.position;
+            return new Vector2(p.x, p.y);
+        }
+
+        public static bool Click(string path)
+        {
+            var go = FindActive(path);
+            if (go == null)
+            {
+                return false;
+            }
+            var data = new PointerEventData(EventSystem.current)
+            {
+                position = ScreenPos(go),
+                pressPosition = ScreenPos(go),
+                pointerEnter = go,
+                rawPointerPress = go,
+                clickCount = 1,
+                clickTime = Time.unscaledTime,
+            };
+            data.pointerCurrentRaycast = data.pointerPressRaycast = new RaycastResult { gameObject = go, worldPosition = go.transform.position, screenPosition = data.position };
+            var down = Send<IPointerDownHandler>(go, h => h.OnPointerDown(data));
+            data.pointerPress = down;
+            var up = Send<IPointerUpHandler>(down ?? go, h => h.OnPointerUp(data));
+            var click = Send<IPointerClickHandler>(go, h => h.OnPointerClick(data));
+            data.pointerPress = null;
+            return down != null || up != null || click != null;
+        }
+
+        public static bool Drag(string fromPath, string toPath)
+        {
+            var from = FindActive(fromPath);
+            var to = FindActive(toPath);
+            if (from == null || to == null)
+            {
+                return false;
+            }
+            Vector2 start = ScreenPos(from), end = ScreenPos(to);
+            var data = new PointerEventData(EventSystem.current)
+            {
+                position = start,
+                pressPosition = start,
+                pointerEnter = from,
+                rawPointerPress = from,
+            };
+            data.pointerCurrentRaycast = data.pointerPressRaycast = new RaycastResult { gameObject = from, worldPosition = from.transform.position, screenPosition = start };
+            data.pointerPress = Send<IPointerDownHandler>(from, h => h.OnPointerDown(data));
+            Send<IInitializePotentialDragHandler>(from, h => h.OnInitializePotentialDrag(data));
+            data.dragging = true;
+            data.pointerDrag = Send<IBeginDragHandler>(from, h => h.OnBeginDrag(data));
+            var dragTarget = data.pointerDrag ?? from;
+            const int steps = 5;
+            var last = start;
+            for (int i = 1; i <= steps; i++)
+            {
+                var p = Vector2.Lerp(start, end, i / (float)steps);
+                data.delta = p - last;
+                data.position = p;
+                last = p;
+                var under = i == steps ? to : from;
+                data.pointerEnter = under;
+                data.pointerCurrentRaycast = new RaycastResult { gameObject = under, worldPosition = i == steps ? to.transform.position : (Vector3)p, screenPosition = p };
+                var handled = Send<IDragHandler>(dragTarget, h => h.OnDrag(data));
+                if (data.pointerDrag == null)
+                {
+                    data.pointerDrag = handled;
+                }
+            }
+            Send<IPointerUpHandler>(data.pointerPress ?? from, h => h.OnPointerUp(data));
+            var dropped = Send<IDropHandler>(to, h => h.OnDrop(data));
+            data.dragging = false;
+            var dragged = data.pointerDrag;
+            if (dragged != null)
+            {
+                Send<IEndDragHandler>(dragged, h => h.OnEndDrag(data));
+            }
+            data.pointerPress = null;
+            data.pointerDrag = null;
+            return dragged != null || dropped != null;
+        }
+
+        // The active scene hierarchy, one full path per line, with "text" where a component shows text.
+        public static string DumpScreen()
+        {
+            var sb = new StringBuilder();
+            foreach (var root in s_Roots.ToArray())
+            {
+                Dump(root, root.name, sb);
+            }
+            return sb.ToString();
+        }
+
+        private static void Dump(GameObject go, string path, StringBuilder sb)
+        {
+            if (!go.activeInHierarchy)
+            {
+                return;
+            }
+            sb.Append(path);
+            foreach (var c in go.m_Components)
+            {
+                string text = null;
+                if (c is UI.Text t && t.enabled)
+                {
+                    text = t.text;
+                }
+                else if (c is UI.InputField f && f.enabled)
+                {
+                    text = f.text;
+                }
+                if (text != null)
+                {
+                    sb.Append(" \"").Append(text.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\n", "\\n")).Append('"');
+                }
+            }
+            sb.Append('\n');
+            foreach (var child in go.transform.m_Children.ToArray())
+            {
+                Dump(child.gameObject, path + "/" + child.name, sb);
+            }
+        }
+    }
+}
