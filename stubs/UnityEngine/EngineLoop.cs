@@ -97,6 +97,8 @@ namespace UnityEngine
             Resources.Reset();
             PlayerPrefs.Reset();
             Application.Reset();
+            Purchasing.StandInStore.Reset();
+            SceneManagement.SceneManager.Reset();
         }
 
         private static void MarkDestroyed(GameObject go)

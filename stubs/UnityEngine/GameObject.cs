@@ -12,6 +12,7 @@ namespace UnityEngine
         internal bool m_IsAsset;        // a loaded prefab: not in the scene, no callbacks
         internal bool m_Placeholder;    // a blank loaded asset (or its copy): Find creates, GetComponent adds
         internal bool m_DontDestroyOnLoad;
+        internal int m_SceneHandle;     // the scene of a top-level object (SceneManager)
 
         public int layer;
         public string tag = "Untagged";
@@ -46,6 +47,7 @@ namespace UnityEngine
             m_Components.Add(tr);
             if (!asset)
             {
+                m_SceneHandle = SceneManagement.SceneManager.ActiveHandle;
                 EngineLoop.AddRoot(this);
             }
         }
@@ -58,6 +60,11 @@ namespace UnityEngine
         public GameObject gameObject
         {
             get { return this; }
+        }
+
+        public SceneManagement.Scene scene
+        {
+            get { return new SceneManagement.Scene(transform.root.gameObject.m_SceneHandle); }
         }
 
         public bool activeSelf
@@ -342,7 +349,13 @@ namespace UnityEngine
                     return t.gameObject;
                 }
             }
-            return null;
+            int sceneHandle = SceneManagement.SceneManager.PlaceholderHandle;
+            if (sceneHandle == 0 || Array.Exists(EngineLoop.Roots(), r => r.name == rootName))
+            {
+                return null;
+            }
+            var created = new GameObject(rootName, true, false, true) { m_SceneHandle = sceneHandle };
+            return slash < 0 ? created : created.transform.Find(path.Substring(slash + 1)).gameObject;
         }
 
         // ---- clone / destroy ----
@@ -391,6 +404,7 @@ namespace UnityEngine
             copy.SetNewId();
             copy.m_IsAsset = false;
             copy.m_DontDestroyOnLoad = false;
+            copy.m_SceneHandle = SceneManagement.SceneManager.ActiveHandle;
             copy.m_Components = new List<Component>();
             map[original] = copy;
             foreach (var c in original.m_Components)

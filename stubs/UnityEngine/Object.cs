@@ -264,6 +264,7 @@ namespace UnityEngine
             if (go != null)
             {
                 go.m_DontDestroyOnLoad = true;
+                go.transform.root.gameObject.m_SceneHandle = SceneManagement.SceneManager.DontDestroyOnLoadHandle;
             }
         }
     }

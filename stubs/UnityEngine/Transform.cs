@@ -66,6 +66,7 @@ namespace UnityEngine
             Vector3 wp = position, ws = lossyScale;
             Quaternion wr = rotation;
             bool wasRoot = m_Parent == null;
+            int sceneHandle = root.gameObject.m_SceneHandle;
             DetachFromParent();
             if (p != null)
             {
@@ -82,6 +83,7 @@ namespace UnityEngine
             }
             else if (!gameObject.m_IsAsset)
             {
+                gameObject.m_SceneHandle = sceneHandle;
                 EngineLoop.AddRoot(gameObject);
             }
             if (worldPositionStays)
