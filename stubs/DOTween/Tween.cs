@@ -307,7 +307,7 @@ namespace DG.Tweening
                 }
                 catch (Exception e)
                 {
-                    Debug.LogError(e);
+                    Debug.LogException(e);
                     tween.Kill(false);
                 }
             }

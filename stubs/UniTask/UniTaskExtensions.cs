@@ -74,15 +74,7 @@ namespace Cysharp.Threading.Tasks
                 return UniTask.CompletedTask.GetAwaiter();
             }
             var promise = new UniTaskPromise();
-            UniTaskLoop.Add(() =>
-            {
-                if (!operation.isDone)
-                {
-                    return false;
-                }
-                promise.TrySetResult();
-                return true;
-            });
+            operation.completed += _ => promise.TrySetResult();
             return new UniTask(promise).GetAwaiter();
         }
 
@@ -92,7 +84,7 @@ namespace Cysharp.Threading.Tasks
             {
                 return;
             }
-            Debug.LogError(exception);
+            Debug.LogException(exception);
         }
 
         private static void Observe(Action getResult)
