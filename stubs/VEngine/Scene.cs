@@ -1,32 +1,34 @@
-// Replacement for VEngine (scene loading): a scene "loads" on the next frame; nothing is read.
+// Replacement for VEngine (scene loading): loads a blank placeholder scene through the engine stand-in's
+// SceneManager (done on the next frame), single or additive.
 using System;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 namespace VEngine
 {
     public class Scene : Operation
     {
         private Action<Scene> _completed;
-        private int _startFrame;
-
-        public string pathOrURL { get; private set; }
+        private bool _additive;
+        private AsyncOperation _loading;
+        private string _path;
 
         public static Scene LoadAsync(string path, Action<Scene> completed = null, bool additive = false)
         {
-            var loading = new Scene { pathOrURL = path, _completed = completed };
+            var loading = new Scene { _path = path, _completed = completed, _additive = additive };
             loading.Start();
             return loading;
         }
 
         public override void Start()
         {
-            _startFrame = Time.frameCount;
+            _loading = SceneManager.LoadSceneAsync(_path, _additive ? LoadSceneMode.Additive : LoadSceneMode.Single);
             base.Start();
         }
 
         protected override void Update()
         {
-            if (Time.frameCount > _startFrame)
+            if (_loading.isDone)
             {
                 Finish();
             }
