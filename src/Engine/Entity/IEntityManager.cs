@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Hotfix.Common.Constant.EntityDef;
+using static Hotfix.Common.Constant.EntityDef;
 using Hotfix.Engine.Base;
 using Hotfix.Engine.Manager;
 

@@ -1,4 +1,3 @@
-using Hotfix.Common.Constant.ViewDef;
 using Hotfix.Engine.Base;
 using Hotfix.Engine.Views.Attributes;
 using Hotfix.Engine.Views.Components.Emitters;

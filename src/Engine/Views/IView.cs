@@ -1,6 +1,6 @@
 using System.Threading;
 using Cysharp.Threading.Tasks;
-using Hotfix.Common.Constant.ViewDef;
+using static Hotfix.Common.Constant.ViewDef;
 using Hotfix.Engine.Base;
 using Hotfix.Engine.Views.Attributes;
 using UnityEngine;

@@ -1,5 +1,7 @@
-namespace Hotfix.Common.Constant.EntityDef
+namespace Hotfix.Common.Constant
 {
+    public static partial class EntityDef
+    {
     /// <summary>
     /// Player, Scene and Goods take 0, 1 and 2 implicitly; Undefined is pinned to 3 right after
     /// them.
@@ -11,5 +13,6 @@ namespace Hotfix.Common.Constant.EntityDef
         Goods,
 
         Undefined = 3
+    }
     }
 }

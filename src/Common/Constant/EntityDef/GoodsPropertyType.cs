@@ -1,5 +1,7 @@
-namespace Hotfix.Common.Constant.EntityDef
+namespace Hotfix.Common.Constant
 {
+    public static partial class EntityDef
+    {
     /// <summary>
     /// Numbering starts at 201 and each later member counts up implicitly. Inserting or reordering
     /// a member shifts every value after it, so stored or sent keys would no longer match.
@@ -75,5 +77,6 @@ namespace Hotfix.Common.Constant.EntityDef
         WorkerFree,
         
         HasReward
+    }
     }
 }

@@ -1,5 +1,7 @@
-namespace Hotfix.Common.Constant.EntityDef
+namespace Hotfix.Common.Constant
 {
+    public static partial class EntityDef
+    {
     /// <summary>
     /// Gold and Diamond are implicitly 2 and 3; the members after them are pinned explicitly.
     /// </summary>
@@ -27,5 +29,6 @@ namespace Hotfix.Common.Constant.EntityDef
         /// Pinned to 8. It must not collide with the implicit values above.
         /// </summary>
         RegTime = 8
+    }
     }
 }

@@ -1,5 +1,7 @@
-namespace Hotfix.Common.Constant.EntityDef
+namespace Hotfix.Common.Constant
 {
+    public static partial class EntityDef
+    {
     /// <summary>
     /// Starts at 101 and counts up. Power's explicit 105 equals its implicit position, so
     /// reordering the members above it breaks the sequence.
@@ -34,5 +36,6 @@ namespace Hotfix.Common.Constant.EntityDef
         /// 蓝色票
         /// </summary>
         TicketHigh = 113
+    }
     }
 }

@@ -7,8 +7,10 @@ using GameApp = Game.GameApp;
 using Vector2 = UnityEngine.Vector2;
 using Vector3 = UnityEngine.Vector3;
 
-namespace Hotfix.Common.Constant.UIDef
+namespace Hotfix.Common.Constant
 {
+    public static partial class UIDef
+    {
     /// <summary>
     ///  UI层级定义
     /// </summary>
@@ -117,5 +119,6 @@ namespace Hotfix.Common.Constant.UIDef
             pos.z = 0f;
             return pos;
         }
+    }
     }
 }

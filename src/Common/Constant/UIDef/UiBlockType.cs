@@ -1,5 +1,7 @@
-namespace Hotfix.Common.Constant.UIDef
+namespace Hotfix.Common.Constant
 {
+    public static partial class UIDef
+    {
     /// <summary>
     /// The 1xx codes cover main-scene HUD elements and the 2xx codes cover mystery-scene elements.
     /// </summary>
@@ -108,5 +110,6 @@ namespace Hotfix.Common.Constant.UIDef
         /// 维护
         /// </summary>
         MysteryMaintain = 205
+    }
     }
 }

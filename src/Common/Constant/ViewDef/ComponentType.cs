@@ -1,5 +1,7 @@
-namespace Hotfix.Common.Constant.ViewDef
+namespace Hotfix.Common.Constant
 {
+    public static partial class ViewDef
+    {
     /// <summary>
     /// Undefined is 0, so a bind target that was never set can be detected.
     /// </summary>
@@ -10,5 +12,6 @@ namespace Hotfix.Common.Constant.ViewDef
         SubView = 1,
         GameObject = 2,
         Component = 3,
+    }
     }
 }

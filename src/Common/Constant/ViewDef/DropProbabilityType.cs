@@ -1,5 +1,7 @@
-namespace Hotfix.Common.Constant.ViewDef
+namespace Hotfix.Common.Constant
 {
+    public static partial class ViewDef
+    {
     /// <summary>
     /// Absolute versus relative weighting of drop chances.
     /// </summary>
@@ -8,5 +10,6 @@ namespace Hotfix.Common.Constant.ViewDef
         // 绝对
         Absolute = 1,
         Relative = 2,
+    }
     }
 }

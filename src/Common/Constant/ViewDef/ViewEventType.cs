@@ -1,5 +1,7 @@
-namespace Hotfix.Common.Constant.ViewDef
+namespace Hotfix.Common.Constant
 {
+    public static partial class ViewDef
+    {
     /// <summary>
     /// Undefined (0) is the value an unset event type reads as.
     /// </summary>
@@ -14,5 +16,6 @@ namespace Hotfix.Common.Constant.ViewDef
         ScrollValueChange = 5,
         ButtonSelectedChange = 6,
         InputFieldEndEdit = 7,
+    }
     }
 }

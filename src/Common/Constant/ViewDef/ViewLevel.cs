@@ -1,5 +1,7 @@
-namespace Hotfix.Common.Constant.ViewDef
+namespace Hotfix.Common.Constant
 {
+    public static partial class ViewDef
+    {
     /// <summary>
     /// Undefine is 0 and marks a view with no assigned level.
     /// </summary>
@@ -8,5 +10,6 @@ namespace Hotfix.Common.Constant.ViewDef
         Undefine,
         TopView,    // 顶层界面
         SubView,    // 子界面，附在顶层界面上
+    }
     }
 }

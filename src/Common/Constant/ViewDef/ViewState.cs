@@ -1,5 +1,7 @@
-namespace Hotfix.Common.Constant.ViewDef
+namespace Hotfix.Common.Constant
 {
+    public static partial class ViewDef
+    {
     /// <summary>
     /// Loading is 0, so a fresh view starts in Loading.
     /// </summary>
@@ -9,5 +11,6 @@ namespace Hotfix.Common.Constant.ViewDef
         Activated,
         Opened,
         Closed,
+    }
     }
 }

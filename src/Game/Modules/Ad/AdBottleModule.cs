@@ -2,7 +2,7 @@ using System;
 using Game.Common;
 using Game.Constant;
 using Hotfix.Common.Constant;
-using Hotfix.Common.Constant.UIDef;
+using static Hotfix.Common.Constant.UIDef;
 using Hotfix.Common.Utils;
 using Hotfix.Engine.Base.Components;
 using Hotfix.Engine.Module;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Clientproto;
 using Game;
 using Game.Core.Configs;
-using Hotfix.Common.Constant.EntityDef;
 using Hotfix.Engine;
 using Hotfix.Engine.Module;
 using Hotfix.Game.Entities;

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Game.Core.Configs;
-using Hotfix.Common.Constant.EntityDef;
+using static Hotfix.Common.Constant.EntityDef;
 using Hotfix.Engine;
 using Hotfix.Game.Entities;
 using Hotfix.Game.Modules.Goods;

@@ -6,7 +6,7 @@ using Game;
 using Game.Constant;
 using Game.Network;
 using Hotfix.Common.Constant;
-using Hotfix.Common.Constant.EntityDef;
+using static Hotfix.Common.Constant.EntityDef;
 using Hotfix.Common.Utils;
 using Hotfix.Engine;
 using Hotfix.Engine.Base;

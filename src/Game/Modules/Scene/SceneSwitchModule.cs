@@ -1,6 +1,5 @@
 using Cysharp.Threading.Tasks;
 using Hotfix.Common.Constant;
-using Hotfix.Common.Constant.EntityDef;
 using Hotfix.Engine;
 using Hotfix.Engine.Base.Singletons;
 using Hotfix.Engine.GameState;

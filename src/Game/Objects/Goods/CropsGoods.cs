@@ -6,7 +6,6 @@ using Game.Constant;
 using Hotfix.Base.Game;
 using Hotfix.Common.Constant;
 using Hotfix.Common.Constant.Event;
-using Hotfix.Common.Constant.UIDef;
 using Hotfix.Common.Utils;
 using Hotfix.Engine;
 using Hotfix.Engine.Base;

@@ -10,7 +10,7 @@ using Game.Scenes.Tiles;
 using Game.UI.Windows;
 using Game.Utils;
 using Hotfix.Common.Constant;
-using Hotfix.Common.Constant.EntityDef;
+using static Hotfix.Common.Constant.EntityDef;
 using Hotfix.Common.Utils;
 using Hotfix.Engine;
 using Hotfix.Engine.Base.Singletons;

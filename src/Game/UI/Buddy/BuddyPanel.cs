@@ -6,7 +6,7 @@ using Google.Protobuf;
 
 using Hotfix.Common.Constant;
 
-using Hotfix.Common.Constant.ViewDef;
+using static Hotfix.Common.Constant.ViewDef;
 using Hotfix.Engine.Base.Extensions.UnityEngine;
 using Hotfix.Engine.UI;
 using Hotfix.Engine.UI.Attributes;

@@ -1,6 +1,6 @@
 using Cysharp.Threading.Tasks;
 using Hotfix.Common.Constant;
-using Hotfix.Common.Constant.ViewDef;
+using static Hotfix.Common.Constant.ViewDef;
 using Hotfix.Common.Utils;
 using Hotfix.Engine;
 using Hotfix.Engine.Base.Singletons;

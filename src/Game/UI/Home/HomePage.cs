@@ -5,7 +5,7 @@ using Game;
 using Game.Constant;
 using Game.Utils;
 using Hotfix.Common.Constant;
-using Hotfix.Common.Constant.UIDef;
+using static Hotfix.Common.Constant.UIDef;
 using Hotfix.Common.Utils;
 using Hotfix.Engine;
 using Hotfix.Engine.Base.Components;

@@ -5,7 +5,7 @@ using Game;
 using Game.Modules.Activity;
 using Game.Utils;
 using Hotfix.Common.Constant;
-using Hotfix.Common.Constant.ViewDef;
+using static Hotfix.Common.Constant.ViewDef;
 using Hotfix.Common.Utils;
 using Hotfix.Engine;
 using Hotfix.Engine.HotfixExtend;

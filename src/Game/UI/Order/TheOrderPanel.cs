@@ -1,7 +1,7 @@
 using Cysharp.Threading.Tasks;
 using Game;
 using Hotfix.Common.Constant;
-using Hotfix.Common.Constant.ViewDef;
+using static Hotfix.Common.Constant.ViewDef;
 using Hotfix.Common.Utils;
 using Hotfix.Engine.Base.Components;
 using Hotfix.Engine.UI;

@@ -3,7 +3,7 @@ using Cysharp.Threading.Tasks;
 using Game;
 using Game.Core.Base.Event;
 using Hotfix.Common.Constant;
-using Hotfix.Common.Constant.ViewDef;
+using static Hotfix.Common.Constant.ViewDef;
 using Hotfix.Engine.UI;
 using Hotfix.Engine.UI.Attributes;
 using Hotfix.Engine.Views;

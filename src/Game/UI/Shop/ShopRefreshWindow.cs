@@ -3,7 +3,7 @@ using DG.Tweening;
 using Hotfix.Common.Constant;
 using Hotfix.Common.Constant.EventIdDef;
 using Hotfix.Common.Constant.TableDef;
-using Hotfix.Common.Constant.ViewDef;
+using static Hotfix.Common.Constant.ViewDef;
 using Hotfix.Common.Utils;
 using Hotfix.Engine.Base.Extensions.UnityEngine;
 using Hotfix.Engine.UI;

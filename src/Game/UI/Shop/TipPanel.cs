@@ -2,7 +2,7 @@ using Cysharp.Threading.Tasks;
 using DG.Tweening;
 using Hotfix.Common.Constant;
 using Hotfix.Common.Constant.TableDef;
-using Hotfix.Common.Constant.ViewDef;
+using static Hotfix.Common.Constant.ViewDef;
 using Hotfix.Common.Utils;
 using Hotfix.Engine.Base.Extensions.UnityEngine;
 using Hotfix.Engine.UI;

@@ -5,7 +5,7 @@ using vFrame.Core.Singletons;
 using Cysharp.Threading.Tasks;
 using UnityEngine.UI;
 using Hotfix.Common.Constant;
-using Hotfix.Common.Constant.ViewDef;
+using static Hotfix.Common.Constant.ViewDef;
 using Hotfix.Common.Utils;
 using Hotfix.Engine.UI;
 using Hotfix.Engine.UI.Attributes;

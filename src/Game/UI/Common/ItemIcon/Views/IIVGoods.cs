@@ -2,7 +2,7 @@ using System;
 using Cysharp.Threading.Tasks;
 using Game;
 using Hotfix.Common.Constant;
-using Hotfix.Common.Constant.EntityDef;
+using static Hotfix.Common.Constant.EntityDef;
 using Hotfix.Common.Utils;
 using Hotfix.Engine;
 using Hotfix.Engine.Base.Extensions.Resource;

@@ -1,6 +1,6 @@
 using Cysharp.Threading.Tasks;
 using Hotfix.Common.Constant;
-using Hotfix.Common.Constant.ResourceDef;
+using static Hotfix.Common.Constant.ResourceDef;
 using Hotfix.Engine.Base.Extensions.Resource;
 using Hotfix.Engine.UI;
 using Hotfix.Engine.Views.Attributes;
