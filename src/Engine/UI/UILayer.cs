@@ -19,6 +19,13 @@ namespace Hotfix.Engine.UI
     /// </summary>
     public class UILayer : UIPanel
     {
+        /// <summary>
+        /// Level names, for views that write their level as [UIView(UILayer.Dialog)].
+        /// </summary>
+        public const string Window = UIDef.UILevel.Window;
+        public const string Dialog = UIDef.UILevel.Dialog;
+        public const string Notification = UIDef.UILevel.Notification;
+
         private const int FullScreenUIOpenEvent = 1003;
         private const int FullScreenUICloseEvent = 1004;
         private const int UILayerInternalUIChangeEvent = 1005;

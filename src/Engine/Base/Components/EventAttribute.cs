@@ -24,6 +24,11 @@ namespace Hotfix.Engine.Base.Components
             _eventId = (int)eventId;
         }
 
+        public EventAttribute(int eventId)
+        {
+            _eventId = eventId;
+        }
+
         public int GetEventId()
         {
             return _eventId;

@@ -9,13 +9,22 @@ namespace Hotfix.Engine.Views.Attributes
     [AttributeUsage(AttributeTargets.Class, Inherited = true, AllowMultiple = false)]
     public class AssetAttribute : Attribute
     {
-        private readonly string _prefab;
+        private string _prefab;
         private readonly bool _loadSync;
 
         public AssetAttribute(string prefab = "", bool loadSync = false)
         {
             _prefab = prefab;
             _loadSync = loadSync;
+        }
+
+        /// <summary>
+        /// The prefab path, settable for the named form [Asset(Path = "...")].
+        /// </summary>
+        public string Path
+        {
+            get => _prefab;
+            set => _prefab = value;
         }
 
         public string GetPrefab()

@@ -14,11 +14,11 @@ namespace Hotfix.Engine.Views.Attributes
         /// </summary>
         public const string RangeReplaceToken = "${range}";
 
-        private readonly string _path;
+        private string _path;
         private readonly bool _absolutePath;
 
-        private readonly uint _rangeMin;
-        private readonly uint _rangeMax;
+        protected uint _rangeMin;
+        protected uint _rangeMax;
 
         private readonly object _context;
         private readonly ViewDef.ComponentType _componentType;
@@ -34,6 +34,21 @@ namespace Hotfix.Engine.Views.Attributes
             _rangeMax = rangeMax;
             _componentType = componentType;
         }
+
+        /// <summary>
+        /// Settable so a binding can be written with named arguments, e.g. [SubView(Path = "A/B")].
+        /// </summary>
+        public string Path
+        {
+            get => _path;
+            set => _path = value;
+        }
+
+        /// <summary>
+        /// A target that may be absent: when its path finds nothing, the field is left unbound
+        /// instead of failing.
+        /// </summary>
+        public bool Ignore { get; set; }
 
         public string GetPath()
         {

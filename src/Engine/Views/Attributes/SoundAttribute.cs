@@ -9,18 +9,34 @@ namespace Hotfix.Engine.Views.Attributes
     [AttributeUsage(AttributeTargets.Class, Inherited = true, AllowMultiple = false)]
     public class SoundAttribute : Attribute
     {
-        private readonly SoundIdDef _soundOnOpenCfgId;
-        private readonly SoundIdDef _soundOnCloseCfgId;
+        private SoundIdDef _soundOnOpenCfgId;
+        private SoundIdDef _soundOnCloseCfgId;
         private readonly float _soundOnOpenDelay;
         private readonly float _soundOnCloseDelay;
 
-        public SoundAttribute(SoundIdDef soundOnOpenCfgId, SoundIdDef soundOnCloseCfgId, float soundOnOpenDelay = 0,
+        /// <summary>
+        /// [Sound(open)] plays a sound on open only; the named form sets openAudioId/closeAudioId.
+        /// </summary>
+        public SoundAttribute(SoundIdDef soundOnOpenCfgId = SoundIdDef.None,
+                              SoundIdDef soundOnCloseCfgId = SoundIdDef.None, float soundOnOpenDelay = 0,
                               float soundOnCloseDelay = 0)
         {
             _soundOnOpenCfgId = soundOnOpenCfgId;
             _soundOnCloseCfgId = soundOnCloseCfgId;
             _soundOnOpenDelay = soundOnOpenDelay;
             _soundOnCloseDelay = soundOnCloseDelay;
+        }
+
+        public SoundIdDef openAudioId
+        {
+            get => _soundOnOpenCfgId;
+            set => _soundOnOpenCfgId = value;
+        }
+
+        public SoundIdDef closeAudioId
+        {
+            get => _soundOnCloseCfgId;
+            set => _soundOnCloseCfgId = value;
         }
 
         /// <summary>

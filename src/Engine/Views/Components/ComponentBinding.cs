@@ -31,7 +31,13 @@ namespace Hotfix.Engine.Views.Components
         private static bool SingleBinding(IView view, FieldInfo field, BindingAttribute attribute)
         {
             // Throws if the path resolves to no transform; a missing component is stored as null.
-            var component = BindingHelp.GetTransform(view, attribute).GetComponent(field.FieldType);
+            var transform = BindingHelp.GetTransform(view, attribute);
+            if (transform == null && attribute.Ignore)
+            {
+                return true;
+            }
+
+            var component = transform.GetComponent(field.FieldType);
             field.SetValue(view, component);
             Logger.Debug(LogTagDef.View, "ComponentBinding SingleComponentBinding path:{0} type:{1}", attribute.GetPath(), field.FieldType);
             return true;

@@ -39,6 +39,11 @@ namespace Hotfix.Engine.Views.Components
         private static bool SingleBinding(IView view, FieldInfo field, BindingAttribute attribute)
         {
             var transform = BindingHelp.GetTransform(view, attribute);
+            if (transform == null && attribute.Ignore)
+            {
+                return true;
+            }
+
             field.SetValue(view, transform.gameObject);
 
             Logger.Debug(LogTagDef.View, "GameObjectBinding SingleBinding path:{0}", attribute.GetPath());

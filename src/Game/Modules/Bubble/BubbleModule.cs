@@ -14,7 +14,7 @@ using Hotfix.Game.Modules.Scene;
 using vFrame.Core.Events;
 using vFrame.Core.Singletons;
 using UnityEngine;
-using Event = Hotfix.Engine.Base.Components.Event;
+using Event = Hotfix.Engine.Base.Components.EventAttribute;
 
 namespace Hotfix.Game.Modules.Bubble
 {

@@ -9,6 +9,7 @@ using Google.Protobuf.Collections;
 using Hotfix.Engine;
 using Hotfix.Engine.Base.Singletons;
 using Hotfix.Engine.Module;
+using Hotfix.Game.Modules.Scene;
 using Hotfix.Game.Scenes.Board;
 using vFrame.Core.Singletons;
 

@@ -1,8 +1,8 @@
 namespace Hotfix.Game.Modules.Pay
 {
     using Clientproto;
-    using Common.Constant;
-    using Common.Utils;
+    using global::Hotfix.Common.Constant;
+    using global::Hotfix.Common.Utils;
     using global::Game.Core.IAP;
     using Cysharp.Threading.Tasks;
     using EventLog;

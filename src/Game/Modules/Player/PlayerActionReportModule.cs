@@ -10,7 +10,6 @@ using vFrame.Core.Loggers;
 using vFrame.Core.ObjectPools;
 using static Game.Constant.LogTagDef;
 using Action = System.Action;
-using Event = Hotfix.Engine.Base.Components.Event;
 
 namespace Hotfix.Game.Modules.Player
 {

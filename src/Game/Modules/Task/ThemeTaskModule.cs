@@ -167,7 +167,7 @@ namespace Hotfix.Game.Modules.Task
         }
 
         //从服务器获取数据
-        private void SetDataByServerData(ViceIsland data)
+        private void SetDataByServerData(Clientproto.ViceIsland data)
         {
             // Saved tasks go in first, then the config pass below adds any config task the save
             // lacks.
@@ -434,7 +434,7 @@ namespace Hotfix.Game.Modules.Task
         }
 
         //服务器数据转奖励状态信息
-        private void SetRewardInfoByServerData(ViceIsland data)
+        private void SetRewardInfoByServerData(Clientproto.ViceIsland data)
         {
             _taskRewards.Clear();
             

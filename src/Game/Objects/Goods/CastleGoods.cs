@@ -35,7 +35,7 @@ using Logic.Protocol.Impl;
 using UnityEngine;
 using vFrame.Core.Events;
 using vFrame.Core.Handlers;
-using EventIdDef = Game.EventIdDef;
+using EventIdDef = Game.Constant.EventIdDef;
 using IDispatcher = vFrame.Core.Events.IEventDispatcher;
 using IEvent = vFrame.Core.Events.IEvent;
 using Vector2 = UnityEngine.Vector2;
@@ -334,7 +334,7 @@ namespace Hotfix.Game.Objects.Goods
             Entity.SetLongProperty(_productTimestampKey, timestamp);
             Entity.SetIntProperty((int)EntityAttributeKey.EntityState, (int)ActivityCastleState.ActivityCastleRewarded);
             IDispatcher dispatcher = vFrame.Core.Singletons.Singleton<GameApp>.Instance().GetEventDispatcher();
-            dispatcher.DispatchEvent(global::Game.EventIdDef.CurrencyInfoUpdate);
+            dispatcher.DispatchEvent(global::Game.Constant.EventIdDef.CurrencyInfoUpdate);
 
             _goodsModule.CastleProduct(Entity);
             _isProducting = true;
@@ -345,7 +345,7 @@ namespace Hotfix.Game.Objects.Goods
             Entity.SetLongProperty(_productTimestampKey, 0);
             Entity.SetIntProperty((int)EntityAttributeKey.EntityState, (int)ActivityCastleState.ActivityCastleNoRewarded);
 
-            dispatcher.DispatchEvent(global::Game.EventIdDef.CurrencyInfoUpdate);
+            dispatcher.DispatchEvent(global::Game.Constant.EventIdDef.CurrencyInfoUpdate);
 
             await Refresh();
             // The flag is cleared only after Refresh has finished, so clicks stay blocked until

@@ -9,8 +9,7 @@ using Hotfix.Engine.Views.Attributes;
 using Hotfix.Engine.Views.Services;
 using Hotfix.Game.Modules.Goods;
 using UnityEngine;
-using Component = Hotfix.Engine.Views.Attributes.Component;
-using GameObject = Hotfix.Engine.UI.Attributes.GameObject;
+using GameObject = Hotfix.Engine.UI.Attributes.GameObjectAttribute;
 
 namespace Hotfix.Game.Objects.Goods
 {

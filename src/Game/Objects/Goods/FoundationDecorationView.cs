@@ -9,8 +9,7 @@ using Hotfix.Game.Entities;
 using Hotfix.Game.Modules.Goods;
 using UnityEngine;
 using UnityEngine.UI;
-using Component = Hotfix.Engine.Views.Attributes.Component;
-using GameObject = Hotfix.Engine.UI.Attributes.GameObject;
+using GameObject = Hotfix.Engine.UI.Attributes.GameObjectAttribute;
 
 namespace Hotfix.Game.Objects.Goods
 {

@@ -8,8 +8,7 @@ using Hotfix.Engine.Views.Attributes;
 using Hotfix.Engine.Views.Services;
 using UnityEngine;
 using UnityEngine.UI;
-using Component = Hotfix.Engine.Views.Attributes.Component;
-using GameObject = Hotfix.Engine.UI.Attributes.GameObject;
+using GameObject = Hotfix.Engine.UI.Attributes.GameObjectAttribute;
 
 namespace Hotfix.Game.Objects.Goods
 {

@@ -9,7 +9,6 @@ using Hotfix.Engine.UI.Attributes;
 using Hotfix.Engine.Views.Attributes;
 using UnityEngine;
 using Animation = UnityEngine.Animation;
-using Component = Hotfix.Engine.Views.Attributes.Component;
 using Sprite = UnityEngine.Sprite;
 
 namespace Hotfix.Game.Objects.Goods

@@ -2,6 +2,7 @@ using Cysharp.Threading.Tasks;
 using DG.Tweening;
 using Game.Constant;
 using Game.Utils;
+using static Hotfix.Common.Constant.ViewDef;
 using Hotfix.Common.Constant;
 using Hotfix.Common.Utils;
 using Hotfix.Engine.Base.Components;

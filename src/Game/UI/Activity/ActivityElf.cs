@@ -3,6 +3,7 @@ using Cysharp.Threading.Tasks;
 using Game;
 using Game.Constant;
 using Game.Scenes.Board;
+using static Hotfix.Common.Constant.ViewDef;
 using Hotfix.Common.Constant;
 using Hotfix.Common.Utils;
 using Hotfix.Engine;

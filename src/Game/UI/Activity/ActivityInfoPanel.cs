@@ -1,4 +1,5 @@
 using Game.Utils;
+using static Hotfix.Common.Constant.ViewDef;
 using Hotfix.Common.Constant;
 using Hotfix.Common.Utils;
 using Hotfix.Engine.Base.Extensions.UnityEngine;

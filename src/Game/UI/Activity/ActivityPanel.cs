@@ -6,6 +6,7 @@ using Game;
 using Game.Constant;
 using Game.Network;
 using Game.Utils;
+using static Hotfix.Common.Constant.ViewDef;
 using Hotfix.Common.Constant;
 using Hotfix.Common.Utils;
 using Hotfix.Engine;

@@ -1,4 +1,5 @@
 using Cysharp.Threading.Tasks;
+using static Hotfix.Common.Constant.ViewDef;
 using Hotfix.Common.Constant;
 using Hotfix.Common.Constant.RefIdDef;
 using Hotfix.Common.Constant.TableDef;

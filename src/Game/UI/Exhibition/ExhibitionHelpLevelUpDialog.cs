@@ -10,7 +10,6 @@ using Hotfix.Game.Modules.Common.Utils;
 using UnityEngine;
 using UnityEngine.UI;
 using vFrame.UI;
-using UIView = Hotfix.Engine.UI.Attributes.UIView;
 
 namespace Hotfix.Game.UI.Exhibition
 {

@@ -20,7 +20,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using vFrame.UI;
 using Game;
-using UIView = Hotfix.Engine.UI.Attributes.UIView;
 using XlsxConvert.Auto.ViceIsland;
 
 namespace Hotfix.Game.UI.Exhibition

@@ -15,7 +15,6 @@ using Hotfix.Game.UI.Common.UILayoutGroup;
 using UnityEngine;
 using UnityEngine.UI;
 using vFrame.UI;
-using Component = Hotfix.Engine.Views.Attributes.Component;
 
 namespace Hotfix.Game.UI.GM
 {

@@ -17,7 +17,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using vFrame.UI;
-using Component = Hotfix.Engine.Views.Attributes.Component;
 
 namespace Hotfix.Game.UI.GM
 {

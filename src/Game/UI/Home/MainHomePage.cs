@@ -67,6 +67,7 @@ using vFrame.Core.Singletons;
 using vFrame.UI;
 using Debug = UnityEngine.Debug;
 using ResourceManager = Hotfix.Engine.Resource.ResourceManager;
+using Timer = Hotfix.Engine.Base.Timer.Timer;
 
 namespace Hotfix.Game.UI.Home {
     [Asset("Assets/Bundles/UI/UIView/Home/Prefabs/MainHomePage.prefab")]

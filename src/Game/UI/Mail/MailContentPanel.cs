@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Clientproto;
 using Cysharp.Threading.Tasks;
 using Game;
+using static Hotfix.Common.Constant.ViewDef;
 using Hotfix.Common;
 using Hotfix.Common.Constant;
 using Hotfix.Common.Utils;

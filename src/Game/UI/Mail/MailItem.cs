@@ -2,6 +2,7 @@ using Clientproto;
 using Cysharp.Threading.Tasks;
 using Game;
 using Game.Utils;
+using static Hotfix.Common.Constant.ViewDef;
 using Hotfix.Common.Constant;
 using Hotfix.Common.Utils;
 using Hotfix.Engine.UI;

@@ -13,7 +13,7 @@ using UnityEngine.UI;
 using vFrame.Core.Events;
 using vFrame.Core.Singletons;
 using vFrame.UI;
-using Event = Hotfix.Engine.Base.Components.Event;
+using Event = Hotfix.Engine.Base.Components.EventAttribute;
 
 namespace Hotfix.Game.UI.PhotoAlbum;
 

@@ -1,3 +1,5 @@
+using Hotfix.Common.Constant;
+
 namespace Hotfix.Game.Modules.Player.Actions
 {
     public class PARActiveArea : PlayerActionRecord

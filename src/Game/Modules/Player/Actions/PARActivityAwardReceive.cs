@@ -1,11 +1,12 @@
 using Clientproto;
+using Hotfix.Common.Constant;
 
 namespace Hotfix.Game.Modules.Player.Actions
 {
     public class PARActivityAwardReceive : PlayerActionRecord
     {
         public int ActId;
-        public Bubble Bubble = new Bubble();
+        public Clientproto.Bubble Bubble = new Clientproto.Bubble();
         
         public override PlayerActionType GetActionType()
         {

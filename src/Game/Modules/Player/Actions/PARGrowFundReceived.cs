@@ -1,4 +1,5 @@
 using Clientproto;
+using Hotfix.Common.Constant;
 
 namespace Hotfix.Game.Modules.Player.Actions
 {

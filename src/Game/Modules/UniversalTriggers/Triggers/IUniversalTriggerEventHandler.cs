@@ -9,7 +9,7 @@ public interface IUniversalTriggerEventHandler
 {
     bool HandleEvent(IEvent e);
 
-    Common.Constant.TriggerPriorityDef GetPriority();
+    Hotfix.Common.Constant.TriggerPriorityDef GetPriority();
 
     IUniversalTriggerEventHandler Clone();
 }
