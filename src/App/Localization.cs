@@ -13,13 +13,15 @@ namespace Game
     /// <summary>
     /// The texts of the current language, by text id. Each language has a table
     /// StreamingAssets/Localization/&lt;LanguageType&gt;.json mapping ids to texts; an id missing
-    /// there is taken from the English table, and one missing there too is reported with the
-    /// LanguageStringMiss event and shown as the id itself.
+    /// there is taken from the English table, and one missing there too is shown as the id itself
+    /// and, if it has the form of a text id ("ID_..."), reported with the LanguageStringMiss event.
+    /// Texts that are not ids (names written in the config tables as they are) come back unchanged.
     /// </summary>
     public class Localization
     {
         private const string Folder = "Localization";
         private const LanguageType FallbackLanguage = LanguageType.English;
+        private const string TextIdPrefix = "ID_";
 
         private readonly IEventDispatcher _eventDispatcher;
         private Dictionary<string, string> _texts = new Dictionary<string, string>();
@@ -51,7 +53,11 @@ namespace Game
                 return text;
             }
 
-            _eventDispatcher?.DispatchEvent((int)SysEventIdDef.LanguageStringMiss, id);
+            if (id.StartsWith(TextIdPrefix, StringComparison.Ordinal))
+            {
+                _eventDispatcher?.DispatchEvent((int)SysEventIdDef.LanguageStringMiss, id);
+            }
+
             return id;
         }
 

@@ -36,12 +36,9 @@ namespace Game.Common
             switch (Application.systemLanguage)
             {
                 case SystemLanguage.ChineseSimplified:
-                case SystemLanguage.Chinese:
                     return LanguageType.ChineseSimplified;
                 case SystemLanguage.ChineseTraditional:
                     return LanguageType.ChineseTraditional;
-                case SystemLanguage.Arabic:
-                    return LanguageType.Arabic;
                 default:
                     return LanguageType.English;
             }
