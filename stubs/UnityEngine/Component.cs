@@ -37,17 +37,6 @@ namespace UnityEngine
             }
         }
 
-        public string tag
-        {
-            get { return m_GameObject.tag; }
-            set { m_GameObject.tag = value; }
-        }
-
-        public bool CompareTag(string t)
-        {
-            return m_GameObject.CompareTag(t);
-        }
-
         public Component GetComponent(Type type)
         {
             return m_GameObject.GetComponent(type);
@@ -68,11 +57,6 @@ namespace UnityEngine
             return m_GameObject.GetComponents<T>();
         }
 
-        public void GetComponents<T>(List<T> results)
-        {
-            m_GameObject.GetComponents(results);
-        }
-
         public T GetComponentInChildren<T>()
         {
             return m_GameObject.GetComponentInChildren<T>(false);
@@ -91,16 +75,6 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
             return m_GameObject.GetComponentsInChildren<T>(includeInactive);
-        }
-
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
-        {
-            m_GameObject.GetComponentsInChildren(includeInactive, results);
-        }
-
-        public T GetComponentInParent<T>()
-        {
-            return m_GameObject.GetComponentInParent<T>();
         }
     }
 

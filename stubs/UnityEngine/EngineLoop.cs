@@ -216,7 +216,6 @@ namespace UnityEngine
 
         public static void SetFocus(bool focus)
         {
-            Application.RaiseFocus(focus);
             foreach (var b in s_Behaviours.ToArray())
             {
                 if (b.m_Awoken && !b.m_Destroyed)
@@ -250,7 +249,6 @@ namespace UnityEngine
                     b.Call(MonoBehaviour.Callbacks.Of(b.GetType()).OnApplicationQuit);
                 }
             }
-            Application.RaiseQuitting();
         }
 
         // ---- objects ----
@@ -368,41 +366,19 @@ namespace UnityEngine
             return null;
         }
 
-        // Sends an event to the first object from go upwards that has an active handler for it (as Unity does).
-        private static GameObject Send<T>(GameObject go, Action<T> call) where T : class
-        {
-            for (var t = go != null ? go.transform : null; t != null; t = t.m_Parent)
-            {
-                bool handled = false;
-                foreach (var c in t.gameObject.m_Components.ToArray())
-                {
-                    if (c is T handler && !c.m_Destroyed && (!(c is Behaviour b) || b.isActiveAndEnabled))
-                    {
-                        handled = true;
-                        try
-                        {
-                            call(handler);
-                        }
-                        catch (Exception e)
-                        {
-                            Debug.LogException(e);
-                        }
-                    }
-                }
-                if (handled)
-                {
-                    return t.gameObject;
-                }
-            }
-            return null;
-        }
-
         private static Vector2 ScreenPos(GameObject go)
         {
             var p = go.transform.position;
             return new Vector2(p.x, p.y);
         }
 
+        private static RaycastResult Hit(GameObject go, Vector2 screen)
+        {
+            return new RaycastResult { gameObject = go, worldPosition = go.transform.position, screenPosition = screen };
+        }
+
+        // Pointer down, up and click on the object (each going to the nearest object upwards with a handler, as in
+        // Unity). False if no active object has that path or nothing handled the click.
         public static bool Click(string path)
         {
             var go = FindActive(path);
@@ -410,24 +386,24 @@ namespace UnityEngine
             {
                 return false;
             }
+            var pos = ScreenPos(go);
             var data = new PointerEventData(EventSystem.current)
             {
-                position = ScreenPos(go),
-                pressPosition = ScreenPos(go),
+                position = pos,
+                pressPosition = pos,
                 pointerEnter = go,
-                rawPointerPress = go,
-                clickCount = 1,
-                clickTime = Time.unscaledTime,
+                pointerCurrentRaycast = Hit(go, pos),
             };
-            data.pointerCurrentRaycast = data.pointerPressRaycast = new RaycastResult { gameObject = go, worldPosition = go.transform.position, screenPosition = data.position };
-            var down = Send<IPointerDownHandler>(go, h => h.OnPointerDown(data));
+            var down = ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerDownHandler);
             data.pointerPress = down;
-            var up = Send<IPointerUpHandler>(down ?? go, h => h.OnPointerUp(data));
-            var click = Send<IPointerClickHandler>(go, h => h.OnPointerClick(data));
+            var up = ExecuteEvents.ExecuteHierarchy(down ?? go, data, ExecuteEvents.pointerUpHandler);
+            var click = ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerClickHandler);
             data.pointerPress = null;
             return down != null || up != null || click != null;
         }
 
+        // Pointer down on the first object, begin drag, five drag steps to the second object's position, pointer up,
+        // drop on the second object, end drag. Positions are world positions (= screen points here).
         public static bool Drag(string fromPath, string toPath)
         {
             var from = FindActive(fromPath);
@@ -442,38 +418,33 @@ namespace UnityEngine
                 position = start,
                 pressPosition = start,
                 pointerEnter = from,
-                rawPointerPress = from,
+                pointerCurrentRaycast = Hit(from, start),
             };
-            data.pointerCurrentRaycast = data.pointerPressRaycast = new RaycastResult { gameObject = from, worldPosition = from.transform.position, screenPosition = start };
-            data.pointerPress = Send<IPointerDownHandler>(from, h => h.OnPointerDown(data));
-            Send<IInitializePotentialDragHandler>(from, h => h.OnInitializePotentialDrag(data));
+            data.pointerPress = ExecuteEvents.ExecuteHierarchy(from, data, ExecuteEvents.pointerDownHandler);
             data.dragging = true;
-            data.pointerDrag = Send<IBeginDragHandler>(from, h => h.OnBeginDrag(data));
-            var dragTarget = data.pointerDrag ?? from;
+            data.pointerDrag = ExecuteEvents.ExecuteHierarchy(from, data, ExecuteEvents.beginDragHandler);
             const int steps = 5;
-            var last = start;
             for (int i = 1; i <= steps; i++)
             {
                 var p = Vector2.Lerp(start, end, i / (float)steps);
-                data.delta = p - last;
+                data.delta = p - data.position;
                 data.position = p;
-                last = p;
                 var under = i == steps ? to : from;
                 data.pointerEnter = under;
-                data.pointerCurrentRaycast = new RaycastResult { gameObject = under, worldPosition = i == steps ? to.transform.position : (Vector3)p, screenPosition = p };
-                var handled = Send<IDragHandler>(dragTarget, h => h.OnDrag(data));
+                data.pointerCurrentRaycast = i == steps ? Hit(to, p) : new RaycastResult { gameObject = from, worldPosition = p, screenPosition = p };
+                var handled = ExecuteEvents.ExecuteHierarchy(data.pointerDrag ?? from, data, ExecuteEvents.dragHandler);
                 if (data.pointerDrag == null)
                 {
                     data.pointerDrag = handled;
                 }
             }
-            Send<IPointerUpHandler>(data.pointerPress ?? from, h => h.OnPointerUp(data));
-            var dropped = Send<IDropHandler>(to, h => h.OnDrop(data));
+            ExecuteEvents.ExecuteHierarchy(data.pointerPress ?? from, data, ExecuteEvents.pointerUpHandler);
+            var dropped = ExecuteEvents.ExecuteHierarchy(to, data, ExecuteEvents.dropHandler);
             data.dragging = false;
             var dragged = data.pointerDrag;
             if (dragged != null)
             {
-                Send<IEndDragHandler>(dragged, h => h.OnEndDrag(data));
+                ExecuteEvents.ExecuteHierarchy(dragged, data, ExecuteEvents.endDragHandler);
             }
             data.pointerPress = null;
             data.pointerDrag = null;

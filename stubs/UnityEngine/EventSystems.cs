@@ -1,7 +1,6 @@
 // Stand-in for Unity's UnityEngine.EventSystems: UIBehaviour, the pointer/drag handler interfaces, event data,
 // EventSystem.current and ExecuteEvents. Input comes from EngineLoop.Click/Drag; there is no raycasting.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
 {
@@ -31,23 +30,6 @@ namespace UnityEngine.EventSystems
         {
             return isActiveAndEnabled;
         }
-
-        public bool IsDestroyed()
-        {
-            return this == null;
-        }
-
-        protected virtual void OnRectTransformDimensionsChange()
-        {
-        }
-
-        protected virtual void OnTransformParentChanged()
-        {
-        }
-
-        protected virtual void OnCanvasGroupChanged()
-        {
-        }
     }
 
     public interface IEventSystemHandler
@@ -69,21 +51,6 @@ namespace UnityEngine.EventSystems
         void OnPointerUp(PointerEventData eventData);
     }
 
-    public interface IPointerEnterHandler : IEventSystemHandler
-    {
-        void OnPointerEnter(PointerEventData eventData);
-    }
-
-    public interface IPointerExitHandler : IEventSystemHandler
-    {
-        void OnPointerExit(PointerEventData eventData);
-    }
-
-    public interface IInitializePotentialDragHandler : IEventSystemHandler
-    {
-        void OnInitializePotentialDrag(PointerEventData eventData);
-    }
-
     public interface IBeginDragHandler : IEventSystemHandler
     {
         void OnBeginDrag(PointerEventData eventData);
@@ -102,11 +69,6 @@ namespace UnityEngine.EventSystems
     public interface IDropHandler : IEventSystemHandler
     {
         void OnDrop(PointerEventData eventData);
-    }
-
-    public interface IScrollHandler : IEventSystemHandler
-    {
-        void OnScroll(PointerEventData eventData);
     }
 
     public abstract class AbstractEventData
@@ -130,32 +92,17 @@ namespace UnityEngine.EventSystems
     {
         public BaseEventData(EventSystem eventSystem)
         {
-            currentInputModule = null;
             this.eventSystem = eventSystem;
         }
 
         public EventSystem eventSystem { get; }
-        public object currentInputModule { get; }
-
-        public GameObject selectedObject
-        {
-            get { return eventSystem != null ? eventSystem.currentSelectedGameObject : null; }
-            set { eventSystem?.SetSelectedGameObject(value); }
-        }
     }
 
     public struct RaycastResult
     {
         public GameObject gameObject;
-        public float distance;
-        public int depth;
-        public int sortingLayer;
-        public int sortingOrder;
         public Vector3 worldPosition;
-        public Vector3 worldNormal;
         public Vector2 screenPosition;
-
-        public bool isValid => gameObject != null;
     }
 
     public class PointerEventData : BaseEventData
@@ -171,39 +118,21 @@ namespace UnityEngine.EventSystems
         {
         }
 
-        public int pointerId { get; set; } = -1;
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
         public Vector2 pressPosition { get; set; }
-        public Vector2 scrollDelta { get; set; }
         public InputButton button { get; set; }
-        public int clickCount { get; set; }
-        public float clickTime { get; set; }
         public bool dragging { get; set; }
-        public bool eligibleForClick { get; set; } = true;
-        public bool useDragThreshold { get; set; } = true;
         public GameObject pointerEnter { get; set; }
         public GameObject pointerPress { get; set; }
-        public GameObject rawPointerPress { get; set; }
-        public GameObject lastPress { get; set; }
         public GameObject pointerDrag { get; set; }
-        public GameObject pointerClick { get; set; }
         public RaycastResult pointerCurrentRaycast { get; set; }
         public RaycastResult pointerPressRaycast { get; set; }
-        public List<GameObject> hovered { get; set; } = new List<GameObject>();
-        public Camera enterEventCamera => null;
-        public Camera pressEventCamera => null;
-
-        public bool IsPointerMoving()
-        {
-            return delta.sqrMagnitude > 0f;
-        }
     }
 
     public class EventSystem : UIBehaviour
     {
         private static EventSystem s_Current;
-        private GameObject m_Selected;
 
         // One event system kept outside the scene (it is not listed by DumpScreen).
         public static EventSystem current
@@ -220,29 +149,6 @@ namespace UnityEngine.EventSystems
             set { s_Current = value; }
         }
 
-        public int pixelDragThreshold { get; set; } = 10;
-        public GameObject currentSelectedGameObject => m_Selected;
-        public bool alreadySelecting => false;
-
-        public void SetSelectedGameObject(GameObject selected)
-        {
-            m_Selected = selected;
-        }
-
-        public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
-        {
-            m_Selected = selected;
-        }
-
-        public bool IsPointerOverGameObject()
-        {
-            return false;
-        }
-
-        public bool IsPointerOverGameObject(int pointerId)
-        {
-            return false;
-        }
     }
 
     // Calls a handler interface on a GameObject's active components (as Unity's ExecuteEvents does).
@@ -253,14 +159,10 @@ namespace UnityEngine.EventSystems
         public static EventFunction<IPointerClickHandler> pointerClickHandler { get; } = (h, d) => h.OnPointerClick((PointerEventData)d);
         public static EventFunction<IPointerDownHandler> pointerDownHandler { get; } = (h, d) => h.OnPointerDown((PointerEventData)d);
         public static EventFunction<IPointerUpHandler> pointerUpHandler { get; } = (h, d) => h.OnPointerUp((PointerEventData)d);
-        public static EventFunction<IPointerEnterHandler> pointerEnterHandler { get; } = (h, d) => h.OnPointerEnter((PointerEventData)d);
-        public static EventFunction<IPointerExitHandler> pointerExitHandler { get; } = (h, d) => h.OnPointerExit((PointerEventData)d);
-        public static EventFunction<IInitializePotentialDragHandler> initializePotentialDrag { get; } = (h, d) => h.OnInitializePotentialDrag((PointerEventData)d);
         public static EventFunction<IBeginDragHandler> beginDragHandler { get; } = (h, d) => h.OnBeginDrag((PointerEventData)d);
         public static EventFunction<IDragHandler> dragHandler { get; } = (h, d) => h.OnDrag((PointerEventData)d);
         public static EventFunction<IEndDragHandler> endDragHandler { get; } = (h, d) => h.OnEndDrag((PointerEventData)d);
         public static EventFunction<IDropHandler> dropHandler { get; } = (h, d) => h.OnDrop((PointerEventData)d);
-        public static EventFunction<IScrollHandler> scrollHandler { get; } = (h, d) => h.OnScroll((PointerEventData)d);
 
         public static bool Execute<T>(GameObject target, BaseEventData eventData, EventFunction<T> functor) where T : IEventSystemHandler
         {
@@ -297,30 +199,6 @@ namespace UnityEngine.EventSystems
                 }
             }
             return null;
-        }
-
-        public static GameObject GetEventHandler<T>(GameObject root) where T : IEventSystemHandler
-        {
-            for (var t = root != null ? root.transform : null; t != null; t = t.parent)
-            {
-                if (CanHandleEvent<T>(t.gameObject))
-                {
-                    return t.gameObject;
-                }
-            }
-            return null;
-        }
-
-        public static bool CanHandleEvent<T>(GameObject go) where T : IEventSystemHandler
-        {
-            foreach (var c in go.m_Components)
-            {
-                if (c is T && !c.m_Destroyed && (!(c is Behaviour b) || b.isActiveAndEnabled))
-                {
-                    return true;
-                }
-            }
-            return false;
         }
     }
 }

@@ -25,18 +25,6 @@ namespace UnityEngine
         {
         }
 
-        public GameObject(string name, params Type[] components)
-            : this(name, Array.IndexOf(components, typeof(RectTransform)) >= 0, false, false)
-        {
-            foreach (var t in components)
-            {
-                if (!typeof(Transform).IsAssignableFrom(t))
-                {
-                    AddComponent(t);
-                }
-            }
-        }
-
         internal GameObject(string name, bool rect, bool asset, bool placeholder)
         {
             this.name = name;
@@ -83,11 +71,6 @@ namespace UnityEngine
                 var p = transform.m_Parent;
                 return p == null || p.gameObject.activeInHierarchy;
             }
-        }
-
-        public bool CompareTag(string t)
-        {
-            return tag == t;
         }
 
         public void SetActive(bool value)
@@ -182,23 +165,11 @@ namespace UnityEngine
             return c != null;
         }
 
-        public bool TryGetComponent(Type type, out Component component)
-        {
-            component = GetComponentNoAdd(type);
-            return component != null;
-        }
-
         public T[] GetComponents<T>()
         {
             var list = new List<T>();
             CollectComponents(typeof(T), list, false, false);
             return list.ToArray();
-        }
-
-        public void GetComponents<T>(List<T> results)
-        {
-            results.Clear();
-            CollectComponents(typeof(T), results, false, false);
         }
 
         public Component[] GetComponents(Type type)
@@ -265,25 +236,6 @@ namespace UnityEngine
             var list = new List<T>();
             CollectComponents(typeof(T), list, true, includeInactive);
             return list.ToArray();
-        }
-
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
-        {
-            results.Clear();
-            CollectComponents(typeof(T), results, true, includeInactive);
-        }
-
-        public T GetComponentInParent<T>()
-        {
-            for (var t = transform; t != null; t = t.m_Parent)
-            {
-                var c = t.gameObject.GetComponentNoAdd(typeof(T));
-                if (c != null && t.gameObject.activeInHierarchy)
-                {
-                    return (T)(object)c;
-                }
-            }
-            return default(T);
         }
 
         private void CollectComponents<T>(Type type, List<T> list, bool children, bool includeInactive)

@@ -20,11 +20,6 @@ namespace UnityEngine
             set { m_Name = value; }
         }
 
-        public int GetInstanceID()
-        {
-            return m_InstanceId;
-        }
-
         public override string ToString()
         {
             return name + " (" + GetType().FullName + ")";
@@ -86,20 +81,6 @@ namespace UnityEngine
             return (T)CloneObject(original, parent, worldPositionStays);
         }
 
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        {
-            var clone = (T)CloneObject(original, null, false);
-            SetPose(clone, position, rotation);
-            return clone;
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            var clone = (T)CloneObject(original, parent, false);
-            SetPose(clone, position, rotation);
-            return clone;
-        }
-
         public static Object Instantiate(Object original)
         {
             return CloneObject(original, null, false);
@@ -113,16 +94,6 @@ namespace UnityEngine
         public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
         {
             return CloneObject(original, parent, instantiateInWorldSpace);
-        }
-
-        private static void SetPose(Object clone, Vector3 position, Quaternion rotation)
-        {
-            Transform t = clone is GameObject go ? go.transform : (clone as Component)?.transform;
-            if (t != null)
-            {
-                t.position = position;
-                t.rotation = rotation;
-            }
         }
 
         private static Object CloneObject(Object original, Transform parent, bool worldPositionStays)
@@ -223,15 +194,6 @@ namespace UnityEngine
                 return;
             }
             EngineLoop.QueueDestroy(obj, t);
-        }
-
-        public static void DestroyImmediate(Object obj)
-        {
-            if (IsNull(obj))
-            {
-                return;
-            }
-            DestroyNow(obj);
         }
 
         internal static void DestroyNow(Object obj)

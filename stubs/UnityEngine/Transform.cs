@@ -137,18 +137,6 @@ namespace UnityEngine
             SetSiblingIndex(int.MaxValue);
         }
 
-        public bool IsChildOf(Transform p)
-        {
-            for (var t = this; t != null; t = t.m_Parent)
-            {
-                if (t == p)
-                {
-                    return true;
-                }
-            }
-            return false;
-        }
-
         // Finds a descendant by "a/b/c"; on a placeholder the missing children are created.
         public Transform Find(string n)
         {
@@ -188,11 +176,6 @@ namespace UnityEngine
             return t;
         }
 
-        public Transform FindChild(string n)
-        {
-            return Find(n);
-        }
-
         // ---- space ----
 
         public Vector3 localPosition
@@ -213,12 +196,6 @@ namespace UnityEngine
             set { m_LocalScale = value; }
         }
 
-        public Vector3 localEulerAngles
-        {
-            get { return m_LocalRotation.eulerAngles; }
-            set { m_LocalRotation = Quaternion.Euler(value); }
-        }
-
         public Vector3 position
         {
             get { return m_Parent == null ? m_LocalPosition : m_Parent.TransformPoint(m_LocalPosition); }
@@ -231,30 +208,9 @@ namespace UnityEngine
             set { m_LocalRotation = m_Parent == null ? value : Quaternion.Inverse(m_Parent.rotation) * value; }
         }
 
-        public Vector3 eulerAngles
-        {
-            get { return rotation.eulerAngles; }
-            set { rotation = Quaternion.Euler(value); }
-        }
-
         public Vector3 lossyScale
         {
             get { return m_Parent == null ? m_LocalScale : Vector3.Scale(m_Parent.lossyScale, m_LocalScale); }
-        }
-
-        public Vector3 right
-        {
-            get { return rotation * Vector3.right; }
-        }
-
-        public Vector3 up
-        {
-            get { return rotation * Vector3.up; }
-        }
-
-        public Vector3 forward
-        {
-            get { return rotation * Vector3.forward; }
         }
 
         public Vector3 TransformPoint(Vector3 p)
@@ -263,52 +219,11 @@ namespace UnityEngine
             return m_Parent == null ? v : m_Parent.TransformPoint(v);
         }
 
-        public Vector3 TransformPoint(float x, float y, float z)
-        {
-            return TransformPoint(new Vector3(x, y, z));
-        }
-
         public Vector3 InverseTransformPoint(Vector3 p)
         {
             var v = m_Parent == null ? p : m_Parent.InverseTransformPoint(p);
             v = Quaternion.Inverse(m_LocalRotation) * (v - m_LocalPosition);
             return new Vector3(Div(v.x, m_LocalScale.x), Div(v.y, m_LocalScale.y), Div(v.z, m_LocalScale.z));
-        }
-
-        public Vector3 InverseTransformPoint(float x, float y, float z)
-        {
-            return InverseTransformPoint(new Vector3(x, y, z));
-        }
-
-        public Vector3 TransformDirection(Vector3 d)
-        {
-            return rotation * d;
-        }
-
-        public Vector3 InverseTransformDirection(Vector3 d)
-        {
-            return Quaternion.Inverse(rotation) * d;
-        }
-
-        public Vector3 TransformVector(Vector3 v)
-        {
-            return TransformPoint(v) - TransformPoint(Vector3.zero);
-        }
-
-        public Vector3 InverseTransformVector(Vector3 v)
-        {
-            return InverseTransformPoint(v) - InverseTransformPoint(Vector3.zero);
-        }
-
-        public void Translate(Vector3 translation)
-        {
-            position += translation;
-        }
-
-        public void SetPositionAndRotation(Vector3 p, Quaternion r)
-        {
-            position = p;
-            rotation = r;
         }
 
         // AddComponent<RectTransform> on an object that has a plain Transform swaps it in place.
@@ -339,28 +254,8 @@ namespace UnityEngine
         }
     }
 
-    public enum Space
-    {
-        World = 0,
-        Self = 1,
-    }
-
     public sealed class RectTransform : Transform
     {
-        public enum Axis
-        {
-            Horizontal = 0,
-            Vertical = 1,
-        }
-
-        public enum Edge
-        {
-            Left = 0,
-            Right = 1,
-            Top = 2,
-            Bottom = 3,
-        }
-
         private Vector2 m_SizeDelta = new Vector2(100f, 100f);
         private Vector2 m_Pivot = new Vector2(0.5f, 0.5f);
         private Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
@@ -397,34 +292,6 @@ namespace UnityEngine
             set { m_LocalPosition = new Vector3(value.x, value.y, m_LocalPosition.z); }
         }
 
-        public Vector3 anchoredPosition3D
-        {
-            get { return m_LocalPosition; }
-            set { m_LocalPosition = value; }
-        }
-
-        public Vector2 offsetMin
-        {
-            get { return anchoredPosition - Vector2.Scale(m_SizeDelta, m_Pivot); }
-            set
-            {
-                var d = value - offsetMin;
-                m_SizeDelta -= d;
-                anchoredPosition += Vector2.Scale(d, Vector2.one - m_Pivot);
-            }
-        }
-
-        public Vector2 offsetMax
-        {
-            get { return anchoredPosition + Vector2.Scale(m_SizeDelta, Vector2.one - m_Pivot); }
-            set
-            {
-                var d = value - offsetMax;
-                m_SizeDelta += d;
-                anchoredPosition += Vector2.Scale(d, m_Pivot);
-            }
-        }
-
         // The size: sizeDelta plus the part of the parent's size spanned by the anchors.
         public Rect rect
         {
@@ -439,33 +306,8 @@ namespace UnityEngine
                 return new Rect(-m_Pivot.x * size.x, -m_Pivot.y * size.y, size.x, size.y);
             }
         }
-
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            var s = m_SizeDelta;
-            var extra = rect.size - m_SizeDelta;
-            s[(int)axis] = size - extra[(int)axis];
-            m_SizeDelta = s;
-        }
-
-        public void GetWorldCorners(Vector3[] corners)
-        {
-            var r = rect;
-            corners[0] = TransformPoint(new Vector3(r.xMin, r.yMin, 0f));
-            corners[1] = TransformPoint(new Vector3(r.xMin, r.yMax, 0f));
-            corners[2] = TransformPoint(new Vector3(r.xMax, r.yMax, 0f));
-            corners[3] = TransformPoint(new Vector3(r.xMax, r.yMin, 0f));
-        }
-
-        public void GetLocalCorners(Vector3[] corners)
-        {
-            var r = rect;
-            corners[0] = new Vector3(r.xMin, r.yMin, 0f);
-            corners[1] = new Vector3(r.xMin, r.yMax, 0f);
-            corners[2] = new Vector3(r.xMax, r.yMax, 0f);
-            corners[3] = new Vector3(r.xMax, r.yMin, 0f);
-        }
     }
+
 
     // Screen points are world points in this stand-in (see Camera), so these are plain conversions.
     public static class RectTransformUtility
@@ -478,22 +320,9 @@ namespace UnityEngine
             return true;
         }
 
-        public static bool ScreenPointToWorldPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector3 worldPoint)
-        {
-            var world = cam != null ? cam.ScreenToWorldPoint(screenPoint) : (Vector3)screenPoint;
-            worldPoint = new Vector3(world.x, world.y, rect.position.z);
-            return true;
-        }
-
         public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint)
         {
             return cam != null ? (Vector2)cam.WorldToScreenPoint(worldPoint) : (Vector2)worldPoint;
-        }
-
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
-        {
-            ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out var local);
-            return rect.rect.Contains(local);
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Color, Color32, Rect, Mathf, Random, ColorUtility and small attribute/exception types:
+// Stand-in for Unity's Color, Rect, Mathf, Random, ColorUtility, SerializeField and UnityException:
 // plain values with the usual arithmetic.
 using System;
 using System.Globalization;
@@ -32,7 +32,6 @@ namespace UnityEngine
         public static Color blue => new Color(0f, 0f, 1f, 1f);
         public static Color yellow => new Color(1f, 0.92156863f, 0.015686275f, 1f);
         public static Color gray => new Color(0.5f, 0.5f, 0.5f, 1f);
-        public static Color grey => gray;
 
         public static Color Lerp(Color x, Color y, float t)
         {
@@ -51,31 +50,6 @@ namespace UnityEngine
         public override bool Equals(object o) => o is Color c && Equals(c);
         public override int GetHashCode() => HashCode.Combine(r, g, b, a);
         public override string ToString() => string.Format("RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
-    }
-
-    public struct Color32
-    {
-        public byte r;
-        public byte g;
-        public byte b;
-        public byte a;
-
-        public Color32(byte r, byte g, byte b, byte a)
-        {
-            this.r = r;
-            this.g = g;
-            this.b = b;
-            this.a = a;
-        }
-
-        public static implicit operator Color(Color32 c) => new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
-
-        public static implicit operator Color32(Color c)
-        {
-            return new Color32(To(c.r), To(c.g), To(c.b), To(c.a));
-        }
-
-        private static byte To(float v) => (byte)Math.Round(Mathf.Clamp01(v) * 255f);
     }
 
     public static class ColorUtility
@@ -126,18 +100,6 @@ namespace UnityEngine
             color = new Color(((v >> 24) & 0xFF) / 255f, ((v >> 16) & 0xFF) / 255f, ((v >> 8) & 0xFF) / 255f, (v & 0xFF) / 255f);
             return true;
         }
-
-        public static string ToHtmlStringRGB(Color c)
-        {
-            Color32 c32 = c;
-            return string.Format("{0:X2}{1:X2}{2:X2}", c32.r, c32.g, c32.b);
-        }
-
-        public static string ToHtmlStringRGBA(Color c)
-        {
-            Color32 c32 = c;
-            return string.Format("{0:X2}{1:X2}{2:X2}{3:X2}", c32.r, c32.g, c32.b, c32.a);
-        }
     }
 
     public struct Rect : IEquatable<Rect>
@@ -186,10 +148,6 @@ namespace UnityEngine
     public static class Mathf
     {
         public const float PI = (float)Math.PI;
-        public const float Infinity = float.PositiveInfinity;
-        public const float NegativeInfinity = float.NegativeInfinity;
-        public const float Deg2Rad = PI / 180f;
-        public const float Rad2Deg = 180f / PI;
         public const float Epsilon = float.Epsilon;
 
         public static float Abs(float f) => Math.Abs(f);
@@ -199,63 +157,21 @@ namespace UnityEngine
         public static float Max(float a, float b) => a > b ? a : b;
         public static int Max(int a, int b) => a > b ? a : b;
 
-        public static float Min(params float[] values)
-        {
-            float m = values.Length > 0 ? values[0] : 0f;
-            foreach (var v in values)
-            {
-                m = Math.Min(m, v);
-            }
-            return m;
-        }
-
-        public static float Max(params float[] values)
-        {
-            float m = values.Length > 0 ? values[0] : 0f;
-            foreach (var v in values)
-            {
-                m = Math.Max(m, v);
-            }
-            return m;
-        }
-
         public static float Clamp(float value, float min, float max) => value < min ? min : value > max ? max : value;
         public static int Clamp(int value, int min, int max) => value < min ? min : value > max ? max : value;
         public static float Clamp01(float value) => value < 0f ? 0f : value > 1f ? 1f : value;
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
-        public static float LerpUnclamped(float a, float b, float t) => a + (b - a) * t;
         public static float InverseLerp(float a, float b, float value) => a != b ? Clamp01((value - a) / (b - a)) : 0f;
-        public static float MoveTowards(float current, float target, float maxDelta) => Math.Abs(target - current) <= maxDelta ? target : current + Math.Sign(target - current) * maxDelta;
         public static float Floor(float f) => (float)Math.Floor(f);
-        public static float Ceil(float f) => (float)Math.Ceiling(f);
         public static float Round(float f) => (float)Math.Round(f, MidpointRounding.ToEven);
         public static int FloorToInt(float f) => (int)Math.Floor(f);
-        public static int CeilToInt(float f) => (int)Math.Ceiling(f);
         public static int RoundToInt(float f) => (int)Math.Round(f, MidpointRounding.ToEven);
-        public static float Sign(float f) => f >= 0f ? 1f : -1f;
-        public static float Sqrt(float f) => (float)Math.Sqrt(f);
-        public static float Pow(float f, float p) => (float)Math.Pow(f, p);
-        public static float Sin(float f) => (float)Math.Sin(f);
-        public static float Cos(float f) => (float)Math.Cos(f);
-        public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
-        public static float Log10(float f) => (float)Math.Log10(f);
-        public static float Repeat(float t, float length) => Clamp(t - Floor(t / length) * length, 0f, length);
-        public static float PingPong(float t, float length)
-        {
-            t = Repeat(t, length * 2f);
-            return length - Math.Abs(t - length);
-        }
         public static bool Approximately(float a, float b) => Math.Abs(b - a) < Math.Max(1e-6f * Math.Max(Math.Abs(a), Math.Abs(b)), Epsilon * 8f);
     }
 
     public static class Random
     {
-        private static System.Random s_Random = new System.Random();
-
-        public static void InitState(int seed)
-        {
-            s_Random = new System.Random(seed);
-        }
+        private static readonly System.Random s_Random = new System.Random();
 
         // Max exclusive.
         public static int Range(int minInclusive, int maxExclusive)
@@ -269,7 +185,6 @@ namespace UnityEngine
             return minInclusive + (float)s_Random.NextDouble() * (maxInclusive - minInclusive);
         }
 
-        public static float value => (float)s_Random.NextDouble();
     }
 
     public class UnityException : Exception
@@ -285,70 +200,6 @@ namespace UnityEngine
 
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class SerializeField : Attribute
-    {
-    }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class HeaderAttribute : Attribute
-    {
-        public HeaderAttribute(string header)
-        {
-        }
-    }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class TooltipAttribute : Attribute
-    {
-        public TooltipAttribute(string tooltip)
-        {
-        }
-    }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class RangeAttribute : Attribute
-    {
-        public RangeAttribute(float min, float max)
-        {
-        }
-    }
-
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-    public sealed class RequireComponent : Attribute
-    {
-        public RequireComponent(Type type)
-        {
-        }
-    }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class DisallowMultipleComponent : Attribute
-    {
-    }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class ExecuteAlways : Attribute
-    {
-    }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class AddComponentMenu : Attribute
-    {
-        public AddComponentMenu(string menuName)
-        {
-        }
-
-        public AddComponentMenu(string menuName, int order)
-        {
-        }
-    }
-
-    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Field | AttributeTargets.Struct)]
-    public sealed class HideInInspector : Attribute
-    {
-    }
-
-    [AttributeUsage(AttributeTargets.Method)]
-    public sealed class RuntimeInitializeOnLoadMethodAttribute : Attribute
     {
     }
 }

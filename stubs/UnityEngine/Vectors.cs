@@ -1,4 +1,4 @@
-// Stand-in for Unity's value types Vector2, Vector3, Vector4, Vector2Int, Vector3Int and Quaternion: plain structs
+// Stand-in for Unity's value types Vector2, Vector3, Vector2Int and Quaternion: plain structs
 // with the usual arithmetic.
 using System;
 
@@ -13,22 +13,6 @@ namespace UnityEngine
         {
             this.x = x;
             this.y = y;
-        }
-
-        public float this[int i]
-        {
-            get { return i == 0 ? x : y; }
-            set
-            {
-                if (i == 0)
-                {
-                    x = value;
-                }
-                else
-                {
-                    y = value;
-                }
-            }
         }
 
         public static Vector2 zero => new Vector2(0f, 0f);
@@ -64,18 +48,7 @@ namespace UnityEngine
         public static float Distance(Vector2 a, Vector2 b) => (a - b).magnitude;
         public static float Dot(Vector2 a, Vector2 b) => a.x * b.x + a.y * b.y;
         public static Vector2 Scale(Vector2 a, Vector2 b) => new Vector2(a.x * b.x, a.y * b.y);
-        public static Vector2 Min(Vector2 a, Vector2 b) => new Vector2(Math.Min(a.x, b.x), Math.Min(a.y, b.y));
-        public static Vector2 Max(Vector2 a, Vector2 b) => new Vector2(Math.Max(a.x, b.x), Math.Max(a.y, b.y));
-        public static Vector2 Lerp(Vector2 a, Vector2 b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
-        public static Vector2 LerpUnclamped(Vector2 a, Vector2 b, float t) => new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t);
-
-        public static Vector2 MoveTowards(Vector2 current, Vector2 target, float maxDelta)
-        {
-            var d = target - current;
-            float m = d.magnitude;
-            return m <= maxDelta || m == 0f ? target : current + d / m * maxDelta;
-        }
-
+        public static Vector2 Lerp(Vector2 a, Vector2 b, float t) => a + (b - a) * Mathf.Clamp01(t);
         public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
         public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
         public static Vector2 operator -(Vector2 a) => new Vector2(-a.x, -a.y);
@@ -115,26 +88,6 @@ namespace UnityEngine
             z = 0f;
         }
 
-        public float this[int i]
-        {
-            get { return i == 0 ? x : i == 1 ? y : z; }
-            set
-            {
-                if (i == 0)
-                {
-                    x = value;
-                }
-                else if (i == 1)
-                {
-                    y = value;
-                }
-                else
-                {
-                    z = value;
-                }
-            }
-        }
-
         public static Vector3 zero => new Vector3(0f, 0f, 0f);
         public static Vector3 one => new Vector3(1f, 1f, 1f);
         public static Vector3 up => new Vector3(0f, 1f, 0f);
@@ -172,18 +125,7 @@ namespace UnityEngine
         public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
         public static Vector3 Cross(Vector3 a, Vector3 b) => new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
         public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
-        public static Vector3 Min(Vector3 a, Vector3 b) => new Vector3(Math.Min(a.x, b.x), Math.Min(a.y, b.y), Math.Min(a.z, b.z));
-        public static Vector3 Max(Vector3 a, Vector3 b) => new Vector3(Math.Max(a.x, b.x), Math.Max(a.y, b.y), Math.Max(a.z, b.z));
-        public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
-        public static Vector3 LerpUnclamped(Vector3 a, Vector3 b, float t) => new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
-
-        public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDelta)
-        {
-            var d = target - current;
-            float m = d.magnitude;
-            return m <= maxDelta || m == 0f ? target : current + d / m * maxDelta;
-        }
-
+        public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => a + (b - a) * Mathf.Clamp01(t);
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
         public static Vector3 operator -(Vector3 a) => new Vector3(-a.x, -a.y, -a.z);
@@ -197,38 +139,6 @@ namespace UnityEngine
         public override bool Equals(object o) => o is Vector3 v && Equals(v);
         public override int GetHashCode() => HashCode.Combine(x, y, z);
         public override string ToString() => string.Format("({0:F2}, {1:F2}, {2:F2})", x, y, z);
-    }
-
-    public struct Vector4 : IEquatable<Vector4>
-    {
-        public float x;
-        public float y;
-        public float z;
-        public float w;
-
-        public Vector4(float x, float y, float z, float w)
-        {
-            this.x = x;
-            this.y = y;
-            this.z = z;
-            this.w = w;
-        }
-
-        public static Vector4 zero => new Vector4(0f, 0f, 0f, 0f);
-        public static Vector4 one => new Vector4(1f, 1f, 1f, 1f);
-
-        public static Vector4 operator +(Vector4 a, Vector4 b) => new Vector4(a.x + b.x, a.y + b.y, a.z + b.z, a.w + b.w);
-        public static Vector4 operator -(Vector4 a, Vector4 b) => new Vector4(a.x - b.x, a.y - b.y, a.z - b.z, a.w - b.w);
-        public static Vector4 operator *(Vector4 a, float d) => new Vector4(a.x * d, a.y * d, a.z * d, a.w * d);
-        public static bool operator ==(Vector4 a, Vector4 b) => a.Equals(b);
-        public static bool operator !=(Vector4 a, Vector4 b) => !a.Equals(b);
-        public static implicit operator Vector4(Vector3 v) => new Vector4(v.x, v.y, v.z, 0f);
-        public static implicit operator Vector3(Vector4 v) => new Vector3(v.x, v.y, v.z);
-
-        public bool Equals(Vector4 o) => x == o.x && y == o.y && z == o.z && w == o.w;
-        public override bool Equals(object o) => o is Vector4 v && Equals(v);
-        public override int GetHashCode() => HashCode.Combine(x, y, z, w);
-        public override string ToString() => string.Format("({0:F2}, {1:F2}, {2:F2}, {3:F2})", x, y, z, w);
     }
 
     public struct Vector2Int : IEquatable<Vector2Int>
@@ -274,33 +184,6 @@ namespace UnityEngine
         public override string ToString() => string.Format("({0}, {1})", x, y);
     }
 
-    public struct Vector3Int : IEquatable<Vector3Int>
-    {
-        public int x;
-        public int y;
-        public int z;
-
-        public Vector3Int(int x, int y, int z)
-        {
-            this.x = x;
-            this.y = y;
-            this.z = z;
-        }
-
-        public static Vector3Int zero => new Vector3Int(0, 0, 0);
-
-        public static Vector3Int operator +(Vector3Int a, Vector3Int b) => new Vector3Int(a.x + b.x, a.y + b.y, a.z + b.z);
-        public static Vector3Int operator -(Vector3Int a, Vector3Int b) => new Vector3Int(a.x - b.x, a.y - b.y, a.z - b.z);
-        public static bool operator ==(Vector3Int a, Vector3Int b) => a.Equals(b);
-        public static bool operator !=(Vector3Int a, Vector3Int b) => !a.Equals(b);
-        public static implicit operator Vector3(Vector3Int v) => new Vector3(v.x, v.y, v.z);
-
-        public bool Equals(Vector3Int o) => x == o.x && y == o.y && z == o.z;
-        public override bool Equals(object o) => o is Vector3Int v && Equals(v);
-        public override int GetHashCode() => HashCode.Combine(x, y, z);
-        public override string ToString() => string.Format("({0}, {1}, {2})", x, y, z);
-    }
-
     public struct Quaternion : IEquatable<Quaternion>
     {
         public float x;
@@ -330,14 +213,6 @@ namespace UnityEngine
 
         public static Quaternion Euler(Vector3 e) => Euler(e.x, e.y, e.z);
 
-        public static Quaternion AngleAxis(float angle, Vector3 axis)
-        {
-            var n = axis.normalized;
-            float h = angle * (float)(Math.PI / 180.0) * 0.5f;
-            float s = (float)Math.Sin(h);
-            return new Quaternion(n.x * s, n.y * s, n.z * s, (float)Math.Cos(h));
-        }
-
         public static Quaternion Inverse(Quaternion q)
         {
             float n = q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w;
@@ -347,33 +222,6 @@ namespace UnityEngine
             }
             return new Quaternion(-q.x / n, -q.y / n, -q.z / n, q.w / n);
         }
-
-        public static Quaternion Lerp(Quaternion a, Quaternion b, float t)
-        {
-            t = Mathf.Clamp01(t);
-            var q = new Quaternion(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t);
-            float m = (float)Math.Sqrt(q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w);
-            return m == 0f ? identity : new Quaternion(q.x / m, q.y / m, q.z / m, q.w / m);
-        }
-
-        public static Quaternion Slerp(Quaternion a, Quaternion b, float t) => Lerp(a, b, t);
-
-        public Vector3 eulerAngles
-        {
-            get
-            {
-                const float r2d = (float)(180.0 / Math.PI);
-                float sx = 2f * (w * x - y * z);
-                sx = Math.Max(-1f, Math.Min(1f, sx));
-                float ax = (float)Math.Asin(sx);
-                float ay = (float)Math.Atan2(2f * (w * y + x * z), 1f - 2f * (x * x + y * y));
-                float az = (float)Math.Atan2(2f * (w * z + x * y), 1f - 2f * (x * x + z * z));
-                return new Vector3(Wrap(ax * r2d), Wrap(ay * r2d), Wrap(az * r2d));
-            }
-            set { this = Euler(value); }
-        }
-
-        private static float Wrap(float a) => a < 0f ? a + 360f : a;
 
         public static Quaternion operator *(Quaternion a, Quaternion b)
         {
