@@ -1,6 +1,7 @@
 // Replacement for DOTween: tweens and sequences that change their target's value frame by frame from
 // the engine stand-in's loop (EngineLoop.OnFrame) and call their callbacks. A root tween is killed
-// when it completes, or when its target object is destroyed.
+// when it completes, or when its target object is destroyed; a fresh start of the loop (EngineLoop.Init)
+// drops the tweens of the run before.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -257,9 +258,11 @@ namespace DG.Tweening
         private static readonly List<Tween> Active = new List<Tween>();
         private static readonly List<Tween> Added = new List<Tween>();
         private static bool _hooked;
+        private static int _lastFrame;
 
         public static void Add(Tween tween)
         {
+            DropIfRestarted();
             Added.Add(tween);
             if (!_hooked)
             {
@@ -285,8 +288,19 @@ namespace DG.Tweening
             return found;
         }
 
+        private static void DropIfRestarted()
+        {
+            if (Time.frameCount < _lastFrame)
+            {
+                Active.Clear();
+                Added.Clear();
+            }
+            _lastFrame = Time.frameCount;
+        }
+
         private static void Update()
         {
+            DropIfRestarted();
             Active.AddRange(Added);
             Added.Clear();
             var deltaTime = Time.deltaTime;

@@ -1,5 +1,6 @@
 // Replacement for UniTask: the frame driver. Pending waits are polled once a frame from
 // EngineLoop.OnFrame on the main thread; a wait added during a frame's run is first polled the next frame.
+// A fresh start of the loop (EngineLoop.Init resets Time.frameCount) drops the waits of the run before.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -12,12 +13,14 @@ namespace Cysharp.Threading.Tasks
         private static readonly List<Func<bool>> Added = new List<Func<bool>>();
         private static readonly List<Func<bool>> Running = new List<Func<bool>>();
         private static bool _hooked;
+        private static int _lastFrame;
 
         /// <summary>Adds a poll that returns true once it is finished.</summary>
         public static void Add(Func<bool> poll)
         {
             lock (Gate)
             {
+                DropIfRestarted();
                 Added.Add(poll);
                 if (!_hooked)
                 {
@@ -31,6 +34,7 @@ namespace Cysharp.Threading.Tasks
         {
             lock (Gate)
             {
+                DropIfRestarted();
                 Running.AddRange(Added);
                 Added.Clear();
             }
@@ -54,6 +58,16 @@ namespace Cysharp.Threading.Tasks
                 }
             }
             Running.RemoveRange(kept, Running.Count - kept);
+        }
+
+        private static void DropIfRestarted()
+        {
+            if (Time.frameCount < _lastFrame)
+            {
+                Added.Clear();
+                Running.Clear();
+            }
+            _lastFrame = Time.frameCount;
         }
     }
 }
