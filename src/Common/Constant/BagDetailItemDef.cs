@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Common.Extension;
 using Common.GameMerge;
 using Hotfix.Common.Constant;
-using Hotfix.Runtime;
 // ReSharper disable InconsistentNaming
 
 namespace Hotfix.Common.Constant

@@ -1,4 +1,3 @@
-using CommonGame.USDK.Base;
 using Game.Constant;
 using vFrame.Core.Loggers;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using CommonGame.Util;
 using Hotfix.Game.Modules.Pay.Shipping;
 
 namespace Hotfix.Common.Constant

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Hotfix.Runtime;
 
 namespace Hotfix.Common.Constant
 {

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using Hotfix.Runtime;
-using Hotfix.Runtime.GameRule;
 
 namespace Hotfix.Common.Constant
 {

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Common.Constant;
-using GarviLix;
-using Game.Configs;
 using Hotfix.Engine;
 using Hotfix.Engine.Base.Singletons;
 using XlsxConvert.Auto.AdCon;

@@ -1,5 +1,4 @@
 using Cysharp.Threading.Tasks;
-using Game.Foundation.HotfixEnv.ScriptEnv.Classic;
 using Hotfix.Engine.Base;
 using Hotfix.Engine.Entity;
 using Hotfix.Engine.GameState;

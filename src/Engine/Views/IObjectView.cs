@@ -1,6 +1,5 @@
 using Hotfix.Engine.Base;
 using Hotfix.Engine.Views.Attributes;
-using Hotfix.Engine.Views.Components.Emitters;
 using UnityEngine;
 
 namespace Hotfix.Engine.Views

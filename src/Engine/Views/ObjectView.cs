@@ -2,7 +2,6 @@ using System;
 using System.Runtime.CompilerServices;
 using Cysharp.Threading.Tasks;
 using Game.Constant;
-using Hotfix.Common.Extensions;
 using Hotfix.Engine.Base;
 using Hotfix.Engine.Base.Extensions.Attribute;
 using Hotfix.Engine.Base.Timer;

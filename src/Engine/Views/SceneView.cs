@@ -4,7 +4,6 @@ using System.Threading;
 using Cysharp.Threading.Tasks;
 using Game.Constant;
 using Hotfix.Common.Constant;
-using Hotfix.Common.Extensions;
 using Hotfix.Engine.Base.Extensions.Attribute;
 using Hotfix.Engine.Views.Attributes;
 using JetBrains.Annotations;

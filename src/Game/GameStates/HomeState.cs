@@ -9,7 +9,6 @@ using Hotfix.Engine.Views;
 using Hotfix.Game.Resource.Calculators;
 using Hotfix.Game.Scenes;
 using Hotfix.Game.UI.Home;
-using Hotfix.Game.UI.RoleInfo;
 using XlsxConvert.Auto.SceneConf;
 
 namespace Hotfix.Game.GameStates

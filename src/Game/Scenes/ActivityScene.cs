@@ -12,7 +12,6 @@ namespace Hotfix.Game.Scenes
     using Hotfix.Game.Modules.Goods;
     using Hotfix.Game.Modules.Scene;
     using Hotfix.Game.Scenes.Board;
-    using Hotfix.Engine.UI.Protocol;
 
     public class ActivityScene : BoardScene
     { 

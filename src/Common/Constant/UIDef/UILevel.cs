@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Game;
 using Hotfix.Engine;
-using Hotfix.Runtime;
 using UnityEngine;
 using GameApp = Game.GameApp;
 using Vector2 = UnityEngine.Vector2;

@@ -7,7 +7,6 @@ using Cysharp.Threading.Tasks;
 using Game;
 using Game.Constant;
 using Hotfix.Engine.Views.Attributes;
-using Hotfix.Utility;
 using UnityEngine;
 using Logger = vFrame.Core.Loggers.Logger;
 

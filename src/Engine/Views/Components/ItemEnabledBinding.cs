@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using Game.Constant;
 using Hotfix.Engine.Views.Attributes;
-using Hotfix.Utility;
 using UnityEngine;
 using vFrame.Core.Loggers;
 using vFrame.UI.Layout.Poolable;

@@ -5,7 +5,6 @@ using vFrame.Core.Loggers;
 using Cysharp.Threading.Tasks;
 using Game.Constant;
 using Hotfix.Engine.Views.Attributes;
-using Hotfix.Utility;
 using UnityEngine;
 using Logger = vFrame.Core.Loggers.Logger;
 

@@ -2,7 +2,6 @@ using Google.Protobuf.Collections;
 using vFrame.Core.Loggers;
 using vFrame.Core.Singletons;
 using Game;
-using Game.Config;
 using Hotfix.Common.Constant;
 using Hotfix.Common.Utils;
 using Hotfix.Engine.Module;

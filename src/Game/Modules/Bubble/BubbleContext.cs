@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Hotfix.Game.Entities;
 using UnityEngine;
-using Game.Modules.Bubble.Enums;
 
 // ReSharper disable once CheckNamespace
 namespace Hotfix.Game.Modules.Bubble

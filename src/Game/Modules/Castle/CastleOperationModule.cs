@@ -1,9 +1,5 @@
 using System.Collections.Generic;
 using Cysharp.Threading.Tasks;
-using Game.Modules.Castle.Contexts;
-using Game.Modules.Castle.Enums;
-using Github.Tools.Collections;
-using GoogleSheet.Core.Type;
 using Hotfix.Common.Utils;
 using Hotfix.Engine.Module;
 using Hotfix.Game.Modules.Common.Utils;

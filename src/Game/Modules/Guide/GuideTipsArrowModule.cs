@@ -5,7 +5,6 @@ using UnityEngine;
 using Hotfix.Common.Utils;
 using Game.Constant;
 using Game.Core.Configs;
-using Game.Modules.Component;
 using Hotfix.Game.Modules.ManualShop;
 using XlsxConvert.Auto.GuideConf;
 using Hotfix.Engine.Base.Components;
@@ -14,10 +13,8 @@ using vFrame.Core.Singletons;
 using Hotfix.Game.Modules.Scene;
 using Hotfix.Game.Modules.Travel;
 using Hotfix.Game.Modules.Player;
-using Hotfix.Game.Modules.Wager;
 using Newtonsoft.Json;
 using vFrame.Core.Events;
-using Hotfix.Game.Modules.Stamina;
 using Game;
 
 namespace Hotfix.Game.Modules.Guide

@@ -4,7 +4,6 @@ using Cysharp.Threading.Tasks;
 using Game;
 using Game.Network;
 using Game.Constant;
-using Game.Scene.Const;
 using Google.Protobuf.Collections;
 using Hotfix.Engine;
 using Hotfix.Engine.Base.Singletons;

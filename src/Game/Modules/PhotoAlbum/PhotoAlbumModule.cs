@@ -17,7 +17,6 @@ using Hotfix.Engine;
 using XlsxConvert.Auto.GoodsConf;
 using Hotfix.Game.Entities;
 using Hotfix.Game.Modules.Scene;
-using Hotfix.Structs;
 using XlsxConvert.Auto.NpcConf;
 using Game.Utils;
 

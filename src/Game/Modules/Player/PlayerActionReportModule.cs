@@ -4,7 +4,6 @@ using Cysharp.Threading.Tasks;
 using Hotfix.Common.Utils;
 using Hotfix.Engine.Base.Components;
 using Hotfix.Game.Modules.Scene;
-using Hotfix.Network;
 using vFrame.Core.Events;
 using vFrame.Core.Loggers;
 using vFrame.Core.ObjectPools;

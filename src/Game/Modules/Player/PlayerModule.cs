@@ -10,7 +10,6 @@ using Hotfix.Common.Constant;
 using Hotfix.Common.Utils;
 using Hotfix.Engine;
 using Hotfix.Engine.Base.Components;
-using Hotfix.Engine.Base.Enum;
 using Hotfix.Engine.Entity.Entities;
 using Hotfix.Engine.Module;
 using Hotfix.Engine.Sdk;

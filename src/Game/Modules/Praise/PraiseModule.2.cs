@@ -6,7 +6,6 @@ using Hotfix.Engine.Module;
 using Hotfix.Game.Modules.Guide;
 using Hotfix.Game.Modules.Scene;
 using Hotfix.Game.Modules.Task;
-using Hotfix.Game.Modules.Tutorial;
 using Hotfix.Game.Modules.UniversalTriggers;
 using Hotfix.Game.Modules.UniversalTriggers.Args;
 using Hotfix.Game.Modules.UniversalTriggers.Args.Impls;

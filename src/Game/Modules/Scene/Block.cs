@@ -1,6 +1,5 @@
 using Clientproto;
 
-using Game.Conf;
 using UnityEngine;
 using XlsxConvert.Auto.FogConf;
 

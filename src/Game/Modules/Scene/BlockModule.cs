@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Hotfix.Engine.InjectHotfix;
 using Clientproto;
 using Game.Constant;
 using Hotfix.Engine.Base.Components;

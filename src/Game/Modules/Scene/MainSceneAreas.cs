@@ -1,5 +1,4 @@
 using Clientproto;
-using Game.Conf;
 using Game.Constant;
 using Hotfix.Common.Constant;
 using Hotfix.Engine;
@@ -7,7 +6,6 @@ using Hotfix.Game.Modules.EventLog;
 using Hotfix.Game.Modules.Npc;
 using Hotfix.Game.Modules.Player;
 using Hotfix.Game.Modules.Player.Actions;
-using Hotfix.Game.Modules.Room;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,7 +1,6 @@
 using Clientproto;
 using Game.Core.Configs;
 using System.Collections.Generic;
-using Game.Conf;
 using UnityEngine;
 using vFrame.Core.Singletons;
 using XlsxConvert.Auto.FogConf;

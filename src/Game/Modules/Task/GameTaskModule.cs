@@ -11,8 +11,6 @@ using Hotfix.Engine;
 using Hotfix.Engine.Base.Components;
 using Hotfix.Engine.Base.Singletons;
 using Hotfix.Engine.Module;
-using Hotfix.Game.Extends;
-using Hotfix.Game.Modules.Item;
 using Hotfix.Game.Modules.Scene;
 using Hotfix.Game.Modules.UniversalTriggers;
 using Hotfix.Game.Modules.UniversalTriggers.Args;

@@ -6,7 +6,6 @@ using Cysharp.Threading.Tasks;
 using Game;
 using Game.Constant;
 using Game.Core.Configs;
-using Hotfix.Common.Base;
 using Hotfix.Common.Constant;
 using Hotfix.Common.Utils;
 using Hotfix.Engine.Base.Components;

@@ -1,4 +1,3 @@
-using Hotfix.Game.Data;
 
 namespace Hotfix.Game.Modules.Task;
 

@@ -12,7 +12,6 @@ using Hotfix.Common.Utils;
 using Hotfix.Engine;
 using Hotfix.Engine.Base.Components;
 using Hotfix.Engine.Base.Singletons;
-using Hotfix.Engine.Event;
 using Hotfix.Engine.Module;
 using Hotfix.Game.Entities;
 using Hotfix.Game.Modules.Pay;

@@ -15,7 +15,6 @@ using Hotfix.Engine.Base.Singletons;
 using Hotfix.Engine.Module;
 using XlsxConvert.Auto.PayConf;
 using Hotfix.Engine.Views;
-using Hotfix.Game.Base;
 using Hotfix.Game.Modules.Activity;
 using Hotfix.Game.Modules.Pay;
 using Hotfix.Game.Modules.Pay.Shipping;

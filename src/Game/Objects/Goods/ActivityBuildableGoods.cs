@@ -8,7 +8,6 @@ using Hotfix.Engine.Views;
 using Hotfix.Game.Modules.Goods;
 using Hotfix.Game.UI.CompleteImmediately;
 using Hotfix.Game.UI.Popup;
-using Hotfix.Game.UI.Toast;
 using UnityEngine;
 
 namespace Hotfix.Game.Objects.Goods

@@ -6,7 +6,6 @@ using Hotfix.Engine.Views;
 using Hotfix.Game.Modules.Goods;
 using Hotfix.Game.Modules.Setting;
 using Hotfix.Game.UI.Popup;
-using Hotfix.Game.UI.Toast;
 using UnityEngine;
 using vFrame.Core.Singletons;
 using XlsxConvert.Auto.GoodsConf;

@@ -6,7 +6,6 @@ using Hotfix.Engine.Base;
 using Hotfix.Engine.Base.Components;
 using Hotfix.Engine.Views;
 using Hotfix.Engine.Views.Attributes;
-using Hotfix.Engine.Views.Services;
 using Hotfix.Game.Modules.Goods;
 using UnityEngine;
 using GameObject = Hotfix.Engine.UI.Attributes.GameObjectAttribute;

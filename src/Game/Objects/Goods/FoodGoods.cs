@@ -1,23 +1,16 @@
 using System;
 using Cysharp.Threading.Tasks;
-using Game.Animation;
 using Hotfix.Common.Constant;
 using Hotfix.Engine;
 using Hotfix.Engine.Views;
 using Hotfix.Engine.Views.Attributes;
 using Hotfix.Game.Modules.Goods;
-using Hotfix.Game.Modules.Notice;
-using Hotfix.Game.Modules.Popup;
 using Hotfix.Game.UI.Castle;
-using Hotfix.Game.UI.Goods.Food;
 using Hotfix.Game.UI.Popup;
-using Logic;
-using Logic.Protocol.Impl;
 using vFrame.UI.Runtime.Controllers;
 using Vector2 = UnityEngine.Vector2;
 using Vector3 = UnityEngine.Vector3;
 using Hotfix.Engine.Base.Singletons;
-using Hotfix.Game.Services.Notice;
 
 namespace Hotfix.Game.Objects.Goods
 {

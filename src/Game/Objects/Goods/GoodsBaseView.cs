@@ -1,11 +1,9 @@
 using Cysharp.Threading.Tasks;
 using Hotfix.Engine;
 using Hotfix.Engine.Base;
-using Hotfix.Engine.Base.Attribute;
 using Hotfix.Engine.Base.Components;
 using Hotfix.Engine.Views;
 using Hotfix.Engine.Views.Attributes;
-using Hotfix.Engine.Views.Services;
 using UnityEngine;
 using UnityEngine.UI;
 using GameObject = Hotfix.Engine.UI.Attributes.GameObjectAttribute;

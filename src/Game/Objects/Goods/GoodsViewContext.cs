@@ -2,7 +2,6 @@ using Game.Constant;
 using Hotfix.Common.Constant;
 using Hotfix.Common.Utils;
 using Hotfix.Engine.Base;
-using Hotfix.Engine.FSM;
 using Hotfix.Game.Entities;
 
 namespace Hotfix.Game.Objects.Goods

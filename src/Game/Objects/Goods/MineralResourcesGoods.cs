@@ -6,7 +6,6 @@ using Hotfix.Common.Utils;
 using Hotfix.Engine;
 using Hotfix.Engine.Base.Singletons;
 using Hotfix.Engine.Views.Attributes;
-using Hotfix.Game.Api.Model;
 using Hotfix.Game.Modules.Goods;
 using Hotfix.Game.UI;
 using Hotfix.Game.UI.Popup;

@@ -2,7 +2,6 @@ using Hotfix.Common.Constant;
 using Hotfix.Common.Utils;
 using UnityEngine;
 using System.Collections.Generic;
-using Hotfix.Common.Manager;
 
 namespace Hotfix.Game.Scenes.Board
 {

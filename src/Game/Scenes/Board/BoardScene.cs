@@ -5,7 +5,6 @@ using Cysharp.Threading.Tasks;
 using Game.Scenes;
 using Game.Scenes.Tiles;
 using Game.Constant;
-using Game.UI.Goods;
 using Hotfix.Common.Constant;
 using Hotfix.Common.Utils;
 using Hotfix.Engine.Base;

@@ -1,4 +1,3 @@
-using Hotfix.Game.Data;
 using Hotfix.Game.UI.Common.ItemIcon;
 
 namespace Hotfix.Game.Scenes.Board;

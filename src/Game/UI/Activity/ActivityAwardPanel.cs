@@ -6,7 +6,6 @@ using Game.Core.Configs;
 using Game.Utils;
 using Hotfix.Common.Constant;
 using Hotfix.Common.Utils;
-using Hotfix.Engine.Base.Extensions.MonoBehaviour;
 using Hotfix.Engine.Base.Extensions.UnityEngine;
 using Hotfix.Engine.UI;
 using Hotfix.Engine.UI.Attributes;

@@ -12,7 +12,6 @@ using Cysharp.Threading.Tasks;
 using Hotfix.Game.Modules.Scene;
 using Game.Network;
 using Hotfix.Engine;
-using hotfix.game.modules;
 using UnityEngine;
 using vFrame.UI;
 

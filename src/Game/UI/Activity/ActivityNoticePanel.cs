@@ -12,7 +12,6 @@ using Hotfix.Game.Modules.Activity;
 using Cysharp.Threading.Tasks;
 using Game.Network;
 using Hotfix.Engine;
-using hotfix.game.modules;
 using UnityEngine;
 using vFrame.UI;
 

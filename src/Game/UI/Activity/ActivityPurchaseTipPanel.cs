@@ -6,8 +6,6 @@ namespace Hotfix.Game.UI.Activity
     using Hotfix.Engine.Base.Components;
     using Hotfix.Engine.UI;
     using Hotfix.Engine.UI.Attributes;
-    using Hotfix.Engine.UI.Notify;
-    using Hotfix.Engine.UI.Protocol;
     using Hotfix.Engine.Views;
     using Hotfix.Engine.Views.Attributes;
     using Hotfix.Common.Utils;

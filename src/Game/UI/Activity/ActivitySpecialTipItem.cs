@@ -5,8 +5,6 @@ namespace Hotfix.Game.UI.Activity
     using Hotfix.Common.Constant;
     using Hotfix.Engine.UI.Attributes;
     using Hotfix.Engine.UI;
-    using Hotfix.Engine.UI.Protocol;
-    using Hotfix.Engine.UI.Notify;
     using Hotfix.Engine.Views.Attributes;
     using Hotfix.Common.Utils;
     using Hotfix.Game.UI.Common.ItemIcon;

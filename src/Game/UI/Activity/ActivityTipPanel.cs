@@ -5,7 +5,6 @@ namespace Hotfix.Game.UI.Activity
     using Hotfix.Engine.Base.Extensions.UnityEngine;
     using Hotfix.Engine.UI;
     using Hotfix.Engine.UI.Attributes;
-    using Hotfix.Engine.UI.Protocol;
     using Hotfix.Engine.Views.Attributes;
     using UnityEngine;
 

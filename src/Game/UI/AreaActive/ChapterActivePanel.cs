@@ -1,7 +1,5 @@
 using Cysharp.Threading.Tasks;
 using Hotfix.Common.Constant;
-using Hotfix.Common.Controller.UI;
-using Hotfix.Common.Network;
 using Hotfix.Common.Utils;
 using Hotfix.Engine.Base.Singletons;
 using Hotfix.Engine.Entity;

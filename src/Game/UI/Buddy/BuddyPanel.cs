@@ -12,7 +12,6 @@ using Hotfix.Engine.UI;
 using Hotfix.Engine.UI.Attributes;
 using Hotfix.Engine.Views;
 using Hotfix.Engine.Views.Attributes;
-using Hotfix.Engine.Views.Events;
 
 
 namespace Hotfix.Game.UI.Buddy

@@ -3,7 +3,6 @@ using Hotfix.Common.Utils;
 using Hotfix.Engine.UI;
 using Hotfix.Engine.UI.Attributes;
 using Hotfix.Engine.Views.Attributes;
-using Hotfix.Game.Data;
 using Hotfix.Game.Modules.Player;
 using Hotfix.Game.UI.Common.ItemIcon;
 using Hotfix.Game.UI.Shop;

@@ -1,6 +1,5 @@
 using Cysharp.Threading.Tasks;
 using Hotfix.Common.Constant;
-using Hotfix.Common.Constant.RefIdDef;
 using Hotfix.Common.Utils;
 using Hotfix.Engine;
 using Hotfix.Engine.Base.Components;
@@ -14,7 +13,6 @@ using Hotfix.Engine.Views.Attributes;
 using Hotfix.Game.Common.EventContexts;
 using Hotfix.Game.Modules.Player;
 using Hotfix.Game.Modules.Scene;
-using Hotfix.Game.Modules.UI;
 using System;
 using UnityEngine;
 using vFrame.Core.Events;

@@ -9,7 +9,6 @@ using Hotfix.Engine;
 using Hotfix.Engine.Base.Components;
 using Hotfix.Engine.Base.Singletons;
 using Hotfix.Engine.Base.Timer;
-using Hotfix.Engine.Base.Timer.Components;
 using Hotfix.Engine.UI;
 using Hotfix.Engine.UI.Attributes;
 using Hotfix.Engine.Views;

@@ -1,4 +1,3 @@
-using Config.Runtime.Document;
 using Cysharp.Threading.Tasks;
 using Game.Constant;
 using Hotfix.Common.Constant;

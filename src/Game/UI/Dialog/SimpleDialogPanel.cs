@@ -1,5 +1,4 @@
 using System;
-using Config.Runtime.Document;
 using Cysharp.Threading.Tasks;
 using Hotfix.Common.Constant;
 using Hotfix.Common.Utils;

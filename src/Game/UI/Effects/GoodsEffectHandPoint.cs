@@ -1,6 +1,5 @@
 using Cysharp.Threading.Tasks;
 using Hotfix.Common.Constant;
-using Hotfix.Common.UI;
 using Hotfix.Engine.UI;
 using Hotfix.Engine.UI.Attributes;
 using Hotfix.Engine.Views.Attributes;

@@ -4,7 +4,6 @@ using Cysharp.Threading.Tasks;
 using DG.Tweening;
 using Game;
 using Hotfix.Common.Constant;
-using Hotfix.Common.UI;
 using Hotfix.Common.Utils;
 using Hotfix.Engine.UI;
 using Hotfix.Engine.UI.Attributes;

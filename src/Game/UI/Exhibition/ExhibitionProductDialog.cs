@@ -7,7 +7,6 @@ using Hotfix.Engine.Base.Singletons;
 using Hotfix.Engine.Base.Timer;
 using Hotfix.Engine.UI;
 using Hotfix.Engine.UI.Attributes;
-using Hotfix.Engine.UI.Manager;
 using Hotfix.Engine.Views;
 using Hotfix.Engine.Views.Attributes;
 using Hotfix.Game.Entities;

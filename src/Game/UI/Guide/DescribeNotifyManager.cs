@@ -1,7 +1,5 @@
 using Cysharp.Threading.Tasks;
 using Hotfix.Game.Modules.Guide;
-using Hotfix.Game.UI.BrightestPilot;
-using Hotfix.Game.UI.HardSave;
 using UnityEngine;
 using vFrame.Core.UI;
 using vFrame.UI.Runtime;

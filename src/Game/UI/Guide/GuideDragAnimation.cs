@@ -4,7 +4,6 @@ using Game;
 using Hotfix.Engine;
 using Hotfix.Engine.Base.Singletons;
 using Hotfix.Engine.Entity;
-using Hotfix.Engine.HotfixPoolObjs;
 using Hotfix.Engine.UI;
 using Hotfix.Engine.UI.Attributes;
 using Hotfix.Engine.Views.Attributes;
@@ -13,14 +12,12 @@ using Hotfix.Game.Modules.Goods;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using selmeTix.Proto.Hotfix;
 using Hotfix.Common.Utils;
 using Hotfix.Common.Constant;
 using Game.Common;
 using Game.Scenes.Tiles;
 using vFrame.Core.Loggers;
 using vFrame.UI;
-using Hotfix.Common.Proto;
 using Logger = vFrame.Core.Loggers.Logger;
 
 namespace Hotfix.Game.UI.Guide

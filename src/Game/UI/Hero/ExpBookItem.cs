@@ -7,7 +7,6 @@ using Hotfix.Engine.Base.Components;
 using Hotfix.Engine.UI;
 using Hotfix.Engine.Views;
 using Hotfix.Engine.Views.Attributes;
-using Hotfix.Engine.Views.Contexts;
 using Hotfix.Game.Modules;
 using Hotfix.Game.Modules.Npc;
 using UnityEngine;

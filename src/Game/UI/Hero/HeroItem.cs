@@ -3,7 +3,6 @@ using Hotfix.Engine.UI;
 using Hotfix.Engine.UI.Attributes;
 using Hotfix.Engine.Views;
 using Hotfix.Engine.Views.Attributes;
-using Hotfix.Common.Base;
 using Hotfix.Common.Constant;
 using Hotfix.Common.Utils;
 using Hotfix.Game.Modules.Npc;

@@ -5,7 +5,6 @@ using Hotfix.Engine.UI.Attributes;
 using Hotfix.Engine.Views;
 using Hotfix.Engine.Views.Attributes;
 using Hotfix.Engine.Base.Components;
-using Hotfix.Common.Base;
 using Hotfix.Common.Constant;
 using Hotfix.Common.Utils;
 using Hotfix.Game.Modules.Guide;

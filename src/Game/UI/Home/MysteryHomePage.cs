@@ -12,8 +12,6 @@ using Hotfix.Engine.UI.Attributes;
 using Hotfix.Engine.Views;
 using Hotfix.Engine.Views.Attributes;
 using Hotfix.Game.Common.EventContexts;
-using Hotfix.Game.Modules.ChainUnlock;
-using Hotfix.Game.Modules.Currency;
 using Hotfix.Game.Modules.Guide;
 using Hotfix.Game.Modules.Maintain;
 using Hotfix.Game.Modules.Scene;

@@ -3,7 +3,6 @@ using Cysharp.Threading.Tasks;
 using Game.Constant;
 using Hotfix.Common.Constant;
 using Hotfix.Common.Utils;
-using Game.Scenes.Tooltips;
 using Hotfix.Engine.Base.Extensions.UnityEngine;
 using Hotfix.Game.Common;
 using Hotfix.Game.Modules.Setting;

@@ -1,6 +1,5 @@
 using Cysharp.Threading.Tasks;
 using Game.Core.Configs;
-using Game.Scripts.AssetsManager;
 using Hotfix.Common.Constant;
 using Hotfix.Common.Utils;
 using Hotfix.Engine.UI;

@@ -9,7 +9,6 @@ using Hotfix.Engine.UI.Attributes;
 using Hotfix.Engine.Views.Attributes;
 using Hotfix.Game.Common;
 using Hotfix.Game.Scenes.Board;
-using Hotfix.Game.Utils;
 using Game;
 using Game.Constant;
 using UnityEngine;

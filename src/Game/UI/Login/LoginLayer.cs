@@ -2,7 +2,6 @@ using Cysharp.Threading.Tasks;
 using Game;
 using Game.Common;
 using Game.Constant;
-using Game.Helpers;
 using Game.Network;
 using System;
 using System.Threading;

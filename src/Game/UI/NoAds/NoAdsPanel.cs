@@ -8,7 +8,6 @@ using Hotfix.Engine.Base.Extensions.UnityEngine;
 using Hotfix.Engine.UI;
 using Hotfix.Engine.UI.Attributes;
 using Hotfix.Engine.Views.Attributes;
-using Hotfix.Game.Events;
 using Hotfix.Game.Modules.Pay;
 using Hotfix.Game.Modules.Pay.Shipping;
 using Hotfix.Game.Modules.Player;

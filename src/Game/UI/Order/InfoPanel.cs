@@ -9,8 +9,6 @@ using Hotfix.Game.Modules.Goods;
 using Hotfix.Game.Modules.Order;
 using Hotfix.Game.UI.Common;
 using Hotfix.Game.UI.Common.UILayoutGroup;
-using Hotfix.Game.UI.Common.Window;
-using Hotfix.UI;
 using UnityEngine;
 using vFrame.UI;
 using XlsxConvert.Auto.OrderConf;

@@ -4,7 +4,6 @@ using Hotfix.Engine.Views;
 using Hotfix.Engine.Views.Attributes;
 using Hotfix.Game.Modules.Material;
 using Hotfix.Game.Modules.Order;
-using Hotfix.UI;
 using UnityEngine;
 using UnityEngine.UI;
 using vFrame.UI;

@@ -1,7 +1,6 @@
 using System;
 using Cysharp.Threading.Tasks;
 using Game;
-using Game.Modules.Common.Utils;
 using Hotfix.Common.Constant;
 using static Hotfix.Common.Constant.ViewDef;
 using Hotfix.Engine.UI;

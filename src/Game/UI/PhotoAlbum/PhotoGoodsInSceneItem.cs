@@ -1,9 +1,7 @@
 using Cysharp.Threading.Tasks;
 using Game.Constant;
-using Game.UI.Views;
 using Hotfix.Common.Constant;
 using Hotfix.Common.Utils;
-using Hotfix.Engine.Helps;
 using Hotfix.Engine.UI;
 using Hotfix.Engine.UI.Attributes;
 using Hotfix.Engine.Views;

@@ -1,6 +1,5 @@
 using Cysharp.Threading.Tasks;
 using Game.Constant;
-using Game.UI.Views;
 using Hotfix.Common.Constant;
 using Hotfix.Common.Utils;
 using Hotfix.Engine.Base.Components;

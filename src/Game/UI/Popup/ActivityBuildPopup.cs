@@ -10,7 +10,6 @@ using Hotfix.Engine.Views;
 using Hotfix.Engine.Views.Attributes;
 using Hotfix.Game.Common.EventContexts;
 using Hotfix.Game.Entities;
-using Hotfix.Game.Entities.Models;
 using Hotfix.Game.Modules.Goods;
 using Hotfix.Game.Modules.Guide;
 using Hotfix.Game.Modules.ManualShop;

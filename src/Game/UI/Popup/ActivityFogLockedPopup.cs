@@ -4,7 +4,6 @@ using Hotfix.Engine.Views.Attributes;
 using Hotfix.Game.Modules.Scene;
 using Hotfix.Common.Constant;
 using Hotfix.Common.Utils;
-using Hotfix.Engine.Base.Loader.Mode.AssetBundle;
 using UnityEngine;
 using vFrame.UI;
 using vFrame.Core.Loggers;

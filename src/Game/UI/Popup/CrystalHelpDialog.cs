@@ -1,6 +1,5 @@
 using System;
 using Cysharp.Threading.Tasks;
-using Game.Event;
 using Google.Protobuf;
 using Google.Protobuf.Collections;
 using Hotfix.Common.Constant;

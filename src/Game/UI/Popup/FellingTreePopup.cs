@@ -7,7 +7,6 @@ using Hotfix.Common.Constant;
 using Hotfix.Common.Utils;
 using Hotfix.Engine.Base.Components;
 using Hotfix.Engine.Base.Singletons;
-using Hotfix.Engine.HotfixEvent.EventContexts;
 using Hotfix.Engine.UI.Attributes;
 using Hotfix.Engine.Views;
 using Hotfix.Engine.Views.Attributes;

@@ -4,7 +4,6 @@ using Game.Constant;
 using Hotfix.Common.Constant;
 using Hotfix.Common.Utils;
 using Hotfix.Engine.Base.Components;
-using Hotfix.Engine.HotfixEvent.EventContexts;
 using Hotfix.Engine.UI.Attributes;
 using Hotfix.Engine.Views.Attributes;
 using Hotfix.Game.Modules.Npc;

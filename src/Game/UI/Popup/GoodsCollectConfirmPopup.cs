@@ -1,5 +1,4 @@
 using Cysharp.Threading.Tasks;
-using FixMath.NET;
 using Game;
 using Game.Constant;
 using Hotfix.Common.Constant;
@@ -8,10 +7,8 @@ using Hotfix.Engine.UI.Attributes;
 using Hotfix.Engine.Views;
 using Hotfix.Engine.Views.Attributes;
 using Hotfix.Game.Entities;
-using Hotfix.Game.Modules.Building;
 using Hotfix.Game.Modules.Goods;
 using Hotfix.Game.Scenes.Board;
-using Hotfix.Game.UI.Building;
 using System;
 using UnityEngine;
 using UnityEngine.UI;

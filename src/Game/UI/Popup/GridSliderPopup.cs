@@ -5,7 +5,6 @@ using Hotfix.Engine.Views;
 using Hotfix.Engine.Views.Attributes;
 using Hotfix.Game.Entities;
 using Hotfix.Game.Modules.Scene;
-using Hotfix.Game.UI.Building;
 using Hotfix.Game.UI.Common;
 using UnityEngine;
 

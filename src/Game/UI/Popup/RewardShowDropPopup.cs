@@ -11,7 +11,6 @@ using Hotfix.Engine;
 using Hotfix.Engine.Views;
 using Hotfix.Engine.Views.Attributes;
 using Hotfix.Game.Entities;
-using Hotfix.Game.Models;
 using Hotfix.Game.Modules.Common.Utils;
 using Hotfix.Game.Modules.Goods;
 using Hotfix.Game.Modules.Player;

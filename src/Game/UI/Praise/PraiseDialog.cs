@@ -2,7 +2,6 @@ using Cysharp.Threading.Tasks;
 using Game;
 using Hotfix.Common.Constant;
 using Hotfix.Engine.Base.Extensions.UnityEngine;
-using Hotfix.Engine.Review;
 using Hotfix.Engine.UI;
 using Hotfix.Engine.UI.Attributes;
 using Hotfix.Engine.Views;

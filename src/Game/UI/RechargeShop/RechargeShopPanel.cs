@@ -16,8 +16,6 @@ using Hotfix.Common.Utils;
 using Hotfix.Game.Modules.RechargeShop;
 using Hotfix.Game.UI.Common.UILayoutGroup;
 using vFrame.UI;
-using Hotfix.Engine.Ads;
-using Hotfix.Common.Loading;
 
 namespace Hotfix.Game.UI.RechargeShop
 {

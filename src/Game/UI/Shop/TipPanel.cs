@@ -1,7 +1,6 @@
 using Cysharp.Threading.Tasks;
 using DG.Tweening;
 using Hotfix.Common.Constant;
-using Hotfix.Common.Constant.TableDef;
 using static Hotfix.Common.Constant.ViewDef;
 using Hotfix.Common.Utils;
 using Hotfix.Engine.Base.Extensions.UnityEngine;

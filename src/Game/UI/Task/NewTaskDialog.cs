@@ -5,7 +5,6 @@ using Hotfix.Common.Constant;
 using Hotfix.Common.Utils;
 using Hotfix.Engine.UI;
 using Hotfix.Engine.UI.Attributes;
-using Hotfix.Game.Common.UIEventContexts;
 using Hotfix.Game.Modules.Task;
 using Hotfix.Game.Modules.UniversalTriggers.Results.Impls;
 using Hotfix.Game.Modules.UniversalTriggers.Triggers;

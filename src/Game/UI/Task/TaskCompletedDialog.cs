@@ -18,7 +18,6 @@ using vFrame.Core.Singletons;
 using vFrame.UI;
 using Game;
 using Hotfix.Game.Modules.Player;
-using Hotfix.Game.UI.Common.Currency;
 using Hotfix.Game.UI.Task.MainTask;
 using XlsxConvert.Auto;
 

@@ -3,7 +3,6 @@ using Hotfix.Common.Constant;
 using Hotfix.Engine.UI;
 using Hotfix.Engine.UI.Attributes;
 using Hotfix.Engine.Views.Attributes;
-using Hotfix.Game.Common.UIEventContexts;
 using Hotfix.Game.Scenes.Board;
 using Hotfix.Game.UI.Task.MainTask;
 using UnityEngine;

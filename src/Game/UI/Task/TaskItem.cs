@@ -5,7 +5,6 @@ using Hotfix.Engine.UI;
 using Hotfix.Engine.UI.Attributes;
 using Hotfix.Engine.Views;
 using Hotfix.Engine.Views.Attributes;
-using Hotfix.Game.Common.UIEventContexts;
 using Hotfix.Game.Modules.Task;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using Clientproto;
 using Hotfix.Common.Constant;
 using Hotfix.Common.Utils;
-using Hotfix.Framework;
 using Hotfix.Game.Entities;
 using Hotfix.Game.Modules.Bubble;
 using Hotfix.Game.Modules.Npc;

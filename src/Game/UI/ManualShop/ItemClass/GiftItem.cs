@@ -9,7 +9,6 @@ using Hotfix.Engine.UI;
 using Hotfix.Engine.UI.Attributes;
 using Hotfix.Engine.Views.Attributes;
 using Hotfix.Game.Modules.Guide;
-using Hotfix.Game.Modules.Main;
 using Hotfix.Game.Modules.ManualShop;
 using Hotfix.Game.Modules.Player;
 using Hotfix.Game.Modules.Scene;

@@ -13,7 +13,6 @@ using Hotfix.Engine.Views;
 using Hotfix.Engine.Views.Attributes;
 using Hotfix.Game.Modules.ManualShop;
 using Hotfix.Game.Modules.Scene;
-using Hotfix.Game.Modules.Sound;
 
 namespace Hotfix.Game.UI.ManualShop.ItemClass
 {

@@ -9,7 +9,6 @@ using Hotfix.Engine.UI;
 using Hotfix.Engine.UI.Attributes;
 using Hotfix.Engine.Views.Attributes;
 using Hotfix.Game.Modules.Task;
-using HotfixBase.UI;
 
 namespace Hotfix.Game.UI.Task.DailyTask
 {

@@ -1,9 +1,6 @@
 using Cysharp.Threading.Tasks;
 using Hotfix.Common.Constant;
-using Hotfix.Common.Extension;
 using Hotfix.Common.Utils;
-using Hotfix.Engine.Base.Attributes;
-using Hotfix.Engine.Base.Interface;
 using Hotfix.Engine.UI;
 using Hotfix.Engine.UI.Attributes;
 using Hotfix.Engine.Views.Attributes;

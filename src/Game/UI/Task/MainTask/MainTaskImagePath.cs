@@ -1,4 +1,3 @@
-using Hotfix.Game.Data;
 using XlsxConvert.Auto.BookStoryConf;
 using Goods = Hotfix.Common.Constant.Goods;
 

@@ -1,10 +1,7 @@
 using Cysharp.Threading.Tasks;
 using Hotfix.Common.Constant;
-using Hotfix.Common.Manager;
 using Hotfix.Common.Utils;
-using Hotfix.Engine.Base.Attributes;
 using Hotfix.Engine.Base.Components;
-using Hotfix.Engine.Base.Interface;
 using Hotfix.Engine.UI;
 using Hotfix.Engine.UI.Attributes;
 using Hotfix.Engine.Views;

@@ -1,7 +1,5 @@
 using Hotfix.Common.Constant;
-using Hotfix.Common.Manager;
 using Hotfix.Common.Utils;
-using Hotfix.Engine.Base.Attributes;
 using Hotfix.Engine.UI;
 using Hotfix.Engine.UI.Attributes;
 using Hotfix.Engine.Views.Attributes;

@@ -8,7 +8,6 @@ using Hotfix.Engine.Base.Components;
 using Hotfix.Engine.Base.Extensions.UnityEngine;
 using Hotfix.Engine.Base.Timer;
 using Hotfix.Engine.Base.Singletons;
-using Hotfix.Engine.HotfixAssets;
 using Hotfix.Engine.UI;
 using Hotfix.Engine.UI.Attributes;
 using Hotfix.Engine.Views.Attributes;
@@ -16,7 +15,6 @@ using Hotfix.Game.Modules.Goods;
 using Hotfix.Game.Modules.Shop;
 using Hotfix.Game.Scenes.Board;
 using Hotfix.Game.UI.Common.UILayoutGroup;
-using Hotfix.Game.UI.Shop.Item;
 using UnityEngine;
 using vFrame.Core.Events;
 using vFrame.Core.Singletons;
@@ -25,12 +23,8 @@ using Transform = UnityEngine.Transform;
 using Random = System.Random;
 using Hotfix.Game.Modules.TimeLimitGift;
 using Hotfix.Game.UI.TimeLimitGift.GiftClass.GiftItem;
-using FenvoVan;
-using FenvoVan.ConfigHub.Guide.RichBlend;
 using Hotfix.Game.Modules.Guide;
 using Game;
-using Game.Event;
-using Hotfix.Game.Modules.Config;
 using Game.Constant;
 
 namespace Hotfix.Game.UI.TimeLimitGift.GiftClass

@@ -1,7 +1,6 @@
 using Cysharp.Threading.Tasks;
 using Hotfix.Engine;
 using Hotfix.Engine.Base.Singletons;
-using Hotfix.Engine.HotfixMvp;
 using Hotfix.Engine.Views;
 using Hotfix.Game.Modules.Guide.FinishCondition.Imps;
 using Hotfix.Game.UI.Guide;

@@ -1,11 +1,9 @@
 using Cysharp.Threading.Tasks;
 using Hotfix.Engine;
 using Hotfix.Engine.Base.Singletons;
-using Hotfix.Engine.HotfixMessage;
 using Hotfix.Game.UI.Guide;
 using vFrame.Core.Events;
 using UnityEngine;
-using Hotfix.Engine.HotfixMvp;
 using Hotfix.Engine.Views;
 using Hotfix.Game.Modules.Guide.FinishCondition.Imps;
 using Game;

@@ -3,7 +3,6 @@ using vFrame.Core.Singletons;
 using Game;
 using Game.Constant;
 using Hotfix.Engine.Views;
-using Hotfix.Game.Events;
 using Hotfix.Game.Modules.Common.Utils;
 using Hotfix.Game.UI.Guide;
 using vFrame.Core.Events;

@@ -1,6 +1,5 @@
 using Game.Constant;
 using Hotfix.Common.Constant;
-using Hotfix.Engine.Constant;
 using Hotfix.Game.Entities;
 using Hotfix.Game.Modules.UniversalTriggers.Args.Impls;
 using Hotfix.Game.Modules.UniversalTriggers.Handlers;

@@ -2,7 +2,6 @@ using Game.Constant;
 using Hotfix.Common.Constant;
 using Hotfix.Engine;
 using Hotfix.Engine.Base.Singletons;
-using Hotfix.Engine.Constant;
 using Hotfix.Game.Common.EventContexts;
 using Hotfix.Game.Entities;
 using Hotfix.Game.Modules.UniversalTriggers.Args.Impls;

@@ -5,7 +5,6 @@ using Hotfix.Common.Constant;
 using static Hotfix.Common.Constant.EntityDef;
 using Hotfix.Common.Utils;
 using Hotfix.Engine;
-using Hotfix.Engine.Base.Extensions.Resource;
 using Hotfix.Engine.Base.Singletons;
 using Hotfix.Engine.UI;
 using Hotfix.Engine.UI.Attributes;

@@ -1,7 +1,6 @@
 using Cysharp.Threading.Tasks;
 using Hotfix.Common.Constant;
 using static Hotfix.Common.Constant.ResourceDef;
-using Hotfix.Engine.Base.Extensions.Resource;
 using Hotfix.Engine.UI;
 using Hotfix.Engine.Views.Attributes;
 using Hotfix.Game.UI.Common.ItemIcon;

@@ -1,6 +1,5 @@
 using Cysharp.Threading.Tasks;
 using Hotfix.Common.Constant;
-using Hotfix.Engine.Base.Extensions.Resource;
 using Hotfix.Engine.UI;
 using Hotfix.Engine.Views.Attributes;
 using Hotfix.Game.UI.Common.ItemIcon;

@@ -1,5 +1,4 @@
 using Cysharp.Threading.Tasks;
-using Hotfix.Engine.Base.Extensions.Resource;
 using Hotfix.Engine.UI;
 using Hotfix.Game.UI.Common.ItemIcon;
 using UnityEngine;
