@@ -11,6 +11,9 @@ namespace UnityEngine
     // conversion is consistent both ways whatever camera is used.
     public sealed class Camera : Behaviour
     {
+        public bool orthographic { get; set; }
+        public float orthographicSize { get; set; } = 5f;
+
         public Vector3 WorldToScreenPoint(Vector3 position) => position;
         public Vector3 ScreenToWorldPoint(Vector3 position) => position;
         public Vector3 ViewportToScreenPoint(Vector3 position) => new Vector3(position.x * Screen.width, position.y * Screen.height, position.z);

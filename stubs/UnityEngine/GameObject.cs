@@ -25,6 +25,18 @@ namespace UnityEngine
         {
         }
 
+        public GameObject(string name, params Type[] components)
+            : this(name, Array.IndexOf(components, typeof(RectTransform)) >= 0, false, false)
+        {
+            foreach (var t in components)
+            {
+                if (!typeof(Transform).IsAssignableFrom(t))
+                {
+                    AddComponent(t);
+                }
+            }
+        }
+
         internal GameObject(string name, bool rect, bool asset, bool placeholder)
         {
             this.name = name;

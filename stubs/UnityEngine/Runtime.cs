@@ -86,6 +86,7 @@ namespace UnityEngine
         public static RuntimePlatform platform => RuntimePlatform.Android;
         public static bool isEditor => false;
         public static string identifier => "com.hotfix.standin";
+        public static string version => "1.0.0";
         public static SystemLanguage systemLanguage => SystemLanguage.English;
         public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
 
