@@ -227,6 +227,10 @@ namespace UnityEngine
 
         public static void SetPause(bool pause)
         {
+            if (pause)
+            {
+                PlayerPrefs.Save();
+            }
             foreach (var b in s_Behaviours.ToArray())
             {
                 if (b.m_Awoken && !b.m_Destroyed)
@@ -249,6 +253,7 @@ namespace UnityEngine
                     b.Call(MonoBehaviour.Callbacks.Of(b.GetType()).OnApplicationQuit);
                 }
             }
+            PlayerPrefs.Save();
         }
 
         // ---- objects ----
@@ -480,7 +485,7 @@ namespace UnityEngine
                 {
                     text = f.text;
                 }
-                if (text != null)
+                if (!string.IsNullOrEmpty(text))
                 {
                     sb.Append(" \"").Append(text.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\n", "\\n")).Append('"');
                 }

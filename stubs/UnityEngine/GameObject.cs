@@ -11,7 +11,6 @@ namespace UnityEngine
         internal bool m_ActiveSelf = true;
         internal bool m_IsAsset;        // a loaded prefab: not in the scene, no callbacks
         internal bool m_Placeholder;    // a blank loaded asset (or its copy): Find creates, GetComponent adds
-        internal bool m_DontDestroyOnLoad;
         internal int m_SceneHandle;     // the scene of a top-level object (SceneManager)
 
         public int layer;
@@ -367,7 +366,6 @@ namespace UnityEngine
             var copy = (GameObject)original.MemberwiseClone();
             copy.SetNewId();
             copy.m_IsAsset = false;
-            copy.m_DontDestroyOnLoad = false;
             copy.m_SceneHandle = SceneManagement.SceneManager.ActiveHandle;
             copy.m_Components = new List<Component>();
             map[original] = copy;

@@ -27,11 +27,7 @@ namespace UnityEngine
 
         public override bool Equals(object other)
         {
-            if (other is Object o)
-            {
-                return this == o;
-            }
-            return other == null && m_Destroyed;
+            return ReferenceEquals(this, other) || (other == null && m_Destroyed);
         }
 
         public override int GetHashCode()
@@ -225,7 +221,6 @@ namespace UnityEngine
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;
             if (go != null)
             {
-                go.m_DontDestroyOnLoad = true;
                 go.transform.root.gameObject.m_SceneHandle = SceneManagement.SceneManager.DontDestroyOnLoadHandle;
             }
         }

@@ -151,7 +151,8 @@ namespace UnityEngine
         public static int height => 1920;
     }
 
-    // Kept in <data folder>/PlayerPrefs.json.
+    // Kept in memory and written to <data folder>/PlayerPrefs.json by Save (also done by EngineLoop.SetPause(true)
+    // and EngineLoop.Quit, as Unity saves on pause and quit); EngineLoop.Init reads the file again.
     public static class PlayerPrefs
     {
         private static Dictionary<string, JsonElement> s_Values;
@@ -187,7 +188,6 @@ namespace UnityEngine
             lock (s_Lock)
             {
                 Values[key] = JsonSerializer.SerializeToElement(value);
-                Save();
             }
         }
 
@@ -222,10 +222,7 @@ namespace UnityEngine
         {
             lock (s_Lock)
             {
-                if (Values.Remove(key))
-                {
-                    Save();
-                }
+                Values.Remove(key);
             }
         }
 
