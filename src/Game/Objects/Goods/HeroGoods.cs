@@ -10,7 +10,7 @@ using Hotfix.Engine.Base.Timer;
 using Hotfix.Game.Modules.Npc;
 using Hotfix.Game.Modules.Order;
 using Hotfix.Game.Modules.Scene;
-using Hotfix.Game.UI.Constant;
+using static Hotfix.Game.UI.Constant;
 using Hotfix.Game.UI.Order;
 using Hotfix.Game.UI.Popup;
 using UnityEngine;

@@ -10,7 +10,7 @@ using Hotfix.Engine.Views.Attributes;
 using Hotfix.Game.Modules.Goods;
 using Hotfix.Game.Modules.Scene;
 using Hotfix.Game.UI.CompleteImmediately;
-using Hotfix.Game.UI.Constant;
+using static Hotfix.Game.UI.Constant;
 using Hotfix.Game.UI.Popup;
 using UnityEngine;
 using vFrame.Core.Events;

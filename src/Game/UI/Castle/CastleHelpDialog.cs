@@ -162,7 +162,7 @@ namespace Hotfix.Game.UI.Castle
         /// 关闭按钮
         /// </summary>
         [ComponentEvent("SafeArea/ImageBG/ImageCloseBg/ButtonClose", ViewEventType.ButtonClick, 0, 0,
-            Constant.SoundIdDef.UIClick)]
+            SoundIdDef.UIClick)]
         public async UniTaskVoid OnBtnCloseClick()
         {
             // The flag stops a second click from starting the close animation again while the

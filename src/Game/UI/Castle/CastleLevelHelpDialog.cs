@@ -146,7 +146,7 @@ namespace Hotfix.Game.UI.Castle
 
 
         [ComponentEvent("SafeArea/ImageBG/ImageTitleContent/ImageCloseBg/ButtonClose", ViewEventType.ButtonClick, 0, 0,
-            Constant.SoundIdDef.UIClick)]
+            SoundIdDef.UIClick)]
         public async UniTaskVoid OnBtnCloseClick()
         {
             if (_isClickClose || GameObject == null)

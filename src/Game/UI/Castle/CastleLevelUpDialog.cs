@@ -254,9 +254,9 @@ namespace Hotfix.Game.UI.Castle
             await item.Open(context);
         }
 
-        [ComponentEvent("Image", ViewEventType.ButtonClick, 0, 0, Constant.SoundIdDef.UIClose)]
+        [ComponentEvent("Image", ViewEventType.ButtonClick, 0, 0, SoundIdDef.UIClose)]
         [ComponentEvent("SafeArea/ImageBG/ImageTitle/ButtonClose", ViewEventType.ButtonClick, 0, 0,
-            Constant.SoundIdDef.UIClose)]
+            SoundIdDef.UIClose)]
         public async UniTaskVoid OnBtnCloseClick()
         {
             if (_isClickClose || GameObject == null)
@@ -269,21 +269,21 @@ namespace Hotfix.Game.UI.Castle
         }
 
         [ComponentEvent("SafeArea/ImageBG/ImageTop/ImageSlider/ButtonHowLevel", ViewEventType.ButtonClick, 0, 0,
-            Constant.SoundIdDef.UIClick)]
+            SoundIdDef.UIClick)]
         public async UniTaskVoid OnBtnHowToLevelClick()
         {
             await View.CreateTopView<CastleLevelHelpDialog>(GetDestroyCancellationToken(), _castleEntity);
         }
 
         [ComponentEvent("SafeArea/ImageBG/ImageTop/ImageRewardContent/ButtonAnim", ViewEventType.ButtonClick, 0, 0,
-            Constant.SoundIdDef.UIClick)]
+            SoundIdDef.UIClick)]
         public async UniTaskVoid OnBtnAnimClick()
         {
             await View.CreateTopView<CastleGodBeastDialog>(GetDestroyCancellationToken(), _castleEntity);
         }
 
         [ComponentEvent("SafeArea/ImageBG/PanelButtons/ButtonRefresh", ViewEventType.ButtonClick, 0, 0,
-            Constant.SoundIdDef.UIClick)]
+            SoundIdDef.UIClick)]
         public async UniTaskVoid OnBtnRefreshClick()
         {
             // Recomputes the price here the same way UpdateTimer does, so the check matches the
@@ -329,7 +329,7 @@ namespace Hotfix.Game.UI.Castle
         }
         
         [ComponentEvent("SafeArea/ImageBG/PanelButtons/ButtonAdvance", ViewEventType.ButtonClick, 0, 0,
-            Constant.SoundIdDef.UIClick)]
+            SoundIdDef.UIClick)]
         public async UniTaskVoid OnBtnAdvanceClick()
         {
             // The flag is never reset, so only one ad attempt is possible per opening, even after
