@@ -1,4 +1,3 @@
-using Common;
 // ReSharper disable InconsistentNaming
 
 namespace Hotfix.Common.Constant

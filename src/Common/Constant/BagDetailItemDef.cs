@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using Common.Extension;
-using Common.GameMerge;
 using Hotfix.Common.Constant;
 // ReSharper disable InconsistentNaming
 

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Common.Constant;
+using Hotfix.Common.Constant;
 using Hotfix.Engine;
 using Hotfix.Engine.Base.Singletons;
 using XlsxConvert.Auto.AdCon;

@@ -20,6 +20,7 @@ using vFrame.Core.Utils;
 using Game;
 using Game.Constant;
 using Game.Network;
+using Action = System.Action;
 
 namespace Hotfix.Engine.Module
 {

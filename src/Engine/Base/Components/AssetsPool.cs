@@ -1,5 +1,9 @@
 using System.Collections.Generic;
+using System.Threading;
+using Cysharp.Threading.Tasks;
+using UnityEngine;
 using VEngine;
+using Object = UnityEngine.Object;
 
 namespace Hotfix.Engine.Base.Components
 {
@@ -9,6 +13,7 @@ namespace Hotfix.Engine.Base.Components
     public class AssetsPool : IAssetsPool
     {
         private readonly Dictionary<string, Asset> _assets;
+        private readonly Dictionary<string, Object> _syncAssets = new Dictionary<string, Object>();
 
         public AssetsPool()
         {
@@ -36,6 +41,42 @@ namespace Hotfix.Engine.Base.Components
             }
         }
 
+        /// <summary>
+        /// Loads at once. VEngine here loads only asynchronously, so a synchronous load goes to
+        /// Resources, as VEngine itself does, and is kept apart from the VEngine assets.
+        /// </summary>
+        public T LoadAsset<T>(string path) where T : Object
+        {
+            if (_assets.TryGetValue(path, out var loaded) && loaded?.asset is T asset)
+            {
+                return asset;
+            }
+
+            if (!_syncAssets.TryGetValue(path, out var syncLoaded) || !(syncLoaded is T))
+            {
+                syncLoaded = Resources.Load(path, typeof(T));
+                _syncAssets[path] = syncLoaded;
+            }
+
+            return syncLoaded as T;
+        }
+
+        /// <summary>
+        /// A path already loading or loaded is not loaded again; a failed load gives null.
+        /// </summary>
+        public async UniTask<T> LoadAssetAsync<T>(string path, CancellationToken token) where T : Object
+        {
+            if (!_assets.TryGetValue(path, out var loading) || loading == null)
+            {
+                loading = Asset.LoadAsync(path, typeof(T));
+                _assets[path] = loading;
+            }
+
+            await loading;
+            token.ThrowIfCancellationRequested();
+            return loading.asset as T;
+        }
+
         public void RemoveAllAssets()
         {
             foreach (var asset in _assets.Values)
@@ -46,6 +87,7 @@ namespace Hotfix.Engine.Base.Components
             }
 
             _assets.Clear();
+            _syncAssets.Clear();
         }
     }
 }

@@ -1,6 +1,5 @@
 using System.Linq;
 using Clientproto;
-using Common.Tables;
 using Cysharp.Threading.Tasks;
 using Game;
 using Game.Constant;
@@ -20,6 +19,7 @@ using Hotfix.Game.Modules.EventLog;
 using Hotfix.Game.Modules.Player;
 using vFrame.Core.Loggers;
 using vFrame.Core.Singletons;
+using Worker = Hotfix.Game.Entities.Worker;
 
 namespace Hotfix.Game.Modules.Scene
 {

@@ -28,6 +28,7 @@ using Hotfix.Game.Modules.Notification;
 using vFrame.Core.Singletons;
 using vFrame.UI;
 using XlsxConvert.Auto.PayConf;
+using Action = System.Action;
 
 namespace Hotfix.Game.UI.Activity
 {

@@ -22,7 +22,7 @@ namespace Hotfix.Game.UI.Popup
     using vFrame.Core.Loggers;
     using vFrame.Core.Singletons;
     using vFrame.UI;
-    using Common.Constant;
+    using Hotfix.Common.Constant;
     using Common.Utils;
     using global::Game.Constant;
     using global::Game.Utils;

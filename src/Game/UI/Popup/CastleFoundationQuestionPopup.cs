@@ -5,7 +5,7 @@ namespace Hotfix.Game.UI.Popup
     using Engine.Views.Attributes;
     using Entities;
     using Game.UI.Castle;
-    using Common.Constant;
+    using Hotfix.Common.Constant;
 
     /// <summary>
     /// Foundation info popup. Tapping the image opens the castle help dialog for the same goods

@@ -16,7 +16,7 @@ namespace Hotfix.Game.UI.Popup
     using vFrame.Core.Singletons;
     using vFrame.UI;
     using XlsxConvert.Auto.ResourcesConf;
-    using Common.Constant;
+    using Hotfix.Common.Constant;
     using global::Game;
     using global::Game.Constant;
     using Game.UI.Castle;

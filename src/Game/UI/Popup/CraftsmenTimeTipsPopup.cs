@@ -10,7 +10,7 @@ namespace Hotfix.Game.UI.Popup
     using vFrame.Core.Events;
     using vFrame.Core.Singletons;
     using vFrame.UI;
-    using Common.Constant;
+    using Hotfix.Common.Constant;
     using Common.Utils;
     using global::Game;
     using global::Game.Constant;
