@@ -1,4 +1,3 @@
-using Cysharp.Threading.Tasks.Linq;
 using Hotfix.Engine.UI.Attributes;
 using Hotfix.Engine.Views;
 using UnityEngine;

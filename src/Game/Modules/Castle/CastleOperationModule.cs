@@ -4,8 +4,6 @@ using Hotfix.Common.Utils;
 using Hotfix.Engine.Module;
 using Hotfix.Game.Modules.Common.Utils;
 using Hotfix.Game.Modules.Goods;
-using XlsxConvert.Auto.BonusCoinConf;
-using XlsxConvert.Auto.CastleConf;
 
 namespace Hotfix.Game.Modules.Castle
 {

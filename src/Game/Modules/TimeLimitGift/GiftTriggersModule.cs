@@ -18,7 +18,6 @@ using UnityEngine;
 using vFrame.Core.Events;
 using vFrame.Core.Singletons;
 using XlsxConvert.Auto.PayConf;
-using Object = Game.Entities.Object;
 
 namespace Hotfix.Game.Modules.TimeLimitGift
 {

@@ -16,7 +16,6 @@ using UnityEngine;
 using vFrame.Core.Events;
 using vFrame.Core.Handlers;
 using Vector3 = UnityEngine.Vector3;
-using Vector3Extend = Game.Common.Vector3Extend;
 using Logger = vFrame.Core.Loggers.Logger;
 
 namespace Hotfix.Game.Objects.Goods

@@ -23,7 +23,6 @@ using Hotfix.Game.Scenes.Board;
 using Hotfix.Game.UI.Notification;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.UI;
 using vFrame.UI;
 using Logger = vFrame.Core.Loggers.Logger;

@@ -15,7 +15,6 @@ using Hotfix.Game.Modules.TimeLimitGift;
 using Hotfix.Game.UI.Common.UILayoutGroup;
 using System;
 using UnityEngine;
-using PlatformType = Hotfix.Common.Constant.PlatformType;
 using static Hotfix.Common.Constant.ViewDef;
 
 namespace Hotfix.Game.UI.Advertising

@@ -5,7 +5,6 @@ using Hotfix.Engine.Views.Attributes;
 using UnityEngine;
 using UnityEngine.UI;
 using vFrame.UI;
-using XlsxConvert.Auto.Enums;
 
 namespace Hotfix.Game.UI.Guide
 {

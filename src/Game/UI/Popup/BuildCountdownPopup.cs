@@ -23,13 +23,13 @@ namespace Hotfix.Game.UI.Popup
     using vFrame.Core.Singletons;
     using vFrame.UI;
     using Hotfix.Common.Constant;
-    using Common.Utils;
+    using Hotfix.Common.Utils;
     using global::Game.Constant;
     using global::Game.Utils;
     using Game.UI.Castle;
     using Game.UI.RechargeShop;
     using Game.UI.Shop;
-    using ResourceType = Common.Constant.ResourceType;
+    using ResourceType = Hotfix.Common.Constant.ResourceType;
 
     /// <summary>
     /// Countdown popup for a building under construction. It offers free completion once the

@@ -6,7 +6,7 @@ namespace Hotfix.Game.UI.Popup
     using Engine.Views;
     using Entities;
     using vFrame.UI;
-    using Common.Utils;
+    using Hotfix.Common.Utils;
 
     /// <summary>
     /// Worker progress bar. Fill is the entity's craftsmen progress over the configured total.

@@ -11,7 +11,7 @@ namespace Hotfix.Game.UI.Popup
     using vFrame.Core.Singletons;
     using vFrame.UI;
     using Hotfix.Common.Constant;
-    using Common.Utils;
+    using Hotfix.Common.Utils;
     using global::Game;
     using global::Game.Constant;
     using Game.UI.Worker;

@@ -15,7 +15,6 @@ using UnityEngine.UI;
 using vFrame.Core.Singletons;
 using vFrame.Core.Utils;
 using vFrame.UI;
-using XlsxConvert.Auto.BuildingConf;
 using XlsxConvert.Auto.GoodsConf;
 
 namespace Hotfix.Game.UI.Popup

@@ -17,7 +17,6 @@ using Hotfix.Game.UI.Common;
 using UnityEngine;
 using vFrame.UI;
 using DG.Tweening.Core;
-using DG.Tweening.Plugins.Options;
 using vFrame.Core.Utils;
 using vFrame.Core.Singletons;
 using vFrame.Core.Extensions;

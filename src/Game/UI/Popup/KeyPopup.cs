@@ -10,7 +10,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using vFrame.Core.Events;
 using vFrame.UI;
-using XlsxConvert.Auto.AreaConf;
 
 namespace Hotfix.Game.UI.Popup
 {

@@ -6,7 +6,6 @@ using Cysharp.Threading.Tasks;
 using vFrame.Core.Events;
 using Game.Constant;
 using Hotfix.Game.Modules.Scene;
-using XlsxConvert.Auto.AreaConf;
 using Hotfix.Engine.Base.Components;
 
 namespace Hotfix.Game.UI.Popup

@@ -1,4 +1,3 @@
-using UnityEngine.SocialPlatforms;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

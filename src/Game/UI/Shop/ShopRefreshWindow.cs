@@ -11,16 +11,13 @@ using Hotfix.Game.Common.EventContexts;
 using Hotfix.Game.Modules.Guide;
 using Hotfix.Game.Modules.Scene;
 using Hotfix.Game.Modules.Shop;
-using SimpleScrollSnap;
 using System;
-using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using vFrame.Core.Singletons;
 using vFrame.Core.UI.Attributes;
 using vFrame.UI;
-using XlsxConvert.Auto.ItemConf;
 using Game;
 
 namespace Hotfix.Game.UI.Shop

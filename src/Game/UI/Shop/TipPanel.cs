@@ -10,16 +10,13 @@ using Hotfix.Engine.Views.Attributes;
 using Hotfix.Game.Modules.Scene;
 using Hotfix.Game.Modules.Shop;
 using Hotfix.Game.Modules.Travel;
-using SimpleScrollSnap;
 using System;
-using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using vFrame.Core.Singletons;
 using vFrame.Core.UI.Attributes;
 using vFrame.UI;
-using XlsxConvert.Auto.ItemConf;
 
 namespace Hotfix.Game.UI.Shop
 {

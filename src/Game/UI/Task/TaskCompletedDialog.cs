@@ -20,6 +20,7 @@ using Game;
 using Hotfix.Game.Modules.Player;
 using Hotfix.Game.UI.Task.MainTask;
 using XlsxConvert.Auto;
+using TaskConf = XlsxConvert.Auto.TaskConf;
 
 namespace Hotfix.Game.UI.Task
 {

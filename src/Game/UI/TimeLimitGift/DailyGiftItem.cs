@@ -11,6 +11,7 @@ using XlsxConvert.Auto;
 using Cysharp.Threading.Tasks;
 using Hotfix.Engine.Views.Attributes;
 using Hotfix.Engine.UI.Attributes;
+using PayConf = XlsxConvert.Auto.PayConf;
 
 namespace Hotfix.Game.UI.TimeLimitGift
 {

@@ -13,6 +13,7 @@ using Hotfix.Engine.Views.Attributes;
 using Hotfix.Engine.UI.Attributes;
 using vFrame.Core.Singletons;
 using XlsxConvert.Auto;
+using PayConf = XlsxConvert.Auto.PayConf;
 
 namespace Hotfix.Game.UI.TimeLimitGift
 {

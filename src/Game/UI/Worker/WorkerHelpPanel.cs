@@ -10,7 +10,6 @@ using Hotfix.Game.Modules.Npc;
 using UnityEngine.UI;
 using vFrame.Core.Events;
 using vFrame.UI;
-using XlsxConvert.Auto.Entity;
 
 namespace Hotfix.Game.UI.Worker
 {

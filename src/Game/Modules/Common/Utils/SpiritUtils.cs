@@ -9,7 +9,6 @@ using Hotfix.Engine.Module;
 using Hotfix.Game.Modules.Goods;
 using Hotfix.Game.Modules.Scene;
 using Hotfix.Game.Modules.Spirit;
-using XlsxConvert.Auto.BoxConf;
 using XlsxConvert.Auto.GoodsConf;
 using XlsxConvert.Auto.ResourcesConf;
 using XlsxConvert.Auto.SpiritConf;

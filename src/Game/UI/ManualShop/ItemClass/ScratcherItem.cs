@@ -19,7 +19,6 @@ using Hotfix.Game.Modules.Guide;
 using Hotfix.Game.Modules.ManualShop;
 using Hotfix.Game.Modules.Player;
 using JetBrains.Annotations;
-using SimpleScrollSnap.SampleAssets.Scripts;
 using UnityEngine;
 using UnityEngine.UI;
 using vFrame.UI;

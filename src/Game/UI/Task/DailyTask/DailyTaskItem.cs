@@ -21,6 +21,7 @@ using UnityEngine.UI;
 using vFrame.Core.Singletons;
 using vFrame.UI;
 using GameApp = Game.GameApp;
+using Action = System.Action;
 
 namespace Hotfix.Game.UI.Task.DailyTask
 {

@@ -9,8 +9,6 @@ using UnityEngine.UI;
 using vFrame.UI;
 using vFrame.UI.Attributes;
 using vFrame.UI.Extends;
-using world_message_Record = XlsxConvert.Auto.WorldMessageConf.world_message_Record;
-using item_Record = XlsxConvert.Auto.BaseConf.item_Record;
 using PathUtils = Game.Utils.PathUtils;
 
 namespace Hotfix.Game.UI.Task.GameTask

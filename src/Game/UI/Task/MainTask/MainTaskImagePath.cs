@@ -1,5 +1,3 @@
-using XlsxConvert.Auto.BookStoryConf;
-using Goods = Hotfix.Common.Constant.Goods;
 
 namespace Hotfix.Game.UI.Task.MainTask;
 
