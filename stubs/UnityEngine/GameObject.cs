@@ -85,11 +85,6 @@ namespace UnityEngine
             }
         }
 
-        public bool CompareTag(string t)
-        {
-            return tag == t;
-        }
-
         public void SetActive(bool value)
         {
             if (m_ActiveSelf == value)
@@ -182,23 +177,11 @@ namespace UnityEngine
             return c != null;
         }
 
-        public bool TryGetComponent(Type type, out Component component)
-        {
-            component = GetComponentNoAdd(type);
-            return component != null;
-        }
-
         public T[] GetComponents<T>()
         {
             var list = new List<T>();
             CollectComponents(typeof(T), list, false, false);
             return list.ToArray();
-        }
-
-        public void GetComponents<T>(List<T> results)
-        {
-            results.Clear();
-            CollectComponents(typeof(T), results, false, false);
         }
 
         public Component[] GetComponents(Type type)
@@ -265,25 +248,6 @@ namespace UnityEngine
             var list = new List<T>();
             CollectComponents(typeof(T), list, true, includeInactive);
             return list.ToArray();
-        }
-
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
-        {
-            results.Clear();
-            CollectComponents(typeof(T), results, true, includeInactive);
-        }
-
-        public T GetComponentInParent<T>()
-        {
-            for (var t = transform; t != null; t = t.m_Parent)
-            {
-                var c = t.gameObject.GetComponentNoAdd(typeof(T));
-                if (c != null && t.gameObject.activeInHierarchy)
-                {
-                    return (T)(object)c;
-                }
-            }
-            return default(T);
         }
 
         private void CollectComponents<T>(Type type, List<T> list, bool children, bool includeInactive)
