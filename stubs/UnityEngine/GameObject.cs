@@ -11,7 +11,6 @@ namespace UnityEngine
         internal bool m_ActiveSelf = true;
         internal bool m_IsAsset;        // a loaded prefab: not in the scene, no callbacks
         internal bool m_Placeholder;    // a blank loaded asset (or its copy): Find creates, GetComponent adds
-        internal bool m_DontDestroyOnLoad;
         internal int m_SceneHandle;     // the scene of a top-level object (SceneManager)
 
         public int layer;
@@ -23,6 +22,18 @@ namespace UnityEngine
 
         public GameObject(string name) : this(name, false, false, false)
         {
+        }
+
+        public GameObject(string name, params Type[] components)
+            : this(name, Array.IndexOf(components, typeof(RectTransform)) >= 0, false, false)
+        {
+            foreach (var t in components)
+            {
+                if (!typeof(Transform).IsAssignableFrom(t))
+                {
+                    AddComponent(t);
+                }
+            }
         }
 
         internal GameObject(string name, bool rect, bool asset, bool placeholder)
@@ -355,7 +366,6 @@ namespace UnityEngine
             var copy = (GameObject)original.MemberwiseClone();
             copy.SetNewId();
             copy.m_IsAsset = false;
-            copy.m_DontDestroyOnLoad = false;
             copy.m_SceneHandle = SceneManagement.SceneManager.ActiveHandle;
             copy.m_Components = new List<Component>();
             map[original] = copy;
