@@ -23,6 +23,7 @@ using Game;
 using UnityEngine;
 using UnityEngine.UI;
 using vFrame.Core.Events;
+using vFrame.UI;
 
 namespace Hotfix.Game.UI.LevelUp
 {
