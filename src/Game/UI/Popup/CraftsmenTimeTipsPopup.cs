@@ -10,8 +10,8 @@ namespace Hotfix.Game.UI.Popup
     using vFrame.Core.Events;
     using vFrame.Core.Singletons;
     using vFrame.UI;
-    using Common.Constant;
-    using Common.Utils;
+    using Hotfix.Common.Constant;
+    using Hotfix.Common.Utils;
     using global::Game;
     using global::Game.Constant;
     using Game.UI.Worker;
