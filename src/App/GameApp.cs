@@ -1,7 +1,6 @@
 using System.IO;
 using Game.Common;
 using Game.Constant;
-using Game.Core.Configs;
 using Game.Core.EventLog;
 using Game.Core.IAP;
 using Game.Core.Notification;
@@ -24,7 +23,7 @@ namespace Game
 
         private readonly IEventDispatcher _eventDispatcher = new EventDispatcher();
         private GameConfig _gameConfig;
-        private IConfigReader _configReader;
+        private GameConfigReader _configReader;
         private Localization _localization;
         private IAPController _iapController;
         private IReviewController _reviewController;
@@ -56,7 +55,7 @@ namespace Game
             return _gameConfig ??= GameConfig.Load();
         }
 
-        public IConfigReader GetConfigReader()
+        public GameConfigReader GetConfigReader()
         {
             return _configReader ??=
                 new GameConfigReader(Path.Combine(Application.streamingAssetsPath, ConfigFolder));

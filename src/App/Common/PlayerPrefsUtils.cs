@@ -49,6 +49,11 @@ namespace Game.Common
             return PlayerPrefs.GetString(key, defaultValue);
         }
 
+        public static string GetString(string key, string keyPart, string defaultValue)
+        {
+            return PlayerPrefs.GetString(MakeKey(key, keyPart), defaultValue);
+        }
+
         public static string GetString(string key, string keyPart1, string keyPart2, string defaultValue)
         {
             return PlayerPrefs.GetString(MakeKey(key, keyPart1, keyPart2), defaultValue);
