@@ -75,12 +75,16 @@ namespace UnityEngine
             get { return Thread.CurrentThread.ManagedThreadId == s_MainThreadId; }
         }
 
+        // True once a quit passed the wantsToQuit votes (EngineLoop.Quit or Application.Quit); the host then stops.
+        public static bool HasQuit { get; private set; }
+
         // Per-frame hook for UniTask and DOTween; runs after Update and before the posted actions.
         public static event Action OnFrame;
 
         public static void Init()
         {
             s_MainThreadId = Thread.CurrentThread.ManagedThreadId;
+            HasQuit = false;
             SynchronizationContext.SetSynchronizationContext(s_Context);
             foreach (var root in s_Roots.ToArray())
             {
@@ -246,6 +250,7 @@ namespace UnityEngine
             {
                 return;
             }
+            HasQuit = true;
             foreach (var b in s_Behaviours.ToArray())
             {
                 if (b.m_Awoken && !b.m_Destroyed)
