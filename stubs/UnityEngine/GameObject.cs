@@ -11,7 +11,6 @@ namespace UnityEngine
         internal bool m_ActiveSelf = true;
         internal bool m_IsAsset;        // a loaded prefab: not in the scene, no callbacks
         internal bool m_Placeholder;    // a blank loaded asset (or its copy): Find creates, GetComponent adds
-        internal bool m_DontDestroyOnLoad;
         internal int m_SceneHandle;     // the scene of a top-level object (SceneManager)
 
         public int layer;
@@ -83,11 +82,6 @@ namespace UnityEngine
                 var p = transform.m_Parent;
                 return p == null || p.gameObject.activeInHierarchy;
             }
-        }
-
-        public bool CompareTag(string t)
-        {
-            return tag == t;
         }
 
         public void SetActive(bool value)
@@ -182,23 +176,11 @@ namespace UnityEngine
             return c != null;
         }
 
-        public bool TryGetComponent(Type type, out Component component)
-        {
-            component = GetComponentNoAdd(type);
-            return component != null;
-        }
-
         public T[] GetComponents<T>()
         {
             var list = new List<T>();
             CollectComponents(typeof(T), list, false, false);
             return list.ToArray();
-        }
-
-        public void GetComponents<T>(List<T> results)
-        {
-            results.Clear();
-            CollectComponents(typeof(T), results, false, false);
         }
 
         public Component[] GetComponents(Type type)
@@ -265,25 +247,6 @@ namespace UnityEngine
             var list = new List<T>();
             CollectComponents(typeof(T), list, true, includeInactive);
             return list.ToArray();
-        }
-
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
-        {
-            results.Clear();
-            CollectComponents(typeof(T), results, true, includeInactive);
-        }
-
-        public T GetComponentInParent<T>()
-        {
-            for (var t = transform; t != null; t = t.m_Parent)
-            {
-                var c = t.gameObject.GetComponentNoAdd(typeof(T));
-                if (c != null && t.gameObject.activeInHierarchy)
-                {
-                    return (T)(object)c;
-                }
-            }
-            return default(T);
         }
 
         private void CollectComponents<T>(Type type, List<T> list, bool children, bool includeInactive)
@@ -403,7 +366,6 @@ namespace UnityEngine
             var copy = (GameObject)original.MemberwiseClone();
             copy.SetNewId();
             copy.m_IsAsset = false;
-            copy.m_DontDestroyOnLoad = false;
             copy.m_SceneHandle = SceneManagement.SceneManager.ActiveHandle;
             copy.m_Components = new List<Component>();
             map[original] = copy;

@@ -20,11 +20,6 @@ namespace UnityEngine
             set { m_Name = value; }
         }
 
-        public int GetInstanceID()
-        {
-            return m_InstanceId;
-        }
-
         public override string ToString()
         {
             return name + " (" + GetType().FullName + ")";
@@ -32,11 +27,7 @@ namespace UnityEngine
 
         public override bool Equals(object other)
         {
-            if (other is Object o)
-            {
-                return this == o;
-            }
-            return other == null && m_Destroyed;
+            return ReferenceEquals(this, other) || (other == null && m_Destroyed);
         }
 
         public override int GetHashCode()
@@ -86,20 +77,6 @@ namespace UnityEngine
             return (T)CloneObject(original, parent, worldPositionStays);
         }
 
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        {
-            var clone = (T)CloneObject(original, null, false);
-            SetPose(clone, position, rotation);
-            return clone;
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            var clone = (T)CloneObject(original, parent, false);
-            SetPose(clone, position, rotation);
-            return clone;
-        }
-
         public static Object Instantiate(Object original)
         {
             return CloneObject(original, null, false);
@@ -113,16 +90,6 @@ namespace UnityEngine
         public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
         {
             return CloneObject(original, parent, instantiateInWorldSpace);
-        }
-
-        private static void SetPose(Object clone, Vector3 position, Quaternion rotation)
-        {
-            Transform t = clone is GameObject go ? go.transform : (clone as Component)?.transform;
-            if (t != null)
-            {
-                t.position = position;
-                t.rotation = rotation;
-            }
         }
 
         private static Object CloneObject(Object original, Transform parent, bool worldPositionStays)
@@ -225,15 +192,6 @@ namespace UnityEngine
             EngineLoop.QueueDestroy(obj, t);
         }
 
-        public static void DestroyImmediate(Object obj)
-        {
-            if (IsNull(obj))
-            {
-                return;
-            }
-            DestroyNow(obj);
-        }
-
         internal static void DestroyNow(Object obj)
         {
             if (IsNull(obj))
@@ -263,7 +221,6 @@ namespace UnityEngine
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;
             if (go != null)
             {
-                go.m_DontDestroyOnLoad = true;
                 go.transform.root.gameObject.m_SceneHandle = SceneManagement.SceneManager.DontDestroyOnLoadHandle;
             }
         }
