@@ -72,8 +72,8 @@ namespace Hotfix.Game.Modules.Goods
         }
 
         /// <summary>
-        /// Starts an activity building: it costs stamina instead of a worker. Nothing starts when the
-        /// stamina is short.
+        /// Starts an activity building: it costs stamina (the cost its popup shows) instead of a
+        /// worker. Nothing starts when the stamina is short.
         /// </summary>
         public void StartActivityBuild(GoodsEntity entity)
         {
@@ -82,7 +82,7 @@ namespace Hotfix.Game.Modules.Goods
                 return;
             }
 
-            var cost = entity.GetIntProperty(GoodsProperty.ACTIVITY, 0);
+            var cost = entity.GetIntProperty(GoodsProperty.ActivityCost, 0);
             if (cost > 0 && !_sceneModule.SubtractionResources(ResourceType.Power, cost))
             {
                 return;
