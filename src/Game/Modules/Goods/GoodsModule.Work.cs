@@ -411,7 +411,8 @@ namespace Hotfix.Game.Modules.Goods
         #region 矿石
 
         /// <summary>
-        /// Marks the ore as being dug (the dig lasts a few seconds, with the worker the popup took).
+        /// Marks the ore as being dug (the dig lasts a few seconds, with the worker the popup took);
+        /// it cannot be dug again until the dig ends (COUNTDOWN_AUTO_CYCLE is the ore's "ready").
         /// </summary>
         public void BeginToDig(GoodsEntity entity)
         {
@@ -422,6 +423,7 @@ namespace Hotfix.Game.Modules.Goods
 
             entity.SetIntProperty(GoodsProperty.COUNTDOWN_TIME, OreDigTime);
             entity.SetLongProperty(GoodsProperty.LAST_COUNTDOWN_START_TIME, GetServerStamp());
+            entity.SetBooleanProperty(GoodsProperty.COUNTDOWN_AUTO_CYCLE, false);
         }
 
         /// <summary>
@@ -441,6 +443,7 @@ namespace Hotfix.Game.Modules.Goods
                 (record.Physical > 0 && !_sceneModule.SubtractionResources(ResourceType.Power, record.Physical)))
             {
                 entity.SetLongProperty(GoodsProperty.LAST_COUNTDOWN_START_TIME, 0);
+                entity.SetBooleanProperty(GoodsProperty.COUNTDOWN_AUTO_CYCLE, true);
                 ReleaseWorker(entity);
                 return EditResult.Failed;
             }
@@ -479,6 +482,7 @@ namespace Hotfix.Game.Modules.Goods
 
             entity.SetIntProperty(GoodsProperty.DIG_COUNT, Math.Max(0, left));
             entity.SetLongProperty(GoodsProperty.LAST_COUNTDOWN_START_TIME, 0);
+            entity.SetBooleanProperty(GoodsProperty.COUNTDOWN_AUTO_CYCLE, true);
             ReleaseWorker(entity);
             Dispatch(EventIdDef.GoodsDigOnceCompleted, entity);
             Dispatch(EventIdDef.SingleGoodsViewUpdate, entity.EntityId);
