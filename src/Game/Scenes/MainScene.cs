@@ -25,7 +25,6 @@ using Hotfix.Game.Modules.UniversalTriggers.Results.Impls;
 using Hotfix.Game.Modules.UniversalTriggers.Triggers;
 using UnityEngine;
 using vFrame.Core.Events;
-using vFrame.Core.Layers;
 using vFrame.Core.Singletons;
 using Area = Hotfix.Game.Modules.Scene.Area;
 

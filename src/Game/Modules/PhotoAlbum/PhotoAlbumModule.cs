@@ -8,7 +8,6 @@ using Game.Core.Configs;
 using Hotfix.Engine.Base.Components;
 using Hotfix.Engine.Base.Singletons;
 using Hotfix.Engine.Module;
-using vFrame.Core.Comparers;
 using vFrame.Core.Events;
 using vFrame.Core.Loggers;
 using GameApp = Game.GameApp;

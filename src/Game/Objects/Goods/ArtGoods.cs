@@ -14,7 +14,6 @@ using Hotfix.Engine.Base.Singletons;
 using Hotfix.Game.Modules.Goods;
 using Spine.Unity;
 using vFrame.Core.Events;
-using vFrame.Core.Loaders;
 using EventChange = Hotfix.Common.Constant.EventChange;
 
 namespace Hotfix.Game.Objects.Goods

@@ -20,7 +20,6 @@ using Hotfix.Game.UI.Common;
 using Hotfix.Game.UI.Effects;
 using Hotfix.Game.UI.Popup;
 using UnityEngine;
-using vFrame.Core.Handlers;
 using Vector2 = UnityEngine.Vector2;
 using Vector3 = UnityEngine.Vector3;
 using IEvent = vFrame.Core.Events.IEvent;

@@ -22,7 +22,6 @@ using Hotfix.Game.UI.Effects;
 using Hotfix.Game.UI.Popup;
 using UnityEngine;
 using vFrame.Core.Events;
-using vFrame.Core.Handlers;
 using EventIdDef = Game.Constant.EventIdDef;
 using IDispatcher = vFrame.Core.Events.IEventDispatcher;
 using IEvent = vFrame.Core.Events.IEvent;
@@ -30,10 +29,8 @@ using Vector2 = UnityEngine.Vector2;
 using Vector3 = UnityEngine.Vector3;
 using Hotfix.Common.Constant;
 using Hotfix.Game.Modules.Goods;
-using vFrame.Core.FSM;
 using vFrame.Core.Loggers;
 using vFrame.Core.Singletons;
-using vFrame.Core.Tickers.Tasks;
 using XlsxConvert.Auto.ResourcesConf;
 using Logger = vFrame.Core.Loggers.Logger;
 

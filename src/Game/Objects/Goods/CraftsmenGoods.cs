@@ -14,7 +14,6 @@ using Hotfix.Game.Modules.Guide;
 using Hotfix.Game.UI.Popup;
 using UnityEngine;
 using vFrame.Core.Events;
-using vFrame.Core.Handlers;
 using Vector3 = UnityEngine.Vector3;
 using Logger = vFrame.Core.Loggers.Logger;
 

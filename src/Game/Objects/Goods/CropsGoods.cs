@@ -23,7 +23,6 @@ using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.UI;
 using vFrame.Core.Events;
-using vFrame.Core.Pool;
 using vFrame.Core.Singletons;
 
 namespace Hotfix.Game.Objects.Goods

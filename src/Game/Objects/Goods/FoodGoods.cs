@@ -7,7 +7,6 @@ using Hotfix.Engine.Views.Attributes;
 using Hotfix.Game.Modules.Goods;
 using Hotfix.Game.UI.Castle;
 using Hotfix.Game.UI.Popup;
-using vFrame.UI.Runtime.Controllers;
 using Vector2 = UnityEngine.Vector2;
 using Vector3 = UnityEngine.Vector3;
 using Hotfix.Engine.Base.Singletons;

@@ -6,7 +6,6 @@ using Hotfix.Game.Modules.Goods;
 using Hotfix.Game.Modules.Scene;
 using Hotfix.Game.UI.Popup;
 using UnityEngine;
-using vFrame.Core.Services;
 using vFrame.Core.Singletons;
 using XlsxConvert.Auto.Unlimited;
 

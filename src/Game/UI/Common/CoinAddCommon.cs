@@ -26,7 +26,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using vFrame.Core.Events;
-using vFrame.Core.UI.Attributes;
 using vFrame.UI;
 
 namespace Hotfix.Game.UI.Common

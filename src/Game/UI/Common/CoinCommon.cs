@@ -16,7 +16,6 @@ using Hotfix.Game.Modules.Scene;
 using System;
 using UnityEngine;
 using vFrame.Core.Events;
-using vFrame.Core.Mono;
 using vFrame.UI;
 using Game.Network;
 using DG.Tweening;

@@ -1,8 +1,6 @@
 using Cysharp.Threading.Tasks;
 using Hotfix.Game.Modules.Guide;
 using UnityEngine;
-using vFrame.Core.UI;
-using vFrame.UI.Runtime;
 
 namespace Hotfix.Game.UI.Guide;
 

@@ -13,7 +13,6 @@ using Hotfix.Game.Modules.Scene;
 using Hotfix.Game.UI.Common.ItemIcon;
 using UnityEngine;
 using UnityEngine.UI;
-using vFrame.Core.Objects;
 using vFrame.Core.Singletons;
 using vFrame.UI;
 using XlsxConvert.Auto.OrderConf;

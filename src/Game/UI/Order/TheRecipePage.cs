@@ -13,7 +13,6 @@ using Hotfix.Game.UI.Common.UILayoutGroup;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using vFrame.Core;
-using vFrame.Core.Objects;
 using vFrame.Core.Singletons;
 using XlsxConvert.Auto.OrderConf;
 using Time = UnityEngine.Time;

@@ -12,7 +12,6 @@ using Hotfix.Game.Modules.UniversalTriggers.Triggers;
 using Hotfix.Common.Utils;
 using UnityEngine;
 using UnityEngine.UI;
-using vFrame.Core.Systems.Audio;
 using vFrame.UI;
 using XlsxConvert.Auto.CommentConf;
 

@@ -33,7 +33,6 @@ using UnityEngine;
 using Application = UnityEngine.Application;
 using Object = UnityEngine.Object;
 using Logger = vFrame.Core.Loggers.Logger;
-using vFrame.UI.Dialog;
 using UnityEngine.UI;
 using Button = UnityEngine.UI.Button;
 

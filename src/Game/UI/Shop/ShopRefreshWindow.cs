@@ -16,7 +16,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using vFrame.Core.Singletons;
-using vFrame.Core.UI.Attributes;
 using vFrame.UI;
 using Game;
 

@@ -15,7 +15,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using vFrame.Core.Singletons;
-using vFrame.Core.UI.Attributes;
 using vFrame.UI;
 
 namespace Hotfix.Game.UI.Shop

@@ -15,9 +15,7 @@ using Hotfix.Game.UI.Common;
 using Hotfix.Game.UI.Common.UILayoutGroup;
 using Hotfix.Game.UI.Task.DailyTask;
 using UnityEngine;
-using vFrame.Core.Communicators;
 using vFrame.Core.Events;
-using vFrame.UI.Base;
 using XlsxConvert.Auto.TaskConf;
 using EventIdDef = Game.Constant.EventIdDef;
 

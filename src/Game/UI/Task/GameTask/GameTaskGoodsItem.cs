@@ -7,8 +7,6 @@ using Hotfix.Engine.Views.Attributes;
 using UnityEngine;
 using UnityEngine.UI;
 using vFrame.UI;
-using vFrame.UI.Attributes;
-using vFrame.UI.Extends;
 using PathUtils = Game.Utils.PathUtils;
 
 namespace Hotfix.Game.UI.Task.GameTask

@@ -22,12 +22,9 @@ using Hotfix.Game.UI.Task.DailyTask;
 using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.UI;
-using vFrame.Core.Communicators;
 using vFrame.Core.Events;
-using vFrame.Core.Networks;
 using vFrame.Core.Singletons;
 using vFrame.UI;
-using vFrame.UI.Extends;
 using Object = UnityEngine.Object;
 using EventIdDef = Game.Constant.EventIdDef;
 

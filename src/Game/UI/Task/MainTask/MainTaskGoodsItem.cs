@@ -12,9 +12,7 @@ using Hotfix.Game.UI.Common.ItemIcon;
 using Hotfix.Game.UI.Common.UILayoutGroup;
 using UnityEngine;
 using UnityEngine.UI;
-using vFrame.Core.Communicators;
 using vFrame.UI;
-using vFrame.UI.Extends;
 
 namespace Hotfix.Game.UI.Task.MainTask
 {

@@ -11,7 +11,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using vFrame.Core.Events;
 using vFrame.UI;
-using vFrame.UI.Extends;
 using EventIdDef = Game.Constant.EventIdDef;
 
 namespace Hotfix.Game.UI.Task.MainTask

@@ -6,7 +6,6 @@ using Hotfix.Engine.Views.Attributes;
 using UnityEngine;
 using UnityEngine.UI;
 using vFrame.UI;
-using vFrame.UI.Extends;
 
 namespace Hotfix.Game.UI.Task.MainTask
 {
