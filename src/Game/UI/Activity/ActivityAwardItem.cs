@@ -18,6 +18,7 @@ using vFrame.Core.Singletons;
 using vFrame.UI;
 using Hotfix.Game.Modules.Activity;
 using XlsxConvert.Auto.Unlimited;
+using Sprite = UnityEngine.Sprite;
 
 namespace Hotfix.Game.UI.Activity
 {

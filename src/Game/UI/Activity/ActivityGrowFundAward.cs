@@ -15,6 +15,7 @@ using Game.Utils;
 using UnityEngine;
 using vFrame.UI;
 using static Hotfix.Common.Constant.ViewDef;
+using Sprite = UnityEngine.Sprite;
 
 namespace Hotfix.Game.UI.Activity
 {

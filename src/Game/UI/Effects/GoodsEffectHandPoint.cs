@@ -7,7 +7,7 @@ using UnityEngine;
 
 namespace Hotfix.Game.UI.Effects
 {
-    [Asset(Path.EffectUITable/"GoodsEffectHandPoint.prefab")]
+    [Asset(Path.EffectUITable + "GoodsEffectHandPoint.prefab")]
     public class GoodsEffectHandPoint : UIItem
     {
         private string _effectPath;

@@ -15,7 +15,7 @@ using vFrame.UI;
 
 namespace Hotfix.Game.UI.Effects
 {
-    [Asset(Path.EffectUITable/"RawFlyItemMulti.prefab")]
+    [Asset(Path.EffectUITable + "RawFlyItemMulti.prefab")]
     [UIView(UILayer.Notification)]
     public class RawFlyItemMulti : UIPanel
     {

@@ -16,7 +16,7 @@ namespace Hotfix.Game.UI.Exhibition
     /// <summary>
     /// 展览大厅道具升级弹窗
     /// </summary>
-    [Asset(Path.ExhibitionUITable / "ExhibitionHelpLevelUpDialog.prefab")]
+    [Asset(Path.ExhibitionUITable + "ExhibitionHelpLevelUpDialog.prefab")]
     [UIView(UILayer.Dialog)]
     public class ExhibitionHelpLevelUpDialog : UIPanel
     {
@@ -25,11 +25,11 @@ namespace Hotfix.Game.UI.Exhibition
         /// <summary>
         /// Binds ImageGoods1 to ImageGoods3 in order, so at most three chain items can be shown.
         /// </summary>
-        [Component(Path.SafeArea / "ImageBG/ImageInfoContent/ImageGoods${range}", 1, 3)]
+        [Component(Path.SafeArea + "ImageBG/ImageInfoContent/ImageGoods${range}", 1, 3)]
         public List<UIImage> ImageMiddleGoods;
-        [Component(Path.SafeArea / "ImageBG/ImageInfoContent/ImageTarget")]
+        [Component(Path.SafeArea + "ImageBG/ImageInfoContent/ImageTarget")]
         public UIImage TargetGoods;
-        [Component(Path.SafeArea / "ImageBG/TextMergeTips")]
+        [Component(Path.SafeArea + "ImageBG/TextMergeTips")]
         public UIText TextMergeTips;
         private bool _isClose = false;
         protected override async UniTask<bool> OnOpen(object context)
@@ -79,8 +79,8 @@ namespace Hotfix.Game.UI.Exhibition
             TextMergeTips.SetLocalizeId("ID_EXHIBITION_TIPS_DESC", targetGoodsName);
         }
 
-        [ComponentEvent(Path.SafeArea / "ImageBG/ButtonOk")]
-        [ComponentEvent(Path.SafeArea / "ImageBG/ButtonClose")]
+        [ComponentEvent(Path.SafeArea + "ImageBG/ButtonOk")]
+        [ComponentEvent(Path.SafeArea + "ImageBG/ButtonClose")]
         [ComponentEvent(Path.Instance,eventType:ViewDef.ViewEventType.ButtonClick)]
         public async UniTaskVoid OnButtonCloseClick()
         {

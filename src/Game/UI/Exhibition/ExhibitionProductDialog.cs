@@ -26,7 +26,7 @@ namespace Hotfix.Game.UI.Exhibition
     /// <summary>
     /// 展览大厅道具弹窗
     /// </summary>
-    [Asset(Path.ExhibitionUITable / "ExhibitionProductDialog.prefab")]
+    [Asset(Path.ExhibitionUITable + "ExhibitionProductDialog.prefab")]
     [UIView(UILayer.Dialog)]
     public class ExhibitionProductDialog : UIPanel
     {
@@ -37,29 +37,29 @@ namespace Hotfix.Game.UI.Exhibition
         private readonly GoodsModule _goodsModule = GetModule<GoodsModule>();
         
         //产品专属
-        [Component(Path.SafeArea / "ImageBG/ImageTitle/TextTitle")]
+        [Component(Path.SafeArea + "ImageBG/ImageTitle/TextTitle")]
         public UIText TextTitle;
         //产品信息
-        [Component(Path.SafeArea / "ImageBG/ImageInfoContent/ImageExp/TextLevel")]
+        [Component(Path.SafeArea + "ImageBG/ImageInfoContent/ImageExp/TextLevel")]
         public UIText TextLevel;
         //奖励
-        [SubView(Path.SafeArea / "ImageBG/ImageInfoContent/HorizontalScrollView/Viewport/Content")]
+        [SubView(Path.SafeArea + "ImageBG/ImageInfoContent/HorizontalScrollView/Viewport/Content")]
         public UILayoutGroup<ExhibitionRewardItem> Content;
-        [Component(Path.SafeArea / "ImageBG/PanelButtons/ButtonReward/TextValue")]
+        [Component(Path.SafeArea + "ImageBG/PanelButtons/ButtonReward/TextValue")]
         public UIText TextValue;
-        [Component(Path.SafeArea / "ImageBG/PanelButtons/ButtonReward/ImageTimeBg/TextTime")]
+        [Component(Path.SafeArea + "ImageBG/PanelButtons/ButtonReward/ImageTimeBg/TextTime")]
         public UIText TextTime;
         //按钮显示
-        [Component(Path.SafeArea / "ImageBG/PanelButtons")]
+        [Component(Path.SafeArea + "ImageBG/PanelButtons")]
         public RectTransform PanelButtons;
-        [GameObject(Path.SafeArea / "ImageBG/PanelButtons/ButtonAdvance")]
+        [GameObject(Path.SafeArea + "ImageBG/PanelButtons/ButtonAdvance")]
         public GameObject ButtonAdvance;
-        [Component(Path.SafeArea / "ImageBG/PanelButtons/ButtonAdvance/Text")]
+        [Component(Path.SafeArea + "ImageBG/PanelButtons/ButtonAdvance/Text")]
         public UIText TextAdvance;
         //奖励掉落
-        [Component(Path.SafeArea / "ImageBG/ImageInfoContent/ImageExp/ImageReduce")]
+        [Component(Path.SafeArea + "ImageBG/ImageInfoContent/ImageExp/ImageReduce")]
         public Transform ImageReduce;
-        [Component(Path.SafeArea / "ImageBG/ImageInfoContent/ImageExp/ImageReduce/TextReduceTime")]
+        [Component(Path.SafeArea + "ImageBG/ImageInfoContent/ImageExp/ImageReduce/TextReduceTime")]
         public UIText TextReduceTime;
 
         //产品信息
@@ -239,7 +239,7 @@ namespace Hotfix.Game.UI.Exhibition
             return base.OnClose();
         }
         
-        [ComponentEvent(Path.SafeArea / "ImageBG/PanelButtons/ButtonReward")]
+        [ComponentEvent(Path.SafeArea + "ImageBG/PanelButtons/ButtonReward")]
         public async UniTaskVoid OnButtonSpeed()
         {
             // Stops a second purchase after a successful one, because _isClose is set only once
@@ -279,7 +279,7 @@ namespace Hotfix.Game.UI.Exhibition
             this.Recycle();
         }
 
-        [ComponentEvent(Path.SafeArea / "ImageBG/PanelButtons/ButtonAdvance")]
+        [ComponentEvent(Path.SafeArea + "ImageBG/PanelButtons/ButtonAdvance")]
         public async UniTaskVoid OnBtnAdvanceClick()
         {
             // _isClickAd is never reset, so after any outcome, failure included, the ad button
@@ -322,7 +322,7 @@ namespace Hotfix.Game.UI.Exhibition
             Recycle();
         }
         
-        [ComponentEvent(Path.SafeArea / "ImageBG/ButtonClose")]
+        [ComponentEvent(Path.SafeArea + "ImageBG/ButtonClose")]
         [ComponentEvent(Path.Instance,eventType:ViewDef.ViewEventType.ButtonClick)]
         public async UniTaskVoid OnButtonCloseClick()
         {
@@ -332,7 +332,7 @@ namespace Hotfix.Game.UI.Exhibition
             await ClosePanel();
         }
 
-        [ComponentEvent(Path.SafeArea / "ImageBG/ImageInfoContent/ImageExp/ButtonTips")]
+        [ComponentEvent(Path.SafeArea + "ImageBG/ImageInfoContent/ImageExp/ButtonTips")]
         public async UniTaskVoid OnButtonHelpClick()
         {
             // Opens the help dialog on top of this one without closing it, passing the same

@@ -15,7 +15,7 @@ namespace Hotfix.Game.UI.Exhibition
     /// <summary>
     /// 展览大厅Item组件
     /// </summary>
-    [Asset(Path.ExhibitionUITable / "ExhibitionRewardItem.prefab")]
+    [Asset(Path.ExhibitionUITable + "ExhibitionRewardItem.prefab")]
     public class ExhibitionRewardItem : UIItem
     {
         [SubView("ItemIcon")]

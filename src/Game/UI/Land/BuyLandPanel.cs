@@ -24,6 +24,7 @@ using Debug = UnityEngine.Debug;
 using UIImage = vFrame.UI.UIImage;
 using UIText = vFrame.UI.UIText;
 using static Hotfix.Common.Constant.ViewDef;
+using Sprite = UnityEngine.Sprite;
 
 namespace Hotfix.Game.UI.Land
 {

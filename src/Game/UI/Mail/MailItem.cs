@@ -12,6 +12,7 @@ using Hotfix.Engine.Views.Attributes;
 using Hotfix.Game.Modules.Mail;
 using System;
 using UnityEngine;
+using Sprite = UnityEngine.Sprite;
 
 namespace Hotfix.Game.UI.Mail
 {

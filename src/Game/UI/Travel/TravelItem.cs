@@ -24,6 +24,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using vFrame.UI;
 using UIText = vFrame.UI.UIText;
+using Sprite = UnityEngine.Sprite;
 
 namespace Hotfix.Game.UI.Travel
 {

@@ -16,6 +16,7 @@ using Hotfix.Engine.UI.Attributes;
 using Hotfix.Engine.Views.Attributes;
 using Hotfix.Game.Modules.ManualShop;
 using Hotfix.Game.Modules.Player;
+using Sprite = UnityEngine.Sprite;
 
 namespace Hotfix.Game.UI.ManualShop.ItemClass
 {

@@ -25,6 +25,7 @@ using vFrame.UI;
 using Button = UnityEngine.UI.Button;
 using GameApp = Game.GameApp;
 using PlayerModule = Hotfix.Game.Modules.Player.PlayerModule;
+using Sprite = UnityEngine.Sprite;
 
 namespace Hotfix.Game.UI.ManualShop.ItemClass
 {

@@ -22,6 +22,7 @@ using vFrame.Core.Singletons;
 using vFrame.UI;
 using GameApp = Game.GameApp;
 using Action = System.Action;
+using Sprite = UnityEngine.Sprite;
 
 namespace Hotfix.Game.UI.Task.DailyTask
 {
