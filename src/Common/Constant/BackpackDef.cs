@@ -26,7 +26,9 @@ namespace Hotfix.Common.Constant
         QUICKHW_OPPO,
         QUICKHW_VIVO,
         QUICKHW_XIAOMI,
-        QUICKHW_ONESTORE
+        QUICKHW_ONESTORE,
+        // No login way chosen yet.
+        UNDEFINED = -1,
     }
 
     /// <summary>
@@ -521,6 +523,11 @@ namespace Hotfix.Common.Constant
         /// 邮件升级双倍奖励
         /// </summary>
         public const int DoubleLevelUpRewardLevel = 2028;
+
+        /// <summary>
+        /// Praise (store review) prompt switch: 1 lets the praise module ask for a review.
+        /// </summary>
+        public const int Comment = 3004;
         
     }
 
@@ -543,6 +550,8 @@ namespace Hotfix.Common.Constant
         Locked,
         Unactivated,
         NotBuilt,
+        // A gray (not yet built) building.
+        Gray = NotBuilt,
     }
 
     public enum GoodsState
@@ -550,6 +559,10 @@ namespace Hotfix.Common.Constant
         Normal = 0,
         Locked,
         Unactivated,
+        // Other names of a goods in play.
+        Default = Normal,
+        Activated = Normal,
+        Using = Normal,
     }
 
     /// <summary>
@@ -589,6 +602,18 @@ namespace Hotfix.Common.Constant
         CastleExp = 31, // 城堡经验代币
         HeroExp = 32, //大吉祥物经验
         Empty = 99,
+        Building = Build,
+        Mineral = Ore,
+        UnlimitedTime = UnlimitedPower,
+        Church = 33,
+        Warehouse = 34,
+        DiamondChest = 35,
+        GoldCoinChest = 36,
+        Fork = 37,
+        Stairs = 38,
+        Star = 39,
+        ThemeTree = 40,
+        Ticket = 41,
     }
 
     public enum LoadingType

@@ -9,7 +9,7 @@ namespace Hotfix.Common.Constant
     /// <summary>
     /// Animation names, timings and popup offsets shared by goods objects on the board.
     /// </summary>
-    public static class GoodsDef
+    public static partial class GoodsDef
     {
         public const string AnimationNameAppear = "Appear";
         public const string AnimationNameDisappear = "Disappear";

@@ -123,5 +123,10 @@ namespace Hotfix.Common.Constant
         /// Power an activity building costs to start.
         /// </summary>
         public const int ActivityCost = 313;
+
+        /// <summary>
+        /// How a goods is recycled (text).
+        /// </summary>
+        public const int RecyclePlanType = 314;
     }
 }

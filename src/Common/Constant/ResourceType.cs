@@ -25,6 +25,12 @@ namespace Hotfix.Common.Constant
         TicketMiddle = 16,
         TicketHigh = 17,
         NoAds = 18,
-        HeroExp = 19
+        HeroExp = 19,
+        // Other names: coin is gold, gem is diamond.
+        Coin = Gold,
+        Gem = Diamond,
+        Wood = 20,
+        StrongSpeed = 21,
+        WeakSpeed = 22,
     }
 }

@@ -16,6 +16,11 @@ namespace Hotfix.Common.Constant
         public const int MainSceneId = 1;
 
         /// <summary>
+        /// Another name of the main scene id.
+        /// </summary>
+        public const int MainId = MainSceneId;
+
+        /// <summary>
         /// 神秘小岛场景ID
         /// </summary>
         public const int MysterySceneId = 2;

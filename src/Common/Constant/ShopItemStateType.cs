@@ -7,6 +7,8 @@ namespace Hotfix.Common.Constant
     {
         AreaLocked = 0,
         NumLocked = 1,
-        Normal = 2
+        Normal = 2,
+        Hide = 3,
+        None = 4,
     }
 }

@@ -9,6 +9,12 @@ namespace Hotfix.Common.Constant
         TreasureBag = 1,
         TreasureBox = 2,
         FreeGift = 3,
-        Normal = 4
+        Normal = 4,
+        Box = TreasureBox,
+        Props = 5,
+        Resources = 6,
+        Seed = 7,
+        SeedsPackage = 8,
+        Other = 9,
     }
 }

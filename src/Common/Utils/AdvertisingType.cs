@@ -52,6 +52,8 @@ namespace Hotfix.Common.Utils
         TaskCompleteAd = 14,
 
         // 订单(spot_16)
-        OrderAd = 15
+        OrderAd = 15,
+        AdvertisingCafe = 16,
+        AdvertisingIsland = 17,
     }
 }

@@ -9,6 +9,12 @@ namespace Hotfix.Common.Utils
         Box = 1,
         ResourcesTree = 2,
         HeroBox = 3,
-        CropsPackage = 4
+        CropsPackage = 4,
+        OpenBox = Box,
+        OpenChest = 5,
+        Bag = 6,
+        RewardBagByUsing = 7,
+        Item = 8,
+        SubIsland = 9,
     }
 }

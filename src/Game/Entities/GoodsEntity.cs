@@ -22,7 +22,7 @@ namespace Hotfix.Game.Entities
     /// properties, drops and timers are derived from them, and the state is exported as protobuf
     /// messages for the server.
     /// </summary>
-    public class GoodsEntity : EntityBase
+    public partial class GoodsEntity : EntityBase
     {
         /// <summary>
         /// One generator shared by all entities. Its current id is used as the index for entities

@@ -30,7 +30,7 @@ namespace Hotfix.Game.Entities
     /// Hero built from an NPC id; base attributes come from the NPC record, and each level above 1
     /// adds the ExpUp record's gains.
     /// </summary>
-    public class HeroEntity : EntityBase
+    public partial class HeroEntity : EntityBase
     {
         protected override bool InitializeProperties(object context)
         {

@@ -7,6 +7,7 @@ namespace Hotfix.Game.Modules.Activity
     {
         Waiting = 0,
         Open = 1,
-        Over = 2
+        Over = 2,
+        Preview = 3,
     }
 }

@@ -23,5 +23,9 @@ namespace Hotfix.Game.Modules.Activity
 
         // 商城 活动 特殊小岛...
         MythicalIsland = 31,
+        DragonHunt = 32,
+        MoneyHunt = 33,
+        TreasureLand = 34,
+        VipLimitTimeFree = 35,
     }
 }

@@ -6,6 +6,8 @@ namespace Hotfix.Game.Modules.Bubble
     public enum BubbleType
     {
         UIBubble = 0,
-        SceneBubble
+        SceneBubble,
+        Bag = 2,
+        Room = 3,
     }
 }

@@ -12,6 +12,8 @@ namespace Hotfix.Game.Modules.Guide
         LeftTop = 5,
         RightTop = 6,
         LeftBottom = 7,
-        RightBottom = 8
+        RightBottom = 8,
+        // No arrow.
+        None = 0,
     }
 }

@@ -8,6 +8,7 @@ namespace Hotfix.Game.Modules.Guide
         Normal = 1,
         Awake = 2,
         MergeTips = 3,
-        HeroLevelUpTips = 4
+        HeroLevelUpTips = 4,
+        BySelf = 5,
     }
 }

@@ -9,6 +9,8 @@ namespace Hotfix.Game.Modules.Guide
         FirstOpenBuyPhysicalPanel = 2,
         SecondPhysicalNoEnough = 3,
         SecondPhysicalNoEnoughAddButton = 4,
-        BuyWorkerButton = 5
+        BuyWorkerButton = 5,
+        FirstPhysicalNoEnoughAddButton = 6,
+        WorkerNoEnough = 7,
     }
 }

@@ -6,6 +6,7 @@ namespace Hotfix.Game.Modules.Scene
     public enum BlockState
     {
         Open = 0,
-        Lock = 1
+        Lock = 1,
+        None = 2,
     }
 }

@@ -6,6 +6,8 @@ namespace Hotfix.Game.Modules.Spirit
     public enum SpiritType
     {
         Normal = 1,
-        Ad = 2
+        Ad = 2,
+        ViceNormal = 3,
+        ViceNormal2 = 4,
     }
 }

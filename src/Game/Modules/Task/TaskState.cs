@@ -7,6 +7,12 @@ namespace Hotfix.Game.Modules.Task
     {
         Received = 0,
         Available = 1,
-        UnClaimable = 2
+        UnClaimable = 2,
+        // Names the daily tasks use: a task runs, finishes with its reward to get, and is got.
+        Running = UnClaimable,
+        FinishAndCanGet = Available,
+        TaskFinish = Available,
+        Get = Received,
+        TaskReceived = Received,
     }
 }

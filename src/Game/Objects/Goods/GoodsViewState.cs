@@ -12,4 +12,5 @@ public enum GoodsViewState
     /// </summary>
     Noraml,
     Disappear,
+    AppearAnim = Appear,
 }

@@ -38,7 +38,7 @@ namespace Hotfix.Game.UI.Shop
 {
     [Asset("Assets/Bundles/UI/UIView/Shop/Prefabs/ShopPanel.prefab")]
     [UIView(UILayer = "Window")]
-    public class ShopPanel : UIPanel
+    public partial class ShopPanel : UIPanel
     {
         private const string CostItemImageNoAds = "Assets/Bundles/UI/UICommon/Textures/NOAds.png";
         private readonly ShopModule _shopModule = GetModule<ShopModule>();
