@@ -128,5 +128,58 @@ namespace Hotfix.Common.Constant
         /// How a goods is recycled (text).
         /// </summary>
         public const int RecyclePlanType = 314;
+
+        /// <summary>
+        /// Facing of a castle foundation (DirectionDef).
+        /// </summary>
+        public const int Direct = 315;
+
+        /// <summary>
+        /// 1 while a reward goods still shows its box.
+        /// </summary>
+        public const int ShowBoxType = 316;
+
+        public const int ThemeId = 317;
+
+        /// <summary>
+        /// Digs an ore needs for its current stage, and the digs done.
+        /// </summary>
+        public const int OreStageNeed = 318;
+        public const int OreStageStep = 319;
+
+        /// <summary>
+        /// Animation a goods view plays (text); empty for none.
+        /// </summary>
+        public const int AnimationName = 320;
+
+        /// <summary>
+        /// Set while a crop is producing.
+        /// </summary>
+        public const int IsProduction = 321;
+
+        /// <summary>
+        /// Goods id an exhibit is producing; 0 when none.
+        /// </summary>
+        public const int InProductGoodsId = 322;
+
+        /// <summary>
+        /// Whether an ore can be dug now, how many digs a day it allows and its daily cycles.
+        /// </summary>
+        public const int Extractable = 323;
+        public const int DailyExtractLimit = 324;
+        public const int DailyCycleLimit = 325;
+
+        public const int TestUser = 326;
+
+        /// <summary>
+        /// Icons (paths) of a castle foundation, built and not built.
+        /// </summary>
+        public const int FoundationIcon = 327;
+        public const int FoundationNoBuiltIcon = 328;
+
+        /// <summary>
+        /// Reward state of an activity castle (ActivityCastleState).
+        /// </summary>
+        public const int ActivityCastleState = 329;
     }
 }

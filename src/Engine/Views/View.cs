@@ -676,9 +676,25 @@ namespace Hotfix.Engine.Views
 			return await CreateView(type, new AssetsPool(), null, token, context);
 		}
 
-		public static async UniTask<T> CreateTopView<T>(CancellationToken token, object context = null) where T : class
+		public static async UniTask<T> CreateTopView<T>(CancellationToken cancellationToken = default, object context = null) where T : class
 		{
-			return await CreateTopView(typeof(T), token, context) as T;
+			return await CreateTopView(typeof(T), cancellationToken, context) as T;
+		}
+
+		/// <summary>
+		/// A top view opened with a context and no cancellation.
+		/// </summary>
+		public static async UniTask<T> CreateTopView<T>(object context) where T : class
+		{
+			return await CreateTopView(typeof(T), CancellationToken.None, context) as T;
+		}
+
+		/// <summary>
+		/// A top view from the given prefab, opened with a context and no cancellation.
+		/// </summary>
+		public static async UniTask<T> CreateTopView<T>(string prefab, object context, bool loadSync = false) where T : class
+		{
+			return await CreateTopView(typeof(T), CancellationToken.None, prefab, loadSync, context) as T;
 		}
 
 		public static async UniTask<IView> CreateTopView(Type type, CancellationToken token, string prefab, bool loadSync = false, object context = null)

@@ -204,7 +204,7 @@ namespace Hotfix.Game.Modules.Shop
                 if (sceneId != SceneConstDef.SceneId_Second)
                 {
                     var sceneConf = _travelModule.GetSceneConfig(SceneConstDef.SceneId_Second);
-                    _hasViceIslandRedPoint = _travelModule.IsTravelUnlock((TravelTypeDef) sceneConf.Type, sceneConf.Condition);
+                    _hasViceIslandRedPoint = _travelModule.IsTravelUnlock(sceneConf.Type, sceneConf.Condition);
                 }
                 else
                 {

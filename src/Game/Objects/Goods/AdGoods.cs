@@ -89,7 +89,7 @@ namespace Hotfix.Game.Objects.Goods
             if (endTime > 0 && now >= endTime + coolDown)
                 return;
             
-            await CreateTopView<FetchImmediately>(cancel: GetDestroyCancellationToken(), context: Entity);
+            await CreateTopView<FetchImmediately>(cancellationToken: GetDestroyCancellationToken(), context: Entity);
         }
 
         protected override int GetBindingDepth() => 2;

@@ -353,7 +353,7 @@ namespace Hotfix.Game.Scenes.Board
 
         private async UniTask OpenRewardSelectDialog()
         {
-            var view = await CreateTopView<SpiritAdvertising>(cancel: GetDestroyCancellationToken(), context: _spiritContext);
+            var view = await CreateTopView<SpiritAdvertising>(cancellationToken: GetDestroyCancellationToken(), context: _spiritContext);
             // The first callback receives the chosen reward; the second resumes the flight paused
             // by OpenAdvertisingSpirit.
             view.SetSelectCallBack(ExecuteGoodsDrop,() =>

@@ -168,7 +168,7 @@ namespace Hotfix.Game.UI.Activity
             var context = new UIPlayEffectEventContext(pos, delay);
             context.ResourcesContexts.Add(new ResourcesContext(ResourceType.Power, num));
                 
-            vFrame.Core.Singletons.Singleton<global::Game.GameApp>.Instance().GetEventDispatcher().DispatchEvent(Hotfix.Game.Event.EventId.UIPlayEffectEvent, context);
+            vFrame.Core.Singletons.Singleton<global::Game.GameApp>.Instance().GetEventDispatcher().DispatchEvent(Hotfix.Game.Modules.Activity.EventId.UIPlayEffectEvent, context);
         }
     }
 }

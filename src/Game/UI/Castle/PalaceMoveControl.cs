@@ -130,7 +130,7 @@ namespace Hotfix.Game.UI.Castle
             ulong foundationId;
             // For stairs the target passed in is the foundation; other goods look their castle up
             // through GoodsModule, and an id of 0 means none was found.
-            if (_entity.GetIntProperty(GoodsPropertyDef.Type) == GoodsTypeDef.Stairs)
+            if (_entity.GetIntProperty(GoodsPropertyDef.Type) == (int)GoodsTypeDef.Stairs)
             {
                 foundationId = _targetEntityId;
             }
@@ -155,7 +155,7 @@ namespace Hotfix.Game.UI.Castle
 
             var entity = baseEntity as GoodsEntity;
             // Every target type other than Castle is treated as a foundation.
-            if (baseEntity.GetIntProperty(GoodsPropertyDef.Type) != GoodsTypeDef.Castle)
+            if (baseEntity.GetIntProperty(GoodsPropertyDef.Type) != (int)GoodsTypeDef.Castle)
             {
                 return CalcFoundationPosition(entity);
             }

@@ -27,6 +27,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using vFrame.Core.Events;
 using vFrame.UI;
+using Views = Hotfix.Engine.Views;
 
 namespace Hotfix.Game.UI.Common
 {
@@ -193,14 +194,14 @@ namespace Hotfix.Game.UI.Common
                     {
                         if (_resourceType == ResourceType.Gold)
                         {
-                            var shopPanel = await Views.View.CreateTopView<ShopPanel>(CancellationToken: GetDestroyCancellationToken());
+                            var shopPanel = await Views.View.CreateTopView<ShopPanel>(cancellationToken: GetDestroyCancellationToken());
                             shopPanel.ChangePage(0);
                             var eventLogModule = Singleton<HotfixApp>.Instance().GetModuleManager().GetModule<EventLogModule>();
                             eventLogModule.LogClickCoinShop();
                         }
                         else if (BuyDiamondEnable == 1)
                         {
-                            await Views.View.CreateTopView<Game.UI.RechargeShop.RechargeShopPanel>(CancellationToken: GetDestroyCancellationToken());
+                            await Views.View.CreateTopView<Game.UI.RechargeShop.RechargeShopPanel>(cancellationToken: GetDestroyCancellationToken());
                             var eventLogModule = Singleton<HotfixApp>.Instance().GetModuleManager().GetModule<EventLogModule>();
                             eventLogModule.LogClickDiamondShop();
                         }
@@ -212,7 +213,7 @@ namespace Hotfix.Game.UI.Common
                         Singleton<HotfixApp>.Instance().GetUIManager().AddTextNotificationId("ID_TIPS_ENERGY");
                         break;
                     }
-                    await Views.View.CreateTopView<ManualShopPanel>(CancellationToken: GetDestroyCancellationToken());
+                    await Views.View.CreateTopView<ManualShopPanel>(cancellationToken: GetDestroyCancellationToken());
                     break;
                 // Checks the switch again because the button can still receive clicks even when
                 // hidden.
@@ -228,7 +229,7 @@ namespace Hotfix.Game.UI.Common
                     // Marks the guide as done before the panel opens, so it is marked even if the
                     // panel fails to load.
                     _guideTipsArrowModule.MarkBuyWorkerComplete();
-                    await Views.View.CreateTopView<WorkerPanel>(CancellationToken: GetDestroyCancellationToken());
+                    await Views.View.CreateTopView<WorkerPanel>(cancellationToken: GetDestroyCancellationToken());
                     break;
                 default:
                     // Resource types without a handled case, such as tickets, Key or Exp, throw

@@ -20,6 +20,7 @@ using vFrame.UI;
 using Game.Network;
 using DG.Tweening;
 using UnityEngine.UI;
+using Views = Hotfix.Engine.Views;
 
 namespace Hotfix.Game.UI.Common
 {

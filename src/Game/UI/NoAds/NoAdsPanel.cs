@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Cysharp.Threading.Tasks;
+using Game.Constant;
 using Game;
 using Hotfix.Common.Constant;
 using Hotfix.Common.Utils;

@@ -11,6 +11,7 @@ namespace Hotfix.Game.UI.Popup
     using Modules.Utils;
     using vFrame.UI;
     using XlsxConvert.Auto.ResourcesConf;
+    using Hotfix.Common.Constant;
 
     /// <summary>
     /// Star progress popup. Stars below the castle level are full, the star at the level shows

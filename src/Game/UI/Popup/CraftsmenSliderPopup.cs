@@ -7,6 +7,7 @@ namespace Hotfix.Game.UI.Popup
     using Entities;
     using vFrame.UI;
     using Hotfix.Common.Utils;
+    using Hotfix.Common.Constant;
 
     /// <summary>
     /// Worker progress bar. Fill is the entity's craftsmen progress over the configured total.

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Game.Constant;
+using Hotfix.Common.Constant;
 using Hotfix.Game.Modules.Activity;
 using Hotfix.Common.Utils;
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Game.Constant;
+using Hotfix.Common.Constant;
 using Hotfix.Game.Modules.Order;
 using Hotfix.Common.Utils;
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Game.Constant;
+using Hotfix.Common.Constant;
 using Hotfix.Common.Utils;
 using vFrame.Core.ObjectPools;
 using vFrame.Core.ObjectPools.Builtin;

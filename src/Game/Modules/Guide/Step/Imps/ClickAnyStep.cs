@@ -1,4 +1,5 @@
 using Cysharp.Threading.Tasks;
+using Game.Constant;
 using Hotfix.Engine;
 using Hotfix.Engine.Base.Singletons;
 using Hotfix.Game.UI.Guide;

@@ -1,0 +1,17 @@
+namespace Hotfix.Common.Constant
+{
+    /// <summary>
+    /// Goods property keys of ores and resource trees: the same keys as GoodsProperty's. A tree's
+    /// felling round starts at BeginTime and lasts TimeRound seconds.
+    /// </summary>
+    public static class PropertyID
+    {
+        public const int BeginTime = GoodsProperty.LAST_COUNTDOWN_START_TIME;
+        public const int TimeRound = GoodsProperty.COUNTDOWN_TIME;
+        public const int HasNext = GoodsProperty.COUNTDOWN_AUTO_CYCLE;
+        public const int ExtractableFlag = GoodsProperty.Extractable;
+        public const int DailyExtLimit = GoodsProperty.DailyExtractLimit;
+        public const int DailyCycleLimit = GoodsProperty.DailyCycleLimit;
+        public const int TestUser = GoodsProperty.TestUser;
+    }
+}
