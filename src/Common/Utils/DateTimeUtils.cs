@@ -11,7 +11,7 @@ namespace Hotfix.Common.Utils
         /// <summary>
         /// The moment as local time of this device.
         /// </summary>
-        public static DateTime TimeStampToDateTime(long timeStamp)
+        public static DateTime TimeStampToDateTime(this long timeStamp)
         {
             return DateTimeOffset.FromUnixTimeSeconds(timeStamp).LocalDateTime;
         }
@@ -20,7 +20,7 @@ namespace Hotfix.Common.Utils
         /// The moment as UTC; callers add a zone offset to the stamp first to read a server's
         /// wall clock.
         /// </summary>
-        public static DateTime TimeStampToDateTimeUtc(long timeStamp)
+        public static DateTime TimeStampToDateTimeUtc(this long timeStamp)
         {
             return DateTimeOffset.FromUnixTimeSeconds(timeStamp).UtcDateTime;
         }
@@ -28,7 +28,7 @@ namespace Hotfix.Common.Utils
         /// <summary>
         /// A DateTime of unspecified kind is taken as local time, e.g. the Date of a local time.
         /// </summary>
-        public static long DateTimeToTimeStamp(DateTime dateTime)
+        public static long DateTimeToTimeStamp(this DateTime dateTime)
         {
             var utc = dateTime.Kind == DateTimeKind.Utc ? dateTime : dateTime.ToUniversalTime();
             return new DateTimeOffset(utc).ToUnixTimeSeconds();

@@ -30,7 +30,7 @@ namespace Hotfix.Common.Utils
 
         #region 后台配置 / 资源
 
-        public static GoodsConf_Goods_Record GetGoodsConfig(int goodsId)
+        public static GoodsConf_Goods_Record GetGoodsConfig(this int goodsId)
         {
             return Reader.GetRecord<GoodsConf_Goods_Record>("Id", goodsId);
         }

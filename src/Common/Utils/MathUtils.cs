@@ -5,7 +5,7 @@ namespace Hotfix.Common.Utils
             /// <summary>
             /// 加法。 并且结果位于[0,2147483647]区间
             /// </summary>
-            public static int Plus(int a, int b)
+            public static int Plus(this int a, int b)
             {
                 // Widening to long before adding keeps int.MaxValue + 1 from wrapping; that sum
                 // clamps to 2147483647.
@@ -15,7 +15,7 @@ namespace Hotfix.Common.Utils
             /// <summary>
             /// 减法。 并且结果位于[0,2147483647]区间
             /// </summary>
-            public static int Minus(int a, int b)
+            public static int Minus(this int a, int b)
             {
                 // Minus(3, 5) gives 0, not -2.
                 return ClampToNonNegativeInteger((long)a - b);

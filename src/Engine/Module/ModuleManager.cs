@@ -90,7 +90,7 @@ namespace Hotfix.Engine.Module
         {
             if (!_modules.ContainsKey(type))
             {
-                Logger.Warning(Game.Constant.LogTagDef.Game, "Cannot find module type {0}", type);
+                Logger.Warning(global::Game.Constant.LogTagDef.Game, "Cannot find module type {0}", type);
                 return null;
             }
             return _modules[type];

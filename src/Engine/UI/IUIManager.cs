@@ -16,6 +16,7 @@ namespace Hotfix.Engine.UI
         /// Asynchronous; the bool reports whether the layer switch succeeded.
         /// </summary>
         UniTask<bool> ChangeLayer(Type type, object context = null);
+        UniTask<bool> ChangeLayer<T>(object context = null);
         int GetInLayerUICount();
 
         RectTransform GetCanvasByViewLevel(string viewLevel);

@@ -369,6 +369,11 @@ namespace Hotfix.Engine.UI
             return true;
         }
 
+        public UniTask<bool> ChangeLayer<T>(object context = null)
+        {
+            return ChangeLayer(typeof(T), context);
+        }
+
         /// <summary>
         /// The old layer is left before the new one is created, so both are never visible together;
         /// on failure no layer is active.

@@ -76,7 +76,11 @@ namespace Hotfix.Common.Constant
 
         WorkerFree,
         
-        HasReward
+        HasReward,
+        // Other names of the keys above.
+        PiD = GoodsId,
+        ExhibitionCreateTime = ExhibitionLastRecvTime,
+        ExhibitFinishTime = ExhibitionRecvInterval,
     }
     }
 }

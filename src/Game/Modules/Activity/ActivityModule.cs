@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Cysharp.Threading.Tasks;
+using Game.Utils;
 using Game;
 using Game.Constant;
 using Game.Core.Configs;

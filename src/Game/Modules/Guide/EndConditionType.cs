@@ -5,6 +5,7 @@ namespace Hotfix.Game.Modules.Guide
     /// </summary>
     public enum EndConditionType
     {
-        AreaUnLock = 1
+        AreaUnLock = 1,
+        DurationLimit = 2,
     }
 }

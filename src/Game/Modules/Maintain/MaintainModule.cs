@@ -377,7 +377,7 @@ namespace Hotfix.Game.Modules.Maintain
             {
                 // When the board has no free cell near the start, the reward is created as a
                 // bubble at screen centre instead.
-                _bubbleModule.CreateBubbleToScene(new List<int> { rewardId }, Common.Constant.UIDef.UILevel.GetLocalPositionByScreenCenter("Object"));
+                _bubbleModule.CreateBubbleToScene(new List<int> { rewardId }, Hotfix.Common.Constant.UIDef.UILevel.GetLocalPositionByScreenCenter("Object"));
             }
 
             // Only the threshold is deducted and the extra carries over. For example, 7 points

@@ -2,6 +2,7 @@ using Clientproto;
 using Cysharp.Threading.Tasks;
 using Game.Common;
 using Game.Constant;
+using Game;
 using Hotfix.Engine.Base.Components;
 using Hotfix.Game.Modules.Scene;
 using UnityEngine;
@@ -159,7 +160,7 @@ namespace Hotfix.Game.Modules.Player
                 return;
             }
             
-            if (e.GetEventID() == EventIdDef.OnApplicationFocus)
+            if ((EventIdDef)e.GetEventID() == EventIdDef.OnApplicationFocus)
             {
                 var focus = (bool)e.GetContext();
                 Loggers.Logger.Info(LogTagDef.PlayerSync, "🔄 应用焦点变化触发数据同步, 获得焦点: {0}, 时间: {1}", focus, System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff"));
@@ -175,7 +176,7 @@ namespace Hotfix.Game.Modules.Player
                 return true;
             }
             
-            if (e.GetVoteID() == EventIdDef.OnApplicationWantsToQuit)
+            if ((EventIdDef)e.GetVoteID() == EventIdDef.OnApplicationWantsToQuit)
             {
                 // The quit is put off and SyncImmediatelyAndQuit quits after the upload, whether
                 // or not it succeeded.

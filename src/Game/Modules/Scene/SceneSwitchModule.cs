@@ -1,5 +1,6 @@
 using Cysharp.Threading.Tasks;
 using Hotfix.Common.Constant;
+using static Hotfix.Common.Constant.EntityDef;
 using Hotfix.Engine;
 using Hotfix.Engine.Base.Singletons;
 using Hotfix.Engine.GameState;
@@ -41,7 +42,7 @@ namespace Hotfix.Game.Modules.Scene
             _sceneFinallyModule = GetModule<SceneFinallyModule>();
         }
 
-        public async UniTask ChangeScene(int sceneId,int activityId)
+        public async UniTask ChangeScene(int sceneId,int activityId = 0)
         {
             // 先同步数据
             if (!await _playerSyncModule.SyncImmediately())

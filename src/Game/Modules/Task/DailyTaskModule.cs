@@ -23,7 +23,7 @@ using vFrame.Core.Singletons;
 
 namespace Hotfix.Game.Modules.Task
 {
-    public class DailyTaskModule : ModuleBase
+    public partial class DailyTaskModule : ModuleBase
     {
         private const int TaskKindType = 2;
 

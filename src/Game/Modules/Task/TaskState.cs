@@ -8,11 +8,9 @@ namespace Hotfix.Game.Modules.Task
         Received = 0,
         Available = 1,
         UnClaimable = 2,
-        // Names the daily tasks use: a task runs, finishes with its reward to get, and is got.
-        Running = UnClaimable,
-        FinishAndCanGet = Available,
+        // Names the daily task items use: a finished task has its reward to get; a received one
+        // has been got.
         TaskFinish = Available,
-        Get = Received,
         TaskReceived = Received,
     }
 }

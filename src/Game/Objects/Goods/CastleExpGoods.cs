@@ -15,7 +15,7 @@ namespace Hotfix.Game.Objects.Goods
         public override async UniTask OnClick()
         {
             await base.OnClick();
-            if (Entity.State == Common.Constant.GoodsState.Unactivated)
+            if (Entity.State == Hotfix.Common.Constant.GoodsState.Unactivated)
             {
                 return;
             }

@@ -2,6 +2,7 @@ using Cysharp.Threading.Tasks;
 using Hotfix.Engine.Views;
 using Hotfix.Game.Modules.Goods;
 using Hotfix.Game.UI.Castle;
+using Hotfix.Game.UI.Popup;
 
 namespace Hotfix.Game.Objects.Goods
 {
@@ -15,7 +16,7 @@ namespace Hotfix.Game.Objects.Goods
         public override async UniTask OnClick()
         {
             await base.OnClick();
-            if (Entity.State == Common.Constant.GoodsState.Unactivated)
+            if (Entity.State == Hotfix.Common.Constant.GoodsState.Unactivated)
             {
                 return;
             }

@@ -5,6 +5,7 @@ using Cysharp.Threading.Tasks;
 using Game;
 using Game.Constant;
 using Game.UI;
+using static Hotfix.Common.Constant.EntityDef;
 using static Hotfix.Common.Constant.ViewDef;
 using Hotfix.Common.Constant;
 using Hotfix.Common.Utils;

@@ -1,6 +1,7 @@
 using Cysharp.Threading.Tasks;
 using Hotfix.Engine.Views;
 using Hotfix.Engine.Views.Attributes;
+using Hotfix.Game.Modules.Guide;
 using UnityEngine;
 using Game;
 using Game.Constant;

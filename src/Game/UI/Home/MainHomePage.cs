@@ -15,6 +15,7 @@ using Hotfix.Engine.Resource;
 using Hotfix.Engine.UI.Attributes;
 using Hotfix.Engine.Views;
 using Hotfix.Engine.Views.Attributes;
+using Hotfix.Engine;
 using Hotfix.Game.Modules.Activity;
 using Hotfix.Game.Modules.Ad;
 using Hotfix.Game.Modules.Buddy;

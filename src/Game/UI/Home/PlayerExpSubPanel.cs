@@ -6,6 +6,7 @@ using Hotfix.Common.Utils;
 using Hotfix.Engine.Base.Components;
 using Hotfix.Engine.UI;
 using Hotfix.Engine.Views.Attributes;
+using Hotfix.Engine.Views;
 using Hotfix.Game.Common.EventContexts;
 using Hotfix.Game.Modules.Scene;
 using UnityEngine;

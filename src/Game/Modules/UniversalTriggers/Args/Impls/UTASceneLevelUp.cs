@@ -8,7 +8,7 @@ namespace Hotfix.Game.Modules.UniversalTriggers.Args.Impls
         public int SceneId;
         public int Level;
 
-        public UTASceneLevelUp(int sceneId, int level) {
+        public UTASceneLevelUp(int sceneId, int level = 0) {
             SceneId = sceneId;
             Level = level;
         }
