@@ -7,6 +7,10 @@ namespace Hotfix.Game.Modules.Task
     {
         Received = 0,
         Available = 1,
-        UnClaimable = 2
+        UnClaimable = 2,
+        // Names the daily task items use: a finished task has its reward to get; a received one
+        // has been got.
+        TaskFinish = Available,
+        TaskReceived = Received,
     }
 }

@@ -16,11 +16,11 @@ using Hotfix.Game.Modules.Scene;
 using System;
 using UnityEngine;
 using vFrame.Core.Events;
-using vFrame.Core.Mono;
 using vFrame.UI;
 using Game.Network;
 using DG.Tweening;
 using UnityEngine.UI;
+using Views = Hotfix.Engine.Views;
 
 namespace Hotfix.Game.UI.Common
 {
