@@ -37,7 +37,7 @@ namespace Game.Scenes.Tiles
         /// <summary>
         /// Position of the tile's left corner, where a goods of that tile is placed.
         /// </summary>
-        public static Vector2 GetTileOrigin(Vector2Int location)
+        public static Vector2 GetTileOrigin(this Vector2Int location)
         {
             return new Vector2(
                 _origin.x + (location.x + location.y) * HalfWidth,
@@ -47,7 +47,7 @@ namespace Game.Scenes.Tiles
         /// <summary>
         /// Position of the tile's centre.
         /// </summary>
-        public static Vector2 GetTileCenter(Vector2Int location)
+        public static Vector2 GetTileCenter(this Vector2Int location)
         {
             var origin = GetTileOrigin(location);
             return new Vector2(origin.x + HalfWidth, origin.y);
