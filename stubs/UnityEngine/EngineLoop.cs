@@ -353,7 +353,39 @@ namespace UnityEngine
                     return found;
                 }
             }
-            return null;
+            // Else the path is the end of an object's path ("SafeArea/PlayBtn"): the last such active object in
+            // hierarchy order, the one drawn on top, is taken.
+            GameObject last = null;
+            foreach (var root in s_Roots.ToArray())
+            {
+                if (root.activeInHierarchy)
+                {
+                    FindActiveEnd(root.transform, path.Split('/'), ref last);
+                }
+            }
+            return last;
+        }
+
+        private static void FindActiveEnd(Transform t, string[] parts, ref GameObject last)
+        {
+            var at = t;
+            int i = parts.Length - 1;
+            while (i >= 0 && at != null && at.name == parts[i])
+            {
+                at = at.parent;
+                i--;
+            }
+            if (i < 0)
+            {
+                last = t.gameObject;
+            }
+            foreach (var child in t.m_Children.ToArray())
+            {
+                if (child.gameObject.activeInHierarchy)
+                {
+                    FindActiveEnd(child, parts, ref last);
+                }
+            }
         }
 
         private static GameObject FindActiveChild(Transform t, string[] parts, int index)
