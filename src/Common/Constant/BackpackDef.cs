@@ -563,6 +563,7 @@ namespace Hotfix.Common.Constant
         Default = Normal,
         Activated = Normal,
         Using = Normal,
+        Unlocked = Normal,
     }
 
     /// <summary>

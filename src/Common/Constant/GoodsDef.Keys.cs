@@ -6,6 +6,7 @@ namespace Hotfix.Common.Constant
         /// Goods property keys: the same keys as GoodsProperty's.
         /// </summary>
         public const int BuildStartTimeStamp = GoodsProperty.StartTimestamp;
+        public const int BuildTimeStamp = GoodsProperty.StartTimestamp;
         public const int BuildTime = GoodsProperty.BuildTime;
         public const int Type = GoodsProperty.GOODS_TYPE;
         public const int CessenId = GoodsProperty.ID;

@@ -133,7 +133,7 @@ namespace Hotfix.Common.Utils
             anim.clip = clip;
         }
 
-        public static void ResetThenPlayByName(Transform transform, string name, bool isOnlyPlaySelf = true)
+        public static void ResetThenPlayByName(this Transform transform, string name, bool isOnlyPlaySelf = true)
         {
             // Play() without a name plays the default clip, so the clip is swapped first. If the
             // lookup fails, the previous default clip plays.

@@ -5,7 +5,7 @@ namespace Hotfix.Common.Utils
 {
     public static class LocalizationUtils
     {
-        public static string GetLocalizedText(string localizeId)
+        public static string GetLocalizedText(this string localizeId)
         {
             return Singleton<GameApp>.Instance().GetLocalization().GetText(localizeId);
         }

@@ -24,7 +24,7 @@ namespace Hotfix.Common.Utils
             return formatTimestamp.ToString(format);
         }
 
-        public static string TimeStampFormatCommon(long stamp)
+        public static string TimeStampFormatCommon(this long stamp)
         {
             // Hours are not capped at 24: 90061 seconds gives 25:01:01.
             return TimeFormat(stamp / 3600) + ":" + TimeFormat(stamp % 3600 / 60) + ":" + TimeFormat(stamp % 3600 % 60);

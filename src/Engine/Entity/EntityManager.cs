@@ -46,7 +46,7 @@ namespace Hotfix.Engine.Entity
             return entity;
         }
 
-        public T CreateEntity<T>(object context) where T : EntityBase
+        public T CreateEntity<T>(object context = null) where T : EntityBase
         {
             var ret = CreateEntity(typeof(T), context);
             return ret as T;

@@ -15,7 +15,7 @@ namespace Hotfix.Engine.Entity
         /// The context object is handed to the new entity as it is created.
         /// </summary>
         EntityBase CreateEntity(Type type, object context);
-        T CreateEntity<T>(object context) where T : EntityBase;
+        T CreateEntity<T>(object context = null) where T : EntityBase;
 
         void DestroyEntity(EntityBase entity);
         void DestroyAllEntities();

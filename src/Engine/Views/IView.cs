@@ -51,6 +51,6 @@ namespace Hotfix.Engine.Views
         /// <summary>
         /// Completes with an object once the view is recycled. The token cancels the wait.
         /// </summary>
-        UniTask<object> WaitForRecycle(CancellationToken token);
+        UniTask<object> WaitForRecycle(CancellationToken token = default);
     }
 }

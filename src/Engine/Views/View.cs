@@ -470,7 +470,7 @@ namespace Hotfix.Engine.Views
 		/// Only one waiter is kept; calling this again replaces the earlier source. Cancelling the
 		/// token cancels the wait.
 		/// </summary>
-		public UniTask<object> WaitForRecycle(CancellationToken token)
+		public UniTask<object> WaitForRecycle(CancellationToken token = default)
 		{
 			UCS = new UniTaskCompletionSource<object>();
 			token.Register(() =>

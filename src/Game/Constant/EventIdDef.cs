@@ -281,6 +281,8 @@ namespace Game.Constant
         GuideTipsArrowShow = ShowGuideArrowTips,
         GuideTipsArrowComplete = RecycleGuideArrowTips,
         UIManagerOnInLayerUpdate = UIInLayerUICountChanged,
+        GuideFrameRegister = GuideElementRegister,
+        BoardShowResourcesEffect = UIPlayEffect,
         // Events with no number above.
         OnApplicationFocus = 1251,
         OnApplicationWantsToQuit = 1252,
@@ -327,5 +329,7 @@ namespace Game.Constant
         UpdateShopItemPanel = 1293,
         UpdateShopPanel = 1294,
         UpdateShopPanelUnlockReveal = 1295,
+        GuideUiElementClickWhenGuide = 1296,
+        CurrencyInfoUpdate = 1297,
     }
 }

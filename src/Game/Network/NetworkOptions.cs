@@ -21,7 +21,7 @@ namespace Game.Network
         /// ShowWaiting only shows and hides the waiting panel around one request; serverType picks
         /// which registered service is used.
         /// </summary>
-        public NetworkOptions(ServerType serverType, bool showWaiting)
+        public NetworkOptions(ServerType serverType, bool showWaiting = false)
         {
             ServerType = serverType;
             ShowWaiting = showWaiting;

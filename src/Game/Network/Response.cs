@@ -47,7 +47,7 @@ namespace Game.Network
         /// Shorthand for the constructor; Ok false with NetworkOk true means the server answered
         /// but the call did not succeed.
         /// </summary>
-        public static Response From(bool ok, bool networkOk, object data, int respRet = 0, string respCode = "")
+        public static Response From(bool ok, bool networkOk, object data = null, int respRet = 0, string respCode = "")
         {
             return new Response(ok, networkOk, data, respRet, respCode);
         }

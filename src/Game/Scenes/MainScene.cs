@@ -85,7 +85,7 @@ namespace Hotfix.Game.Scenes
             SendLoadingEvent(LoadingType.Finish);
 
             _trigger = _triggerModule.AddTrigger(TriggerTypeDef.ActiveAnyArea, UniversalTriggerArgs.Empty,
-                new UTHFunctorAsync(OnAreaActivateTrigger), TriggerPriorityDef.ShowAreaActive);
+                new UTHFunctorAsync(OnAreaActivateTrigger, TriggerPriorityDef.ShowAreaActive));
             return true;
         }
 

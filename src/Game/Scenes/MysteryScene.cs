@@ -122,7 +122,7 @@ namespace Hotfix.Game.Scenes
             // removed.
             _triggers.Clear();
             var trigger = _triggerModule.AddTrigger(TriggerTypeDef.MoveAndActiveArea, UniversalTriggerArgs.Empty,
-                new UTHFunctorAsync(OnMoveAndActiveAreaTrigger), TriggerPriorityDef.SceneCameraMove);
+                new UTHFunctorAsync(OnMoveAndActiveAreaTrigger, TriggerPriorityDef.SceneCameraMove));
             _triggers.Add(trigger);
         }
 

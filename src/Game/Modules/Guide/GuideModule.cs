@@ -145,7 +145,7 @@ namespace Hotfix.Game.Modules.Guide
                 return true;
             }
 
-            var tryParseResult = int.TryParse(goodsLocationStr[0], NumberStyles.Float, CultureInfo.InvariantCulture, out var x) &&
+            var tryParseResult = int.TryParse(goodsLocationStr[0], NumberStyles.Float, CultureInfo.InvariantCulture, out var x) &
                                  int.TryParse(goodsLocationStr[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var y);
             if (!tryParseResult)
             {

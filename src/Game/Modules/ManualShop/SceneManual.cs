@@ -500,7 +500,7 @@ namespace Hotfix.Game.Modules.ManualShop
         {
             var action = new PARManualShopPurchase()
             {
-                ItemType = type,
+                ItemType = (EmActionGiftType)type,
                 BuyTimes = buyTimes,
                 ResourceChange = resourceChange
             };

@@ -23,7 +23,7 @@ namespace Hotfix.Game.Modules.Order
         {
             Id = id;
         }
-        public void UpdateOrders(int recipe, long beginTime, long coolTime, ulong npc)
+        public void UpdateOrders(int recipe, long beginTime, long coolTime, ulong npc = 0)
         {
             Recipe = recipe;
             BeginTime = beginTime;

@@ -115,7 +115,7 @@ namespace Hotfix.Game.Modules.Scene
             // Cleared so that reactivation does not throw on duplicate GiftId keys in LoadConfig.
             _landDic.Clear();
             _payRecordModule = GetModule<PayRecordModule>();
-            GameConfigReader configReader = Singleton<GameApp>.Instance().GetConfigReader();
+            var configReader = Singleton<GameApp>.Instance().GetConfigReader();
             configReader.TraverseAllRecord<PayConf_Islands_Record>(LoadConfig);
         }
 

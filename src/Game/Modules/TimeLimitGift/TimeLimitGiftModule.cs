@@ -420,7 +420,7 @@ namespace Hotfix.Game.Modules.TimeLimitGift
                 return 0;
             var availableId = 0;
             var idArray = giftTrigger.GetGiftIds();
-            for (var index = 0; index < idArray.Length; ++index)
+            for (var index = 0; index < idArray.Count; ++index)
             {
                 availableId = idArray[index];
                 // A saved start time of -1 marks a gift removed through RemoveGift, so the loop

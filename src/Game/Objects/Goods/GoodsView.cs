@@ -410,7 +410,7 @@ namespace Hotfix.Game.Objects.Goods
             GoodsContent?.PlayIconAnim(targetLocation);
         }
 
-        public void StopMergePreview(bool immediately)
+        public void StopMergePreview(bool immediately = false)
         {
             StopGlowAnim();
             GoodsContent?.StopIconAnim(immediately);

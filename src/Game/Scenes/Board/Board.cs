@@ -285,7 +285,7 @@ namespace Hotfix.Game.Scenes.Board
         public readonly List<ulong> EntityIds;
         public readonly ulong ShowInfoEntityId;
 
-        public GoodsViewAddContext(int delay, IEnumerable<ulong> entities, bool playAppearAnim,
+        public GoodsViewAddContext(int delay, IEnumerable<ulong> entities, bool playAppearAnim = true,
             bool droppedEffect = false, ulong showInfoEntityId = 0)
         {
             Delay = delay;

@@ -46,6 +46,7 @@ using App = vFrame.Core.Singletons.Singleton<Game.GameApp>;
 using HotfixApp = Hotfix.Engine.Base.Singletons.Singleton<Hotfix.Engine.HotfixApp>;
 using Logger = vFrame.Core.Loggers.Logger;
 using View = Hotfix.Engine.Views.View;
+using Area = Hotfix.Game.Modules.Scene.Area;
 
 namespace Hotfix.Game.Scenes.Board
 {

@@ -62,7 +62,7 @@ namespace Hotfix.Game.UI.Activity
             _rechargeFuc = rechargeFunc;
         }
 
-        public void PlayAnimation(bool isShow)
+        public void PlayAnimation(bool isShow = true)
         {
             // The open animation plays for true and the hide animation for false.
             Ani.Play(isShow ? "TongYongTanChu" : "TongYongXiaoShi");

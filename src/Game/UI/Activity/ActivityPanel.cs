@@ -691,12 +691,12 @@ namespace Hotfix.Game.UI.Activity
             _playerActionReportModule.AddActionRecord(action);
             if (isClick)
             {
-                GameApp.Instance().GetEventDispatcher().DispatchEvent((uint)EventIdDef.OnUiBubbleClick, bubblePos);
+                GameApp.Instance().GetEventDispatcher().DispatchEvent((int)EventIdDef.OnUiBubbleClick, bubblePos);
             }
             else //到起泡飞行结束
             {
                 // list[0] assumes at least one award id; an empty award list would throw here.
-                GameApp.Instance().GetEventDispatcher().DispatchEvent((uint)EventIdDef.FlyCollectCompleted1,
+                GameApp.Instance().GetEventDispatcher().DispatchEvent((int)EventIdDef.FlyCollectCompleted1,
                     new UIMaterialAddEventContext(this.Transform.position, bubblePos, list[0],
                         BubbleFromPart.Activity));
                 CloseSelf().Forget();

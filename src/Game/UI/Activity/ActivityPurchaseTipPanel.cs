@@ -113,7 +113,7 @@ namespace Hotfix.Game.UI.Activity
         /// <summary>
         /// 执行动画并刷新数据
         /// </summary>
-        public void PlayAnimation(bool isShow)
+        public void PlayAnimation(bool isShow = true)
         {
             Ani.Play(isShow ? "TongYongTanChu" : "TongYongXiaoShi");
         }

@@ -120,7 +120,7 @@ namespace Hotfix.Game.UI.Castle
                 // A missing clip stops the loop, so the stars after it keep their old state.
                 if(animationClip == null)
                     break;
-                AnimationUtils.ResetThenPlayByName(ImageStars[i].transform, animationClip.name, play: true);
+                AnimationUtils.ResetThenPlayByName(ImageStars[i].transform, animationClip.name, true);
 
                 if (i >= castleLevel)
                 {

@@ -1,4 +1,5 @@
 using Cysharp.Threading.Tasks;
+using Hotfix.Engine.Base.Extensions.UnityEngine;
 using Hotfix.Engine.UI.Attributes;
 using Hotfix.Engine.UI;
 using Hotfix.Engine.Views.Attributes;

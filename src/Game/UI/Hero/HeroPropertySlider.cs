@@ -1,6 +1,7 @@
 using Cysharp.Threading.Tasks;
 using Hotfix.Common.Constant;
 using Hotfix.Common.Utils;
+using Hotfix.Engine.Base.Extensions.UnityEngine;
 using Hotfix.Engine.UI;
 using Hotfix.Engine.Views.Attributes;
 using Hotfix.Game.Modules.Npc;

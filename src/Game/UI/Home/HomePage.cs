@@ -397,7 +397,7 @@ namespace Hotfix.Game.UI.Home
             if (info.State == ActivityStateType.Over) return;
             if (info.ActType == ActivityType.ActGift ) return;
             var parent = PanelActivityObj.transform as RectTransform;
-            var content = await CreateSubView<ActivityContent>(parent, path: info.PrefabPath, data: info);
+            var content = await CreateSubView<ActivityContent>(parent, prefab: info.PrefabPath, context: info);
             ActivityDic.Add(info.ActivityId, content);
 
             // The bubble event is sent only for open activities that have bubbles, and only when

@@ -376,7 +376,7 @@ namespace Hotfix.Game.UI.Home {
             var currentLevel = View.GetModule<SceneModule>().CurrentLevel;
             _uts.Add(triggerModule.AddTrigger(TriggerTypeDef.SceneLevelUp,
                 new UTASceneLevelUp(sceneId),
-                new UTHCreateNonOverlayableTopView<LevelUpDialog>(castImmediately: true,
+                new UTHCreateNonOverlayableTopView<LevelUpDialog>(passTriggerAsViewParams: true,
                     priority: TriggerPriorityDef.ShowLevelUpgrade)));
             
             // 登入鏡頭運動

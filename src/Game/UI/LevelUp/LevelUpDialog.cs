@@ -5,7 +5,7 @@ using Hotfix.Common.Utils;
 using Hotfix.Engine;
 using Hotfix.Engine.Base.Components;
 using Hotfix.Engine.Base.Extensions.UnityEngine;
-using Hotfix.Engine.Base.Singletons;
+using vFrame.Core.Singletons;
 using Hotfix.Engine.UI;
 using Hotfix.Engine.UI.Attributes;
 using Hotfix.Engine.Views;

@@ -2,7 +2,7 @@ using Cysharp.Threading.Tasks;
 using Hotfix.Common.Constant;
 using Hotfix.Engine;
 using Hotfix.Engine.Base.Extensions.UnityEngine;
-using Hotfix.Engine.Base.Singletons;
+using vFrame.Core.Singletons;
 using Hotfix.Engine.UI;
 using Hotfix.Engine.UI.Attributes;
 using Hotfix.Engine.Views.Attributes;

@@ -29,7 +29,7 @@ public class PhotoAlbumAnim: UIItem
         AnimationUtils.ResetThenPlayByName(Image, name, true);
     }
     
-    public void SetEffect(bool isEffect1, bool isActive)
+    public void SetEffect(bool isEffect1, bool isActive = true)
     {
         // Only one of the two glows changes per call; the other keeps its state.
         if (isEffect1)

@@ -25,7 +25,7 @@ namespace Hotfix.Game.UI.PhotoAlbum
     public class PhotoGoodsInSceneItem : UIItem
     {
         private readonly PhotoAlbumModule _photoAlbumModule = View.GetModule<PhotoAlbumModule>();
-        private PhotoGoodsItemData _data = null!;
+        private PhotoGoodsItemData _data = default;
         /// <summary>
         /// Tiles per row here; the first tile of each row gets no arrow, so with 8 per row indices
         /// 0, 8 and 16 show none.

@@ -27,7 +27,7 @@ namespace Hotfix.Game.UI.PhotoAlbum
     public class PhotoGoodsItem : UIItem
     {
         private readonly PhotoAlbumModule _photoAlbumModule = View.GetModule<PhotoAlbumModule>();
-        private PhotoGoodsItemData _data = null!;
+        private PhotoGoodsItemData _data = default;
         /// <summary>
         /// Tiles per row for the non-character layout; 6 matches the per-line count used by the
         /// list that sizes this grid.

@@ -23,7 +23,7 @@ namespace Hotfix.Game.UI.PhotoAlbum
     {
         private readonly PhotoAlbumModule _photoAlbumModule = View.GetModule<PhotoAlbumModule>();
 
-        private PhotoContext _data = null!;
+        private PhotoContext _data = default;
 
         private const float TitleHeight = 60f;
         private const float ItemHeight = 190f;

@@ -154,7 +154,7 @@ public class PlotPanel : UIPanel
         TextDebugInfo.gameObject.SetActive(true);
 
         // Refreshes the node tree readout ten times a second until DisableDebug cancels the timer.
-        _debugTimer = AttachTimer(0.1f, () => { }, _ => { UpdateDebugInfo(); }, repeat: true);
+        _debugTimer = AttachTimer(0.1f, () => { }, _ => { UpdateDebugInfo(); }, isLooped: true);
     }
 
     private void DisableDebug()

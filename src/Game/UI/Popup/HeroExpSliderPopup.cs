@@ -37,7 +37,7 @@ namespace Hotfix.Game.UI.Popup
             return true;
         }
 
-        public void SetProgress(int level, int totalExp, int exp)
+        public void SetProgress(int level, long totalExp, int exp)
         {
             TextLevel.text = $"{level}";
             // The fill is exp divided by totalExp, for example 30/120 = 0.25. A totalExp of zero

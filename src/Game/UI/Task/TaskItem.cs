@@ -52,7 +52,7 @@ namespace Hotfix.Game.UI.Task
             TextName.text = string.IsNullOrEmpty(taskInfo.Info.Name) ? "" : LocalizationUtils.GetLocalizedText(taskInfo.Info.Name);
         }
 
-        public void PlayMoving(Vector3 endPosition, float duration)
+        public void PlayMoving(Vector3 endPosition, float duration = 0.5f)
         {
             TaskAni.Play("RenWuLingQu");
             var tween = Transform.DOMove(endPosition, duration);

@@ -429,7 +429,7 @@ namespace Hotfix.Game.UI.TimeLimitGift
         {
             // Ticks once per second. The timer is cancelled in OnClose so SetTime does not run on
             // a recycled page.
-            _timer = AttachTimer(1, SetTime, autoDestroy: true);
+            _timer = AttachTimer(1, SetTime);
         }
         
         private void TimerStop()
@@ -769,7 +769,7 @@ namespace Hotfix.Game.UI.TimeLimitGift
         
         private void TimeStart()
         {
-            _timer = AttachTimer(1, SetTime, autoDestroy: true);
+            _timer = AttachTimer(1, SetTime);
         }
         
         private void TimerStop()

@@ -386,7 +386,7 @@ namespace Hotfix.Game.Modules.Common.Utils
     /// Goods and every unlisted type map to ResourceType.None. Callers must treat None as "no
     /// resource", not as an error.
     /// </summary>
-    public static ResourceType GetResourceTypeByRewardType(RewardTypeDef rewardType)
+    public static ResourceType GetResourceTypeByRewardType(this RewardTypeDef rewardType)
     {
       switch (rewardType)
       {

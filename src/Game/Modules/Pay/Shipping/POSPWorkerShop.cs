@@ -12,6 +12,7 @@ using vFrame.Core.Extensions;
 using vFrame.Core.Singletons;
 using XlsxConvert.Auto.PayConf;
 using PayRecordModule = Hotfix.Game.Modules.Pay.PayRecordModule;
+using Worker = Hotfix.Game.Entities.Worker;
 
 namespace Hotfix.Game.Modules.Pay.Shipping
 {

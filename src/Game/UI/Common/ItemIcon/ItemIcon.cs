@@ -223,13 +223,13 @@ namespace Hotfix.Game.UI.Common.ItemIcon
             };
         }
         
-        public static ItemIconContext FromConfig(ItemIconType itemType, int configId, int quantity = 0)
+        public static ItemIconContext FromConfig(ItemIconType type, int id, int quantity = 0)
         {
             return new ItemIconContext
             {
                 ItemIconDataType = ItemIconDataType.FromConfig,
-                ItemType = itemType,
-                ItemConfigId = configId,
+                ItemType = type,
+                ItemConfigId = id,
                 Quantity = quantity,
             };
         }

@@ -260,7 +260,7 @@ namespace Hotfix.Game.UI.Task.DailyTask
             }
             RemoveTimer();
 
-            AnimationUtils.ResetThenPlayByName(Transform, animationName: "TongYongXiaoShi", root: true);
+            AnimationUtils.ResetThenPlayByName(Transform, "TongYongXiaoShi", true);
 
             // Waits for the close animation before recycling.
             await UniTask.Delay(1000, delayTiming: PlayerLoopTiming.Update);
@@ -272,7 +272,7 @@ namespace Hotfix.Game.UI.Task.DailyTask
         {
             _time = _dailyTaskModule.GetTimeDown();
             _timeText.text = TimeFormatUtils.TimeStampFormatCommon(_time);
-            _timer = AttachTimer(interval: 1f, SetTimeDown);
+            _timer = AttachTimer(duration: 1f, SetTimeDown);
         }
 
         private void SetTimeDown()

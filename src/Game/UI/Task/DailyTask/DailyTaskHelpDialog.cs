@@ -43,7 +43,7 @@ namespace Hotfix.Game.UI.Task.DailyTask
             }
 
             _isClose = true;
-            AnimationUtils.ResetThenPlayByName(Transform, animationName: "TongYongXiaoShi", root: true);
+            AnimationUtils.ResetThenPlayByName(Transform, "TongYongXiaoShi", true);
 
             // Recycling waits one second so the close animation can play out.
             await UniTask.Delay(1000, delayTiming: PlayerLoopTiming.Update);

@@ -7,7 +7,7 @@ namespace Hotfix.Game.Modules.UniversalTriggers.Args.Impls
     {
         public int CompleteGuideGroupId;
 
-        public UTACompleteGuideGroup(int completeGuideGroupId) {
+        public UTACompleteGuideGroup(int completeGuideGroupId = 0) {
             CompleteGuideGroupId = completeGuideGroupId;
         }
 
