@@ -181,5 +181,11 @@ namespace Hotfix.Common.Constant
         /// Reward state of an activity castle (ActivityCastleState).
         /// </summary>
         public const int ActivityCastleState = 329;
+
+        /// <summary>
+        /// Object a goods carries (GoodsDef.ObjType) and its first parameter.
+        /// </summary>
+        public const int ObjType = 330;
+        public const int ObjParam1 = 331;
     }
 }
