@@ -19,6 +19,7 @@ namespace Hotfix.Tests
         private const float Step = 1f / 30f;
         private readonly Process _server;
         private readonly string _dataDir;
+        private readonly string _platformUrl;
 
         public string ServerUrl { get; }
 
@@ -35,6 +36,7 @@ namespace Hotfix.Tests
 
             EngineLoop.Init();
             new GameObject("Launcher").AddComponent<Launcher>();
+            _platformUrl = GameApp.Instance().GetGameConfig().platformUrl;
             GameApp.Instance().GetGameConfig().platformUrl = ServerUrl;
         }
 
@@ -99,6 +101,7 @@ namespace Hotfix.Tests
         {
             EngineLoop.Quit();
             EngineLoop.RunFor(1f, Step);
+            GameApp.Instance().GetGameConfig().platformUrl = _platformUrl;
             if (_server != null && !_server.HasExited)
             {
                 _server.Kill();
