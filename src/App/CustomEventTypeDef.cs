@@ -1,15 +1,15 @@
 namespace Game
 {
     /// <summary>
-    /// Ids of the UI's own custom events (task and reward effects). They share the event key space
-    /// with EventIdDef and SysEventIdDef, so they sit above EventIdDef's range.
+    /// The UI's own names for events (task and reward effects). They share the event key space with
+    /// EventIdDef, and each is the EventIdDef event its listeners take, with the same context.
     /// </summary>
     public enum CustomEventTypeDef
     {
-        MainTaskRefresh = 2001,
-        MainTaskLevelup = 2002,
-        ResourceAdd = 2003,
-        OpenEffectCommon = 2004,
-        ThemeIslandReward = 2005,
+        MainTaskRefresh = Constant.EventIdDef.MainTaskItemUpdate,
+        MainTaskLevelup = Constant.EventIdDef.MainTaskItemMoveAnimation,
+        ResourceAdd = Constant.EventIdDef.ResourcesAddRefresh,
+        OpenEffectCommon = Constant.EventIdDef.UIPlayEffect,
+        ThemeIslandReward = Constant.EventIdDef.ClickThemeReward,
     }
 }
