@@ -441,7 +441,7 @@ namespace Hotfix.Game.UI.Home
         {
             // Created as a top view bound to this layer's destroy token, so a pending load is
             // cancelled when the layer is destroyed.
-            return await CreateTopView<RawMaterialFlyItem>(GetDestroyCancellationToken(), iconPath);
+            return await CreateTopView<RawMaterialFlyItem>(GetDestroyCancellationToken(), (object)iconPath);
         }
 
         /// <summary>
@@ -674,7 +674,7 @@ namespace Hotfix.Game.UI.Home
             var startPosition = UIDef.UILevel.GetLocalPositionByScreenPoint("Window", screenPoint);
             var endPosition = _homePage.GetFlyItemTargetPosition(goodsType);
             var path = GoodsUtils.GetGoodsResourcesPath(entity.GetIntProperty(201));
-            var item = await CreateTopView<RawFlyItem>(GetDestroyCancellationToken(), path);
+            var item = await CreateTopView<RawFlyItem>(GetDestroyCancellationToken(), (object)path);
             // Maintain items use DoArcMove1; every other goods type uses DoArcMove. A null item is
             // skipped.
             if (goodsType == GoodsTypeDef.MaintainItem)
