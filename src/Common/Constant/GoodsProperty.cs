@@ -49,10 +49,10 @@ namespace Hotfix.Common.Constant
         public const int HARVEST_GOODS = (int)EntityDef.GoodsPropertyType.HarvestableResource;
         public const int HARVEST_DROP = (int)EntityDef.GoodsPropertyType.HarvestableDrop;
         public const int MATURITY_TIME = (int)EntityDef.GoodsPropertyType.MaturityTime;
-        public const int HARVESTED_TIMES = (int)EntityDef.GoodsPropertyType.MaturityTimes;
+        public const int HARVESTED_TIMES = (int)EntityDef.GoodsPropertyType.HarvestTimes;
         public const int HARVEST_EXP = (int)EntityDef.GoodsPropertyType.HarvestExp;
         public const int MATURITY_START_TIME = (int)EntityDef.GoodsPropertyType.MaturityStartTimes;
-        public const int HARVEST_TIMES = (int)EntityDef.GoodsPropertyType.HarvestTimes;
+        public const int HARVEST_TIMES = (int)EntityDef.GoodsPropertyType.MaturityTimes;
         public const int GROWING_RESOURCE = (int)EntityDef.GoodsPropertyType.GrowingResource;
         public const int DIE_ENERGY = (int)EntityDef.GoodsPropertyType.RemoveWitheredPower;
         public const int DIE_SHOW = (int)EntityDef.GoodsPropertyType.WitheredDropPreview;
@@ -86,10 +86,11 @@ namespace Hotfix.Common.Constant
         // Keys the enum has no member for.
 
         /// <summary>
-        /// Start and length of a resource countdown, and whether it starts over by itself.
+        /// Start and length of a goods' timed job (build, felling, dig), and whether it starts over
+        /// by itself. Start and length are the work keys 216 and 215 that the views read.
         /// </summary>
-        public const int LAST_COUNTDOWN_START_TIME = 301;
-        public const int COUNTDOWN_TIME = 302;
+        public const int LAST_COUNTDOWN_START_TIME = StartTimestamp;
+        public const int COUNTDOWN_TIME = BuildTime;
         public const int COUNTDOWN_AUTO_CYCLE = 303;
 
         public const int CRAFTSMEN_TIME = 304;
@@ -122,7 +123,7 @@ namespace Hotfix.Common.Constant
         /// <summary>
         /// Power an activity building costs to start.
         /// </summary>
-        public const int ActivityCost = 313;
+        public const int ActivityCost = ACTIVITY;
 
         /// <summary>
         /// How a goods is recycled (text).

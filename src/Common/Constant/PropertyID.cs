@@ -8,9 +8,9 @@ namespace Hotfix.Common.Constant
     {
         public const int BeginTime = GoodsProperty.LAST_COUNTDOWN_START_TIME;
         public const int TimeRound = GoodsProperty.COUNTDOWN_TIME;
-        public const int HasNext = GoodsProperty.COUNTDOWN_AUTO_CYCLE;
-        public const int ExtractableFlag = GoodsProperty.Extractable;
-        public const int DailyExtLimit = GoodsProperty.DailyExtractLimit;
+        public const int HasNext = GoodsProperty.DESTROY_EMPTY;
+        public const int ExtractableFlag = GoodsProperty.COUNTDOWN_AUTO_CYCLE;
+        public const int DailyExtLimit = GoodsProperty.DIG_COUNT;
         public const int DailyCycleLimit = GoodsProperty.DailyCycleLimit;
         public const int TestUser = GoodsProperty.TestUser;
     }
