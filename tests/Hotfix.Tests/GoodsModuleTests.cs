@@ -191,10 +191,37 @@ namespace Hotfix.Tests
             }
         }
 
-        /// <summary>
-        /// Starts the app once, then loads the board afresh with these goods (goods id, x, y).
-        /// </summary>
+        [Fact]
+        public void TheSnapshotOfTheBoardLoadsBackTheSameGoods()
+        {
+            var goods = LoadBoard((Twig, 0, 0), (Twig, 1, 0), (Twig, 3, 3), (Frame, 0, 3));
+            Drag(goods.GetGoodsByLocation(new Vector2Int(3, 3)), new Vector2Int(3, 3), new Vector2Int(2, 0));
+
+            // What the SetData snapshot sends: one item per goods, exported from its entity.
+            var saved = goods.GetAllGoods()
+                .Select(id => HotfixApp.Instance().GetEntityManager()
+                    .GetEntity<GoodsEntity>(Common.Constant.EntityDef.EntityType.Goods, id))
+                .Select(Common.Utils.GoodsUtils.ExportServerDataFromGoodsEntity)
+                .ToList();
+            Assert.Equal(2, saved.Count);
+
+            var reloaded = LoadBoard(saved.ToArray());
+            Assert.Equal(Plank, GoodsIdAt(reloaded, new Vector2Int(2, 0)));
+            Assert.Equal(Frame, GoodsIdAt(reloaded, new Vector2Int(0, 3)));
+            Assert.Equal(0UL, reloaded.GetGoodsByLocation(new Vector2Int(0, 0)));
+        }
+
         private static GoodsModule LoadBoard(params (int goodsId, int x, int y)[] layout)
+        {
+            return LoadBoard(layout.Select(g => new Item { Id = g.goodsId, PosList = { $"{g.x}_{g.y}" } })
+                .ToArray());
+        }
+
+        /// <summary>
+        /// Starts the app once, then loads the board afresh with these goods, as the scene data of
+        /// EnterSceneReq brings them.
+        /// </summary>
+        private static GoodsModule LoadBoard(params Item[] items)
         {
             EnsureAppStarted();
             var modules = HotfixApp.Instance().GetModuleManager();
@@ -215,16 +242,13 @@ namespace Hotfix.Tests
                 }
             }
 
-            foreach (var (goodsId, x, y) in layout)
-            {
-                scene.ItemList.Add(new Item { Id = goodsId, PosList = { $"{x}_{y}" } });
-            }
+            scene.ItemList.AddRange(items);
 
             var context = new LoadSceneContext(true, true, scene);
             var dispatcher = GameApp.Instance().GetEventDispatcher();
             dispatcher.DispatchEvent((int)EventIdDef.LoadScenePriority10, context);
             dispatcher.DispatchEvent((int)EventIdDef.LoadScenePriority20, context);
-            Assert.Equal(layout.Length, goods.GetAllGoods().Count);
+            Assert.Equal(items.Length, goods.GetAllGoods().Count);
             return goods;
         }
 
