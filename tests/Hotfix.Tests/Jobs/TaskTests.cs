@@ -110,5 +110,30 @@ namespace Hotfix.Tests.Jobs
             session.Until(() => daily.JudgeCurrentFinish(), 10f);
             session.Until(() => session.Find("DailyTaskDialog(Clone)/SafeArea/TimeArea/TextTime2"), 10f);
         }
+
+        [Fact]
+        public void AFinishedGameTaskIsClaimedForItsRewardAndOpensTheNextOne()
+        {
+            using var session = new GameSession();
+            session.LoginAsGuest();
+            var tasks = Module<GameTaskModule>();
+            Gm(session, "aexp 120");
+            Close(session, "LevelUpDialog(Clone)/ButtonClose");
+            Gm(session, "mg 3");
+            Assert.Equal(1, tasks.GetGameTaskProgress(3001));
+
+            session.Click("MainHomePage(Clone)/PanelBG/PanelTop/ButtonGameTask");
+            const string list = "GameTaskDialog(Clone)/SafeArea/VerticalScrollView/Viewport/Content/";
+            session.Until(() => session.Screen.Contains(list + "Item0/TaskDescContent/TextTaskName \"Make your first plank\""), 10f);
+            var gold = Module<PlayerModule>().Gold;
+            var diamond = Module<PlayerModule>().Diamond;
+            session.Click(list + "Item0/ButtonToFinish");
+            session.Run(1f);
+
+            Assert.True(tasks.HasRecvGameTask(3001));
+            Assert.Equal(gold + 50, Module<PlayerModule>().Gold);
+            Assert.Equal(diamond + 5, Module<PlayerModule>().Diamond);
+            Assert.Contains(tasks.GetShowTasks(), t => t.Id == 3002);
+        }
     }
 }
