@@ -18,6 +18,9 @@ namespace Game
 
         private void Awake()
         {
+            // A fresh start: no quit has been decided yet (the engine stand-in may start the game
+            // again in the same process).
+            ApplicationUtils.IsQuitting = false;
             var app = GameApp.Instance();
             var config = app.GetGameConfig();
             Logger.Info(LogTagDef.Game, "Launch: channel {0}, platform {1}, release {2}, server {3}", config.channel,

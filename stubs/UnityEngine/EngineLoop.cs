@@ -137,6 +137,11 @@ namespace UnityEngine
                 Init();
             }
             Time.Advance(deltaTime);
+            // After the quit no frame runs any more (time still passes, so RunFor ends).
+            if (HasQuit)
+            {
+                return;
+            }
             var behaviours = s_Behaviours.ToArray();
             foreach (var b in behaviours)
             {
@@ -246,7 +251,7 @@ namespace UnityEngine
 
         public static void Quit()
         {
-            if (!Application.VoteQuit())
+            if (HasQuit || !Application.VoteQuit())
             {
                 return;
             }

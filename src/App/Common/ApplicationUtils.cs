@@ -9,7 +9,7 @@ namespace Game.Common
         /// without asking the quit voters again (they already had their say, e.g. the player sync
         /// that delays the quit until its upload is done).
         /// </summary>
-        public static bool IsQuitting { get; private set; }
+        public static bool IsQuitting { get; internal set; }
 
         public static void Quit()
         {

@@ -127,7 +127,7 @@ namespace Hotfix.Game.Modules.Player
             LogEnterSceneData(e.GetContext() as S2C_EnterScene);
         }
 
-        [Event(EventIdDef.SessionError)]
+        [Event(EventIdDef.OnReLogin)]
         public void OnSessionError(IEvent e)
         {
             Loggers.Logger.Info(LogTagDef.PlayerSync, $"Session error, pause player data sync");

@@ -1,0 +1,223 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using Clientproto;
+using Game;
+using Google.Protobuf;
+using Hotfix.Engine.Base.Singletons;
+using Hotfix.Engine.Module;
+using Hotfix.Game.Modules.Login;
+using Hotfix.Game.Modules.Player;
+using Hotfix.Game.UI.Dialog;
+using UnityEngine;
+using vFrame.UI;
+using Xunit;
+
+namespace Hotfix.Tests.Jobs
+{
+    /// <summary>
+    /// Jobs H2 (quit), H3 (auto-save), H4 (session loss), H6 (local notifications), H7 (analytics),
+    /// H8 (feature locks, red dots), H9 (trigger popups) and 48 (the GM console).
+    /// </summary>
+    [Collection("EngineLoop")]
+    public class SystemTests
+    {
+        private const string GmWindow = "GMWindow(Clone)/SafeArea/PanelLeft";
+
+        [Fact]
+        public void QuittingWaitsForTheLastSyncSoTheChangeIsThereAtTheNextLogin()
+        {
+            using var session = new GameSession();
+            session.LoginAsGuest();
+            var gold = Module<PlayerModule>().Gold;
+            Gm(session, "adr 2 500");
+
+            EngineLoop.Quit();
+
+            // The player sync votes against the quit and quits itself once its upload is answered.
+            Assert.False(EngineLoop.HasQuit);
+            session.Until(() => EngineLoop.HasQuit, 30f, "quit");
+            StartAgain(session);
+            Assert.Equal(gold + 500, Module<PlayerModule>().Gold);
+        }
+
+        [Fact]
+        public void TheTenSecondSyncSavesTheStateThatTheNextLoginGetsBack()
+        {
+            using var log = new LogCapture();
+            using var session = new GameSession();
+            session.LoginAsGuest();
+            var gold = Module<PlayerModule>().Gold;
+            Gm(session, "adr 2 500");
+            var saved = log.Count("[RECV MSG] ID: SetDataReq");
+
+            session.Until(() => log.Count("[RECV MSG] ID: SetDataReq") > saved, 30f, "the timer's sync");
+
+            // The system closes the app: no quit vote, so no sync of its own.
+            Hotfix.Program.OnApplicationQuit();
+            StartAgain(session);
+            Assert.Equal(gold + 500, Module<PlayerModule>().Gold);
+        }
+
+        [Fact]
+        public void ALostSessionShowsTheDialogWhoseButtonQuits()
+        {
+            using var session = new GameSession();
+            session.LoginAsGuest();
+            // The same device logs in again elsewhere, which gives the account a new session.
+            PostGuestLogin(session.ServerUrl, LoginModule.GetLoginInfo());
+
+            // Losing the focus syncs the player, which the server refuses (Ret 23003).
+            EngineLoop.SetFocus(false);
+
+            session.Until(() => MessageDialogHigh.IsOpen, 30f, "session dialog");
+            session.Click("UILoading/MessageDialog(Clone)/PanelBG/ButtonGreen");
+            // The sync was paused by the session error, so the quit goes through at once.
+            Assert.True(EngineLoop.HasQuit);
+        }
+
+        [Fact]
+        public void TheGmConsoleRunsATypedCommand()
+        {
+            using var session = new GameSession();
+            session.LoginAsGuest();
+            var gold = Module<PlayerModule>().Gold;
+
+            Gm(session, "adr 2 500");
+
+            Assert.Equal(gold + 500, Module<PlayerModule>().Gold);
+            Assert.Contains("adr OK", session.Screen);
+        }
+
+        // ---- helpers ----
+
+        private static T Module<T>() where T : ModuleBase
+        {
+            return Singleton<Engine.HotfixApp>.Instance().GetModuleManager().GetModule<T>();
+        }
+
+        /// <summary>
+        /// Opens the GM console from the home screen and sends one typed command.
+        /// </summary>
+        private static void Gm(GameSession session, string command)
+        {
+            if (!session.Find(GmWindow + "/InputField"))
+            {
+                session.Click("HomeLayer(Clone)/SafeArea/ButtonGM");
+            }
+
+            session.Until(() => session.Find(GmWindow + "/InputField/ButtonSend"), 30f, "GM window");
+            FindObject(session, GmWindow + "/InputField").GetComponent<UIInputField>().text = command;
+            session.Click(GmWindow + "/InputField/ButtonSend");
+        }
+
+        /// <summary>
+        /// The active object whose path ends with the given one.
+        /// </summary>
+        private static GameObject FindObject(GameSession session, string pathEnd)
+        {
+            var path = session.Screen.Split('\n').Select(l => l.Split(" \"")[0].TrimEnd())
+                .First(p => p == pathEnd || p.EndsWith("/" + pathEnd));
+            return GameObject.Find(path);
+        }
+
+        /// <summary>
+        /// The engine starts the game again on the same device (same data folder, same server) and
+        /// the player logs in as before.
+        /// </summary>
+        private static void StartAgain(GameSession session)
+        {
+            EngineLoop.Init();
+            new GameObject("Launcher").AddComponent<Launcher>();
+            session.LoginAsGuest();
+        }
+
+        private static void PostGuestLogin(string serverUrl, string machineId)
+        {
+            var request = new PackReq
+            {
+                Cmd = (uint)ID.GuestLogin,
+                ReqData = new C2S_GuestLogin { MachineId = machineId }.ToByteString()
+            };
+            using var http = new HttpClient();
+            var reply = http.PostAsync(serverUrl + "/command", new ByteArrayContent(request.ToByteArray())).Result;
+            var resp = PackResp.Parser.ParseFrom(reply.Content.ReadAsByteArrayAsync().Result);
+            Assert.Equal(0, resp.Ret);
+        }
+
+        /// <summary>
+        /// Keeps a copy of the game's log (standard error) while it lives.
+        /// </summary>
+        private sealed class LogCapture : IDisposable
+        {
+            private readonly TextWriter _old = Console.Error;
+            private readonly StringBuilder _text = new StringBuilder();
+
+            public LogCapture()
+            {
+                Console.SetError(TextWriter.Synchronized(new Tee(_old, _text)));
+            }
+
+            public string Text
+            {
+                get
+                {
+                    lock (_text)
+                    {
+                        return _text.ToString();
+                    }
+                }
+            }
+
+            public int Count(string part)
+            {
+                var text = Text;
+                var count = 0;
+                for (var i = text.IndexOf(part, StringComparison.Ordinal); i >= 0; i = text.IndexOf(part, i + 1, StringComparison.Ordinal))
+                {
+                    count++;
+                }
+                return count;
+            }
+
+            public void Dispose()
+            {
+                Console.SetError(_old);
+            }
+
+            private sealed class Tee : TextWriter
+            {
+                private readonly TextWriter _out;
+                private readonly StringBuilder _copy;
+
+                public Tee(TextWriter output, StringBuilder copy)
+                {
+                    _out = output;
+                    _copy = copy;
+                }
+
+                public override Encoding Encoding => _out.Encoding;
+
+                public override void Write(char value)
+                {
+                    _out.Write(value);
+                    lock (_copy)
+                    {
+                        _copy.Append(value);
+                    }
+                }
+
+                public override void Write(string value)
+                {
+                    _out.Write(value);
+                    lock (_copy)
+                    {
+                        _copy.Append(value);
+                    }
+                }
+            }
+        }
+    }
+}
