@@ -2,12 +2,15 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Reflection;
 using System.Text;
 using Clientproto;
 using Game;
 using Google.Protobuf;
 using Hotfix.Engine.Base.Singletons;
 using Hotfix.Engine.Module;
+using static Hotfix.Common.Constant.UIDef;
+using Hotfix.Game.Modules.Scene;
 using Hotfix.Game.Modules.Login;
 using Hotfix.Game.Modules.Player;
 using Hotfix.Game.UI.Dialog;
@@ -25,6 +28,7 @@ namespace Hotfix.Tests.Jobs
     public class SystemTests
     {
         private const string GmWindow = "GMWindow(Clone)/SafeArea/PanelLeft";
+        private const string HomePage = "HomeLayer(Clone)/SafeArea/HomePageContainer/MainHomePage(Clone)";
 
         [Fact]
         public void QuittingWaitsForTheLastSyncSoTheChangeIsThereAtTheNextLogin()
@@ -85,13 +89,102 @@ namespace Hotfix.Tests.Jobs
             session.LoginAsGuest();
             var gold = Module<PlayerModule>().Gold;
 
-            Gm(session, "adr 2 500");
+            var console = Gm(session, "adr 2 500");
 
             Assert.Equal(gold + 500, Module<PlayerModule>().Gold);
-            Assert.Contains("adr OK", session.Screen);
+            Assert.EndsWith("adr 2 500\nadr OK\n", console);
+        }
+
+        [Fact]
+        public void TheHudButtonsUnlockAtTheirLevelAndTheNewMailShowsARedDot()
+        {
+            using var session = new GameSession();
+            session.LoginAsGuest();
+            var shop = Module<UiBlockingModule>().GetLockState(UiBlockType.ShopUi);
+            Assert.False(shop.IsUnLocked());
+            Assert.False(session.Find(HomePage + "/PanelBG/PanelRightBottom/ButtonShop"));
+            Assert.False(session.Find(HomePage + "/PanelBG/PanelTop/ButtonContent"));
+
+            // The shop opens at level 2, the top buttons (mail among them) at 3.
+            Gm(session, "aexp 10");
+            Gm(session, "aexp 20");
+
+            session.Until(() => session.Find(HomePage + "/PanelBG/PanelTop/ButtonContent"), 30f, "top buttons");
+            Assert.True(session.Find(HomePage + "/PanelBG/PanelRightBottom/ButtonShop"));
+            Assert.True(shop.IsUnLocked());
+            Assert.True(Module<UiBlockingModule>().GetLockStateToServer()[(int)UiBlockType.ShopUi]);
+            // The welcome mail is unread: the server's red point map marks the mail button.
+            Assert.True(session.Find(HomePage + "/PanelBG/PanelTop/ButtonContent/ButtonMail/Badge"));
+        }
+
+        [Fact]
+        public void PausingSchedulesTheNotificationsAndResumingCancelsThem()
+        {
+            using var log = new LogCapture();
+            using var session = new GameSession();
+            session.LoginAsGuest();
+            Gm(session, "sup 30");
+
+            EngineLoop.SetPause(true);
+
+            // The device shows none here; the controller logs what it scheduled.
+            Assert.Contains("Energy full: Your energy is full again.", log.Text);
+            Assert.NotEqual(0, ScheduledNotifications());
+            EngineLoop.SetPause(false);
+            Assert.Equal(0, ScheduledNotifications());
+        }
+
+        [Fact]
+        public void ALevelUpIsSentToTheAnalytics()
+        {
+            using var log = new LogCapture();
+            using var session = new GameSession();
+            session.LoginAsGuest();
+
+            Gm(session, "aexp 10");
+
+            session.Until(() => session.Find("LevelUpDialog(Clone)"), 30f, "level-up dialog");
+            Assert.Contains("[EventLog] level_up_2", log.Text);
+            Assert.Contains("[EventLog] guide_finish", log.Text);
+        }
+
+        [Fact]
+        public void ASecondLevelUpPopupWaitsUntilTheFirstIsClosed()
+        {
+            using var session = new GameSession();
+            session.LoginAsGuest();
+            Gm(session, "aexp 10");
+            session.Until(() => session.Find("LevelUpDialog(Clone)"), 30f, "level-up dialog");
+
+            Gm(session, "aexp 20");
+            session.Run(1f);
+
+            Assert.Equal("2", LevelShown(session));
+            // The close button answers after 2 seconds.
+            session.Run(2f);
+            session.Click("LevelUpDialog(Clone)/ButtonClose");
+            session.Until(() => LevelShown(session) == "3", 30f, "the second level-up dialog");
         }
 
         // ---- helpers ----
+
+        private static string LevelShown(GameSession session)
+        {
+            return session.Find("LevelUpDialog(Clone)/SafeArea/ImageBG/TextLevel")
+                ? FindObject(session, "LevelUpDialog(Clone)/SafeArea/ImageBG/TextLevel").GetComponent<UIText>().text
+                : null;
+        }
+
+        /// <summary>
+        /// How many local notifications the app side has scheduled on the device.
+        /// </summary>
+        private static int ScheduledNotifications()
+        {
+            var controller = GameApp.Instance().GetNotificationController();
+            var list = controller.GetType().GetField("_scheduled", BindingFlags.Instance | BindingFlags.NonPublic)
+                .GetValue(controller);
+            return ((System.Collections.ICollection)list).Count;
+        }
 
         private static T Module<T>() where T : ModuleBase
         {
@@ -99,18 +192,19 @@ namespace Hotfix.Tests.Jobs
         }
 
         /// <summary>
-        /// Opens the GM console from the home screen and sends one typed command.
+        /// Opens the GM console from the home screen, sends one typed command and closes the
+        /// console again; returns the console's text after the command.
         /// </summary>
-        private static void Gm(GameSession session, string command)
+        private static string Gm(GameSession session, string command)
         {
-            if (!session.Find(GmWindow + "/InputField"))
-            {
-                session.Click("HomeLayer(Clone)/SafeArea/ButtonGM");
-            }
-
+            session.Click("HomeLayer(Clone)/SafeArea/ButtonGM");
             session.Until(() => session.Find(GmWindow + "/InputField/ButtonSend"), 30f, "GM window");
             FindObject(session, GmWindow + "/InputField").GetComponent<UIInputField>().text = command;
             session.Click(GmWindow + "/InputField/ButtonSend");
+            var text = FindObject(session, GmWindow + "/PanelText/TextContent").GetComponent<UIText>().text;
+            session.Click(GmWindow + "/ButtonBack");
+            session.Until(() => session.Find(HomePage), 30f, "home page");
+            return text;
         }
 
         /// <summary>
