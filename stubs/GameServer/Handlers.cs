@@ -32,6 +32,14 @@ namespace GameServer
         public const int UnknownCommand = 3;
         public const int SessionError = 23003;
 
+        /// <summary>
+        /// Clients reporting an older version than this (environment variable
+        /// GAMESERVER_MIN_VERSION, e.g. "2.0.0"; unset: none) are told to update, on login and on
+        /// sync.
+        /// </summary>
+        private static readonly Version MinVersion =
+            Version.TryParse(Environment.GetEnvironmentVariable("GAMESERVER_MIN_VERSION"), out var min) ? min : null;
+
         private sealed class Command
         {
             public bool NeedsSession;
@@ -162,21 +170,21 @@ namespace GameServer
         {
             Require(!string.IsNullOrEmpty(req.MachineId), "no machine id");
             var player = _store.GetGuest(req.MachineId, out var isNew);
-            return LoginReply(player, isNew);
+            return LoginReply(player, isNew, req.Version);
         }
 
         private IMessage Login(Player noSession, C2S_Login req)
         {
             Require(!string.IsNullOrEmpty(req.PtUid), "no platform user id");
             var player = _store.GetPlatform(req.Pt, req.PtUid, out var isNew);
-            return LoginReply(player, isNew);
+            return LoginReply(player, isNew, req.Version);
         }
 
         /// <summary>
-        /// A new session and what the client needs to go on: no forced update, ad keys, the
-        /// random seed, the profile, and the saved gifts, pay records and bubbles.
+        /// A new session and what the client needs to go on: whether it must update first, ad
+        /// keys, the random seed, the profile, and the saved gifts, pay records and bubbles.
         /// </summary>
-        private IMessage LoginReply(Player player, bool isNew)
+        private IMessage LoginReply(Player player, bool isNew, string clientVersion)
         {
             _store.NewSession(player);
             var reply = new S2C_Login
@@ -184,7 +192,7 @@ namespace GameServer
                 Uid = player.Uid,
                 Session = player.Session,
                 ZoneInfo = 0,
-                ForceUpdate = false,
+                ForceUpdate = MustUpdate(clientVersion),
                 HasReg = !isNew,
                 Name = player.Name,
                 Head = player.Head,
@@ -249,7 +257,12 @@ namespace GameServer
         {
             Require(req.SetData != null, "no snapshot");
             Store(player, req.SetData);
-            return new S2C_SetData { SetData = new SetData { ForceUpdate = false } };
+            return new S2C_SetData { SetData = new SetData { ForceUpdate = MustUpdate(req.SetData.Version) } };
+        }
+
+        private static bool MustUpdate(string clientVersion)
+        {
+            return MinVersion != null && (!Version.TryParse(clientVersion, out var version) || version < MinVersion);
         }
 
         /// <summary>

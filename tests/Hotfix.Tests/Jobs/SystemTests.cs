@@ -83,6 +83,39 @@ namespace Hotfix.Tests.Jobs
         }
 
         [Fact]
+        public void AnOutdatedClientIsToldToUpdateAtLogin()
+        {
+            GameSession session;
+            Environment.SetEnvironmentVariable("GAMESERVER_MIN_VERSION", "2.0.0");
+            try
+            {
+                session = new GameSession();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("GAMESERVER_MIN_VERSION", null);
+            }
+
+            using (session)
+            {
+                session.Click("SafeArea/PlayBtn");
+
+                session.Until(() => session.Screen.Contains("A new version is available"), 60f, "update message");
+                Assert.False(session.Find("HomeLayer(Clone)"));
+            }
+        }
+
+        [Fact]
+        public void ATransportErrorShowsANotification()
+        {
+            using var session = new GameSession(withServer: false);
+
+            session.Click("SafeArea/PlayBtn");
+
+            session.Until(() => session.Screen.Contains("\"Network error ("), 60f, "network error notification");
+        }
+
+        [Fact]
         public void TheGmConsoleRunsATypedCommand()
         {
             using var session = new GameSession();
