@@ -9,14 +9,14 @@ using Game;
 using Google.Protobuf;
 using Hotfix.Engine.Base.Singletons;
 using Hotfix.Engine.Module;
-using static Hotfix.Common.Constant.UIDef;
-using Hotfix.Game.Modules.Scene;
 using Hotfix.Game.Modules.Login;
 using Hotfix.Game.Modules.Player;
+using Hotfix.Game.Modules.Scene;
 using Hotfix.Game.UI.Dialog;
 using UnityEngine;
 using vFrame.UI;
 using Xunit;
+using static Hotfix.Common.Constant.UIDef;
 
 namespace Hotfix.Tests.Jobs
 {
