@@ -99,8 +99,9 @@ namespace Hotfix.Tests
 
         public void Dispose()
         {
+            // The quit waits for the player sync's last upload; the game is torn down once it has quit.
             EngineLoop.Quit();
-            EngineLoop.RunFor(1f, Step);
+            Until(() => EngineLoop.HasQuit, 30f, "quit");
             GameApp.Instance().GetGameConfig().platformUrl = _platformUrl;
             if (_server != null && !_server.HasExited)
             {

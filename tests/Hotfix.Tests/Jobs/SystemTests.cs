@@ -175,6 +175,7 @@ namespace Hotfix.Tests.Jobs
             session.LoginAsGuest();
 
             Gm(session, "aexp 10");
+            CloseNewTaskDialog(session);
 
             session.Until(() => session.Find("LevelUpDialog(Clone)"), 30f, "level-up dialog");
             Assert.Contains("[EventLog] level_up_2", log.Text);
@@ -187,6 +188,7 @@ namespace Hotfix.Tests.Jobs
             using var session = new GameSession();
             session.LoginAsGuest();
             Gm(session, "aexp 10");
+            CloseNewTaskDialog(session);
             session.Until(() => session.Find("LevelUpDialog(Clone)"), 30f, "level-up dialog");
 
             Gm(session, "aexp 20");
@@ -228,6 +230,18 @@ namespace Hotfix.Tests.Jobs
         /// Opens the GM console from the home screen, sends one typed command and closes the
         /// console again; returns the console's text after the command.
         /// </summary>
+        // Level 2 opens the first main task's dialog, and the level-up dialog waits behind it.
+        private static void CloseNewTaskDialog(GameSession session)
+        {
+            session.Until(() => session.Find("NewTaskDialog(Clone)"), 30f, "new task dialog");
+            session.Until(() =>
+            {
+                UnityEngine.EngineLoop.Click("NewTaskDialog(Clone)/ButtonClose");
+                session.Run(0.5f);
+                return !session.Find("NewTaskDialog(Clone)");
+            }, 30f, "close the new task dialog");
+        }
+
         private static string Gm(GameSession session, string command)
         {
             session.Click("HomeLayer(Clone)/SafeArea/ButtonGM");
