@@ -30,7 +30,8 @@ namespace Hotfix.Common.Constant
         Coin = Gold,
         Gem = Diamond,
         Wood = 20,
-        StrongSpeed = 21,
-        WeakSpeed = 22,
+        // The level rewards' names: the strong currency is diamond, the weak one gold.
+        StrongSpeed = Diamond,
+        WeakSpeed = Gold,
     }
 }

@@ -269,7 +269,7 @@ namespace Hotfix.Game.Scenes
                 // otherwise the name is localized and shown as a plain banner.
                 if (!text.Contains("|"))
                 {
-                    view = await CreateTopView<AreaActivePanel>(token, LocalizationUtils.GetLocalizedText(text));
+                    view = await CreateTopView<AreaActivePanel>(token, (object)LocalizationUtils.GetLocalizedText(text));
                 }
                 else
                 {

@@ -333,8 +333,8 @@ namespace Hotfix.Game.Modules.Scene
                         var value = pair.Value;
                         switch (item)
                         {
-                            // Speed rewards go to the player module, stamina rewards go to the
-                            // scene, and other reward types are ignored here.
+                            // Coin and diamond rewards go to the player module, stamina rewards go
+                            // to the scene, and other reward types are ignored here.
                             case ResourceType.WeakSpeed:
                             case ResourceType.StrongSpeed:
                                 _playerModule.AddPlayerResources(item, value, 0, false);

@@ -1,0 +1,95 @@
+using System;
+using System.Linq;
+using Hotfix.Common.Constant;
+using Hotfix.Engine.Base.Singletons;
+using Hotfix.Game.Modules.Scene;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace Hotfix.Tests.Jobs
+{
+    /// <summary>
+    /// Jobs 9, 10, 11, 14, 15, 16 and 36: areas, island plots, island levels, balloons, spirits,
+    /// unlimited energy and travel.
+    /// </summary>
+    [Collection("EngineLoop")]
+    public class AreaTests
+    {
+        private readonly ITestOutputHelper _out;
+
+        public AreaTests(ITestOutputHelper output)
+        {
+            _out = output;
+        }
+
+        private static T Module<T>() where T : Engine.Module.ModuleBase
+        {
+            return Singleton<Engine.HotfixApp>.Instance().GetModuleManager().GetModule<T>();
+        }
+
+        /// <summary>
+        /// Exp as every source pays it (merge, build, task): the scene module's add.
+        /// </summary>
+        private static void GainALevel(GameSession session)
+        {
+            Module<SceneModule>().AddSceneResources(ResourceType.Exp, 10);
+            session.Until(() => session.Find("LevelUpDialog(Clone)/SafeArea/ImageBG/TextLevel"), 10f);
+        }
+
+        [Fact]
+        public void AFoggedAreaOpensByLevelThenKey()
+        {
+            using var session = new GameSession();
+            session.LoginAsGuest();
+            var areas = Module<AreaModule>();
+            var scene = Module<SceneModule>();
+            session.Until(() => session.Find("FogLockedPopup(Clone)/ImageCivilization/TextName"), 10f);
+            Assert.Contains("FogLockedPopup(Clone)/ImageLevelLock/TextLevel \"2\"", session.Screen);
+
+            // Below the area's level the tap only tells what is missing.
+            session.Click("Fog-102(Clone)/Fog");
+            session.Until(() => session.Screen.Contains("NotificationPanel(Clone)/TextMessage \"Reach level 2"), 5f);
+            Assert.Equal(AreaState.Locked, areas.GetArea(102).State);
+
+            // The level reached: the fog turns to the key popup, whose send button waits for a key.
+            GainALevel(session);
+            session.Run(2.5f);
+            session.Click("LevelUpDialog(Clone)/ButtonClose");
+            session.Until(() => session.Find("KeyPopup(Clone)/SliderProgress/TextKeyProgress"), 10f);
+            Assert.Equal(AreaState.Unactivated, areas.GetArea(102).State);
+            Assert.False(session.Find("KeyPopup(Clone)/PanelBG/ButtonSend"));
+
+            scene.AddSceneResources(ResourceType.Key, 1);
+            session.Click("KeyPopup(Clone)/PanelBG/ButtonSend");
+
+            session.Until(() => session.Find("AreaActivePanel(Clone)/SafeArea/ImageTitle/TextTitle"), 10f);
+            Assert.Contains("AreaActivePanel(Clone)/SafeArea/ImageTitle/TextTitle \"Meadow\"", session.Screen);
+            Assert.Equal(AreaState.Activated, areas.GetArea(102).State);
+            Assert.Equal(0, scene.CurrentKey);
+            Assert.False(session.Find("Fog-102(Clone)"));
+        }
+
+        [Fact]
+        public void ALevelUpPaysTheLevelRewardAndTheAdPaysItAgain()
+        {
+            using var session = new GameSession();
+            session.LoginAsGuest();
+            var player = Module<Game.Modules.Player.PlayerModule>();
+            var gold = player.Gold;
+            var diamond = player.Diamond;
+
+            GainALevel(session);
+
+            // LevelConf_Level level 2: 100 coins, 5 diamonds, 20 energy.
+            Assert.Contains("RewardCoin/TextNum \"100\"", session.Screen);
+            Assert.Equal(2, Module<SceneModule>().CurrentLevel);
+            Assert.Equal(gold + 100, player.Gold);
+            Assert.Equal(diamond + 5, player.Diamond);
+            session.Run(2.5f);
+            session.Click("LevelUpDialog(Clone)/ButtonAd");
+            session.Until(() => !session.Find("LevelUpDialog(Clone)"), 10f);
+            Assert.Equal(gold + 200, player.Gold);
+            Assert.Equal(diamond + 10, player.Diamond);
+        }
+    }
+}
