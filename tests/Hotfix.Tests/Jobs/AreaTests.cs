@@ -91,5 +91,27 @@ namespace Hotfix.Tests.Jobs
             Assert.Equal(gold + 200, player.Gold);
             Assert.Equal(diamond + 10, player.Diamond);
         }
+
+        [Fact]
+        public void AnIslandPlotIsBoughtWithDiamondsFromItsBalloon()
+        {
+            using var session = new GameSession();
+            session.LoginAsGuest();
+            var player = Module<Game.Modules.Player.PlayerModule>();
+            var diamond = player.Diamond;
+
+            session.Click("LandBalloonPackage(Clone)/Content");
+            session.Until(() => session.Find("BuyLandPanel(Clone)/SafeArea/LandGift/ButtonBuy_Coin"), 10f);
+            // PayConf_Islands gift 1: area 991 for 30 diamonds (function 2001 is 0: diamonds, not IAP).
+            Assert.Contains("BuyLandPanel(Clone)/SafeArea/LandGift/ButtonBuy_Coin/TextPrice \"30\"", session.Screen);
+            session.Run(1f);
+            session.Click("BuyLandPanel(Clone)/SafeArea/LandGift/ButtonBuy_Coin");
+
+            session.Until(() => !session.Find("BuyLandPanel(Clone)"), 10f);
+            Assert.Equal(diamond - 30, player.Diamond);
+            Assert.True(Module<BuyLandModule>().GetLandByGiftId(1).IsBuy());
+            Assert.All(Module<BlockModule>().GetAreaBlocks(991), b => Assert.Equal(BlockState.Open, b.State));
+            Assert.False(session.Find("LandBalloonPackage(Clone)"));
+        }
     }
 }
