@@ -52,9 +52,14 @@ namespace DG.Tweening
 
     public static class TweenExtensions
     {
-        /// <summary>With complete, the tween first jumps to its end (firing onComplete), then onKill fires.</summary>
+        /// <summary>With complete, the tween first jumps to its end (firing onComplete), then onKill fires.
+        /// A null tween (never started) is ignored.</summary>
         public static void Kill(this Tween t, bool complete = false)
         {
+            if (t == null)
+            {
+                return;
+            }
             t.Kill(complete);
         }
     }

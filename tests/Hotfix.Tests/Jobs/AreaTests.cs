@@ -113,5 +113,30 @@ namespace Hotfix.Tests.Jobs
             Assert.All(Module<BlockModule>().GetAreaBlocks(991), b => Assert.Equal(BlockState.Open, b.State));
             Assert.False(session.Find("LandBalloonPackage(Clone)"));
         }
+
+        [Fact]
+        public void TravelToTheSideIslandOnceItsLevelIsReached()
+        {
+            using var session = new GameSession();
+            session.LoginAsGuest();
+            var scene = Module<SceneModule>();
+            const string goTo = "MainHomePage(Clone)/PanelBG/PanelRightBottom/ImageHorButtonContent/ButtonGoTo";
+            const string sideIsland = "TravelDialog(Clone)/SafeArea/ScrollView/Viewport/Content/TravelItem2/Button";
+
+            // Uideblocking 107 and SceneConf_Scene: travel and the side island open at level 5.
+            scene.AddSceneResources(ResourceType.Exp, 120);
+            session.Until(() => scene.CurrentLevel == 5, 5f);
+            session.Click(goTo);
+
+            // The event island waits for its event: the tap only tells so.
+            session.Click("TravelDialog(Clone)/SafeArea/ScrollView/Viewport/Content/TravelItem4/Button");
+            session.Until(() => session.Screen.Contains("NotificationPanel(Clone)/TextMessage \"Event Island"), 5f);
+            Assert.Equal(1, scene.CurrentSceneId);
+
+            session.Click(sideIsland);
+            session.Until(() => session.Find("MysteryHomePage(Clone)"), 30f, "side island");
+            Assert.Equal(2, scene.CurrentSceneId);
+            Assert.False(session.Find("MainHomePage(Clone)"));
+        }
     }
 }
