@@ -72,7 +72,7 @@ namespace Hotfix.Tests
 
             var all = 0;
             _reader.TraverseAllRecord<FogConf_Tile_Record>(_ => all++);
-            Assert.Equal(91, all);
+            Assert.Equal(100, all);
         }
 
         [Fact]
