@@ -33,7 +33,17 @@ namespace Hotfix.Tests.Jobs
         private static void GainALevel(GameSession session)
         {
             Module<SceneModule>().AddSceneResources(ResourceType.Exp, 10);
+            // Level 2 also brings the first main task, whose popup comes first.
+            const string task = "NewTaskDialog(Clone)/ButtonClose";
+            session.Until(() => session.Find(task), 10f);
+            session.Until(() => UnityEngine.EngineLoop.Click(task) && Gone(session, task), 20f, "close " + task);
             session.Until(() => session.Find("LevelUpDialog(Clone)/SafeArea/ImageBG/TextLevel"), 10f);
+        }
+
+        private static bool Gone(GameSession session, string path)
+        {
+            session.Run(0.5f);
+            return !session.Find(path);
         }
 
         [Fact]
