@@ -4,13 +4,12 @@ namespace Hotfix.Common.Constant
 {
     /// <summary>
     /// Events a hero entity sends: its exp changed (no context), and its level rose (context:
-    /// HeroUpgradeContext).
+    /// HeroUpgradeContext), after which the shared properties it raised are counted again.
     /// </summary>
     public enum EventDef
     {
         HeroExpChange = EventIdDef.NpcExpChange,
         HeroLevelUp = EventIdDef.NpcUpgrade,
-        // Numbered apart from the other event ids.
-        HeroLevelChange = 3010,
+        HeroLevelChange = EventIdDef.NpcPropertyRecal,
     }
 }

@@ -4,15 +4,15 @@ namespace Hotfix.Common.Constant
 {
     /// <summary>
     /// Names under which the order module sends events: the EventIdDef events their listeners take,
-    /// with the same context; the two with no listener are numbered apart.
+    /// with the same context; ChangeSongerData (a character delivered its order) is numbered apart.
     /// </summary>
     public enum UIEventIdDef
     {
         RefreshOrder = EventIdDef.OrderStateChanged,
-        FinishOrder = EventIdDef.PlaceOrderSuccess,
+        FinishOrder = EventIdDef.RecvOrder,
         OnDropGoods = EventIdDef.DropGoodsEffect,
         RefreshRecipeUnLock = EventIdDef.RecipeUnLocked,
-        UpdateOrderNumber = 3011,
+        UpdateOrderNumber = EventIdDef.OrderLoadSuccess,
         ChangeSongerData = 3012,
     }
 }

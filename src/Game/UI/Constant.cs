@@ -12,12 +12,13 @@ namespace Hotfix.Game.UI
         public const string AssetPathUI = AssetPathBundle + "UI/";
 
         /// <summary>
-        /// Goods property keys: the same keys as GoodsProperty's.
+        /// Goods property keys: a character's bound order is its order id (-1 when none), its hero is
+        /// looked up by its goods id; the others are GoodsProperty's.
         /// </summary>
         public static class PropertyType
         {
-            public const int BindNpcEntityId = GoodsProperty.BindNpcEntityId;
-            public const int HeroEntityId = GoodsProperty.BindNpcEntityId;
+            public const int BindNpcEntityId = (int)EntityDef.GoodsPropertyType.OderId;
+            public const int HeroEntityId = (int)EntityDef.GoodsPropertyType.GoodsId;
             public const int BuildStartTime = GoodsProperty.StartTimestamp;
             public const int BuildNeedTime = GoodsProperty.BuildTime;
             public const int OnceBuildComplete = GoodsProperty.OnceBuildComplete;

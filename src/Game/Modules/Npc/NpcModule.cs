@@ -116,14 +116,13 @@ namespace Hotfix.Game.Modules.Npc
 
         public void AddNewNpcAndTryToPlaceOrder(ulong entityId, int npcId)
         {
-            // The order module is told about the merge before the new character is registered, so
-            // the newcomer is not yet in the free list.
-            _orderModule.OnMergeCharacter();
-
             _heroModule.GetHeroEntity(npcId);
 
             _npcEntityIds.Add(entityId);
             AddNewNpcId(npcId);
+
+            // The newcomer is registered first, so it can take the order the merge opens.
+            _orderModule.OnMergeCharacter();
 
             GameApp.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.NpcGet, npcId);
         }
@@ -244,6 +243,15 @@ namespace Hotfix.Game.Modules.Npc
             // Free only once the configured wait (function value 20) has passed since the last
             // order was received, in server-stamp units.
             return nowTimeStamp - waitTime >= FunctionUtils.GetIntValue(20);
+        }
+
+        /// <summary>
+        /// A character that delivered its order takes the next one once its wait is over.
+        /// </summary>
+        [Event((EventIdDef)UIEventIdDef.ChangeSongerData)]
+        public void OnOrderDelivered(IEvent e)
+        {
+            TryToPlaceOrder((ulong)e.GetContext()).Forget();
         }
 
         public async UniTask TryToPlaceOrder(ulong entityId)
