@@ -18,11 +18,12 @@ namespace Hotfix.Common.Constant
         public const int NpcCakeId = 0;
 
         /// <summary>
-        /// Object types a goods can carry (property ObjType); a hero goods has its hero's data.
+        /// Object types a goods can carry (property ObjType); a hero goods (a character) has its
+        /// hero's data.
         /// </summary>
         public static class ObjType
         {
-            public const int Hero = 1;
+            public const int Hero = (int)GoodsTypeDef.Character;
         }
     }
 }

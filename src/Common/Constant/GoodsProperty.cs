@@ -184,9 +184,10 @@ namespace Hotfix.Common.Constant
         public const int ActivityCastleState = 329;
 
         /// <summary>
-        /// Object a goods carries (GoodsDef.ObjType) and its first parameter.
+        /// Object a goods carries (GoodsDef.ObjType: its goods type) and its first parameter (its
+        /// goods id, which is a character's hero id).
         /// </summary>
-        public const int ObjType = 330;
-        public const int ObjParam1 = 331;
+        public const int ObjType = GOODS_TYPE;
+        public const int ObjParam1 = ID;
     }
 }
