@@ -448,6 +448,12 @@ namespace Hotfix.Game.Modules.Goods
             Dispatch(EventIdDef.GoodsViewAdd,
                 new GoodsViewAddContext(MergeAppearDelay, results.Select(g => g.EntityId), true));
             Dispatch(EventIdDef.MergeAppearEffect, new EffectViewEventContext(MergeAppearDelay, effectPosition));
+            if (total >= 5)
+            {
+                // The super-merge popup: Two for 5 goods at once, Three for 10, up to Five for 20.
+                var superMergeType = (SuperMergeType)Math.Min(total / 5 + 1, (int)SuperMergeType.Five);
+                Dispatch(EventIdDef.SuperMergeEffect, new SuperMergeContext(MergeAppearDelay, location, superMergeType));
+            }
 
             GrantCreationRewards(results);
             // The sources are still entities while the merge is announced, so listeners can read

@@ -1,0 +1,85 @@
+using System.IO;
+using System.Linq;
+using Game.Scenes;
+using Game.Scenes.Tiles;
+using Hotfix.Engine;
+using Hotfix.Engine.Base.Singletons;
+using Hotfix.Game.Entities;
+using Hotfix.Game.Modules.Goods;
+using UnityEngine;
+using Xunit;
+
+namespace Hotfix.Tests.Jobs
+{
+    /// <summary>
+    /// Jobs 4-8, 12 and 13: the goods on the home island's board, through their views as a player
+    /// taps and drags them. The start board is the start area's InitialItem goods (FogConf_Tile.json).
+    /// </summary>
+    [Collection("EngineLoop")]
+    public class BoardTests
+    {
+        private const int Twig = 1001;
+        private const int Plank = 1002;
+
+        [Fact]
+        public void DraggingATwigNextToTheOtherTwoMergesTheThreeIntoAPlank()
+        {
+            using var session = new GameSession();
+            session.LoginAsGuest();
+            var twig = Goods.GetGoodsByLocation(new Vector2Int(1, 1));
+
+            Assert.True(EngineLoop.Drag(ViewOf(twig), TileMarker(new Vector2Int(2, 2))));
+            session.Run(1f);
+
+            Assert.Empty(Goods.FilterByGoodsId(Twig));
+            var planks = Goods.FilterByGoodsId(Plank);
+            Assert.Equal(2, planks.Count);
+            var plank = Assert.Single(planks, p => p.Location == new Vector2Int(2, 2));
+            Assert.Equal((Vector3)TilesUtils.GetTileOrigin(new Vector2Int(2, 2)), ViewOf(plank.EntityId).transform.localPosition);
+            Assert.Equal(Goods.GetAllGoods().Count, GoodsLayer.GetComponentsInChildren<GoodsMovement>().Length);
+        }
+
+        [Fact]
+        public void FiveTwigsMergeIntoTwoPlanksAndShowTheSuperMergePopup()
+        {
+            using var session = new GameSession();
+            session.LoginAsGuest();
+            Goods.AddSingleGoods(Twig, new Vector2Int(1, 0));
+            Goods.AddSingleGoods(Twig, new Vector2Int(2, 0));
+            session.Run(1f);
+            var twig = Goods.GetGoodsByLocation(new Vector2Int(3, 1));
+
+            Assert.True(EngineLoop.Drag(ViewOf(twig), TileMarker(new Vector2Int(0, 1))));
+            session.Until(() => session.Screen.Contains("Board/UIObject/SuperMergePopup(Clone)/PanelContent/TextValue \"5\""), 5f);
+            File.WriteAllText("/tmp/board/screen.txt", session.Screen);
+
+            Assert.Empty(Goods.FilterByGoodsId(Twig));
+            Assert.Equal(3, Goods.FilterByGoodsId(Plank).Count);
+        }
+
+        private static GoodsModule Goods =>
+            Singleton<HotfixApp>.Instance().GetModuleManager().GetModule<GoodsModule>();
+
+        private static Transform GoodsLayer => GameObject.Find("Board/GoodsLayer").transform;
+
+        /// <summary>
+        /// The board view of a goods entity: the Goods(Clone) whose movement carries its id.
+        /// </summary>
+        private static GameObject ViewOf(ulong entityId)
+        {
+            return GoodsLayer.GetComponentsInChildren<GoodsMovement>()
+                .Single(m => m.EntityId == entityId).gameObject;
+        }
+
+        /// <summary>
+        /// An empty object standing on a tile of the goods layer, where a drag can end.
+        /// </summary>
+        private static GameObject TileMarker(Vector2Int location)
+        {
+            var marker = new GameObject("TileMarker");
+            marker.transform.SetParent(GoodsLayer, false);
+            marker.transform.localPosition = TilesUtils.GetTileOrigin(location);
+            return marker;
+        }
+    }
+}
