@@ -6,6 +6,8 @@ using Hotfix.Engine;
 using Hotfix.Engine.Base.Singletons;
 using Hotfix.Game.Entities;
 using Hotfix.Game.Modules.Goods;
+using Hotfix.Game.Modules.Material;
+using Hotfix.Game.Modules.Player;
 using UnityEngine;
 using Xunit;
 
@@ -20,6 +22,7 @@ namespace Hotfix.Tests.Jobs
     {
         private const int Twig = 1001;
         private const int Plank = 1002;
+        private const int Pebble = 1101;
 
         [Fact]
         public void DraggingATwigNextToTheOtherTwoMergesTheThreeIntoAPlank()
@@ -55,6 +58,33 @@ namespace Hotfix.Tests.Jobs
 
             Assert.Empty(Goods.FilterByGoodsId(Twig));
             Assert.Equal(3, Goods.FilterByGoodsId(Plank).Count);
+        }
+
+        [Fact]
+        public void TappingCoinsAndATwigCollectsTheGoldAndTheMaterials()
+        {
+            using var session = new GameSession();
+            session.LoginAsGuest();
+            var player = Singleton<HotfixApp>.Instance().GetModuleManager().GetModule<PlayerModule>();
+            var gold = player.Gold;
+            var coins = Goods.GetGoodsByLocation(new Vector2Int(1, 5));
+
+            var twig = Goods.GetGoodsByLocation(new Vector2Int(1, 1));
+
+            Assert.True(EngineLoop.Click(ViewOf(coins)));
+            Assert.True(EngineLoop.Click(ViewOf(twig)));
+            session.Run(2f);
+
+            Assert.Equal(gold + 5, player.Gold);
+            Assert.Equal(0UL, Goods.GetGoodsByLocation(new Vector2Int(1, 5)));
+            Assert.DoesNotContain(GoodsLayer.GetComponentsInChildren<GoodsMovement>(), m => m.EntityId == coins);
+            Assert.Contains("ResourcesGold/Progress/Number \"" + (gold + 5) + "\"", session.Screen);
+            var materials = Singleton<HotfixApp>.Instance().GetModuleManager().GetModule<MaterialModule>().GetAllMaterials();
+            // One tap gathers every material on the board: three twigs, a plank (3) and three pebbles.
+            Assert.Equal(3, materials[Twig]);
+            Assert.Equal(3, materials[Plank]);
+            Assert.Equal(3, materials[Pebble]);
+            Assert.Empty(Goods.FilterByGoodsId(Twig).Concat(Goods.FilterByGoodsId(Plank)).Concat(Goods.FilterByGoodsId(Pebble)));
         }
 
         private static GoodsModule Goods =>
