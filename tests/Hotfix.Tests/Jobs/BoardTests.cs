@@ -2,12 +2,14 @@ using System.IO;
 using System.Linq;
 using Game.Scenes;
 using Game.Scenes.Tiles;
+using Hotfix.Common.Constant;
 using Hotfix.Engine;
 using Hotfix.Engine.Base.Singletons;
 using Hotfix.Game.Entities;
 using Hotfix.Game.Modules.Goods;
 using Hotfix.Game.Modules.Material;
 using Hotfix.Game.Modules.Player;
+using Hotfix.Game.Modules.Scene;
 using UnityEngine;
 using Xunit;
 
@@ -54,7 +56,6 @@ namespace Hotfix.Tests.Jobs
 
             Assert.True(EngineLoop.Drag(ViewOf(twig), TileMarker(new Vector2Int(0, 1))));
             session.Until(() => session.Screen.Contains("Board/UIObject/SuperMergePopup(Clone)/PanelContent/TextValue \"5\""), 5f);
-            File.WriteAllText("/tmp/board/screen.txt", session.Screen);
 
             Assert.Empty(Goods.FilterByGoodsId(Twig));
             Assert.Equal(3, Goods.FilterByGoodsId(Plank).Count);
@@ -85,6 +86,48 @@ namespace Hotfix.Tests.Jobs
             Assert.Equal(3, materials[Plank]);
             Assert.Equal(3, materials[Pebble]);
             Assert.Empty(Goods.FilterByGoodsId(Twig).Concat(Goods.FilterByGoodsId(Plank)).Concat(Goods.FilterByGoodsId(Pebble)));
+        }
+
+        [Fact]
+        public void AWorkerBuildsTheHutAndDiamondsFinishItNow()
+        {
+            using var session = new GameSession();
+            session.LoginAsGuest();
+            var player = Module<PlayerModule>();
+            var scene = Module<SceneModule>();
+            var diamonds = player.Diamond;
+            var hut = Goods.GetGoodsByLocation(new Vector2Int(3, 4));
+
+            Assert.True(EngineLoop.Click(ViewOf(hut)));
+            session.Click("BuildPopup(Clone)/PanelBG/ButtonSend");
+            session.Run(1f);
+
+            Assert.Equal(1, scene.GetCurrentSceneFreeWorkerCount());
+            Assert.True(GoodsEntity(hut).GetLongProperty(GoodsProperty.StartTimestamp) > 0);
+            Assert.Single(session.Screen.Split('\n'), l => l.EndsWith("Board/UIObject/CountdownPopup(Clone)"));
+            Assert.Contains("ResourcesWorker/Progress/Number \"1/2\"", session.Screen);
+
+            Assert.True(EngineLoop.Click(ViewOf(hut)));
+            session.Click("CompleteImmediately(Clone)/SafeArea/ImageBG/ButtonContent/ButtonComplete");
+            session.Run(1f);
+
+            Assert.True(player.Diamond < diamonds);
+            Assert.Equal(0L, GoodsEntity(hut).GetLongProperty(GoodsProperty.StartTimestamp));
+            Assert.Equal(2, scene.GetCurrentSceneFreeWorkerCount());
+            // The hut's 10 exp fill level 1 (0/10).
+            Assert.Equal(2, scene.CurrentLevel);
+            Assert.False(session.Find("CompleteImmediately(Clone)"));
+        }
+
+        private static T Module<T>() where T : Engine.Module.ModuleBase
+        {
+            return Singleton<HotfixApp>.Instance().GetModuleManager().GetModule<T>();
+        }
+
+        private static GoodsEntity GoodsEntity(ulong entityId)
+        {
+            return Singleton<HotfixApp>.Instance().GetEntityManager()
+                .GetEntity<GoodsEntity>(EntityDef.EntityType.Goods, entityId);
         }
 
         private static GoodsModule Goods =>

@@ -66,9 +66,9 @@ namespace Hotfix.Game.Modules.Goods
                 time = Mathf.RoundToInt(time / (1f + bonus * 0.01f));
             }
 
+            // The build popup that started it refreshes the goods view (SingleGoodsViewUpdate).
             entity.SetIntProperty(GoodsProperty.COUNTDOWN_TIME, time);
             entity.SetLongProperty(GoodsProperty.LAST_COUNTDOWN_START_TIME, GetServerStamp());
-            Dispatch(EventIdDef.SingleGoodsViewUpdate, entity.EntityId);
         }
 
         /// <summary>
@@ -315,9 +315,9 @@ namespace Hotfix.Game.Modules.Goods
                 }
             }
 
+            // The build popup that started it refreshes the goods view (SingleGoodsViewUpdate).
             entity.SetIntProperty(GoodsProperty.COUNTDOWN_TIME, time);
             entity.SetLongProperty(GoodsProperty.LAST_COUNTDOWN_START_TIME, GetServerStamp());
-            Dispatch(EventIdDef.SingleGoodsViewUpdate, entity.EntityId);
         }
 
         /// <summary>
