@@ -223,6 +223,7 @@ namespace GameServer
         private readonly List<JsonElement> _tiles;
         private readonly List<JsonElement> _scenes;
         private readonly List<JsonElement> _levels;
+        private readonly List<JsonElement> _goods;
         public readonly int DefaultHead;
 
         public StartingData(string configDir)
@@ -231,6 +232,7 @@ namespace GameServer
             _tiles = ReadTable(configDir, "FogConf_Tile");
             _scenes = ReadTable(configDir, "SceneConf_Scene");
             _levels = ReadTable(configDir, "LevelConf_Level");
+            _goods = ReadTable(configDir, "GoodsConf_Goods");
             DefaultHead = ReadTable(configDir, "NpcConf_Npc").Select(r => Int(r, "NpcId")).FirstOrDefault();
         }
 
@@ -282,7 +284,14 @@ namespace GameServer
                     var goodsId = Int(tile, "InitialItem");
                     if (goodsId > 0)
                     {
-                        scene.ItemList.Add(new Item { Index = ++itemIndex, Id = goodsId, PosList = { $"{x}_{y}" } });
+                        var item = new Item { Index = ++itemIndex, Id = goodsId, PosList = { $"{x}_{y}" } };
+                        // A resource tree starts with all its fellings left (the client keeps them in DigCount).
+                        var fellings = _goods.Where(r => Int(r, "Id") == goodsId).Select(r => Int(r, "FellingTimes")).FirstOrDefault();
+                        if (fellings > 0)
+                        {
+                            item.MineResource = new ItemMineResource { DigCount = fellings };
+                        }
+                        scene.ItemList.Add(item);
                     }
                 }
             }

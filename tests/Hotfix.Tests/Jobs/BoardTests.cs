@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using Game.Scenes;
@@ -117,6 +118,58 @@ namespace Hotfix.Tests.Jobs
             // The hut's 10 exp fill level 1 (0/10).
             Assert.Equal(2, scene.CurrentLevel);
             Assert.False(session.Find("CompleteImmediately(Clone)"));
+        }
+
+        [Fact]
+        public void FellingTheOakTreeSpendsEnergyAndItsDropsComeOntoTheBoard()
+        {
+            using var s = new Session();
+            var session = s.Game;
+            session.LoginAsGuest();
+            var scene = Module<SceneModule>();
+            var power = scene.CurrentPower;
+            var goodsCount = Goods.GetAllGoods().Count;
+            var tree = Goods.GetGoodsByLocation(new Vector2Int(5, 4));
+
+            Assert.True(EngineLoop.Click(ViewOf(tree)));
+            session.Click("FellingTreePopup(Clone)/PanelBG/ButtonFelling");
+            session.Run(1f);
+
+            Assert.Equal(power - 5, scene.CurrentPower);
+            Assert.Equal(1, scene.GetCurrentSceneFreeWorkerCount());
+
+            session.Until(() => GoodsEntity(tree).DropItems != null && !GoodsEntity(tree).DropItems.IsEmpty(), 30f, "felled");
+            Assert.Equal(2, scene.GetCurrentSceneFreeWorkerCount());
+            Assert.True(EngineLoop.Click(ViewOf(tree)));
+            session.Run(1f);
+            File.WriteAllText("/tmp/board/screen.txt", session.Screen);
+
+            // The first of its three fellings drops two goods next to it.
+            Assert.Equal(goodsCount + 2, Goods.GetAllGoods().Count);
+            Assert.Equal(2, GoodsEntity(tree).GetIntProperty(GoodsProperty.DIG_COUNT));
+            Assert.Equal(Goods.GetAllGoods().Count, GoodsLayer.GetComponentsInChildren<GoodsMovement>().Length);
+        }
+
+        /// <summary>
+        /// A game session that, when disposed, first quits as the player does and waits for it: the
+        /// quit waits for the last sync's reply, and only then are the session's listeners gone.
+        /// </summary>
+        private sealed class Session : IDisposable
+        {
+            public readonly GameSession Game = new GameSession();
+
+            public void Dispose()
+            {
+                try
+                {
+                    EngineLoop.Quit();
+                    Game.Until(() => EngineLoop.HasQuit, 30f, "quit");
+                }
+                finally
+                {
+                    Game.Dispose();
+                }
+            }
         }
 
         private static T Module<T>() where T : Engine.Module.ModuleBase

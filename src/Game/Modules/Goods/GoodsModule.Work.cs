@@ -315,9 +315,9 @@ namespace Hotfix.Game.Modules.Goods
                 }
             }
 
-            // The build popup that started it refreshes the goods view (SingleGoodsViewUpdate).
             entity.SetIntProperty(GoodsProperty.COUNTDOWN_TIME, time);
             entity.SetLongProperty(GoodsProperty.LAST_COUNTDOWN_START_TIME, GetServerStamp());
+            Dispatch(EventIdDef.SingleGoodsViewUpdate, entity.EntityId);
         }
 
         /// <summary>
@@ -332,6 +332,8 @@ namespace Hotfix.Game.Modules.Goods
 
             var dropIds = ConfigUtils.GetCurrentFellingDropIds(GetGoodsId(entity), GetFellingStage(entity));
             entity.SetGoodsDrop(DropUtils.GetDropRewardItems(dropIds));
+            // The felling is over: once its drops are taken, the tree is not felling again.
+            entity.SetLongProperty(GoodsProperty.LAST_COUNTDOWN_START_TIME, 0);
             ReleaseWorker(entity);
             Dispatch(EventIdDef.GoodsFellingOnceCompleted, entity);
             Dispatch(EventIdDef.SingleGoodsViewUpdate, entity.EntityId);
