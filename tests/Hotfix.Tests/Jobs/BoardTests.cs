@@ -30,7 +30,8 @@ namespace Hotfix.Tests.Jobs
         [Fact]
         public void DraggingATwigNextToTheOtherTwoMergesTheThreeIntoAPlank()
         {
-            using var session = new GameSession();
+            using var s = new Session();
+            var session = s.Game;
             session.LoginAsGuest();
             var twig = Goods.GetGoodsByLocation(new Vector2Int(1, 1));
 
@@ -48,7 +49,8 @@ namespace Hotfix.Tests.Jobs
         [Fact]
         public void FiveTwigsMergeIntoTwoPlanksAndShowTheSuperMergePopup()
         {
-            using var session = new GameSession();
+            using var s = new Session();
+            var session = s.Game;
             session.LoginAsGuest();
             Goods.AddSingleGoods(Twig, new Vector2Int(1, 0));
             Goods.AddSingleGoods(Twig, new Vector2Int(2, 0));
@@ -65,7 +67,8 @@ namespace Hotfix.Tests.Jobs
         [Fact]
         public void TappingCoinsAndATwigCollectsTheGoldAndTheMaterials()
         {
-            using var session = new GameSession();
+            using var s = new Session();
+            var session = s.Game;
             session.LoginAsGuest();
             var player = Singleton<HotfixApp>.Instance().GetModuleManager().GetModule<PlayerModule>();
             var gold = player.Gold;
@@ -92,7 +95,8 @@ namespace Hotfix.Tests.Jobs
         [Fact]
         public void AWorkerBuildsTheHutAndDiamondsFinishItNow()
         {
-            using var session = new GameSession();
+            using var s = new Session();
+            var session = s.Game;
             session.LoginAsGuest();
             var player = Module<PlayerModule>();
             var scene = Module<SceneModule>();
@@ -138,11 +142,12 @@ namespace Hotfix.Tests.Jobs
             Assert.Equal(power - 5, scene.CurrentPower);
             Assert.Equal(1, scene.GetCurrentSceneFreeWorkerCount());
 
-            session.Until(() => GoodsEntity(tree).DropItems != null && !GoodsEntity(tree).DropItems.IsEmpty(), 30f, "felled");
+            // When the felling time is over, the tree shows its drops.
+            session.Until(() => session.Find("Board/UIObject/GoodsShowDropPopup(Clone)"), 30f, "felled");
+            session.Run(1f);
             Assert.Equal(2, scene.GetCurrentSceneFreeWorkerCount());
             Assert.True(EngineLoop.Click(ViewOf(tree)));
             session.Run(1f);
-            File.WriteAllText("/tmp/board/screen.txt", session.Screen);
 
             // The first of its three fellings drops two goods next to it.
             Assert.Equal(goodsCount + 2, Goods.GetAllGoods().Count);
