@@ -155,6 +155,26 @@ namespace Hotfix.Tests.Jobs
             Assert.Equal(Goods.GetAllGoods().Count, GoodsLayer.GetComponentsInChildren<GoodsMovement>().Length);
         }
 
+        [Fact]
+        public void OpeningTheTreasureBoxDropsItsThreeRewardsOntoTheBoard()
+        {
+            using var s = new Session();
+            var session = s.Game;
+            session.LoginAsGuest();
+            var goodsCount = Goods.GetAllGoods().Count;
+            var box = Goods.GetGoodsByLocation(new Vector2Int(4, 3));
+
+            Assert.True(EngineLoop.Click(ViewOf(box)));
+            session.Click("BoxOpenDialog(Clone)/SafeArea/ImageBG/ButtonGreen");
+            session.Run(2f);
+
+            // Reward 4001 gives three goods; the emptied box goes.
+            Assert.Null(GoodsEntity(box));
+            Assert.Equal(goodsCount - 1 + 3, Goods.GetAllGoods().Count);
+            Assert.Equal(Goods.GetAllGoods().Count, GoodsLayer.GetComponentsInChildren<GoodsMovement>().Length);
+            Assert.False(session.Find("BoxOpenDialog(Clone)"));
+        }
+
         /// <summary>
         /// A game session that, when disposed, first quits as the player does and waits for it: the
         /// quit waits for the last sync's reply, and only then are the session's listeners gone.
