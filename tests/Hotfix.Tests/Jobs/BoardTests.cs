@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using Game.Scenes;
 using Game.Scenes.Tiles;
@@ -7,6 +6,7 @@ using Hotfix.Common.Constant;
 using Hotfix.Engine;
 using Hotfix.Engine.Base.Singletons;
 using Hotfix.Game.Entities;
+using Hotfix.Game.Modules.Bubble;
 using Hotfix.Game.Modules.Goods;
 using Hotfix.Game.Modules.Material;
 using Hotfix.Game.Modules.Player;
@@ -173,6 +173,30 @@ namespace Hotfix.Tests.Jobs
             Assert.Equal(goodsCount - 1 + 3, Goods.GetAllGoods().Count);
             Assert.Equal(Goods.GetAllGoods().Count, GoodsLayer.GetComponentsInChildren<GoodsMovement>().Length);
             Assert.False(session.Find("BoxOpenDialog(Clone)"));
+        }
+
+        [Fact]
+        public void TappingARewardBubbleDropsItsGoodsOntoTheBoard()
+        {
+            using var s = new Session();
+            var session = s.Game;
+            session.LoginAsGuest();
+            var goodsCount = Goods.GetAllGoods().Count;
+            // A reward of goods arrives as a bubble over the board, as RewardUtils makes it.
+            var bubbles = Module<BubbleModule>();
+            var bubble = bubbles.CreateBubbleToScene(new[] { Plank, Pebble },
+                UIDef.UILevel.GetLocalPositionByScreenCenter("Object"));
+            session.Until(() => session.Find("Bubble(Clone)/Bubble"), 10f, "bubble");
+            session.Run(1f);
+
+            session.Click("Bubble(Clone)/Bubble");
+            session.Run(2f);
+
+            Assert.Null(bubbles.GetBubbleData(bubble));
+            Assert.Equal(goodsCount + 2, Goods.GetAllGoods().Count);
+            Assert.Equal(Goods.GetAllGoods().Count, GoodsLayer.GetComponentsInChildren<GoodsMovement>().Length);
+            // The popped bubble shrinks away (nothing raises BubbleDropFinish, which would recycle it).
+            Assert.Equal(Vector3.zero, GameObject.Find("Board/UIObject/Bubble(Clone)/Bubble").transform.localScale);
         }
 
         /// <summary>
