@@ -1,6 +1,10 @@
 using System;
 using System.IO;
+using Hotfix.Common.Constant;
 using Hotfix.Engine.Base.Singletons;
+using Hotfix.Engine.Module;
+using Hotfix.Game.Modules.Player;
+using Hotfix.Game.Modules.Scene;
 using Hotfix.Game.Modules.Shop;
 using Xunit;
 
@@ -9,14 +13,78 @@ namespace Hotfix.Tests.Jobs
     [Collection("EngineLoop")]
     public class ShopTests
     {
-        [Fact]
-        public void Explore()
+        private const string Home = "MainHomePage(Clone)/PanelBG/";
+        private const string ShopItems = "ShopPanel(Clone)/SafeArea/ImageBG/PageContainer/ShopPage/Scroll View/Viewport/ObjectGroup/";
+
+        private static T Module<T>() where T : ModuleBase
         {
-            using var session = new GameSession();
+            return Singleton<Engine.HotfixApp>.Instance().GetModuleManager().GetModule<T>();
+        }
+
+        /// <summary>
+        /// Logs in and plays up to the level where the HUD buttons of these jobs are unlocked: the
+        /// exp the board would give, added the way collecting it does.
+        /// </summary>
+        private static GameSession LoginAtLevel(int level)
+        {
+            var session = new GameSession();
             session.LoginAsGuest();
-            session.Run(2f);
-            session.Click("MainHomePage(Clone)/PanelBG/PanelRightBottom/ButtonShop");
-            session.Run(3f);
+            var scene = Module<SceneModule>();
+            while (scene.CurrentLevel < level)
+            {
+                // One level at a time, as play brings them: each level's unlocks fire on reaching it.
+                scene.AddSceneResources(ResourceType.Exp,
+                    Common.Utils.LevelUtils.GetExpMax(1, scene.CurrentLevel) - scene.CurrentExp);
+                // The dialog takes its close click after two seconds.
+                session.Until(() => session.Find("LevelUpDialog(Clone)"), 10f);
+                session.Run(2.5f);
+                session.Click("LevelUpDialog(Clone)/ButtonClose");
+                session.Until(() => !session.Find("LevelUpDialog(Clone)"), 10f);
+            }
+            session.Run(1f);
+            return session;
+        }
+
+        [Fact]
+        public void ShopSellsForCoinsAndDiamondsRefreshesAndSpeedsUpWithAnAd()
+        {
+            using var session = LoginAtLevel(2);
+            var player = Module<PlayerModule>();
+            var shop = Module<ShopModule>();
+            session.Click(Home + "PanelRightBottom/ButtonShop");
+            session.Until(() => session.Find(ShopItems + "Item2/PurchaseButton"), 10f);
+            var gold = player.Gold;
+            var diamond = player.Diamond;
+
+            // Coins: bought at once.
+            session.Click(ShopItems + "Item1/PurchaseButton");
+            session.Run(0.5f);
+            Assert.Equal(gold - 50, player.Gold);
+            Assert.Equal(1, shop.MainShopItemDic[1][102].BuyTimes);
+
+            // Diamonds: through the confirm window.
+            session.Click(ShopItems + "Item2/PurchaseButton");
+            session.Click("ShopConfirmWindow(Clone)/SafeArea/ImageBG/PurchaseButton");
+            session.Run(0.5f);
+            Assert.Equal(diamond - 10, player.Diamond);
+            Assert.Equal(1, shop.MainShopItemDic[1][103].BuyTimes);
+
+            // A paid refresh restocks the shop for 10 diamonds.
+            session.Click("ShopPage/Tip/TipContent/RefreshButton");
+            session.Click("ShopRefreshPanel(Clone)/SafeArea/ImageBG/ImageContent/Button");
+            session.Run(1.5f);
+            Assert.Equal(diamond - 20, player.Diamond);
+            Assert.Equal(0, shop.MainShopItemDic[1][103].BuyTimes);
+
+            // A rewarded ad brings the next restock 600 s closer.
+            var end = shop.EndRefreshTime;
+            session.Click("ShopPage/Tip/TipContent/ButtonAdvance");
+            session.Until(() => shop.EndRefreshTime != end, 10f);
+            Assert.Equal(end - 600, shop.EndRefreshTime);
+
+            // Closing sends the bought goods to the board in a bubble.
+            session.Click("ShopPanel(Clone)/SafeArea/ImageBG/ButtonCloseBG/ButtonClose");
+            session.Until(() => !session.Find("ShopPanel(Clone)"), 10f);
             File.WriteAllText("/tmp/shop-screen.txt", session.Screen);
         }
     }

@@ -441,7 +441,7 @@ namespace Hotfix.Game.UI.Home
         {
             // Created as a top view bound to this layer's destroy token, so a pending load is
             // cancelled when the layer is destroyed.
-            return await CreateTopView<RawMaterialFlyItem>(GetDestroyCancellationToken(), iconPath);
+            return await CreateTopView<RawMaterialFlyItem>(GetDestroyCancellationToken(), (object)iconPath);
         }
 
         /// <summary>
