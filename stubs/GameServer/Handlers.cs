@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.Json;
 using System.Text.RegularExpressions;
 using Clientproto;
 using Google.Protobuf;
@@ -452,7 +453,7 @@ namespace GameServer
         /// </summary>
         private IMessage PayPayed(Player player, C2S_PayPayed req)
         {
-            var data = req.OrderData ?? string.Empty;
+            var data = GooglePlayAccountId(req.OrderData) ?? req.OrderData ?? string.Empty;
             var orderId = player.Orders.Keys.FirstOrDefault(id =>
                 Regex.IsMatch(data, "(?<![0-9A-Za-z_])" + Regex.Escape(id) + "(?![0-9A-Za-z_])"));
             Require(orderId != null, "no order in the proof of payment");
@@ -471,6 +472,25 @@ namespace GameServer
             }
 
             return new S2C_PayPayed { ShopType = order.ShopType, GoodsId = order.GoodsId, IsTest = true };
+        }
+
+        /// <summary>
+        /// A Google Play receipt ({"Payload": "{\"json\": \"{...}\"}"}) carries the game's order
+        /// in the purchase's obfuscatedAccountId; null for any other proof.
+        /// </summary>
+        private static string GooglePlayAccountId(string receipt)
+        {
+            try
+            {
+                using var outer = JsonDocument.Parse(receipt ?? string.Empty);
+                using var payload = JsonDocument.Parse(outer.RootElement.GetProperty("Payload").GetString() ?? string.Empty);
+                using var purchase = JsonDocument.Parse(payload.RootElement.GetProperty("json").GetString() ?? string.Empty);
+                return purchase.RootElement.GetProperty("obfuscatedAccountId").GetString();
+            }
+            catch (Exception e) when (e is JsonException || e is KeyNotFoundException || e is InvalidOperationException)
+            {
+                return null;
+            }
         }
 
         #endregion

@@ -3,9 +3,11 @@ using System.IO;
 using Hotfix.Common.Constant;
 using Hotfix.Engine.Base.Singletons;
 using Hotfix.Engine.Module;
+using Hotfix.Game.Modules.Pay;
 using Hotfix.Game.Modules.Player;
 using Hotfix.Game.Modules.Scene;
 using Hotfix.Game.Modules.Shop;
+using UnityEngine.Purchasing;
 using Xunit;
 
 namespace Hotfix.Tests.Jobs
@@ -86,6 +88,41 @@ namespace Hotfix.Tests.Jobs
             session.Click("ShopPanel(Clone)/SafeArea/ImageBG/ButtonCloseBG/ButtonClose");
             session.Until(() => !session.Find("ShopPanel(Clone)"), 10f);
             File.WriteAllText("/tmp/shop-screen.txt", session.Screen);
+        }
+
+        /// <summary>
+        /// Clicks an IAP buy button while the store stand-in answers unpaid: the failure is shown
+        /// and nothing ships. Then the test itself lets the store pay, and the order ships.
+        /// </summary>
+        private static void BuyUnpaidThenPaid(GameSession session, string buyButton, Func<bool> shipped)
+        {
+            var pay = Module<PayModule>();
+            session.Click(buyButton);
+            session.Until(() => session.Find("MessageDialog(Clone)"), 20f);
+            Assert.Contains("PaymentDeclined", session.Screen);
+            Assert.False(shipped());
+            Assert.DoesNotContain(pay.GetPaidGift(), g => g.Shipped);
+            session.Click("MessageDialog(Clone)/PanelBG/ButtonGreen");
+            session.Until(() => !session.Find("MessageDialog(Clone)"), 10f);
+
+            StandInStore.PayNextPurchase = true;
+            session.Click(buyButton);
+            session.Until(shipped, 20f);
+            Assert.Contains(pay.GetPaidGift(), g => g.Shipped);
+            Assert.Empty(StandInStore.pendingPurchases);
+        }
+
+        [Fact]
+        public void DiamondsAreBoughtWithRealMoneyOnlyWhenTheStorePays()
+        {
+            using var session = LoginAtLevel(2);
+            var player = Module<PlayerModule>();
+            session.Click(Home + "PanelTop/ResourcesDiamond/Progress/Add");
+            session.Until(() => session.Find("RechargeShopPanel(Clone)"), 10f);
+            var diamond = player.Diamond;
+
+            BuyUnpaidThenPaid(session, "RechargeShopPanel(Clone)/SafeArea/ImageBG/PageContainer/ShopPage/Scroll View/Viewport/ObjectGroup/Item0/NormalContent/PurchaseButton",
+                () => player.Diamond == diamond + 100);
         }
     }
 }
