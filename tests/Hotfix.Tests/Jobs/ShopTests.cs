@@ -124,5 +124,22 @@ namespace Hotfix.Tests.Jobs
             BuyUnpaidThenPaid(session, "RechargeShopPanel(Clone)/SafeArea/ImageBG/PageContainer/ShopPage/Scroll View/Viewport/ObjectGroup/Item0/NormalContent/PurchaseButton",
                 () => player.Diamond == diamond + 100);
         }
+
+        [Fact]
+        public void WatchingADailyAdCompletesItsTaskAndGivesItsGoods()
+        {
+            using var session = LoginAtLevel(3);
+            session.Click(Home + "PanelTop/ButtonContent/ButtonAd");
+            session.Until(() => session.Find("DailyAdDialog(Clone)"), 10f);
+            Assert.False(session.Find("Board/UIObject/Bubble(Clone)"));
+
+            // The rewarded ad (the MAX stand-in) plays and rewards: the once-a-day task is done.
+            session.Click("DailyAdDialog(Clone)/SafeArea/VerticalScrollView/Viewport/Content/Item0/ButtonToFinish");
+            var daily = Module<Game.Modules.Ad.DailyAdModule>();
+            session.Until(() => daily.GetSortedDailyAdData().Exists(d => d.Config.Id == 1 && d.IsCompleted), 10f);
+            Assert.Equal(1, Module<PlayerModule>().PlayAdCount);
+            // Its two twigs wait in a bubble on the board.
+            session.Until(() => session.Find("Board/UIObject/Bubble(Clone)"), 10f);
+        }
     }
 }
