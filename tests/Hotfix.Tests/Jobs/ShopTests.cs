@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using Hotfix.Common.Constant;
 using Hotfix.Engine.Base.Singletons;
 using Hotfix.Engine.Module;
@@ -87,7 +86,7 @@ namespace Hotfix.Tests.Jobs
             // Closing sends the bought goods to the board in a bubble.
             session.Click("ShopPanel(Clone)/SafeArea/ImageBG/ButtonCloseBG/ButtonClose");
             session.Until(() => !session.Find("ShopPanel(Clone)"), 10f);
-            File.WriteAllText("/tmp/shop-screen.txt", session.Screen);
+            Assert.True(session.Find("Board/UIObject/Bubble(Clone)"));
         }
 
         /// <summary>
