@@ -81,11 +81,20 @@ namespace Game
         {
             if (_iapController == null)
             {
-                _iapController = new IAPController();
-                _iapController.Initialize(GetConfigReader());
+                ConnectStore();
             }
 
             return _iapController;
+        }
+
+        /// <summary>
+        /// A new connection to the store with the products of the pay table; each launch makes
+        /// one, since the store's state belongs to that launch.
+        /// </summary>
+        public void ConnectStore()
+        {
+            _iapController = new IAPController();
+            _iapController.Initialize(GetConfigReader());
         }
 
         public IReviewController GetReviewController()

@@ -26,6 +26,7 @@ namespace Game
             Logger.Info(LogTagDef.Game, "Launch: channel {0}, platform {1}, release {2}, server {3}", config.channel,
                 config.platformId, config.release, config.platformUrl);
             app.GetConfigReader();
+            app.ConnectStore();
             var localization = app.GetLocalization();
             vFrame.UI.UIText.LocalizeHandler = localization.GetText;
             CreateCameras(app);

@@ -8,7 +8,6 @@ using XlsxConvert.Auto.GoodsConf;
 using XlsxConvert.Auto.LevelConf;
 using XlsxConvert.Auto.PayConf;
 using XlsxConvert.Auto.ResourcesConf;
-using XlsxConvert.Auto.ShopConf;
 using Xunit;
 
 namespace Hotfix.Tests
@@ -56,7 +55,7 @@ namespace Hotfix.Tests
 
             // A table without a file is empty.
             var count = 0;
-            _reader.TraverseAllRecord<ShopConf_Shop_Record>(_ => count++);
+            _reader.TraverseAllRecord<ResourcesConf_CastleDisplay_Record>(_ => count++);
             Assert.Equal(0, count);
         }
 

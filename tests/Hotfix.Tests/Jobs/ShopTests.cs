@@ -36,11 +36,16 @@ namespace Hotfix.Tests.Jobs
                 // One level at a time, as play brings them: each level's unlocks fire on reaching it.
                 scene.AddSceneResources(ResourceType.Exp,
                     Common.Utils.LevelUtils.GetExpMax(1, scene.CurrentLevel) - scene.CurrentExp);
-                // The dialog takes its close click after two seconds.
-                session.Until(() => session.Find("LevelUpDialog(Clone)"), 10f);
-                session.Run(2.5f);
-                session.Click("LevelUpDialog(Clone)/ButtonClose");
-                session.Until(() => !session.Find("LevelUpDialog(Clone)"), 10f);
+                // The popups of the new level (a new main task, the level-up dialog, which takes
+                // its close click after two seconds) are closed as the player does.
+                var levelUpShown = false;
+                session.Until(() =>
+                {
+                    UnityEngine.EngineLoop.Click("NewTaskDialog(Clone)/ButtonClose");
+                    levelUpShown |= UnityEngine.EngineLoop.Click("LevelUpDialog(Clone)/ButtonClose");
+                    session.Run(0.5f);
+                    return levelUpShown && !session.Find("NewTaskDialog(Clone)") && !session.Find("LevelUpDialog(Clone)");
+                }, 30f, "close the level's popups");
             }
             session.Run(1f);
             return session;
@@ -97,8 +102,7 @@ namespace Hotfix.Tests.Jobs
         {
             var pay = Module<PayModule>();
             session.Click(buyButton);
-            session.Until(() => session.Find("MessageDialog(Clone)"), 20f);
-            Assert.Contains("PaymentDeclined", session.Screen);
+            session.Until(() => session.Screen.Contains("MessageDialog(Clone)/PanelBG/ImageContent/TextContent \"The purchase failed: PaymentDeclined"), 20f);
             Assert.False(shipped());
             Assert.DoesNotContain(pay.GetPaidGift(), g => g.Shipped);
             session.Click("MessageDialog(Clone)/PanelBG/ButtonGreen");
