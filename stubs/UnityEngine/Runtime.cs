@@ -1,6 +1,7 @@
 // Stand-in for Unity's Time, Debug, Application, Screen, PlayerPrefs, SystemInfo, GUIUtility and JsonUtility.
 // Time advances only through EngineLoop.Step; settings and the device id live in the data folder
-// (HOTFIX_DATA_DIR, else <app>/PlayerData); Debug writes to the console.
+// (HOTFIX_DATA_DIR, else <app>/PlayerData); Debug writes to the console; an opened URL is only logged and kept
+// in Application.StandInOpenedUrls (stand-in's own).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -111,9 +112,13 @@ namespace UnityEngine
         // Asked by EngineLoop.Quit before quitting: any handler answering false keeps the application running.
         public static event Func<bool> wantsToQuit;
 
+        /// <summary>Stand-in's own: the URLs opened since EngineLoop.Init, oldest first.</summary>
+        public static List<string> StandInOpenedUrls { get; } = new List<string>();
+
         public static void OpenURL(string url)
         {
             Debug.Log("Application.OpenURL: " + url);
+            StandInOpenedUrls.Add(url);
         }
 
         public static void Quit()
@@ -141,6 +146,7 @@ namespace UnityEngine
         internal static void Reset()
         {
             wantsToQuit = null;
+            StandInOpenedUrls.Clear();
         }
     }
 

@@ -123,8 +123,21 @@ namespace UnityEngine.UI
     public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler
     {
         private bool m_Interactable = true;
+        private Graphic m_TargetGraphic;
 
-        public Graphic targetGraphic { get; set; }
+        // On a placeholder, the Image on the control's own object, as uGUI's default controls are made.
+        public Graphic targetGraphic
+        {
+            get
+            {
+                if (m_TargetGraphic == null && gameObject.m_Placeholder)
+                {
+                    m_TargetGraphic = gameObject.GetComponent<Image>();
+                }
+                return m_TargetGraphic;
+            }
+            set { m_TargetGraphic = value; }
+        }
         public Image image
         {
             get { return targetGraphic as Image; }

@@ -1,7 +1,19 @@
+using System;
+using System.Net.Http;
+using Clientproto;
+using Facebook.Unity;
+using Game;
+using Game.Constant;
+using Google.Protobuf;
+using Hotfix.Common.Constant;
 using Hotfix.Engine.Base.Singletons;
 using Hotfix.Engine.Module;
+using Hotfix.Game.Modules.Login;
 using Hotfix.Game.Modules.Mail;
 using Hotfix.Game.Modules.Player;
+using Hotfix.Game.Modules.Setting;
+using UnityEngine;
+using vFrame.UI;
 using Xunit;
 
 namespace Hotfix.Tests.Jobs
@@ -15,10 +27,71 @@ namespace Hotfix.Tests.Jobs
     {
         private const string Hud = "MainHomePage(Clone)/PanelBG/PanelTop/ButtonContent/";
         private const string Mail = "MailPanel(Clone)/SafeArea/PanelMail/";
+        private const string Setting = "SettingPanel(Clone)/SafeArea/Setting/";
 
         private static T Module<T>() where T : ModuleBase
         {
             return Singleton<Engine.HotfixApp>.Instance().GetModuleManager().GetModule<T>();
+        }
+
+        /// <summary>
+        /// The player types into an input field and leaves it.
+        /// </summary>
+        private static void Type(GameSession session, string pathEnd, string text)
+        {
+            session.Until(() => session.Find(pathEnd), 30f, "find " + pathEnd);
+            UIInputField field = null;
+            foreach (var line in session.Screen.Split('\n'))
+            {
+                var path = line.Split(" \"")[0].TrimEnd();
+                if (path.EndsWith("/" + pathEnd))
+                {
+                    field = GameObject.Find(path).GetComponent<UIInputField>();
+                    break;
+                }
+            }
+
+            field.text = text;
+            field.onEndEdit.Invoke(text);
+        }
+
+        /// <summary>
+        /// Another player, made on the server by a guest login from another device; its uid.
+        /// </summary>
+        private static string OtherPlayer(GameSession session, string machineId)
+        {
+            var req = new PackReq
+            {
+                Cmd = (int)ID.GuestLogin,
+                ReqData = new C2S_GuestLogin { MachineId = machineId }.ToByteString()
+            };
+            using var http = new HttpClient();
+            var body = http.PostAsync(session.ServerUrl + "/command", new ByteArrayContent(req.ToByteArray()))
+                .Result.Content.ReadAsByteArrayAsync().Result;
+            return S2C_Login.Parser.ParseFrom(PackResp.Parser.ParseFrom(body).RespData).Uid;
+        }
+
+        [Fact]
+        public void AFacebookLoginFromTheOtherWaysReachesTheHomeIsland()
+        {
+            using var session = new GameSession();
+            FB.StandInLoginToken = new AccessToken("fb-token", "fb-user-1");
+            try
+            {
+                session.Click("SafeArea/AndroidLoginPannel/OtherLogin");
+                session.Click("OtherLoginnDialog(Clone)/SafeArea/OterLoginPop/Content/FB");
+                session.Until(() => session.Find("HomeLayer(Clone)/SafeArea/HomePageContainer/MainHomePage(Clone)"), 60f);
+
+                var login = Module<LoginModule>();
+                Assert.True(login.IsThirdLogin());
+                Assert.Equal("fb-user-1", login.GetThirdUserId());
+                Assert.Equal(CLoginWay.FACEBOOK, LoginModule.GetLoginWayInStorage());
+            }
+            finally
+            {
+                FB.StandInLoginToken = null;
+                FB.LogOut();
+            }
         }
 
         [Fact]
@@ -33,10 +106,122 @@ namespace Hotfix.Tests.Jobs
             session.Click(Hud + "ButtonMail");
             session.Click(Mail + "MailList/ScrollMail/Viewport/Content/Item_0/Normal");
             session.Until(() => Module<MailModule>().GetMail(0).ReadFlag, 10f);
+            Assert.Contains("/TextTitle \"Welcome!\"", session.Screen);
             session.Click(Mail + "MailList/ButtonReceive");
 
             session.Until(() => player.Gold == gold + 100, 10f);
             Assert.Equal(diamond + 10, player.Diamond);
+            session.Click(Mail + "MailList/ButtonDelete");
+            session.Until(() => Module<MailModule>().GetSimpleMailCount() == 0, 10f);
+        }
+
+        [Fact]
+        public void TheNameIsChangedAndTheIdCopied()
+        {
+            using var session = new GameSession();
+            session.LoginAsGuest();
+
+            session.Click(Hud + "ButtonSetting");
+            Type(session, Setting + "InputName", "Captain Nemo of the Nautilus");
+            var player = Module<PlayerModule>();
+            session.Until(() => player.GetUserName() == "Captain Nemo", 10f);
+            session.Click(Setting + "InputId/ButtonCopy");
+
+            session.Until(() => GUIUtility.systemCopyBuffer == player.UID, 10f);
+        }
+
+        [Fact]
+        public void MusicSoundAndCollectAreSwitchedAndKept()
+        {
+            using var session = new GameSession();
+            session.LoginAsGuest();
+            var settings = Module<SettingModule>();
+            Assert.True(settings.IsSoundOn());
+
+            session.Click(Hud + "ButtonSetting");
+            session.Click(Setting + "MusicSetting/ToggleMusic");
+            session.Click(Setting + "MusicSetting/ToggleSound");
+            session.Click(Setting + "MusicSetting/ToggleCollect");
+
+            Assert.False(settings.IsSoundOn());
+            Assert.False(settings.IsSoundEffectOn());
+            Assert.True(settings.IsGoodsCollectOn());
+            Assert.Equal(0, PlayerPrefs.GetInt("sound", 1));
+            Assert.Equal(1, PlayerPrefs.GetInt("goods_collect", 0));
+
+            session.Click(Setting + "BottomPrivacy/ButtonPrivacyPolicy");
+            Assert.Contains(Application.StandInOpenedUrls, u => u.EndsWith("/privacy"));
+        }
+
+        [Fact]
+        public void AFacebookAccountIsBoundAndUnbound()
+        {
+            using var session = new GameSession();
+            session.LoginAsGuest();
+            FB.StandInLoginToken = new AccessToken("fb-token", "fb-user-2");
+            try
+            {
+                session.Click(Hud + "ButtonSetting");
+                session.Click(Setting + "SNSLogin/ButtonFB");
+                session.Until(() => session.Find(Setting + "SNSLogout/ButtonFBLogout"), 10f);
+                Assert.Equal(CLoginWay.FACEBOOK, LoginModule.GetLoginWayInStorage());
+                Assert.Equal("facebook", Module<LoginModule>().GetLoginPlatformName());
+
+                session.Click(Setting + "SNSLogout/ButtonFBLogout");
+                session.Click("SimpleDialog(Clone)/SafeArea/PanelBG/GroupButton/ButtonGreen");
+                session.Until(() => EngineLoop.HasQuit, 10f);
+                Assert.Equal(CLoginWay.GUEST, LoginModule.GetLoginWayInStorage());
+                Assert.False(FB.IsLoggedIn);
+            }
+            finally
+            {
+                FB.StandInLoginToken = null;
+                FB.LogOut();
+            }
+        }
+
+        [Fact]
+        public void AnotherPlayersInviteCodeGivesGoldAndDiamondsOnce()
+        {
+            using var session = new GameSession();
+            var code = OtherPlayer(session, "friend-device");
+            session.LoginAsGuest();
+            var player = Module<PlayerModule>();
+            var gold = player.Gold;
+            var diamond = player.Diamond;
+
+            session.Click(Hud + "ButtonSetting");
+            session.Click("SettingPanel(Clone)/SafeArea/Setting/ButtonInviteCode");
+            Type(session, "InviteCodeDialog(Clone)/SafeArea/PanelBG/InputField", code);
+            session.Click("InviteCodeDialog(Clone)/SafeArea/PanelBG/ExchangeButton");
+
+            session.Until(() => player.Gold == gold + 100, 10f);
+            Assert.Equal(diamond + 10, player.Diamond);
+            session.Until(() => !session.Find("InviteCodeDialog(Clone)"), 10f);
+        }
+
+        [Fact]
+        public void DeletingTheAccountQuitsTheGame()
+        {
+            var config = GameApp.Instance().GetGameConfig();
+            var channel = config.channel;
+            using var session = new GameSession();
+            // Account deletion is offered on the App Store CN channel only.
+            config.channel = "AppStoreCN";
+            try
+            {
+                session.LoginAsGuest();
+                session.Click(Hud + "ButtonSetting");
+                session.Click(Setting + "ButtonDeleteAccount");
+                session.Click("AccountDeletionConfirmDialog(Clone)/PanelBG/ButtonDelete");
+                session.Click("MessageDialog(Clone)/PanelBG/ButtonGreen");
+
+                session.Until(() => EngineLoop.HasQuit, 10f);
+            }
+            finally
+            {
+                config.channel = channel;
+            }
         }
     }
 }
