@@ -3,6 +3,7 @@ using System.Net.Http;
 using Clientproto;
 using Facebook.Unity;
 using Game;
+using Game.Common;
 using Game.Constant;
 using Google.Protobuf;
 using Hotfix.Common.Constant;
@@ -53,6 +54,24 @@ namespace Hotfix.Tests.Jobs
 
             field.text = text;
             field.onEndEdit.Invoke(text);
+        }
+
+        /// <summary>
+        /// The player taps the tab of the given index in a button group (the blank prefab has no tab
+        /// buttons to click).
+        /// </summary>
+        private static void Select(GameSession session, string pathEnd, int index)
+        {
+            session.Until(() => session.Find(pathEnd), 30f, "find " + pathEnd);
+            foreach (var line in session.Screen.Split('\n'))
+            {
+                var path = line.Split(" \"")[0].TrimEnd();
+                if (path.EndsWith("/" + pathEnd))
+                {
+                    GameObject.Find(path).GetComponent<UIButtonGroup>().onSelectedChanged.Invoke(index);
+                    return;
+                }
+            }
         }
 
         /// <summary>
@@ -131,7 +150,7 @@ namespace Hotfix.Tests.Jobs
         }
 
         [Fact]
-        public void MusicSoundAndCollectAreSwitchedAndKept()
+        public void MusicSoundCollectAndLanguageAreSwitchedAndTheLinksOpened()
         {
             using var session = new GameSession();
             session.LoginAsGuest();
@@ -151,6 +170,25 @@ namespace Hotfix.Tests.Jobs
 
             session.Click(Setting + "BottomPrivacy/ButtonPrivacyPolicy");
             Assert.Contains(Application.StandInOpenedUrls, u => u.EndsWith("/privacy"));
+
+            session.Click(Setting + "ButtonLanguage");
+            try
+            {
+                Select(session, "SettingLanguageDialog(Clone)/SafeArea/PanelBG/GroupLanguage", (int)LanguageType.ChineseSimplified);
+                Assert.Equal(LanguageType.ChineseSimplified, settings.GetCurrentLanguage());
+                Assert.Contains("/ButtonLanguage/Text \"简体中文\"", session.Screen);
+                session.Click("SettingLanguageDialog(Clone)/SafeArea/PanelBG/ButtonClose");
+                session.Until(() => !session.Find("SettingLanguageDialog(Clone)"), 10f);
+            }
+            finally
+            {
+                GameApp.Instance().ChangeLanguage(LanguageType.English);
+            }
+
+            // The second tab: the community links.
+            Select(session, "SettingPanel(Clone)/SafeArea/ImageBG", 1);
+            session.Click("SettingPanel(Clone)/SafeArea/Community/ScrollView/Viewport/Content/Item0/ButtonGo");
+            Assert.Contains(Application.StandInOpenedUrls, u => u.EndsWith("/community"));
         }
 
         [Fact]
