@@ -29,10 +29,29 @@ namespace Hotfix.Tests.Jobs
         private const string Hud = "MainHomePage(Clone)/PanelBG/PanelTop/ButtonContent/";
         private const string Mail = "MailPanel(Clone)/SafeArea/PanelMail/";
         private const string Setting = "SettingPanel(Clone)/SafeArea/Setting/";
+        private const string GmWindow = "GMWindow(Clone)/SafeArea/PanelLeft";
 
         private static T Module<T>() where T : ModuleBase
         {
             return Singleton<Engine.HotfixApp>.Instance().GetModuleManager().GetModule<T>();
+        }
+
+        /// <summary>
+        /// A guest login, then the player is brought to level 3 through the GM console, where the
+        /// HUD's top buttons (mail, settings) unlock.
+        /// </summary>
+        private static void LoginAtLevel3(GameSession session)
+        {
+            session.LoginAsGuest();
+            foreach (var command in new[] { "aexp 10", "aexp 20" })
+            {
+                session.Click("HomeLayer(Clone)/SafeArea/ButtonGM");
+                Type(session, GmWindow + "/InputField", command);
+                session.Click(GmWindow + "/InputField/ButtonSend");
+                session.Click(GmWindow + "/ButtonBack");
+            }
+
+            session.Until(() => session.Find(Hud + "ButtonSetting"), 30f, "top buttons");
         }
 
         /// <summary>
@@ -117,7 +136,7 @@ namespace Hotfix.Tests.Jobs
         public void TheWelcomeMailIsReadAndItsGiftReceived()
         {
             using var session = new GameSession();
-            session.LoginAsGuest();
+            LoginAtLevel3(session);
             var player = Module<PlayerModule>();
             var gold = player.Gold;
             var diamond = player.Diamond;
@@ -138,7 +157,7 @@ namespace Hotfix.Tests.Jobs
         public void TheNameIsChangedAndTheIdCopied()
         {
             using var session = new GameSession();
-            session.LoginAsGuest();
+            LoginAtLevel3(session);
 
             session.Click(Hud + "ButtonSetting");
             Type(session, Setting + "InputName", "Captain Nemo of the Nautilus");
@@ -153,7 +172,7 @@ namespace Hotfix.Tests.Jobs
         public void MusicSoundCollectAndLanguageAreSwitchedAndTheLinksOpened()
         {
             using var session = new GameSession();
-            session.LoginAsGuest();
+            LoginAtLevel3(session);
             var settings = Module<SettingModule>();
             Assert.True(settings.IsSoundOn());
 
@@ -195,7 +214,7 @@ namespace Hotfix.Tests.Jobs
         public void AFacebookAccountIsBoundAndUnbound()
         {
             using var session = new GameSession();
-            session.LoginAsGuest();
+            LoginAtLevel3(session);
             FB.StandInLoginToken = new AccessToken("fb-token", "fb-user-2");
             try
             {
@@ -223,7 +242,7 @@ namespace Hotfix.Tests.Jobs
         {
             using var session = new GameSession();
             var code = OtherPlayer(session, "friend-device");
-            session.LoginAsGuest();
+            LoginAtLevel3(session);
             var player = Module<PlayerModule>();
             var gold = player.Gold;
             var diamond = player.Diamond;
@@ -248,7 +267,7 @@ namespace Hotfix.Tests.Jobs
             config.channel = "AppStoreCN";
             try
             {
-                session.LoginAsGuest();
+                LoginAtLevel3(session);
                 session.Click(Hud + "ButtonSetting");
                 session.Click(Setting + "ButtonDeleteAccount");
                 session.Click("AccountDeletionConfirmDialog(Clone)/PanelBG/ButtonDelete");
