@@ -4,7 +4,7 @@ namespace Game.Constant
     /// Ids of the events raised by the app side (engine callbacks, input on scene objects,
     /// localization). They share one key space with EventIdDef, so they stay below
     /// EventIdDef.EventIdMin; PlayEffect is the same event as EventIdDef.UIPlayEffect and carries
-    /// the same UIPlayEffectEventContext.
+    /// the same UIPlayEffectEventContext, PraiseTask the same as EventIdDef.PopUpPraiseDialog.
     /// </summary>
     public enum SysEventIdDef
     {
@@ -36,7 +36,7 @@ namespace Game.Constant
         OnDragSpawningEnd = 13,
         ClosePhotoGoodsInfoDialog = 14,
         /// <summary>A praise task was reached; context: int comment config id.</summary>
-        PraiseTask = 15,
+        PraiseTask = (int)EventIdDef.PopUpPraiseDialog,
         PlayEffect = (int)EventIdDef.UIPlayEffect,
     }
 }

@@ -5,13 +5,16 @@ using Facebook.Unity;
 using Game;
 using Game.Common;
 using Game.Constant;
+using Game.Scenes;
 using Google.Protobuf;
 using Hotfix.Common.Constant;
 using Hotfix.Engine.Base.Singletons;
 using Hotfix.Engine.Module;
+using Hotfix.Game.Modules.Goods;
 using Hotfix.Game.Modules.Login;
 using Hotfix.Game.Modules.Mail;
 using Hotfix.Game.Modules.Player;
+using Hotfix.Game.Modules.Praise;
 using Hotfix.Game.Modules.Setting;
 using UnityEngine;
 using vFrame.UI;
@@ -21,7 +24,8 @@ namespace Hotfix.Tests.Jobs
 {
     /// <summary>
     /// Jobs 2 and 37–46: social login, mail, the review prompt, the profile, the settings, binding a
-    /// social account, invite codes and deleting the account.
+    /// social account, invite codes and deleting the account. (Job 47, friends, is unreachable: the HUD's
+    /// buddy button has no click binding.)
     /// </summary>
     [Collection("EngineLoop")]
     public class ProfileTests
@@ -151,6 +155,33 @@ namespace Hotfix.Tests.Jobs
             Assert.Equal(diamond + 10, player.Diamond);
             session.Click(Mail + "MailList/ButtonDelete");
             session.Until(() => Module<MailModule>().GetSimpleMailCount() == 0, 10f);
+        }
+
+        [Fact]
+        public void TheFirstPlankAsksForAReviewAndTheScorePaysWhenTheGameIsBack()
+        {
+            using var session = new GameSession();
+            session.LoginAsGuest();
+            var player = Module<PlayerModule>();
+
+            // A twig moved next to the other two merges the three into a plank (CommentConf_Comment 1).
+            var goods = Module<GoodsModule>();
+            var twig = goods.GetGoodsByLocation(new Vector2Int(1, 1));
+            var dispatcher = GameApp.Instance().GetEventDispatcher();
+            dispatcher.DispatchEvent((int)EventIdDef.GoodsViewMovingBegin, new GoodsViewMovingContext(twig, new Vector2Int(1, 1)));
+            dispatcher.DispatchEvent((int)EventIdDef.GoodsViewMoving, new GoodsViewMovingContext(twig, new Vector2Int(2, 2)));
+            dispatcher.DispatchEvent((int)EventIdDef.GoodsViewMovingEnd, twig);
+
+            session.Click("PraiseDialog(Clone)/SafeArea/ButtonScore");
+            session.Until(() => !session.Find("PraiseDialog(Clone)"), 10f);
+            Assert.Contains("http://127.0.0.1:18080/review", Application.StandInOpenedUrls);
+            var diamond = player.Diamond;
+
+            // Back from the store page.
+            EngineLoop.SetFocus(false);
+            EngineLoop.SetFocus(true);
+            Assert.Equal(diamond + 5, player.Diamond);
+            Assert.Contains(1, Module<PraiseModule>().GetPraiseData().PraiseList);
         }
 
         [Fact]
