@@ -30,8 +30,7 @@ namespace Hotfix.Tests.Jobs
         [Fact]
         public void DraggingATwigNextToTheOtherTwoMergesTheThreeIntoAPlank()
         {
-            using var s = new Session();
-            var session = s.Game;
+            using var session = new GameSession();
             session.LoginAsGuest();
             var twig = Goods.GetGoodsByLocation(new Vector2Int(1, 1));
 
@@ -49,8 +48,7 @@ namespace Hotfix.Tests.Jobs
         [Fact]
         public void FiveTwigsMergeIntoTwoPlanksAndShowTheSuperMergePopup()
         {
-            using var s = new Session();
-            var session = s.Game;
+            using var session = new GameSession();
             session.LoginAsGuest();
             Goods.AddSingleGoods(Twig, new Vector2Int(1, 0));
             Goods.AddSingleGoods(Twig, new Vector2Int(2, 0));
@@ -67,8 +65,7 @@ namespace Hotfix.Tests.Jobs
         [Fact]
         public void TappingCoinsAndATwigCollectsTheGoldAndTheMaterials()
         {
-            using var s = new Session();
-            var session = s.Game;
+            using var session = new GameSession();
             session.LoginAsGuest();
             var player = Singleton<HotfixApp>.Instance().GetModuleManager().GetModule<PlayerModule>();
             var gold = player.Gold;
@@ -95,8 +92,7 @@ namespace Hotfix.Tests.Jobs
         [Fact]
         public void AWorkerBuildsTheHutAndDiamondsFinishItNow()
         {
-            using var s = new Session();
-            var session = s.Game;
+            using var session = new GameSession();
             session.LoginAsGuest();
             var player = Module<PlayerModule>();
             var scene = Module<SceneModule>();
@@ -127,8 +123,7 @@ namespace Hotfix.Tests.Jobs
         [Fact]
         public void FellingTheOakTreeSpendsEnergyAndItsDropsComeOntoTheBoard()
         {
-            using var s = new Session();
-            var session = s.Game;
+            using var session = new GameSession();
             session.LoginAsGuest();
             var scene = Module<SceneModule>();
             var power = scene.CurrentPower;
@@ -158,8 +153,7 @@ namespace Hotfix.Tests.Jobs
         [Fact]
         public void OpeningTheTreasureBoxDropsItsThreeRewardsOntoTheBoard()
         {
-            using var s = new Session();
-            var session = s.Game;
+            using var session = new GameSession();
             session.LoginAsGuest();
             var goodsCount = Goods.GetAllGoods().Count;
             var box = Goods.GetGoodsByLocation(new Vector2Int(4, 3));
@@ -178,8 +172,7 @@ namespace Hotfix.Tests.Jobs
         [Fact]
         public void TappingARewardBubbleDropsItsGoodsOntoTheBoard()
         {
-            using var s = new Session();
-            var session = s.Game;
+            using var session = new GameSession();
             session.LoginAsGuest();
             var goodsCount = Goods.GetAllGoods().Count;
             // A reward of goods arrives as a bubble over the board, as RewardUtils makes it.
@@ -197,28 +190,6 @@ namespace Hotfix.Tests.Jobs
             Assert.Equal(Goods.GetAllGoods().Count, GoodsLayer.GetComponentsInChildren<GoodsMovement>().Length);
             // The popped bubble shrinks away (nothing raises BubbleDropFinish, which would recycle it).
             Assert.Equal(Vector3.zero, GameObject.Find("Board/UIObject/Bubble(Clone)/Bubble").transform.localScale);
-        }
-
-        /// <summary>
-        /// A game session that, when disposed, first quits as the player does and waits for it: the
-        /// quit waits for the last sync's reply, and only then are the session's listeners gone.
-        /// </summary>
-        private sealed class Session : IDisposable
-        {
-            public readonly GameSession Game = new GameSession();
-
-            public void Dispose()
-            {
-                try
-                {
-                    EngineLoop.Quit();
-                    Game.Until(() => EngineLoop.HasQuit, 30f, "quit");
-                }
-                finally
-                {
-                    Game.Dispose();
-                }
-            }
         }
 
         private static T Module<T>() where T : Engine.Module.ModuleBase

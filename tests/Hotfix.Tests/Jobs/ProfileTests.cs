@@ -197,6 +197,7 @@ namespace Hotfix.Tests.Jobs
             session.Click(Setting + "InputId/ButtonCopy");
 
             session.Until(() => GUIUtility.systemCopyBuffer == player.UID, 10f);
+            Assert.Contains("TipDialog(Clone)/SafeArea/PanelBG/TextContent \"ID copied.\"", session.Screen);
         }
 
         [Fact]

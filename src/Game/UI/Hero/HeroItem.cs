@@ -78,7 +78,7 @@ namespace Hotfix.Game.UI.Hero
             // whatever its selection state.
             if (!_isUnlocked)
             {
-                await View.CreateTopView<TipDialog>(GetDestroyCancellationToken(), LocalizationUtils.GetLocalizedText("ID_HANDBOOK_CHARACTER_INTRODUCE"));
+                await View.CreateTopView<TipDialog>(GetDestroyCancellationToken(), (object)LocalizationUtils.GetLocalizedText("ID_HANDBOOK_CHARACTER_INTRODUCE"));
                 return;
             }
 

@@ -317,7 +317,7 @@ namespace Hotfix.Game.UI.Home
         [ComponentEvent("PanelBG/PanelLeftBottom/HomeMaintenanceMaterialButton", ViewDef.ViewEventType.ButtonClick)]
         public async UniTaskVoid OnHomeMaintenanceMaterialButtonClick()
         {
-            await View.CreateTopView<TipDialog>(GetDestroyCancellationToken(), LocalizationUtils.GetLocalizedText("ID_CONSERVATION_TIP"));
+            await View.CreateTopView<TipDialog>(GetDestroyCancellationToken(), (object)LocalizationUtils.GetLocalizedText("ID_CONSERVATION_TIP"));
         }
 
         /// <summary>

@@ -54,7 +54,7 @@ namespace Hotfix.Game.UI.Setting
             // Locked icons show a tip and never become selected or reach the click listener.
             if (_isLocked)
             {
-                await View.CreateTopView<TipDialog>(GetDestroyCancellationToken(), LocalizationUtils.GetLocalizedText("ID_SETTING_ICON_LOCKED"));
+                await View.CreateTopView<TipDialog>(GetDestroyCancellationToken(), (object)LocalizationUtils.GetLocalizedText("ID_SETTING_ICON_LOCKED"));
                 return;
             }
             // Clicking the already selected icon does nothing, so the listener only fires on a

@@ -52,7 +52,7 @@ namespace Hotfix.Game.UI.Setting
         [ComponentEvent("ButtonLocked", ViewDef.ViewEventType.ButtonClick, soundId: SoundIdDef.UIClick)]
         public async UniTaskVoid OnButtonLockedClick()
         {
-            await View.CreateTopView<TipDialog>(GetDestroyCancellationToken(), LocalizationUtils.GetLocalizedText("ID_COMMUNITY_FOWORD_TO"));
+            await View.CreateTopView<TipDialog>(GetDestroyCancellationToken(), (object)LocalizationUtils.GetLocalizedText("ID_COMMUNITY_FOWORD_TO"));
         }
     }
 }

@@ -372,7 +372,7 @@ namespace Hotfix.Game.UI.Setting
         public async UniTaskVoid OnButtonCopyUserIdClick()
         {
             await View.CreateTopView<TipDialog>(GetDestroyCancellationToken(),
-                LocalizationUtils.GetLocalizedText("ID_SETTING_COPY_UID"));
+                (object)LocalizationUtils.GetLocalizedText("ID_SETTING_COPY_UID"));
             GUIUtility.systemCopyBuffer = _userId;
         }
 

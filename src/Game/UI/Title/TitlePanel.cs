@@ -362,7 +362,7 @@ namespace Hotfix.Game.UI.Title
                 PlayActivateAni();
                 ReceiveActivateReward();
                 var tipDialog = await CreateTopView<TipDialog>(GetDestroyCancellationToken(),
-                    LocalizationUtils.GetLocalizedText("ID_TITLE_ACTIVATE_TIP", TextTitle.text));
+                    (object)LocalizationUtils.GetLocalizedText("ID_TITLE_ACTIVATE_TIP", TextTitle.text));
                 tipDialog.PlayTitleActivateAni();
                 ItemGroup.ForceRebuildItems();
             }
@@ -387,7 +387,7 @@ namespace Hotfix.Game.UI.Title
         public async UniTaskVoid OnBtnUnActivateClick()
         {
             await CreateTopView<TipDialog>(GetDestroyCancellationToken(),
-                LocalizationUtils.GetLocalizedText("ID_TITLE_UNACTIVATED_TIP"));
+                (object)LocalizationUtils.GetLocalizedText("ID_TITLE_UNACTIVATED_TIP"));
         }
 
         /// <summary>
@@ -402,7 +402,7 @@ namespace Hotfix.Game.UI.Title
             TitleModule.SetWearTitle(_titleContext.Number);
             ResetUiState();
             var tipDialog = await CreateTopView<TipDialog>(GetDestroyCancellationToken(),
-                LocalizationUtils.GetLocalizedText("ID_TITLE_WEAR_TIP", TextTitle.text));
+                (object)LocalizationUtils.GetLocalizedText("ID_TITLE_WEAR_TIP", TextTitle.text));
             tipDialog.PlayTitleWearAni();
             // 佩戴动画
             ImageRewardAni.Reset();
