@@ -157,15 +157,13 @@ namespace Hotfix.Tests.Jobs
             }
         }
 
-        // Taps the board view of a goods entity (every goods view has the same path, so the view
-        // is named after its entity first).
+        // Taps the board view of a goods entity once it is there.
         private static void Tap(GameSession session, ulong entityId)
         {
             GoodsMovement view = null;
             session.Until(() => (view = GameObject.Find("Board/GoodsLayer").GetComponentsInChildren<GoodsMovement>()
                 .SingleOrDefault(m => m.EntityId == entityId)) != null, 10f, "the view of goods " + entityId);
-            view.name = "Goods-" + entityId;
-            session.Click("Board/GoodsLayer/" + view.name);
+            Assert.True(EngineLoop.Click(view.gameObject));
         }
     }
 }
