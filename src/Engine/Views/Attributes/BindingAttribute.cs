@@ -45,8 +45,9 @@ namespace Hotfix.Engine.Views.Attributes
         }
 
         /// <summary>
-        /// A target that may be absent: when its path finds nothing, the field is left unbound
-        /// instead of failing.
+        /// A target outside the view: the view's own root is ignored and the path is looked up from
+        /// the scene's roots (as an absolute path), e.g. the board layers a pooled view floats over;
+        /// when it finds nothing, the field is left unbound instead of failing.
         /// </summary>
         public bool Ignore { get; set; }
 
@@ -62,7 +63,7 @@ namespace Hotfix.Engine.Views.Attributes
 
         public bool GetIsAbsolutePath()
         {
-            return _absolutePath;
+            return _absolutePath || Ignore;
         }
 
         public int GetRangeMin()
