@@ -428,8 +428,13 @@ namespace UnityEngine
         // Unity). False if no active object has that path or nothing handled the click.
         public static bool Click(string path)
         {
-            var go = FindActive(path);
-            if (go == null)
+            return Click(FindActive(path));
+        }
+
+        // The same on a given object (one of several with the same path); false if it is null or inactive.
+        public static bool Click(GameObject go)
+        {
+            if (go == null || !go.activeInHierarchy)
             {
                 return false;
             }
@@ -453,9 +458,13 @@ namespace UnityEngine
         // drop on the second object, end drag. Positions are world positions (= screen points here).
         public static bool Drag(string fromPath, string toPath)
         {
-            var from = FindActive(fromPath);
-            var to = FindActive(toPath);
-            if (from == null || to == null)
+            return Drag(FindActive(fromPath), FindActive(toPath));
+        }
+
+        // The same between given objects; false if either is null or inactive.
+        public static bool Drag(GameObject from, GameObject to)
+        {
+            if (from == null || to == null || !from.activeInHierarchy || !to.activeInHierarchy)
             {
                 return false;
             }

@@ -2,10 +2,14 @@ using System;
 using System.Linq;
 using Hotfix.Common.Constant;
 using Hotfix.Engine.Base.Singletons;
+using Game.Scenes;
+using Hotfix.Game.Entities;
+using Hotfix.Game.Modules.BalloonPackage;
 using Hotfix.Game.Modules.Goods;
 using Hotfix.Game.Modules.Player;
 using Hotfix.Game.Modules.Scene;
 using Hotfix.Game.Modules.Spirit;
+using UnityEngine;
 using Xunit;
 
 namespace Hotfix.Tests.Jobs
@@ -21,6 +25,12 @@ namespace Hotfix.Tests.Jobs
         private static T Module<T>() where T : Engine.Module.ModuleBase
         {
             return Singleton<Engine.HotfixApp>.Instance().GetModuleManager().GetModule<T>();
+        }
+
+        private static GameObject ViewOf(GoodsEntity goods)
+        {
+            return GameObject.Find("Board/GoodsLayer").GetComponentsInChildren<GoodsMovement>()
+                .Single(m => m.EntityId == goods.EntityId).gameObject;
         }
 
         private static int OnBoard(int goodsId)
@@ -63,6 +73,59 @@ namespace Hotfix.Tests.Jobs
             Assert.False(session.Find("SpiritAdvertising(Clone)"));
             Assert.Equal(onBoard + chosen.GoodsCount, OnBoard(chosen.GoodsId));
             Assert.Equal(1, Module<PlayerModule>().GetPlayAdSpiritCount(1));
+        }
+    
+        [Fact]
+        public void ABalloonPackageIsBoughtWithDiamondsAndDropsItsGoods()
+        {
+            using var session = new GameSession();
+            session.LoginAsGuest();
+            var player = Module<PlayerModule>();
+            var diamond = player.Diamond;
+            const int box = 4001;
+            var onBoard = OnBoard(box);
+
+            // Nothing in the game adds a balloon package (see the report): the module's own add.
+            Module<BalloonPackageModule>().AddPackageToScene(box, new Vector2Int(3, 3));
+            session.Click("BalloonPackage(Clone)/Content");
+            session.Until(() => session.Find("BalloonPackageDialog(Clone)/SafeArea/ImageBG/ButtonBuy"), 10f);
+            // GoodsConf_Goods 4001: BuyQuantity 10, in diamonds while no currency converter runs.
+            Assert.Contains("BalloonPackageDialog(Clone)/SafeArea/ImageBG/ButtonBuy/TextNumber \"10\"", session.Screen);
+            session.Click("BalloonPackageDialog(Clone)/SafeArea/ImageBG/ButtonBuy");
+
+            session.Until(() => !session.Find("BalloonPackageDialog(Clone)"), 10f);
+            Assert.Equal(diamond - 10, player.Diamond);
+            Assert.Equal(onBoard + 1, OnBoard(box));
+            Assert.Null(Module<BalloonPackageModule>().GetBallPackage(box));
+        }
+
+        [Fact]
+        public void AnUnlimitedEnergyItemIsUsedForItsTimeAndLeavesTheBoard()
+        {
+            using var session = new GameSession();
+            session.LoginAsGuest();
+            var goods = Module<GoodsModule>();
+            var scene = Module<SceneModule>();
+            const int item = 2301;
+            Assert.True(goods.FindNearBySpace(Vector2.zero, out var location));
+            goods.AddSingleGoods(item, location);
+            var entity = goods.FilterByGoodsId(item).Single();
+            // Unlimited_Unlimited 2301: 30 minutes, shown on the item's popup.
+            session.Until(() => session.Screen.Contains("UnlimitedEnergyPopup(Clone)/PanelBG/TextTime \"30min\""), 10f);
+
+            // Its appearing animation done, a tap asks whether to use it.
+            session.Run(1f);
+            Assert.True(EngineLoop.Click(ViewOf(entity)));
+            session.Click("UseUnlimitedEnergyPopup(Clone)/SafeArea/PanelBG/GroupButton/ButtonGreen");
+
+            session.Until(() => !session.Find("UseUnlimitedEnergyPopup(Clone)"), 10f);
+            var now = Singleton<Engine.HotfixApp>.Instance().GetNetworkManager().GetGameServerStamp();
+            Assert.InRange(scene.UnlimitedPowerExpireTime - now, 30 * 60 - 5, 30 * 60);
+            Assert.Empty(goods.FilterByGoodsId(item));
+            // Energy is not spent while it lasts.
+            var power = scene.CurrentPower;
+            Assert.True(scene.SubtractionResources(ResourceType.Power, 1));
+            Assert.Equal(power, scene.CurrentPower);
         }
     }
 }

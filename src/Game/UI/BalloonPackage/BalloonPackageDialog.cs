@@ -15,8 +15,8 @@ using vFrame.UI;
 namespace Hotfix.Game.UI.BalloonPackage
 {
     /// <summary>
-    /// Confirmation dialog that buys a balloon package, priced in coins or, during the currency
-    /// converter activity, in diamonds.
+    /// Confirmation dialog that buys a balloon package, priced in diamonds or, during the currency
+    /// converter activity, in coins.
     /// </summary>
     [Asset("Assets/Bundles/UI/UIView/BalloonPackage/Prefabs/BalloonPackageDialog.prefab")]
     [UIView("Window", false)]
@@ -64,11 +64,11 @@ namespace Hotfix.Game.UI.BalloonPackage
             ImageIcon.sprite = LoadAsset<Sprite>(path);
 
             var goodsConfig = GoodsUtils.GetGoodsConfig(_goodsId);
-            bool isDiamond = _actModule.HasValidActivity(ActivityType.CurrencyConverter, false);
-            // In diamonds the shown price is BuyQuantity multiplied by DiamondToCoinNum. In coins
+            bool isDiamond = !_actModule.HasValidActivity(ActivityType.CurrencyConverter, false);
+            // In coins the shown price is BuyQuantity multiplied by DiamondToCoinNum. In diamonds
             // it is BuyQuantity unchanged.
             TextNumber.text = ((goodsConfig.BuyQuantity *
-                                (isDiamond ? ActivityModule.DiamondToCoinNum : 1)))
+                                (isDiamond ? 1 : ActivityModule.DiamondToCoinNum)))
                 .ToString();
             // The icon reloads only when the currency changes. _isDiamond holds the opposite of
             // the last loaded currency, so it starts true to force the first load.
