@@ -1,0 +1,260 @@
+using System;
+using System.Linq;
+using Game.Scenes;
+using Game.Scenes.Tiles;
+using Hotfix.Common.Constant;
+using Hotfix.Engine;
+using Hotfix.Engine.Base.Singletons;
+using Hotfix.Game.Entities;
+using Hotfix.Game.Modules.Bubble;
+using Hotfix.Game.Modules.Goods;
+using Hotfix.Game.Modules.Material;
+using Hotfix.Game.Modules.Player;
+using Hotfix.Game.Modules.Scene;
+using UnityEngine;
+using Xunit;
+
+namespace Hotfix.Tests.Jobs
+{
+    /// <summary>
+    /// Jobs 4-8, 12 and 13: the goods on the home island's board, through their views as a player
+    /// taps and drags them. The start board is the start area's InitialItem goods (FogConf_Tile.json).
+    /// </summary>
+    [Collection("EngineLoop")]
+    public class BoardTests
+    {
+        private const int Twig = 1001;
+        private const int Plank = 1002;
+        private const int Pebble = 1101;
+
+        [Fact]
+        public void DraggingATwigNextToTheOtherTwoMergesTheThreeIntoAPlank()
+        {
+            using var s = new Session();
+            var session = s.Game;
+            session.LoginAsGuest();
+            var twig = Goods.GetGoodsByLocation(new Vector2Int(1, 1));
+
+            Assert.True(EngineLoop.Drag(ViewOf(twig), TileMarker(new Vector2Int(2, 2))));
+            session.Run(1f);
+
+            Assert.Empty(Goods.FilterByGoodsId(Twig));
+            var planks = Goods.FilterByGoodsId(Plank);
+            Assert.Equal(2, planks.Count);
+            var plank = Assert.Single(planks, p => p.Location == new Vector2Int(2, 2));
+            Assert.Equal((Vector3)TilesUtils.GetTileOrigin(new Vector2Int(2, 2)), ViewOf(plank.EntityId).transform.localPosition);
+            Assert.Equal(Goods.GetAllGoods().Count, GoodsLayer.GetComponentsInChildren<GoodsMovement>().Length);
+        }
+
+        [Fact]
+        public void FiveTwigsMergeIntoTwoPlanksAndShowTheSuperMergePopup()
+        {
+            using var s = new Session();
+            var session = s.Game;
+            session.LoginAsGuest();
+            Goods.AddSingleGoods(Twig, new Vector2Int(1, 0));
+            Goods.AddSingleGoods(Twig, new Vector2Int(2, 0));
+            session.Run(1f);
+            var twig = Goods.GetGoodsByLocation(new Vector2Int(3, 1));
+
+            Assert.True(EngineLoop.Drag(ViewOf(twig), TileMarker(new Vector2Int(0, 1))));
+            session.Until(() => session.Screen.Contains("Board/UIObject/SuperMergePopup(Clone)/PanelContent/TextValue \"5\""), 5f);
+
+            Assert.Empty(Goods.FilterByGoodsId(Twig));
+            Assert.Equal(3, Goods.FilterByGoodsId(Plank).Count);
+        }
+
+        [Fact]
+        public void TappingCoinsAndATwigCollectsTheGoldAndTheMaterials()
+        {
+            using var s = new Session();
+            var session = s.Game;
+            session.LoginAsGuest();
+            var player = Singleton<HotfixApp>.Instance().GetModuleManager().GetModule<PlayerModule>();
+            var gold = player.Gold;
+            var coins = Goods.GetGoodsByLocation(new Vector2Int(1, 5));
+
+            var twig = Goods.GetGoodsByLocation(new Vector2Int(1, 1));
+
+            Assert.True(EngineLoop.Click(ViewOf(coins)));
+            Assert.True(EngineLoop.Click(ViewOf(twig)));
+            session.Run(2f);
+
+            Assert.Equal(gold + 5, player.Gold);
+            Assert.Equal(0UL, Goods.GetGoodsByLocation(new Vector2Int(1, 5)));
+            Assert.DoesNotContain(GoodsLayer.GetComponentsInChildren<GoodsMovement>(), m => m.EntityId == coins);
+            Assert.Contains("ResourcesGold/Progress/Number \"" + (gold + 5) + "\"", session.Screen);
+            var materials = Singleton<HotfixApp>.Instance().GetModuleManager().GetModule<MaterialModule>().GetAllMaterials();
+            // One tap gathers every material on the board: three twigs, a plank (3) and three pebbles.
+            Assert.Equal(3, materials[Twig]);
+            Assert.Equal(3, materials[Plank]);
+            Assert.Equal(3, materials[Pebble]);
+            Assert.Empty(Goods.FilterByGoodsId(Twig).Concat(Goods.FilterByGoodsId(Plank)).Concat(Goods.FilterByGoodsId(Pebble)));
+        }
+
+        [Fact]
+        public void AWorkerBuildsTheHutAndDiamondsFinishItNow()
+        {
+            using var s = new Session();
+            var session = s.Game;
+            session.LoginAsGuest();
+            var player = Module<PlayerModule>();
+            var scene = Module<SceneModule>();
+            var diamonds = player.Diamond;
+            var hut = Goods.GetGoodsByLocation(new Vector2Int(3, 4));
+
+            Assert.True(EngineLoop.Click(ViewOf(hut)));
+            session.Click("BuildPopup(Clone)/PanelBG/ButtonSend");
+            session.Run(1f);
+
+            Assert.Equal(1, scene.GetCurrentSceneFreeWorkerCount());
+            Assert.True(GoodsEntity(hut).GetLongProperty(GoodsProperty.StartTimestamp) > 0);
+            Assert.Single(session.Screen.Split('\n'), l => l.EndsWith("Board/UIObject/CountdownPopup(Clone)"));
+            Assert.Contains("ResourcesWorker/Progress/Number \"1/2\"", session.Screen);
+
+            Assert.True(EngineLoop.Click(ViewOf(hut)));
+            session.Click("CompleteImmediately(Clone)/SafeArea/ImageBG/ButtonContent/ButtonComplete");
+            session.Run(1f);
+
+            Assert.True(player.Diamond < diamonds);
+            Assert.Equal(0L, GoodsEntity(hut).GetLongProperty(GoodsProperty.StartTimestamp));
+            Assert.Equal(2, scene.GetCurrentSceneFreeWorkerCount());
+            // The hut's 10 exp fill level 1 (0/10).
+            Assert.Equal(2, scene.CurrentLevel);
+            Assert.False(session.Find("CompleteImmediately(Clone)"));
+        }
+
+        [Fact]
+        public void FellingTheOakTreeSpendsEnergyAndItsDropsComeOntoTheBoard()
+        {
+            using var s = new Session();
+            var session = s.Game;
+            session.LoginAsGuest();
+            var scene = Module<SceneModule>();
+            var power = scene.CurrentPower;
+            var goodsCount = Goods.GetAllGoods().Count;
+            var tree = Goods.GetGoodsByLocation(new Vector2Int(5, 4));
+
+            Assert.True(EngineLoop.Click(ViewOf(tree)));
+            session.Click("FellingTreePopup(Clone)/PanelBG/ButtonFelling");
+            session.Run(1f);
+
+            Assert.Equal(power - 5, scene.CurrentPower);
+            Assert.Equal(1, scene.GetCurrentSceneFreeWorkerCount());
+
+            // When the felling time is over, the tree shows its drops.
+            session.Until(() => session.Find("Board/UIObject/GoodsShowDropPopup(Clone)"), 30f, "felled");
+            session.Run(1f);
+            Assert.Equal(2, scene.GetCurrentSceneFreeWorkerCount());
+            Assert.True(EngineLoop.Click(ViewOf(tree)));
+            session.Run(1f);
+
+            // The first of its three fellings drops two goods next to it.
+            Assert.Equal(goodsCount + 2, Goods.GetAllGoods().Count);
+            Assert.Equal(2, GoodsEntity(tree).GetIntProperty(GoodsProperty.DIG_COUNT));
+            Assert.Equal(Goods.GetAllGoods().Count, GoodsLayer.GetComponentsInChildren<GoodsMovement>().Length);
+        }
+
+        [Fact]
+        public void OpeningTheTreasureBoxDropsItsThreeRewardsOntoTheBoard()
+        {
+            using var s = new Session();
+            var session = s.Game;
+            session.LoginAsGuest();
+            var goodsCount = Goods.GetAllGoods().Count;
+            var box = Goods.GetGoodsByLocation(new Vector2Int(4, 3));
+
+            Assert.True(EngineLoop.Click(ViewOf(box)));
+            session.Click("BoxOpenDialog(Clone)/SafeArea/ImageBG/ButtonGreen");
+            session.Run(2f);
+
+            // Reward 4001 gives three goods; the emptied box goes.
+            Assert.Null(GoodsEntity(box));
+            Assert.Equal(goodsCount - 1 + 3, Goods.GetAllGoods().Count);
+            Assert.Equal(Goods.GetAllGoods().Count, GoodsLayer.GetComponentsInChildren<GoodsMovement>().Length);
+            Assert.False(session.Find("BoxOpenDialog(Clone)"));
+        }
+
+        [Fact]
+        public void TappingARewardBubbleDropsItsGoodsOntoTheBoard()
+        {
+            using var s = new Session();
+            var session = s.Game;
+            session.LoginAsGuest();
+            var goodsCount = Goods.GetAllGoods().Count;
+            // A reward of goods arrives as a bubble over the board, as RewardUtils makes it.
+            var bubbles = Module<BubbleModule>();
+            var bubble = bubbles.CreateBubbleToScene(new[] { Plank, Pebble },
+                UIDef.UILevel.GetLocalPositionByScreenCenter("Object"));
+            session.Until(() => session.Find("Bubble(Clone)/Bubble"), 10f, "bubble");
+            session.Run(1f);
+
+            session.Click("Bubble(Clone)/Bubble");
+            session.Run(2f);
+
+            Assert.Null(bubbles.GetBubbleData(bubble));
+            Assert.Equal(goodsCount + 2, Goods.GetAllGoods().Count);
+            Assert.Equal(Goods.GetAllGoods().Count, GoodsLayer.GetComponentsInChildren<GoodsMovement>().Length);
+            // The popped bubble shrinks away (nothing raises BubbleDropFinish, which would recycle it).
+            Assert.Equal(Vector3.zero, GameObject.Find("Board/UIObject/Bubble(Clone)/Bubble").transform.localScale);
+        }
+
+        /// <summary>
+        /// A game session that, when disposed, first quits as the player does and waits for it: the
+        /// quit waits for the last sync's reply, and only then are the session's listeners gone.
+        /// </summary>
+        private sealed class Session : IDisposable
+        {
+            public readonly GameSession Game = new GameSession();
+
+            public void Dispose()
+            {
+                try
+                {
+                    EngineLoop.Quit();
+                    Game.Until(() => EngineLoop.HasQuit, 30f, "quit");
+                }
+                finally
+                {
+                    Game.Dispose();
+                }
+            }
+        }
+
+        private static T Module<T>() where T : Engine.Module.ModuleBase
+        {
+            return Singleton<HotfixApp>.Instance().GetModuleManager().GetModule<T>();
+        }
+
+        private static GoodsEntity GoodsEntity(ulong entityId)
+        {
+            return Singleton<HotfixApp>.Instance().GetEntityManager()
+                .GetEntity<GoodsEntity>(EntityDef.EntityType.Goods, entityId);
+        }
+
+        private static GoodsModule Goods =>
+            Singleton<HotfixApp>.Instance().GetModuleManager().GetModule<GoodsModule>();
+
+        private static Transform GoodsLayer => GameObject.Find("Board/GoodsLayer").transform;
+
+        /// <summary>
+        /// The board view of a goods entity: the Goods(Clone) whose movement carries its id.
+        /// </summary>
+        private static GameObject ViewOf(ulong entityId)
+        {
+            return GoodsLayer.GetComponentsInChildren<GoodsMovement>()
+                .Single(m => m.EntityId == entityId).gameObject;
+        }
+
+        /// <summary>
+        /// An empty object standing on a tile of the goods layer, where a drag can end.
+        /// </summary>
+        private static GameObject TileMarker(Vector2Int location)
+        {
+            var marker = new GameObject("TileMarker");
+            marker.transform.SetParent(GoodsLayer, false);
+            marker.transform.localPosition = TilesUtils.GetTileOrigin(location);
+            return marker;
+        }
+    }
+}
