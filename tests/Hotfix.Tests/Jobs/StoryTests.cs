@@ -1,0 +1,103 @@
+using System;
+using Game.Scenes;
+using Hotfix.Engine.Base.Singletons;
+using Hotfix.Game.Modules.Goods;
+using Hotfix.Game.Modules.Guide;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+namespace Hotfix.Tests.Jobs
+{
+    /// <summary>
+    /// Jobs 39, 40, 38, 34, 17 and 18: the tutorial guide, story plots, the photo album, timed events,
+    /// the castle and the exhibition hall.
+    /// </summary>
+    [Collection("EngineLoop")]
+    public class StoryTests
+    {
+        private const string AwakeTalkButton = "GuideAwakeTalkPanel(Clone)/SafeArea/ImageBG/ImageTipsBG/Button";
+        private const string MergeHint = "UIObjectHigh/GuideHollowPopup(Clone)";
+        private const int Twig = 1001;
+        private const int Plank = 1002;
+
+        [Fact]
+        public void TheFirstGuideTalksThenHasTheNewPlayerMergeThreeTwigsAndIsDone()
+        {
+            using var session = new GameSession();
+            session.LoginAsGuest();
+
+            session.Until(() => session.Find(AwakeTalkButton), 30f);
+            Assert.Contains("Welcome to your island!", session.Screen);
+            Assert.True(Module<GuideModule>().IsGuiding());
+            session.Click(AwakeTalkButton);
+
+            session.Until(() => session.Screen.Contains("Drag three equal items together to merge them."), 30f);
+            Assert.True(session.Find(MergeHint));
+            // The hint shows the drag to make once the step waits for the merge.
+            session.Until(() => session.Find("GuideDragAnimation(Clone)"), 30f);
+            session.Run(0.5f);
+            DragGoods(new Vector2Int(3, 1), new Vector2Int(2, 1));
+
+            var guide = Module<GuideModule>();
+            // Done once the server has the finished group (the sync's reply) and it leaves the doing list.
+            session.Until(() => guide.GuideGroupIsComplete(1) && guide.GetDoingGuideIds().Count == 0, 30f);
+            Assert.False(guide.IsGuiding());
+            Assert.Empty(Module<GoodsModule>().FilterByGoodsId(Twig));
+            Assert.Equal(Plank, GoodsIdAt(new Vector2Int(2, 1)));
+            session.Run(1f);
+            Assert.False(session.Find(MergeHint));
+            Assert.False(session.Find("GuideTalkPanel(Clone)"));
+        }
+
+        private static T Module<T>() where T : Engine.Module.ModuleBase
+        {
+            return Singleton<Engine.HotfixApp>.Instance().GetModuleManager().GetModule<T>();
+        }
+
+        private static int GoodsIdAt(Vector2Int location)
+        {
+            var guid = Module<GoodsModule>().GetGoodsByLocation(location);
+            var entity = Singleton<Engine.HotfixApp>.Instance().GetEntityManager()
+                .GetEntity(Common.Constant.EntityDef.EntityType.Goods, guid);
+            return entity == null ? 0 : entity.GetIntProperty(201, 0);
+        }
+
+        /// <summary>
+        /// The player's drag of the goods on one tile onto another tile's goods (every goods view is named
+        /// "Goods(Clone)", so they are told apart by their entity).
+        /// </summary>
+        private static void DragGoods(Vector2Int from, Vector2Int to)
+        {
+            var goods = Module<GoodsModule>();
+            var fromView = GoodsView(goods.GetGoodsByLocation(from));
+            var toView = GoodsView(goods.GetGoodsByLocation(to));
+            Vector2 start = fromView.transform.position, end = toView.transform.position;
+            var data = new PointerEventData(EventSystem.current) { position = start, pressPosition = start, dragging = true };
+            ExecuteEvents.ExecuteHierarchy(fromView, data, ExecuteEvents.beginDragHandler);
+            for (var i = 1; i <= 5; i++)
+            {
+                var p = Vector2.Lerp(start, end, i / 5f);
+                data.delta = p - data.position;
+                data.position = p;
+                ExecuteEvents.ExecuteHierarchy(fromView, data, ExecuteEvents.dragHandler);
+            }
+            data.dragging = false;
+            ExecuteEvents.ExecuteHierarchy(fromView, data, ExecuteEvents.endDragHandler);
+        }
+
+        private static GameObject GoodsView(ulong entityId)
+        {
+            var layer = GameObject.Find("Board").transform.Find("GoodsLayer");
+            for (var i = 0; i < layer.childCount; i++)
+            {
+                var movement = layer.GetChild(i).GetComponent<GoodsMovement>();
+                if (movement != null && movement.EntityId == entityId)
+                {
+                    return movement.gameObject;
+                }
+            }
+            throw new InvalidOperationException("no view of goods " + entityId);
+        }
+    }
+}
