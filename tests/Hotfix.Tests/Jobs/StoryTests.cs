@@ -3,6 +3,7 @@ using Game.Scenes;
 using Hotfix.Engine.Base.Singletons;
 using Hotfix.Game.Modules.Goods;
 using Hotfix.Game.Modules.Guide;
+using Hotfix.Game.Modules.Plot;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -48,6 +49,41 @@ namespace Hotfix.Tests.Jobs
             session.Run(1f);
             Assert.False(session.Find(MergeHint));
             Assert.False(session.Find("GuideTalkPanel(Clone)"));
+        }
+
+        [Fact]
+        public void MergingTheFirstStonePlaysItsStoryPlotToTheEnd()
+        {
+            using var session = new GameSession();
+            session.LoginAsGuest();
+            FinishTheFirstGuide(session);
+
+            DragGoods(new Vector2Int(3, 3), new Vector2Int(2, 3));
+
+            session.Until(() => session.Screen.Contains("A stone! Now we can start building."), 30f);
+            Assert.Contains("\"Mia\"", session.Screen);
+            // Each tap forwards the plot: the talk ends, then the stage clears and the panel closes.
+            session.Until(() =>
+            {
+                EngineLoop.Click("PlotPanel(Clone)");
+                session.Run(0.5f);
+                return !session.Find("PlotPanel(Clone)");
+            }, 30f);
+            Assert.Equal(1, Module<PlotModule>().GetPlots(1)[1]);
+            Assert.False(Module<PlotModule>().CheckCanAddPlot(1, 1));
+        }
+
+        /// <summary>
+        /// A new player's first guide: the welcome talk, then the merge of the three twigs.
+        /// </summary>
+        private static void FinishTheFirstGuide(GameSession session)
+        {
+            session.Click(AwakeTalkButton);
+            session.Until(() => session.Find("GuideDragAnimation(Clone)"), 30f);
+            session.Run(0.5f);
+            DragGoods(new Vector2Int(3, 1), new Vector2Int(2, 1));
+            var guide = Module<GuideModule>();
+            session.Until(() => guide.GuideGroupIsComplete(1) && guide.GetDoingGuideIds().Count == 0, 30f);
         }
 
         private static T Module<T>() where T : Engine.Module.ModuleBase
