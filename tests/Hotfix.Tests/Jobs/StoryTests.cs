@@ -3,7 +3,11 @@ using Game.Scenes;
 using Hotfix.Engine.Base.Singletons;
 using Hotfix.Game.Modules.Goods;
 using Hotfix.Game.Modules.Guide;
+using Hotfix.Game.Modules.PhotoAlbum;
+using Hotfix.Game.Modules.Player;
 using Hotfix.Game.Modules.Plot;
+using Hotfix.Game.Modules.Scene;
+using Hotfix.Common.Constant;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -19,6 +23,8 @@ namespace Hotfix.Tests.Jobs
     {
         private const string AwakeTalkButton = "GuideAwakeTalkPanel(Clone)/SafeArea/ImageBG/ImageTipsBG/Button";
         private const string MergeHint = "UIObjectHigh/GuideHollowPopup(Clone)";
+        private const string AlbumTwigList =
+            "UIRoot/UIRoot2D/UIDialog/PhotoAlbumDialog(Clone)/SafeArea/PanelContainer/Viewport/Content/PhotoGoodsList(Clone)/GridScrollView/Viewport/Content";
         private const int Twig = 1001;
         private const int Plank = 1002;
 
@@ -71,6 +77,49 @@ namespace Hotfix.Tests.Jobs
             }, 30f);
             Assert.Equal(1, Module<PlotModule>().GetPlots(1)[1]);
             Assert.False(Module<PlotModule>().CheckCanAddPlot(1, 1));
+        }
+
+        [Fact]
+        public void TheAlbumShowsTheFirstPlankAndItsDiscoveryGoldIsClaimedOnce()
+        {
+            using var session = new GameSession();
+            session.LoginAsGuest();
+            FinishTheFirstGuide(session);
+            // The album's HUD button unlocks at level 2 (Uideblocking 105): the player is given the exp.
+            Module<SceneModule>().AddSceneResources(ResourceType.Exp, 10);
+            ClosePopupsUntil(session, () => session.Find("ImageVecButtonContent/ButtonCollection"));
+            var album = Module<PhotoAlbumModule>();
+            // The guide's merge made the first plank: its discovery gold is waiting.
+            Assert.Equal((int)PhotoAlbumModule.State.Available, album.GetState(Plank));
+
+            session.Click("ImageVecButtonContent/ButtonCollection");
+            session.Until(() => session.Find(AlbumTwigList + "/Item1/AnimArea/EFF_TuJianJiangLi(Clone)"), 30f);
+            Assert.Contains("PhotoGoodsList(Clone)/TextName \"Twig\"", session.Screen);
+            var player = Module<PlayerModule>();
+            var gold = player.Gold;
+            session.Click(AlbumTwigList + "/Item1/ItemIcon/ImageBG");
+
+            session.Until(() => player.Gold == gold + album.GetAwardCount(Plank), 30f);
+            Assert.Equal(2, album.GetAwardCount(Plank));
+            Assert.Equal((int)PhotoAlbumModule.State.Received, album.GetState(Plank));
+            session.Run(1f);
+            session.Click(AlbumTwigList + "/Item1/ItemIcon/ImageBG");
+            session.Run(1f);
+            Assert.Equal(gold + 2, player.Gold);
+        }
+
+        /// <summary>
+        /// Closes the dialogs that queue up on their own (new task, level up) until the condition holds.
+        /// </summary>
+        private static void ClosePopupsUntil(GameSession session, Func<bool> done)
+        {
+            session.Until(() =>
+            {
+                EngineLoop.Click("NewTaskDialog(Clone)/ButtonClose");
+                EngineLoop.Click("LevelUpDialog(Clone)/ButtonClose");
+                session.Run(0.2f);
+                return done();
+            }, 60f);
         }
 
         /// <summary>
