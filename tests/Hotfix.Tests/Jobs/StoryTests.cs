@@ -66,7 +66,8 @@ namespace Hotfix.Tests.Jobs
 
             DragGoods(new Vector2Int(3, 3), new Vector2Int(2, 3));
 
-            session.Until(() => session.Screen.Contains("A stone! Now we can start building."), 30f);
+            // The first main task's dialog may come first; the player closes it.
+            ClosePopupsUntil(session, () => session.Screen.Contains("A stone! Now we can start building."));
             Assert.Contains("\"Mia\"", session.Screen);
             // Each tap forwards the plot: the talk ends, then the stage clears and the panel closes.
             session.Until(() =>

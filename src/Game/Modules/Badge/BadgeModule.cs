@@ -95,9 +95,9 @@ namespace Hotfix.Game.Modules.Badge
 		protected override void OnDeactivate()
 		{
 			UnregisterTimers();
-			DestroyAllBadges();
 			DestroyAllBadgeTriggers();
 			DestroyAllBadgeTreeBuilders();
+			DestroyAllBadges();
 			_valueChangedEvents?.Clear();
 			_valueChangedEvents = null;
 			base.OnDeactivate();
