@@ -28,6 +28,16 @@ namespace Hotfix.Tests.Jobs
         private const int Twig = 1001;
         private const int Plank = 1002;
 
+        public StoryTests()
+        {
+            // An app started without a session (GoodsModuleTests) stays running; quit it, or its modules'
+            // listeners act in this test's game too.
+            if (Singleton<Engine.HotfixApp>.Instance().GetModuleManager() != null)
+            {
+                Program.OnApplicationQuit();
+            }
+        }
+
         [Fact]
         public void TheFirstGuideTalksThenHasTheNewPlayerMergeThreeTwigsAndIsDone()
         {
