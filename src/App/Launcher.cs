@@ -18,11 +18,15 @@ namespace Game
 
         private void Awake()
         {
+            // A fresh start: no quit has been decided yet (the engine stand-in may start the game
+            // again in the same process).
+            ApplicationUtils.IsQuitting = false;
             var app = GameApp.Instance();
             var config = app.GetGameConfig();
             Logger.Info(LogTagDef.Game, "Launch: channel {0}, platform {1}, release {2}, server {3}", config.channel,
                 config.platformId, config.release, config.platformUrl);
             app.GetConfigReader();
+            app.ConnectStore();
             var localization = app.GetLocalization();
             vFrame.UI.UIText.LocalizeHandler = localization.GetText;
             CreateCameras(app);

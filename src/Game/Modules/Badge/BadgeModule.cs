@@ -95,8 +95,8 @@ namespace Hotfix.Game.Modules.Badge
 		protected override void OnDeactivate()
 		{
 			UnregisterTimers();
-			DestroyAllBadgeTriggers();
 			DestroyAllBadgeTreeBuilders();
+			DestroyAllBadgeTriggers();
 			DestroyAllBadges();
 			_valueChangedEvents?.Clear();
 			_valueChangedEvents = null;

@@ -1,0 +1,315 @@
+using System;
+using System.Net.Http;
+using Clientproto;
+using Facebook.Unity;
+using Game;
+using Game.Common;
+using Game.Constant;
+using Game.Scenes;
+using Google.Protobuf;
+using Hotfix.Common.Constant;
+using Hotfix.Engine.Base.Singletons;
+using Hotfix.Engine.Module;
+using Hotfix.Game.Modules.Goods;
+using Hotfix.Game.Modules.Login;
+using Hotfix.Game.Modules.Mail;
+using Hotfix.Game.Modules.Player;
+using Hotfix.Game.Modules.Praise;
+using Hotfix.Game.Modules.Setting;
+using UnityEngine;
+using vFrame.UI;
+using Xunit;
+
+namespace Hotfix.Tests.Jobs
+{
+    /// <summary>
+    /// Jobs 2 and 37–46: social login, mail, the review prompt, the profile, the settings, binding a
+    /// social account, invite codes and deleting the account. (Job 47, friends, is unreachable: the HUD's
+    /// buddy button has no click binding.)
+    /// </summary>
+    [Collection("EngineLoop")]
+    public class ProfileTests
+    {
+        private const string Hud = "MainHomePage(Clone)/PanelBG/PanelTop/ButtonContent/";
+        private const string Mail = "MailPanel(Clone)/SafeArea/PanelMail/";
+        private const string Setting = "SettingPanel(Clone)/SafeArea/Setting/";
+        private const string GmWindow = "GMWindow(Clone)/SafeArea/PanelLeft";
+
+        private static T Module<T>() where T : ModuleBase
+        {
+            return Singleton<Engine.HotfixApp>.Instance().GetModuleManager().GetModule<T>();
+        }
+
+        /// <summary>
+        /// A guest login, then the player is brought to level 3 through the GM console, where the
+        /// HUD's top buttons (mail, settings) unlock.
+        /// </summary>
+        private static void LoginAtLevel3(GameSession session)
+        {
+            session.LoginAsGuest();
+            foreach (var command in new[] { "aexp 10", "aexp 20" })
+            {
+                session.Click("HomeLayer(Clone)/SafeArea/ButtonGM");
+                Type(session, GmWindow + "/InputField", command);
+                session.Click(GmWindow + "/InputField/ButtonSend");
+                session.Click(GmWindow + "/ButtonBack");
+            }
+
+            session.Until(() => session.Find(Hud + "ButtonSetting"), 30f, "top buttons");
+        }
+
+        /// <summary>
+        /// The player types into an input field and leaves it.
+        /// </summary>
+        private static void Type(GameSession session, string pathEnd, string text)
+        {
+            session.Until(() => session.Find(pathEnd), 30f, "find " + pathEnd);
+            UIInputField field = null;
+            foreach (var line in session.Screen.Split('\n'))
+            {
+                var path = line.Split(" \"")[0].TrimEnd();
+                if (path.EndsWith("/" + pathEnd))
+                {
+                    field = GameObject.Find(path).GetComponent<UIInputField>();
+                    break;
+                }
+            }
+
+            field.text = text;
+            field.onEndEdit.Invoke(text);
+        }
+
+        /// <summary>
+        /// The player taps the tab of the given index in a button group (the blank prefab has no tab
+        /// buttons to click).
+        /// </summary>
+        private static void Select(GameSession session, string pathEnd, int index)
+        {
+            session.Until(() => session.Find(pathEnd), 30f, "find " + pathEnd);
+            foreach (var line in session.Screen.Split('\n'))
+            {
+                var path = line.Split(" \"")[0].TrimEnd();
+                if (path.EndsWith("/" + pathEnd))
+                {
+                    GameObject.Find(path).GetComponent<UIButtonGroup>().onSelectedChanged.Invoke(index);
+                    return;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Another player, made on the server by a guest login from another device; its uid.
+        /// </summary>
+        private static string OtherPlayer(GameSession session, string machineId)
+        {
+            var req = new PackReq
+            {
+                Cmd = (int)ID.GuestLogin,
+                ReqData = new C2S_GuestLogin { MachineId = machineId }.ToByteString()
+            };
+            using var http = new HttpClient();
+            var body = http.PostAsync(session.ServerUrl + "/command", new ByteArrayContent(req.ToByteArray()))
+                .Result.Content.ReadAsByteArrayAsync().Result;
+            return S2C_Login.Parser.ParseFrom(PackResp.Parser.ParseFrom(body).RespData).Uid;
+        }
+
+        [Fact]
+        public void AFacebookLoginFromTheOtherWaysReachesTheHomeIsland()
+        {
+            using var session = new GameSession();
+            FB.StandInLoginToken = new AccessToken("fb-token", "fb-user-1");
+            try
+            {
+                session.Click("SafeArea/AndroidLoginPannel/OtherLogin");
+                session.Click("OtherLoginnDialog(Clone)/SafeArea/OterLoginPop/Content/FB");
+                session.Until(() => session.Find("HomeLayer(Clone)/SafeArea/HomePageContainer/MainHomePage(Clone)"), 60f);
+
+                var login = Module<LoginModule>();
+                Assert.True(login.IsThirdLogin());
+                Assert.Equal("fb-user-1", login.GetThirdUserId());
+                Assert.Equal(CLoginWay.FACEBOOK, LoginModule.GetLoginWayInStorage());
+            }
+            finally
+            {
+                FB.StandInLoginToken = null;
+                FB.LogOut();
+            }
+        }
+
+        [Fact]
+        public void TheWelcomeMailIsReadAndItsGiftReceived()
+        {
+            using var session = new GameSession();
+            LoginAtLevel3(session);
+            var player = Module<PlayerModule>();
+            var gold = player.Gold;
+            var diamond = player.Diamond;
+
+            session.Click(Hud + "ButtonMail");
+            session.Click(Mail + "MailList/ScrollMail/Viewport/Content/Item_0/Normal");
+            session.Until(() => Module<MailModule>().GetMail(0).ReadFlag, 10f);
+            Assert.Contains("/TextTitle \"Welcome!\"", session.Screen);
+            session.Click(Mail + "MailList/ButtonReceive");
+
+            session.Until(() => player.Gold == gold + 100, 10f);
+            Assert.Equal(diamond + 10, player.Diamond);
+            session.Click(Mail + "MailList/ButtonDelete");
+            session.Until(() => Module<MailModule>().GetSimpleMailCount() == 0, 10f);
+        }
+
+        [Fact]
+        public void TheFirstPlankAsksForAReviewAndTheScorePaysWhenTheGameIsBack()
+        {
+            using var session = new GameSession();
+            session.LoginAsGuest();
+            var player = Module<PlayerModule>();
+
+            // A twig moved next to the other two merges the three into a plank (CommentConf_Comment 1).
+            var goods = Module<GoodsModule>();
+            var twig = goods.GetGoodsByLocation(new Vector2Int(1, 1));
+            var dispatcher = GameApp.Instance().GetEventDispatcher();
+            dispatcher.DispatchEvent((int)EventIdDef.GoodsViewMovingBegin, new GoodsViewMovingContext(twig, new Vector2Int(1, 1)));
+            dispatcher.DispatchEvent((int)EventIdDef.GoodsViewMoving, new GoodsViewMovingContext(twig, new Vector2Int(2, 2)));
+            dispatcher.DispatchEvent((int)EventIdDef.GoodsViewMovingEnd, twig);
+
+            session.Click("PraiseDialog(Clone)/SafeArea/ButtonScore");
+            session.Until(() => !session.Find("PraiseDialog(Clone)"), 10f);
+            Assert.Contains("http://127.0.0.1:18080/review", Application.StandInOpenedUrls);
+            var diamond = player.Diamond;
+
+            // Back from the store page.
+            EngineLoop.SetFocus(false);
+            EngineLoop.SetFocus(true);
+            Assert.Equal(diamond + 5, player.Diamond);
+            Assert.Contains(1, Module<PraiseModule>().GetPraiseData().PraiseList);
+        }
+
+        [Fact]
+        public void TheNameIsChangedAndTheIdCopied()
+        {
+            using var session = new GameSession();
+            LoginAtLevel3(session);
+
+            session.Click(Hud + "ButtonSetting");
+            Type(session, Setting + "InputName", "Captain Nemo of the Nautilus");
+            var player = Module<PlayerModule>();
+            session.Until(() => player.GetUserName() == "Captain Nemo", 10f);
+            session.Click(Setting + "InputId/ButtonCopy");
+
+            session.Until(() => GUIUtility.systemCopyBuffer == player.UID, 10f);
+        }
+
+        [Fact]
+        public void MusicSoundCollectAndLanguageAreSwitchedAndTheLinksOpened()
+        {
+            using var session = new GameSession();
+            LoginAtLevel3(session);
+            var settings = Module<SettingModule>();
+            Assert.True(settings.IsSoundOn());
+
+            session.Click(Hud + "ButtonSetting");
+            session.Click(Setting + "MusicSetting/ToggleMusic");
+            session.Click(Setting + "MusicSetting/ToggleSound");
+            session.Click(Setting + "MusicSetting/ToggleCollect");
+
+            Assert.False(settings.IsSoundOn());
+            Assert.False(settings.IsSoundEffectOn());
+            Assert.True(settings.IsGoodsCollectOn());
+            Assert.Equal(0, PlayerPrefs.GetInt("sound", 1));
+            Assert.Equal(1, PlayerPrefs.GetInt("goods_collect", 0));
+
+            session.Click(Setting + "BottomPrivacy/ButtonPrivacyPolicy");
+            Assert.Contains(Application.StandInOpenedUrls, u => u.EndsWith("/privacy"));
+
+            session.Click(Setting + "ButtonLanguage");
+            try
+            {
+                Select(session, "SettingLanguageDialog(Clone)/SafeArea/PanelBG/GroupLanguage", (int)LanguageType.ChineseSimplified);
+                Assert.Equal(LanguageType.ChineseSimplified, settings.GetCurrentLanguage());
+                Assert.Contains("/ButtonLanguage/Text \"简体中文\"", session.Screen);
+                session.Click("SettingLanguageDialog(Clone)/SafeArea/PanelBG/ButtonClose");
+                session.Until(() => !session.Find("SettingLanguageDialog(Clone)"), 10f);
+            }
+            finally
+            {
+                GameApp.Instance().ChangeLanguage(LanguageType.English);
+            }
+
+            // The second tab: the community links.
+            Select(session, "SettingPanel(Clone)/SafeArea/ImageBG", 1);
+            session.Click("SettingPanel(Clone)/SafeArea/Community/ScrollView/Viewport/Content/Item0/ButtonGo");
+            Assert.Contains(Application.StandInOpenedUrls, u => u.EndsWith("/community"));
+        }
+
+        [Fact]
+        public void AFacebookAccountIsBoundAndUnbound()
+        {
+            using var session = new GameSession();
+            LoginAtLevel3(session);
+            FB.StandInLoginToken = new AccessToken("fb-token", "fb-user-2");
+            try
+            {
+                session.Click(Hud + "ButtonSetting");
+                session.Click(Setting + "SNSLogin/ButtonFB");
+                session.Until(() => session.Find(Setting + "SNSLogout/ButtonFBLogout"), 10f);
+                Assert.Equal(CLoginWay.FACEBOOK, LoginModule.GetLoginWayInStorage());
+                Assert.Equal("facebook", Module<LoginModule>().GetLoginPlatformName());
+
+                session.Click(Setting + "SNSLogout/ButtonFBLogout");
+                session.Click("SimpleDialog(Clone)/SafeArea/PanelBG/GroupButton/ButtonGreen");
+                session.Until(() => EngineLoop.HasQuit, 10f);
+                Assert.Equal(CLoginWay.GUEST, LoginModule.GetLoginWayInStorage());
+                Assert.False(FB.IsLoggedIn);
+            }
+            finally
+            {
+                FB.StandInLoginToken = null;
+                FB.LogOut();
+            }
+        }
+
+        [Fact]
+        public void AnotherPlayersInviteCodeGivesGoldAndDiamondsOnce()
+        {
+            using var session = new GameSession();
+            var code = OtherPlayer(session, "friend-device");
+            LoginAtLevel3(session);
+            var player = Module<PlayerModule>();
+            var gold = player.Gold;
+            var diamond = player.Diamond;
+
+            session.Click(Hud + "ButtonSetting");
+            session.Click("SettingPanel(Clone)/SafeArea/Setting/ButtonInviteCode");
+            Type(session, "InviteCodeDialog(Clone)/SafeArea/PanelBG/InputField", code);
+            session.Click("InviteCodeDialog(Clone)/SafeArea/PanelBG/ExchangeButton");
+
+            session.Until(() => player.Gold == gold + 100, 10f);
+            Assert.Equal(diamond + 10, player.Diamond);
+            session.Until(() => !session.Find("InviteCodeDialog(Clone)"), 10f);
+        }
+
+        [Fact]
+        public void DeletingTheAccountQuitsTheGame()
+        {
+            var config = GameApp.Instance().GetGameConfig();
+            var channel = config.channel;
+            using var session = new GameSession();
+            // Account deletion is offered on the App Store CN channel only.
+            config.channel = "AppStoreCN";
+            try
+            {
+                LoginAtLevel3(session);
+                session.Click(Hud + "ButtonSetting");
+                session.Click(Setting + "ButtonDeleteAccount");
+                session.Click("AccountDeletionConfirmDialog(Clone)/PanelBG/ButtonDelete");
+                session.Click("MessageDialog(Clone)/PanelBG/ButtonGreen");
+
+                session.Until(() => EngineLoop.HasQuit, 10f);
+            }
+            finally
+            {
+                config.channel = channel;
+            }
+        }
+    }
+}

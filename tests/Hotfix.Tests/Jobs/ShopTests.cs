@@ -1,0 +1,148 @@
+using System;
+using Hotfix.Common.Constant;
+using Hotfix.Engine.Base.Singletons;
+using Hotfix.Engine.Module;
+using Hotfix.Game.Modules.Pay;
+using Hotfix.Game.Modules.Player;
+using Hotfix.Game.Modules.Scene;
+using Hotfix.Game.Modules.Shop;
+using UnityEngine.Purchasing;
+using Xunit;
+
+namespace Hotfix.Tests.Jobs
+{
+    [Collection("EngineLoop")]
+    public class ShopTests
+    {
+        private const string Home = "MainHomePage(Clone)/PanelBG/";
+        private const string ShopItems = "ShopPanel(Clone)/SafeArea/ImageBG/PageContainer/ShopPage/Scroll View/Viewport/ObjectGroup/";
+
+        private static T Module<T>() where T : ModuleBase
+        {
+            return Singleton<Engine.HotfixApp>.Instance().GetModuleManager().GetModule<T>();
+        }
+
+        /// <summary>
+        /// Logs in and plays up to the level where the HUD buttons of these jobs are unlocked: the
+        /// exp the board would give, added the way collecting it does.
+        /// </summary>
+        private static GameSession LoginAtLevel(int level)
+        {
+            var session = new GameSession();
+            session.LoginAsGuest();
+            var scene = Module<SceneModule>();
+            while (scene.CurrentLevel < level)
+            {
+                // One level at a time, as play brings them: each level's unlocks fire on reaching it.
+                scene.AddSceneResources(ResourceType.Exp,
+                    Common.Utils.LevelUtils.GetExpMax(1, scene.CurrentLevel) - scene.CurrentExp);
+                // The popups of the new level (a new main task, the level-up dialog, which takes
+                // its close click after two seconds) are closed as the player does.
+                var levelUpShown = false;
+                session.Until(() =>
+                {
+                    UnityEngine.EngineLoop.Click("NewTaskDialog(Clone)/ButtonClose");
+                    levelUpShown |= UnityEngine.EngineLoop.Click("LevelUpDialog(Clone)/ButtonClose");
+                    session.Run(0.5f);
+                    return levelUpShown && !session.Find("NewTaskDialog(Clone)") && !session.Find("LevelUpDialog(Clone)");
+                }, 30f, "close the level's popups");
+            }
+            session.Run(1f);
+            return session;
+        }
+
+        [Fact]
+        public void ShopSellsForCoinsAndDiamondsRefreshesAndSpeedsUpWithAnAd()
+        {
+            using var session = LoginAtLevel(2);
+            var player = Module<PlayerModule>();
+            var shop = Module<ShopModule>();
+            session.Click(Home + "PanelRightBottom/ButtonShop");
+            session.Until(() => session.Find(ShopItems + "Item2/PurchaseButton"), 10f);
+            var gold = player.Gold;
+            var diamond = player.Diamond;
+
+            // Coins: bought at once.
+            session.Click(ShopItems + "Item1/PurchaseButton");
+            session.Run(0.5f);
+            Assert.Equal(gold - 50, player.Gold);
+            Assert.Equal(1, shop.MainShopItemDic[1][102].BuyTimes);
+
+            // Diamonds: through the confirm window.
+            session.Click(ShopItems + "Item2/PurchaseButton");
+            session.Click("ShopConfirmWindow(Clone)/SafeArea/ImageBG/PurchaseButton");
+            session.Run(0.5f);
+            Assert.Equal(diamond - 10, player.Diamond);
+            Assert.Equal(1, shop.MainShopItemDic[1][103].BuyTimes);
+
+            // A paid refresh restocks the shop for 10 diamonds.
+            session.Click("ShopPage/Tip/TipContent/RefreshButton");
+            session.Click("ShopRefreshPanel(Clone)/SafeArea/ImageBG/ImageContent/Button");
+            session.Run(1.5f);
+            Assert.Equal(diamond - 20, player.Diamond);
+            Assert.Equal(0, shop.MainShopItemDic[1][103].BuyTimes);
+
+            // A rewarded ad brings the next restock 600 s closer.
+            var end = shop.EndRefreshTime;
+            session.Click("ShopPage/Tip/TipContent/ButtonAdvance");
+            session.Until(() => shop.EndRefreshTime != end, 10f);
+            Assert.Equal(end - 600, shop.EndRefreshTime);
+
+            // Closing sends the bought goods to the board in a bubble.
+            session.Click("ShopPanel(Clone)/SafeArea/ImageBG/ButtonCloseBG/ButtonClose");
+            session.Until(() => !session.Find("ShopPanel(Clone)"), 10f);
+            Assert.True(session.Find("Board/UIObject/Bubble(Clone)"));
+        }
+
+        /// <summary>
+        /// Clicks an IAP buy button while the store stand-in answers unpaid: the failure is shown
+        /// and nothing ships. Then the test itself lets the store pay, and the order ships.
+        /// </summary>
+        private static void BuyUnpaidThenPaid(GameSession session, string buyButton, Func<bool> shipped)
+        {
+            var pay = Module<PayModule>();
+            session.Click(buyButton);
+            session.Until(() => session.Screen.Contains("MessageDialog(Clone)/PanelBG/ImageContent/TextContent \"The purchase failed: PaymentDeclined"), 20f);
+            Assert.False(shipped());
+            Assert.DoesNotContain(pay.GetPaidGift(), g => g.Shipped);
+            session.Click("MessageDialog(Clone)/PanelBG/ButtonGreen");
+            session.Until(() => !session.Find("MessageDialog(Clone)"), 10f);
+
+            StandInStore.PayNextPurchase = true;
+            session.Click(buyButton);
+            session.Until(shipped, 20f);
+            Assert.Contains(pay.GetPaidGift(), g => g.Shipped);
+            Assert.Empty(StandInStore.pendingPurchases);
+        }
+
+        [Fact]
+        public void DiamondsAreBoughtWithRealMoneyOnlyWhenTheStorePays()
+        {
+            using var session = LoginAtLevel(2);
+            var player = Module<PlayerModule>();
+            session.Click(Home + "PanelTop/ResourcesDiamond/Progress/Add");
+            session.Until(() => session.Find("RechargeShopPanel(Clone)"), 10f);
+            var diamond = player.Diamond;
+
+            BuyUnpaidThenPaid(session, "RechargeShopPanel(Clone)/SafeArea/ImageBG/PageContainer/ShopPage/Scroll View/Viewport/ObjectGroup/Item0/NormalContent/PurchaseButton",
+                () => player.Diamond == diamond + 100);
+        }
+
+        [Fact]
+        public void WatchingADailyAdCompletesItsTaskAndGivesItsGoods()
+        {
+            using var session = LoginAtLevel(3);
+            session.Click(Home + "PanelTop/ButtonContent/ButtonAd");
+            session.Until(() => session.Find("DailyAdDialog(Clone)"), 10f);
+            Assert.False(session.Find("Board/UIObject/Bubble(Clone)"));
+
+            // The rewarded ad (the MAX stand-in) plays and rewards: the once-a-day task is done.
+            session.Click("DailyAdDialog(Clone)/SafeArea/VerticalScrollView/Viewport/Content/Item0/ButtonToFinish");
+            var daily = Module<Game.Modules.Ad.DailyAdModule>();
+            session.Until(() => daily.GetSortedDailyAdData().Exists(d => d.Config.Id == 1 && d.IsCompleted), 10f);
+            Assert.Equal(1, Module<PlayerModule>().PlayAdCount);
+            // Its two twigs wait in a bubble on the board.
+            session.Until(() => session.Find("Board/UIObject/Bubble(Clone)"), 10f);
+        }
+    }
+}
