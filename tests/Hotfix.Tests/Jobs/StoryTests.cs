@@ -22,10 +22,8 @@ namespace Hotfix.Tests.Jobs
     public class StoryTests
     {
         private const string AwakeTalkButton = "GuideAwakeTalkPanel(Clone)/SafeArea/ImageBG/ImageTipsBG/Button";
-        private const string MergeHint = "UIObjectHigh/GuideHollowPopup(Clone)";
         private const string AlbumTwigList =
             "UIRoot/UIRoot2D/UIDialog/PhotoAlbumDialog(Clone)/SafeArea/PanelContainer/Viewport/Content/PhotoGoodsList(Clone)/GridScrollView/Viewport/Content";
-        private const int Twig = 1001;
         private const int Plank = 1002;
 
         public StoryTests()
@@ -39,32 +37,24 @@ namespace Hotfix.Tests.Jobs
         }
 
         [Fact]
-        public void TheFirstGuideTalksThenHasTheNewPlayerMergeThreeTwigsAndIsDone()
+        public void TheFirstGuideWelcomesTheNewPlayerAndIsDoneWhenTheTalkIsClosed()
         {
             using var session = new GameSession();
-            session.LoginAsGuest();
+            session.Click("SafeArea/PlayBtn");
 
-            session.Until(() => session.Find(AwakeTalkButton), 30f);
+            session.Until(() => session.Find(AwakeTalkButton), 60f);
+            Assert.True(session.Find("HomeLayer(Clone)/SafeArea/HomePageContainer/MainHomePage(Clone)"));
             Assert.Contains("Welcome to your island!", session.Screen);
-            Assert.True(Module<GuideModule>().IsGuiding());
+            var guide = Module<GuideModule>();
+            Assert.True(guide.IsGuiding());
+            Assert.Equal(1, guide.GetDoingGuideGroup());
             session.Click(AwakeTalkButton);
 
-            session.Until(() => session.Screen.Contains("Drag three equal items together to merge them."), 30f);
-            Assert.True(session.Find(MergeHint));
-            // The hint shows the drag to make once the step waits for the merge.
-            session.Until(() => session.Find("GuideDragAnimation(Clone)"), 30f);
-            session.Run(0.5f);
-            DragGoods(new Vector2Int(3, 1), new Vector2Int(2, 1));
-
-            var guide = Module<GuideModule>();
             // Done once the server has the finished group (the sync's reply) and it leaves the doing list.
             session.Until(() => guide.GuideGroupIsComplete(1) && guide.GetDoingGuideIds().Count == 0, 30f);
             Assert.False(guide.IsGuiding());
-            Assert.Empty(Module<GoodsModule>().FilterByGoodsId(Twig));
-            Assert.Equal(Plank, GoodsIdAt(new Vector2Int(2, 1)));
             session.Run(1f);
-            Assert.False(session.Find(MergeHint));
-            Assert.False(session.Find("GuideTalkPanel(Clone)"));
+            Assert.False(session.Find("GuideAwakeTalkPanel(Clone)"));
         }
 
         [Fact]
@@ -96,11 +86,13 @@ namespace Hotfix.Tests.Jobs
             using var session = new GameSession();
             session.LoginAsGuest();
             FinishTheFirstGuide(session);
+            DragGoods(new Vector2Int(3, 1), new Vector2Int(2, 1));
+            session.Until(() => GoodsIdAt(new Vector2Int(2, 1)) == Plank, 30f);
             // The album's HUD button unlocks at level 2 (Uideblocking 105): the player is given the exp.
             Module<SceneModule>().AddSceneResources(ResourceType.Exp, 10);
             ClosePopupsUntil(session, () => session.Find("ImageVecButtonContent/ButtonCollection"));
             var album = Module<PhotoAlbumModule>();
-            // The guide's merge made the first plank: its discovery gold is waiting.
+            // The merge made the first plank: its discovery gold is waiting.
             Assert.Equal((int)PhotoAlbumModule.State.Available, album.GetState(Plank));
 
             session.Click("ImageVecButtonContent/ButtonCollection");
@@ -134,16 +126,16 @@ namespace Hotfix.Tests.Jobs
         }
 
         /// <summary>
-        /// A new player's first guide: the welcome talk, then the merge of the three twigs.
+        /// A new player's first guide: the welcome talk.
         /// </summary>
         private static void FinishTheFirstGuide(GameSession session)
         {
-            session.Click(AwakeTalkButton);
-            session.Until(() => session.Find("GuideDragAnimation(Clone)"), 30f);
-            session.Run(0.5f);
-            DragGoods(new Vector2Int(3, 1), new Vector2Int(2, 1));
             var guide = Module<GuideModule>();
-            session.Until(() => guide.GuideGroupIsComplete(1) && guide.GetDoingGuideIds().Count == 0, 30f);
+            session.Until(() =>
+            {
+                EngineLoop.Click(AwakeTalkButton);
+                return guide.GuideGroupIsComplete(1) && guide.GetDoingGuideIds().Count == 0;
+            }, 30f, "the first guide");
         }
 
         private static T Module<T>() where T : Engine.Module.ModuleBase
