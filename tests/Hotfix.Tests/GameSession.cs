@@ -3,8 +3,12 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using Game;
+using Hotfix.Engine;
+using Hotfix.Engine.Base.Singletons;
+using Hotfix.Game.Modules.Guide;
 using UnityEngine;
 
 namespace Hotfix.Tests
@@ -19,7 +23,6 @@ namespace Hotfix.Tests
         private const float Step = 1f / 30f;
         private readonly Process _server;
         private readonly string _dataDir;
-        private readonly string _platformUrl;
 
         public string ServerUrl { get; }
 
@@ -35,8 +38,8 @@ namespace Hotfix.Tests
             }
 
             EngineLoop.Init();
+            ResetApp();
             new GameObject("Launcher").AddComponent<Launcher>();
-            _platformUrl = GameApp.Instance().GetGameConfig().platformUrl;
             GameApp.Instance().GetGameConfig().platformUrl = ServerUrl;
         }
 
@@ -47,6 +50,13 @@ namespace Hotfix.Tests
         {
             Click("SafeArea/PlayBtn");
             Until(() => Find("HomeLayer(Clone)/SafeArea/HomePageContainer/MainHomePage(Clone)"), 60f);
+            // A new player's first guide (a welcome talk) holds popups and the sync until it is closed.
+            var guide = Singleton<HotfixApp>.Instance().GetModuleManager().GetModule<GuideModule>();
+            Until(() =>
+            {
+                EngineLoop.Click("GuideAwakeTalkPanel(Clone)/SafeArea/ImageBG/ImageTipsBG/Button");
+                return guide.GuideGroupIsComplete(1) && guide.GetDoingGuideIds().Count == 0;
+            }, 30f, "the first guide");
         }
 
         public void Click(string path, float seconds = 30f)
@@ -102,7 +112,7 @@ namespace Hotfix.Tests
             // The quit waits for the player sync's last upload; the game is torn down once it has quit.
             EngineLoop.Quit();
             Until(() => EngineLoop.HasQuit, 30f, "quit");
-            GameApp.Instance().GetGameConfig().platformUrl = _platformUrl;
+            ResetApp();
             if (_server != null && !_server.HasExited)
             {
                 _server.Kill();
@@ -115,6 +125,15 @@ namespace Hotfix.Tests
             catch (IOException)
             {
             }
+        }
+
+        /// <summary>
+        /// As a new process: the app side (settings, event dispatcher and its listeners) is made anew.
+        /// </summary>
+        private static void ResetApp()
+        {
+            typeof(vFrame.Core.Singletons.Singleton<GameApp>)
+                .GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         }
 
         private static int FreePort()

@@ -22,8 +22,16 @@ namespace Hotfix.Tests
     /// 0), so no stamina, exp or level rule is involved.
     /// </summary>
     [Collection("EngineLoop")]
-    public class GoodsModuleTests
+    public class GoodsModuleTests : IDisposable
     {
+        /// <summary>
+        /// Each test's app quits, so its modules' listeners do not act in the next test's game.
+        /// </summary>
+        public void Dispose()
+        {
+            Program.OnApplicationQuit();
+        }
+
         private const int BoardSceneId = 0;
         private const int BoardSize = 6;
         private const int Twig = 1001;

@@ -87,7 +87,8 @@ namespace Hotfix.Tests.Jobs
             Assert.True(price > 0);
             session.Click(Tip + "ButtonSpeed");
             session.Until(() => orders.GetOrderState(1) == OrderState.Complete, 10f, "speed-up");
-            Assert.Equal(diamond - price, player.Diamond);
+            // The price falls as the cooking time runs, so it may have dropped by the click.
+            Assert.InRange(diamond - player.Diamond, 1, price);
 
             session.Click(Tip + "ButtonComplete1");
             session.Until(() => Goods.FilterByGoodsId(Soup).Any(), 10f, "the soup");

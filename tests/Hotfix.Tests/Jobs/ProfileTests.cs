@@ -292,25 +292,16 @@ namespace Hotfix.Tests.Jobs
         [Fact]
         public void DeletingTheAccountQuitsTheGame()
         {
-            var config = GameApp.Instance().GetGameConfig();
-            var channel = config.channel;
             using var session = new GameSession();
             // Account deletion is offered on the App Store CN channel only.
-            config.channel = "AppStoreCN";
-            try
-            {
-                LoginAtLevel3(session);
-                session.Click(Hud + "ButtonSetting");
-                session.Click(Setting + "ButtonDeleteAccount");
-                session.Click("AccountDeletionConfirmDialog(Clone)/PanelBG/ButtonDelete");
-                session.Click("MessageDialog(Clone)/PanelBG/ButtonGreen");
+            GameApp.Instance().GetGameConfig().channel = "AppStoreCN";
+            LoginAtLevel3(session);
+            session.Click(Hud + "ButtonSetting");
+            session.Click(Setting + "ButtonDeleteAccount");
+            session.Click("AccountDeletionConfirmDialog(Clone)/PanelBG/ButtonDelete");
+            session.Click("MessageDialog(Clone)/PanelBG/ButtonGreen");
 
-                session.Until(() => EngineLoop.HasQuit, 10f);
-            }
-            finally
-            {
-                config.channel = channel;
-            }
+            session.Until(() => EngineLoop.HasQuit, 10f);
         }
     }
 }

@@ -26,16 +26,6 @@ namespace Hotfix.Tests.Jobs
             "UIRoot/UIRoot2D/UIDialog/PhotoAlbumDialog(Clone)/SafeArea/PanelContainer/Viewport/Content/PhotoGoodsList(Clone)/GridScrollView/Viewport/Content";
         private const int Plank = 1002;
 
-        public StoryTests()
-        {
-            // An app started without a session (GoodsModuleTests) stays running; quit it, or its modules'
-            // listeners act in this test's game too.
-            if (Singleton<Engine.HotfixApp>.Instance().GetModuleManager() != null)
-            {
-                Program.OnApplicationQuit();
-            }
-        }
-
         [Fact]
         public void TheFirstGuideWelcomesTheNewPlayerAndIsDoneWhenTheTalkIsClosed()
         {
