@@ -220,6 +220,7 @@ namespace GameServer
         {
             Require(req.SceneId > 0, "no scene id");
             var scene = _store.GetScene(player, req.SceneId);
+            _store.PrepareIslands(player);
             var saved = player.Saved;
             var reply = new S2C_EnterScene
             {

@@ -172,6 +172,19 @@ namespace GameServer
             return scene;
         }
 
+        /// <summary>
+        /// The islands the client fetches later with GetSceneInfoReq (every scene but the activity
+        /// islands) get their starting boards now, so that the item index the entered scene's reply
+        /// carries is past their goods: the client numbers new goods from that index only.
+        /// </summary>
+        public void PrepareIslands(Player player)
+        {
+            foreach (var sceneId in _start.IslandSceneIds)
+            {
+                GetScene(player, sceneId);
+            }
+        }
+
         public static long Now()
         {
             return DateTimeOffset.UtcNow.ToUnixTimeSeconds();
@@ -218,6 +231,7 @@ namespace GameServer
     {
         private const int DefaultWorkers = 2;
         private const int DefaultStamina = 100;
+        private const int ActivitySceneType = 3;
 
         private readonly List<JsonElement> _areas;
         private readonly List<JsonElement> _tiles;
@@ -235,6 +249,12 @@ namespace GameServer
             _goods = ReadTable(configDir, "GoodsConf_Goods");
             DefaultHead = ReadTable(configDir, "NpcConf_Npc").Select(r => Int(r, "NpcId")).FirstOrDefault();
         }
+
+        /// <summary>
+        /// SceneConf_Scene's scenes other than the activity islands (Type 3).
+        /// </summary>
+        public IEnumerable<int> IslandSceneIds =>
+            _scenes.Where(r => Int(r, "Type") != ActivitySceneType).Select(r => Int(r, "Scene"));
 
         public int AreaCount => _areas.Count;
         public int TileCount => _tiles.Count;

@@ -6,8 +6,9 @@ namespace Hotfix.Common.Constant
     /// </summary>
     public enum TaskRewardStateTypeDef
     {
-        Unclaimed = 0,
+        // The values ThemeTaskRewardInfo.State takes: 0 claimed, 1 claimable, 2 not yet earned.
+        Received = 0,
         UnReceived = 1,
-        Received = 2,
+        Unclaimed = 2,
     }
 }

@@ -6,8 +6,9 @@ namespace Hotfix.Common.Constant
     /// </summary>
     public enum TaskStateTypeDef
     {
-        Unfinished = 0,
+        // The values ThemeTaskInfo.State takes: 0 claimed, 1 completed, 2 unfinished.
+        Finished = 0,
         Completed = 1,
-        Finished = 2,
+        Unfinished = 2,
     }
 }

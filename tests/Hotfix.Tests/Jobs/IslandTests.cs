@@ -1,0 +1,87 @@
+using System;
+using System.Linq;
+using Game.Scenes;
+using Game.Scenes.Tiles;
+using Hotfix.Common.Constant;
+using Hotfix.Engine;
+using Hotfix.Engine.Base.Singletons;
+using Hotfix.Game.Modules.Goods;
+using Hotfix.Game.Modules.Player;
+using Hotfix.Game.Modules.Scene;
+using Hotfix.Game.Modules.Task;
+using UnityEngine;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace Hotfix.Tests.Jobs
+{
+    /// <summary>
+    /// Jobs 24, 25 and 26: the side island's theme tasks, titles and artworks. Scene 2 starts with
+    /// area 201 (FogConf_Fog/FogConf_Tile: three twigs at (1,1)-(3,1)), its artwork 11001
+    /// (ViceIsland_Statue) and theme 1 (ViceIsland_ThemeActivation, theme task group 0).
+    /// </summary>
+    [Collection("EngineLoop")]
+    public class IslandTests
+    {
+        private readonly ITestOutputHelper _out;
+
+        public IslandTests(ITestOutputHelper output)
+        {
+            _out = output;
+        }
+
+        [Fact]
+        public void MergingOnTheSideIslandFinishesAThemeTaskWhosePointsPayTheReward()
+        {
+            using var session = new GameSession();
+            session.LoginAsGuest();
+            TravelToTheSideIsland(session);
+            var themeTasks = Module<ThemeTaskModule>();
+            var player = Module<PlayerModule>();
+
+            // ViceIsland_ThemeTask 1: make one plank on the side island.
+            var twig = Goods.GetGoodsByLocation(new Vector2Int(1, 1));
+            foreach (var g in Goods.GetAllGoods()) _out.WriteLine("goods " + g + " " + Singleton<HotfixApp>.Instance().GetEntityManager().GetEntity<Hotfix.Game.Entities.GoodsEntity>(EntityDef.EntityType.Goods, g)?.GetIntProperty(0, -1));
+            _out.WriteLine("twig " + twig);
+            Assert.True(EngineLoop.Drag(ViewOf(twig), TileMarker(new Vector2Int(2, 2))));
+            session.Run(1f);
+            _out.WriteLine("planks " + Goods.FilterByGoodsId(1002).Count + " twigs " + Goods.FilterByGoodsId(1001).Count + " scene " + Module<SceneModule>().CurrentSceneId);
+            Assert.Equal((int)TaskStateTypeDef.Completed, themeTasks.GetThemeTaskInfo(1).State);
+        }
+
+        private static void TravelToTheSideIsland(GameSession session)
+        {
+            var scene = Module<SceneModule>();
+            // Uideblocking 107 and SceneConf_Scene: travel and the side island open at level 5.
+            scene.AddSceneResources(ResourceType.Exp, 120);
+            session.Until(() => scene.CurrentLevel == 5, 5f);
+            session.Click("MainHomePage(Clone)/PanelBG/PanelRightBottom/ImageHorButtonContent/ButtonGoTo");
+            session.Click("TravelDialog(Clone)/SafeArea/ScrollView/Viewport/Content/TravelItem2/Button");
+            session.Until(() => session.Find("MysteryHomePage(Clone)"), 30f, "side island");
+            session.Run(1f);
+        }
+
+        private static T Module<T>() where T : Engine.Module.ModuleBase
+        {
+            return Singleton<HotfixApp>.Instance().GetModuleManager().GetModule<T>();
+        }
+
+        private static GoodsModule Goods => Module<GoodsModule>();
+
+        private static Transform GoodsLayer => GameObject.Find("Board/GoodsLayer").transform;
+
+        private static GameObject ViewOf(ulong entityId)
+        {
+            return GoodsLayer.GetComponentsInChildren<GoodsMovement>()
+                .Single(m => m.EntityId == entityId).gameObject;
+        }
+
+        private static GameObject TileMarker(Vector2Int location)
+        {
+            var marker = new GameObject("TileMarker");
+            marker.transform.SetParent(GoodsLayer, false);
+            marker.transform.localPosition = TilesUtils.GetTileOrigin(location);
+            return marker;
+        }
+    }
+}
