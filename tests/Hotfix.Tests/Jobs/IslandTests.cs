@@ -41,12 +41,23 @@ namespace Hotfix.Tests.Jobs
 
             // ViceIsland_ThemeTask 1: make one plank on the side island.
             var twig = Goods.GetGoodsByLocation(new Vector2Int(1, 1));
-            foreach (var g in Goods.GetAllGoods()) _out.WriteLine("goods " + g + " " + Singleton<HotfixApp>.Instance().GetEntityManager().GetEntity<Hotfix.Game.Entities.GoodsEntity>(EntityDef.EntityType.Goods, g)?.GetIntProperty(0, -1));
-            _out.WriteLine("twig " + twig);
             Assert.True(EngineLoop.Drag(ViewOf(twig), TileMarker(new Vector2Int(2, 2))));
             session.Run(1f);
-            _out.WriteLine("planks " + Goods.FilterByGoodsId(1002).Count + " twigs " + Goods.FilterByGoodsId(1001).Count + " scene " + Module<SceneModule>().CurrentSceneId);
             Assert.Equal((int)TaskStateTypeDef.Completed, themeTasks.GetThemeTaskInfo(1).State);
+            session.Click("TaskPopup(Clone)/PanelBG");
+            session.Until(() => session.Find("ThemeIslandDialog(Clone)/SafeArea/ImageTitle/TextTitle"), 10f);
+            Assert.True(session.Find("TaskPopup(Clone)/RedPoint"));
+            const string dialog = "ThemeIslandDialog(Clone)/SafeArea/";
+            session.Click(dialog + "GridScrollView/Viewport/Content/Item0/Button");
+            session.Until(() => session.Find(dialog + "GridScrollView/Viewport/Content/Item0/Finished"), 5f);
+            // The ticket flies to the score, which then counts up to the task's 10 points.
+            session.Until(() => session.Screen.Contains(dialog + "CurrentScore/TextNumber \"10\""), 5f);
+            var gold = player.Gold;
+            session.Click(dialog + "SliderScrollView/Viewport/Content/Item0/Reward");
+            session.Run(1f);
+            Assert.Equal(gold + 50, player.Gold);
+            Assert.Equal((int)TaskRewardStateTypeDef.Received, themeTasks.GetAwardList(0)[0].State);
+            Assert.False(session.Find("TaskPopup(Clone)/RedPoint"));
         }
 
         private static void TravelToTheSideIsland(GameSession session)
