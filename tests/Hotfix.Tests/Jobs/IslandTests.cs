@@ -9,6 +9,7 @@ using Hotfix.Game.Modules.Goods;
 using Hotfix.Game.Modules.Player;
 using Hotfix.Game.Modules.Scene;
 using Hotfix.Game.Modules.Task;
+using Hotfix.Game.Modules.ViceIsland;
 using UnityEngine;
 using Xunit;
 using Xunit.Abstractions;
@@ -58,6 +59,38 @@ namespace Hotfix.Tests.Jobs
             Assert.Equal(gold + 50, player.Gold);
             Assert.Equal((int)TaskRewardStateTypeDef.Received, themeTasks.GetAwardList(0)[0].State);
             Assert.False(session.Find("TaskPopup(Clone)/RedPoint"));
+        }
+
+        [Fact]
+        public void ATitleWhoseThemeIsUnlockedIsActivatedWornAndTakenOff()
+        {
+            using var session = new GameSession();
+            session.LoginAsGuest();
+            TravelToTheSideIsland(session);
+            var titles = Module<TitleModule>();
+            var player = Module<PlayerModule>();
+            var diamond = player.Diamond;
+            const string panel = "TitlePanel(Clone)/SafeArea/ImageCondition/";
+
+            // ViceIsland_TitleActivation 1 asks for theme 1, which area 201 (open from the start)
+            // unlocks; activating pays 5 diamonds.
+            session.Click("MysteryHomePage(Clone)/PanelBG/PanelTop/Head/Progress/Icon");
+            session.Until(() => session.Find(panel + "ButtonActivate"), 10f);
+            Assert.Contains("TitlePanel(Clone)/SafeArea/ImageRewardBG/TextTitle \"Harbour Master\"", session.Screen);
+            session.Click(panel + "ButtonActivate");
+            session.Until(() => session.Find(panel + "ButtonWear"), 5f);
+            Assert.True(titles.IsTitleActivate(1));
+            session.Run(1f);
+            Assert.Equal(diamond + 5, player.Diamond);
+
+            session.Click(panel + "ButtonWear");
+            session.Until(() => session.Find(panel + "ButtonCancelWear"), 5f);
+            Assert.Equal(1, titles.WearTitleNumber);
+            Assert.Equal("Assets/Bundles/UI/UICommon/ViceIsland/CopyLevel2.png", titles.GetWearTitleIconPath());
+
+            session.Click(panel + "ButtonCancelWear");
+            session.Until(() => session.Find(panel + "ButtonWear"), 5f);
+            Assert.Equal(0, titles.WearTitleNumber);
         }
 
         private static void TravelToTheSideIsland(GameSession session)
