@@ -8,29 +8,23 @@ using Hotfix.Engine.Base.Singletons;
 using Hotfix.Game.Modules.Goods;
 using Hotfix.Game.Modules.Player;
 using Hotfix.Game.Modules.Scene;
+using Hotfix.Game.Modules.Maintain;
 using Hotfix.Game.Modules.Task;
 using Hotfix.Game.Modules.ViceIsland;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Hotfix.Tests.Jobs
 {
     /// <summary>
     /// Jobs 24, 25 and 26: the side island's theme tasks, titles and artworks. Scene 2 starts with
-    /// area 201 (FogConf_Fog/FogConf_Tile: three twigs at (1,1)-(3,1)), its artwork 11001
-    /// (ViceIsland_Statue) and theme 1 (ViceIsland_ThemeActivation, theme task group 0).
+    /// area 201 (FogConf_Fog/FogConf_Tile: three twigs at (1,1)-(3,1), polish at (5,3), a statue at
+    /// (5,5)), its artwork 11001 (ViceIsland_Statue) and theme 1 (ViceIsland_ThemeActivation, theme
+    /// task group 0: the artwork placeholder's task id).
     /// </summary>
     [Collection("EngineLoop")]
     public class IslandTests
     {
-        private readonly ITestOutputHelper _out;
-
-        public IslandTests(ITestOutputHelper output)
-        {
-            _out = output;
-        }
-
         [Fact]
         public void MergingOnTheSideIslandFinishesAThemeTaskWhosePointsPayTheReward()
         {
@@ -40,7 +34,8 @@ namespace Hotfix.Tests.Jobs
             var themeTasks = Module<ThemeTaskModule>();
             var player = Module<PlayerModule>();
 
-            // ViceIsland_ThemeTask 1: make one plank on the side island.
+            // ViceIsland_ThemeTask 1: make one plank on the side island (10 points; 10 points pay 50
+            // coins in ViceIsland_ThemeTaskAward).
             var twig = Goods.GetGoodsByLocation(new Vector2Int(1, 1));
             Assert.True(EngineLoop.Drag(ViewOf(twig), TileMarker(new Vector2Int(2, 2))));
             session.Run(1f);
@@ -91,6 +86,39 @@ namespace Hotfix.Tests.Jobs
             session.Click(panel + "ButtonCancelWear");
             session.Until(() => session.Find(panel + "ButtonWear"), 5f);
             Assert.Equal(0, titles.WearTitleNumber);
+        }
+
+        [Fact]
+        public void CollectingPolishMarksTheStatueWhoseMaintenancePaysTheScoreReward()
+        {
+            using var session = new GameSession();
+            session.LoginAsGuest();
+            TravelToTheSideIsland(session);
+            var maintain = Module<MaintainModule>();
+            var statue = Goods.GetGoodsByLocation(new Vector2Int(5, 5));
+            const string rewardButton = "MysteryHomePage(Clone)/PanelBG/PanelLeftBottom/HomeMaintenanceRewardButton";
+
+            // No points yet: the score button only explains.
+            session.Click(rewardButton);
+            session.Until(() => session.Find("ArtGoodsMaintainTipsDialog(Clone)"), 10f);
+            session.Click("ArtGoodsMaintainTipsDialog(Clone)/SafeArea/ImageBG/ButtonClose");
+
+            // Polish (goods 2100005, type 26) lets one artwork be maintained: the statue is marked.
+            Assert.True(EngineLoop.Click(ViewOf(Goods.GetGoodsByLocation(new Vector2Int(5, 3)))));
+            session.Until(() => maintain.EntityIsMaintain(statue), 5f);
+            Assert.Equal(1, maintain.GetMaintainItemNum());
+            session.Until(() => session.Find("MaintainArtPopup(Clone)/PanelBG"), 5f);
+            session.Click("MaintainArtPopup(Clone)/PanelBG");
+            session.Until(() => maintain.GetMaintainPoint() == 10, 5f);
+            Assert.Equal(0, maintain.GetMaintainItemNum());
+            Assert.False(maintain.EntityIsMaintain(statue));
+
+            // The score passes the first goal (2, until the maintenance guide is done): the button
+            // drops the reward goods (FunctionConf 1002: coins 2001) on the board and keeps the rest.
+            session.Click(rewardButton);
+            session.Until(() => Goods.FilterByGoodsId(2001).Count == 1, 5f);
+            Assert.Equal(8, maintain.GetMaintainPoint());
+            Assert.Equal(10, maintain.GetMaintainPointMax());
         }
 
         private static void TravelToTheSideIsland(GameSession session)
