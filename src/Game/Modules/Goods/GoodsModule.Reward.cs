@@ -392,8 +392,8 @@ namespace Hotfix.Game.Modules.Goods
         }
 
         /// <summary>
-        /// Castle exp: every level needs the exp of the castle's level list; levels stop at the
-        /// castle's top stage.
+        /// Castle exp: every level needs the Stageexe of its produce record (the score the star bars
+        /// show); levels stop at the castle's top stage.
         /// </summary>
         private void AddCastleExp(GoodsEntity castle, int exp)
         {
@@ -405,15 +405,15 @@ namespace Hotfix.Game.Modules.Goods
             var castleId = GetGoodsId(castle);
             var level = Math.Max(1, castle.GetIntProperty(GoodsProperty.CASTLE_LEVEL, 1));
             var total = castle.GetIntProperty(GoodsProperty.CASTLE_EXP, 0) + exp;
-            var needs = CastleUtils.ParseCastleAddExpItems(castleId);
             var levelConfig = CastleUtils.GetCastleLevelConfig(castleId, level);
-            var maxLevel = levelConfig?.StageMax ?? level;
             var levelUp = false;
-            while (level < maxLevel && level - 1 < needs.Count && needs[level - 1] > 0 && total >= needs[level - 1])
+            while (levelConfig != null && level < levelConfig.StageMax && levelConfig.Stageexe > 0 &&
+                   total >= levelConfig.Stageexe)
             {
-                total -= needs[level - 1];
+                total -= (int)levelConfig.Stageexe;
                 level++;
                 levelUp = true;
+                levelConfig = CastleUtils.GetCastleLevelConfig(castleId, level);
             }
 
             castle.SetIntProperty(GoodsProperty.CASTLE_LEVEL, level);
@@ -441,6 +441,13 @@ namespace Hotfix.Game.Modules.Goods
 
             var castleId = GetGoodsId(entity);
             var level = Math.Max(1, entity.GetIntProperty(GoodsProperty.CASTLE_LEVEL, 1));
+            // The energy the product popup shows and checks.
+            var consume = CastleUtils.GetCastleLevelConfig(castleId, level)?.Consume ?? 0;
+            if (consume > 0 && !_sceneModule.SubtractionResources(ResourceType.Power, consume))
+            {
+                return;
+            }
+
             var goodsIds = new List<int>();
             foreach (var reward in CastleUtils.ParseCastleLevelRewardItems(castleId, level))
             {

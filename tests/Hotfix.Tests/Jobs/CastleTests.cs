@@ -1,0 +1,118 @@
+using System.Linq;
+using Game.Scenes;
+using Hotfix.Common.Constant;
+using Hotfix.Engine.Base.Singletons;
+using Hotfix.Engine.Module;
+using Hotfix.Game.Entities;
+using Hotfix.Game.Modules.GM;
+using Hotfix.Game.Modules.Goods;
+using Hotfix.Game.Modules.Scene;
+using UnityEngine;
+using Xunit;
+
+namespace Hotfix.Tests.Jobs
+{
+    /// <summary>
+    /// Jobs 17 and 18: a castle's production and levels, and the exhibition hall. The castle, its
+    /// tokens and the hall come onto the board through the developer console (ag).
+    /// </summary>
+    [Collection("EngineLoop")]
+    public class CastleTests
+    {
+        private const int Coins = 2001;
+        private const int Castle = 3101;
+        private const int CastleToken = 3201;
+        private const int Hall = 9101;
+
+        [Fact]
+        public void ACastleProducesCoinsThatATapCollectsAndTokensLevelItUp()
+        {
+            using var session = new GameSession();
+            session.LoginAsGuest();
+            Gm(session, "ag 3101 1");
+            var castle = Goods.FilterByGoodsId(Castle).Single();
+
+            // The first tap offers production; the popup's send button takes a worker and starts it.
+            Tap(session, castle.EntityId);
+            const string send = "CastleProductPopup(Clone)/PanelBG/ButtonSend";
+            session.Until(() => session.Find(send), 10f, "the production popup");
+            var power = Module<SceneModule>().CurrentPower;
+            session.Click(send);
+            session.Until(() => castle.DropItems != null && !castle.DropItems.IsEmpty(), 10f, "production");
+            // Production costs the 30 energy the popup shows.
+            Assert.Equal(power - 30, Module<SceneModule>().CurrentPower);
+            session.Run(4f);
+
+            var coins = Goods.FilterByGoodsId(Coins).Count();
+            Tap(session, castle.EntityId);
+            session.Until(() => Goods.FilterByGoodsId(Coins).Count() == coins + 2, 10f, "the coins");
+            Assert.True(castle.DropItems == null || castle.DropItems.IsEmpty());
+
+            // Two tokens of 5 exp raise it to level 2, whose production gives three coins.
+            Gm(session, "ag 3201 2");
+            foreach (var token in Goods.FilterByGoodsId(CastleToken).ToList())
+            {
+                Assert.True(EngineLoop.Drag(ViewOf(token.EntityId), ViewOf(castle.EntityId)));
+                session.Until(() => !Goods.FilterByGoodsId(CastleToken).Contains(token), 10f, "the token taken in");
+            }
+
+            Assert.Equal(2, castle.GetIntProperty(GoodsProperty.CASTLE_LEVEL, 1));
+            const string tips = "CastleLevelUpTipsDialog(Clone)/SafeArea/ImageBG";
+            session.Until(() => session.Find(tips), 10f, "the level-up tips");
+            Close(session, tips);
+            Tap(session, castle.EntityId);
+            // The castle still rests: the tap opens the level-up dialog, whose refresh ends the rest
+            // (free under the function-14 threshold, as here).
+            const string refresh = "CastleUpLevelDialog(Clone)/SafeArea/ImageBG/PanelButtons/ButtonRefresh";
+            session.Until(() => session.Find(refresh), 10f, "the level-up dialog");
+            // Level 2 is the top stage; its production gives three coins.
+            Assert.Contains("CastleUpLevelDialog(Clone)/SafeArea/ImageBG/ImageTop/ImageSlider/TextScore \"Max\"", session.Screen);
+            Assert.Contains("Content/Item0/ItemIcon/TextNum \"3\"", session.Screen);
+            session.Click(refresh);
+            session.Until(() => !session.Find(refresh), 10f, "the rest ended");
+            Tap(session, castle.EntityId);
+            session.Until(() => session.Find(send), 10f, "production offered again");
+        }
+
+        private static T Module<T>() where T : ModuleBase
+        {
+            return Singleton<Engine.HotfixApp>.Instance().GetModuleManager().GetModule<T>();
+        }
+
+        private static GoodsModule Goods => Module<GoodsModule>();
+
+        private static void Gm(GameSession session, string command)
+        {
+            Assert.True(Module<GMModule>().ExecCommand(command), command);
+            session.Run(1f);
+        }
+
+        private static GameObject ViewOf(ulong entityId)
+        {
+            return GameObject.Find("Board/GoodsLayer").GetComponentsInChildren<GoodsMovement>()
+                .Single(m => m.EntityId == entityId).gameObject;
+        }
+
+        // Clicks the close spot until the dialog is gone (dialogs ignore it while they open).
+        private static void Close(GameSession session, string button)
+        {
+            session.Until(() => !session.Find(button) || (EngineLoop.Click(button) && Gone(session, button)), 20f, "close " + button);
+        }
+
+        private static bool Gone(GameSession session, string button)
+        {
+            session.Run(0.5f);
+            return !session.Find(button);
+        }
+
+        // Taps the board view of a goods entity once it is there.
+        private static void Tap(GameSession session, ulong entityId)
+        {
+            GoodsMovement view = null;
+            session.Until(() => (view = GameObject.Find("Board/GoodsLayer").GetComponentsInChildren<GoodsMovement>()
+                .SingleOrDefault(m => m.EntityId == entityId)) != null, 10f, "the view of goods " + entityId);
+            Assert.True(EngineLoop.Click(view.gameObject));
+            session.Run(1f);
+        }
+    }
+}
