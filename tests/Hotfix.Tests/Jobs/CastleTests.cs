@@ -6,6 +6,7 @@ using Hotfix.Engine.Module;
 using Hotfix.Game.Entities;
 using Hotfix.Game.Modules.GM;
 using Hotfix.Game.Modules.Goods;
+using Hotfix.Game.Modules.Player;
 using Hotfix.Game.Modules.Scene;
 using UnityEngine;
 using Xunit;
@@ -72,6 +73,40 @@ namespace Hotfix.Tests.Jobs
             session.Until(() => !session.Find(refresh), 10f, "the rest ended");
             Tap(session, castle.EntityId);
             session.Until(() => session.Find(send), 10f, "production offered again");
+        }
+
+        [Fact]
+        public void AnExhibitOpensTheHallWhoseRoundIsBoughtOffAndWhoseProductsATapCollects()
+        {
+            using var session = new GameSession();
+            session.LoginAsGuest();
+            Gm(session, "ag 9101 1");
+            var hall = Goods.FilterByGoodsId(Hall).Single();
+            Assert.Equal(0, hall.GetIntProperty(GoodsProperty.EXHIBITION_LEVEL, 0));
+
+            // The statue on the board is the hall's first exhibit: the hall opens at level 1.
+            Gm(session, "ag 9001 1");
+            Assert.Equal(1, hall.GetIntProperty(GoodsProperty.EXHIBITION_LEVEL, 0));
+
+            // A tap during the round opens the product dialog; diamonds finish the round.
+            Tap(session, hall.EntityId);
+            const string speed = "ExhibitionProductDialog(Clone)/SafeArea/ImageBG/PanelButtons/ButtonReward";
+            session.Until(() => session.Find(speed), 10f, "the product dialog");
+            var player = Module<PlayerModule>();
+            var diamond = player.Diamond;
+            session.Click(speed);
+            session.Until(() => hall.DropItems != null && !hall.DropItems.IsEmpty(), 10f, "the products");
+            session.Until(() => session.Find("RewardShowDropPopup(Clone)"), 10f, "the products shown");
+            session.Run(1f);
+            Assert.True(player.Diamond < diamond);
+
+            // A tap collects them: two coins drop, 50 gold is paid, and the next round starts.
+            var coins = Goods.FilterByGoodsId(Coins).Count();
+            var gold = player.Gold;
+            Tap(session, hall.EntityId);
+            session.Until(() => Goods.FilterByGoodsId(Coins).Count() == coins + 2, 10f, "the coins");
+            Assert.Equal(gold + 50, player.Gold);
+            Assert.True(hall.GetLongProperty(GoodsProperty.EXHIBITION_LAST_RECV_TIME, 0) > 0);
         }
 
         private static T Module<T>() where T : ModuleBase

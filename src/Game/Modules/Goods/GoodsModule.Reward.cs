@@ -611,6 +611,64 @@ namespace Hotfix.Game.Modules.Goods
         }
 
         /// <summary>
+        /// A hall's level is the highest stage whose exhibits (its UpCondition "goodsId|count_...")
+        /// all stand on the board. A hall reaching level 1 opens and starts its first round; every
+        /// rise shows the hall's level-up effect.
+        /// </summary>
+        private void UpdateExhibitionLevels()
+        {
+            foreach (var hall in GetAllGoodsEntities().Where(g => GetGoodsType(g) == GoodsTypeDef.Exhibition).ToList())
+            {
+                var hallId = GetGoodsId(hall);
+                var level = hall.GetIntProperty(GoodsProperty.EXHIBITION_LEVEL, 0);
+                var reached = level;
+                var record = ExhibitionHallUtils.GetExhibitionLevelRecord(hallId, reached + 1);
+                while (record != null && HasExhibits(record.UpCondition))
+                {
+                    reached++;
+                    record = ExhibitionHallUtils.GetExhibitionLevelRecord(hallId, reached + 1);
+                }
+
+                if (reached == level)
+                {
+                    continue;
+                }
+
+                hall.SetIntProperty(GoodsProperty.EXHIBITION_LEVEL, reached);
+                if (level == 0)
+                {
+                    hall.SetIntProperty(GoodsProperty.EXHIBITION_INTERNAL,
+                        ExhibitionHallUtils.GetExhibitionLevelRecord(hallId, reached)?.IntervalTime ?? 0);
+                    hall.SetLongProperty(GoodsProperty.EXHIBITION_LAST_RECV_TIME, GetServerStamp());
+                }
+
+                Dispatch(EventIdDef.LevelUpEffect,
+                    new UI.Popup.LevelUpContext(hall.EntityId, GetConfig(hall)?.Name ?? string.Empty, reached));
+                Dispatch(EventIdDef.SingleGoodsViewUpdate, hall.EntityId);
+            }
+        }
+
+        private bool HasExhibits(string upCondition)
+        {
+            if (string.IsNullOrEmpty(upCondition))
+            {
+                return true;
+            }
+
+            foreach (var need in upCondition.Split('_'))
+            {
+                var pair = need.Split('|');
+                if (pair.Length != 2 || !int.TryParse(pair[0], out var goodsId) || !int.TryParse(pair[1], out var count) ||
+                    FilterByGoodsId(goodsId).Count < count)
+                {
+                    return false;
+                }
+            }
+
+            return true;
+        }
+
+        /// <summary>
         /// The exhibition's products were claimed: it starts its next round.
         /// </summary>
         public void ReceiveExhibitionGoodsReward(GoodsEntity entity)

@@ -621,6 +621,8 @@ namespace Hotfix.Game.Modules.Goods
                     break;
             }
 
+            UpdateExhibitionLevels();
+
             if (triggerCheck)
             {
                 Dispatch(EventIdDef.GoodsAdd, entity.EntityId);
