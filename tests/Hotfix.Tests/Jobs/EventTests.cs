@@ -1,0 +1,52 @@
+using System;
+using Hotfix.Common.Constant;
+using Hotfix.Engine.Base.Singletons;
+using Hotfix.Game.Modules.Activity;
+using Hotfix.Game.Modules.Scene;
+using Xunit;
+
+namespace Hotfix.Tests.Jobs
+{
+    /// <summary>
+    /// Job 34: timed events. The config's novice event opens at its level, shows its button on the HUD,
+    /// and the button opens the event's panel.
+    /// </summary>
+    [Collection("EngineLoop")]
+    public class EventTests
+    {
+        private const string Home = "MainHomePage(Clone)/PanelBG/PanelActivity/ActivityContent(Clone)";
+
+        private static T Module<T>() where T : Engine.Module.ModuleBase
+        {
+            return Singleton<Engine.HotfixApp>.Instance().GetModuleManager().GetModule<T>();
+        }
+
+        [Fact]
+        public void ANoviceEventOpensAtItsLevelAndItsButtonShowsItsPanel()
+        {
+            using var session = new GameSession();
+            session.LoginAsGuest();
+            var events = Module<ActivityModule>();
+            Assert.NotEqual(ActivityStateType.Open, events.ActDic[1].State);
+            Assert.False(session.Find(Home));
+
+            // Level 2 is the event's LevelMin; the level's own popups are closed as the player does.
+            Module<SceneModule>().AddSceneResources(ResourceType.Exp, 10);
+            session.Until(() =>
+            {
+                UnityEngine.EngineLoop.Click("NewTaskDialog(Clone)/ButtonClose");
+                UnityEngine.EngineLoop.Click("LevelUpDialog(Clone)/ButtonClose");
+                return session.Find(Home + "/ImageBG") && !session.Find("LevelUpDialog(Clone)")
+                    && !session.Find("NewTaskDialog(Clone)");
+            }, 30f, "the event's button");
+            var act = events.ActDic[1];
+            Assert.Equal(ActivityStateType.Open, act.State);
+            Assert.Contains(1, events.GetOpenedActivityIds());
+            Assert.Contains(Home + "/ImageBG/NormalContent/ProgressBG/ProgressNum \"0/10\"", session.Screen);
+
+            session.Click(Home + "/ImageBG");
+            session.Until(() => session.Find("ActivityPanel(Clone)/SafeArea/ImageBG/Title/Text"), 10f);
+            Assert.Contains("ActivityPanel(Clone)/SafeArea/ImageBG/Title/Text \"Merge Contest\"", session.Screen);
+        }
+    }
+}
