@@ -47,6 +47,13 @@ namespace Hotfix.Tests.Jobs
             session.Click(Home + "/ImageBG");
             session.Until(() => session.Find("ActivityPanel(Clone)/SafeArea/ImageBG/Title/Text"), 10f);
             Assert.Contains("ActivityPanel(Clone)/SafeArea/ImageBG/Title/Text \"Merge Contest\"", session.Screen);
+
+            // The event is on this island, so Start tells how it is played instead of travelling.
+            session.Click("ActivityPanel(Clone)/SafeArea/ImageBG/MainContainer/Bottom/ButtonContent/StartButton");
+            session.Until(() => session.Find("ActivityInfoPanel(Clone)/SafeArea/ImageBG/TextDesc"), 10f);
+            Assert.Contains("ActivityInfoPanel(Clone)/SafeArea/ImageBG/TextDesc \"Reach each goal before the time runs out.\"",
+                session.Screen);
+            Assert.Equal(1, Module<SceneModule>().CurrentSceneId);
         }
     }
 }
