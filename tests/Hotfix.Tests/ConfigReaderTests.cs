@@ -55,7 +55,7 @@ namespace Hotfix.Tests
 
             // A table without a file is empty.
             var count = 0;
-            _reader.TraverseAllRecord<ResourcesConf_CastleDisplay_Record>(_ => count++);
+            _reader.TraverseAllRecord<ResourcesConf_Npc_Record>(_ => count++);
             Assert.Equal(0, count);
         }
 
