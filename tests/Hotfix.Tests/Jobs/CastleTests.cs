@@ -88,7 +88,15 @@ namespace Hotfix.Tests.Jobs
             Gm(session, "ag 9001 1");
             Assert.Equal(1, hall.GetIntProperty(GoodsProperty.EXHIBITION_LEVEL, 0));
 
-            // A tap during the round opens the product dialog; diamonds finish the round.
+            // A tap during the round opens the product dialog: an ad shortens the round, then
+            // diamonds finish it.
+            Tap(session, hall.EntityId);
+            const string ad = "ExhibitionProductDialog(Clone)/SafeArea/ImageBG/PanelButtons/ButtonAdvance";
+            session.Until(() => session.Find(ad), 10f, "the ad button");
+            session.Click(ad);
+            session.Until(() => !session.Find(ad), 20f, "the ad watched");
+            // The 60-minute round left takes the 10-minute tier of the ad gears.
+            Assert.Equal(3000, hall.GetIntProperty(GoodsProperty.EXHIBITION_INTERNAL, 0));
             Tap(session, hall.EntityId);
             const string speed = "ExhibitionProductDialog(Clone)/SafeArea/ImageBG/PanelButtons/ButtonReward";
             session.Until(() => session.Find(speed), 10f, "the product dialog");
