@@ -1,0 +1,99 @@
+using System;
+using Hotfix.Common.Constant;
+using Hotfix.Engine.Base.Singletons;
+using Hotfix.Engine.Module;
+using Hotfix.Game.Modules.Pay;
+using Hotfix.Game.Modules.Player;
+using Hotfix.Game.Modules.Scene;
+using UnityEngine.Purchasing;
+using Xunit;
+
+namespace Hotfix.Tests.Jobs
+{
+    [Collection("EngineLoop")]
+    public class PackTests
+    {
+        private const string Home = "MainHomePage(Clone)/PanelBG/";
+
+        private static T Module<T>() where T : ModuleBase
+        {
+            return Singleton<Engine.HotfixApp>.Instance().GetModuleManager().GetModule<T>();
+        }
+
+        /// <summary>
+        /// Logs in and brings the player to the level (the exp the board would give, one level at a
+        /// time), closing each level's popups as the player does.
+        /// </summary>
+        private static GameSession LoginAtLevel(int level)
+        {
+            var session = new GameSession();
+            session.LoginAsGuest();
+            var scene = Module<SceneModule>();
+            while (scene.CurrentLevel < level)
+            {
+                scene.AddSceneResources(ResourceType.Exp,
+                    Common.Utils.LevelUtils.GetExpMax(1, scene.CurrentLevel) - scene.CurrentExp);
+                var levelUpShown = false;
+                session.Until(() =>
+                {
+                    UnityEngine.EngineLoop.Click("NewTaskDialog(Clone)/ButtonClose");
+                    levelUpShown |= UnityEngine.EngineLoop.Click("LevelUpDialog(Clone)/ButtonClose");
+                    session.Run(0.5f);
+                    return levelUpShown && !session.Find("NewTaskDialog(Clone)") && !session.Find("LevelUpDialog(Clone)");
+                }, 30f, "close the level's popups");
+            }
+            session.Run(1f);
+            return session;
+        }
+
+        /// <summary>
+        /// Clicks an IAP buy button while the store stand-in answers unpaid: the failure is shown
+        /// and nothing ships. Then the test itself lets the store pay, and the order ships.
+        /// </summary>
+        private static void BuyUnpaidThenPaid(GameSession session, string buyButton, Func<bool> shipped)
+        {
+            var pay = Module<PayModule>();
+            session.Click(buyButton);
+            session.Until(() => session.Screen.Contains("MessageDialog(Clone)/PanelBG/ImageContent/TextContent \"The purchase failed: PaymentDeclined"), 20f);
+            Assert.False(shipped());
+            Assert.DoesNotContain(pay.GetPaidGift(), g => g.Shipped);
+            session.Click("MessageDialog(Clone)/PanelBG/ButtonGreen");
+            session.Until(() => !session.Find("MessageDialog(Clone)"), 10f);
+
+            StandInStore.PayNextPurchase = true;
+            session.Click(buyButton);
+            session.Until(shipped, 20f);
+            Assert.Contains(pay.GetPaidGift(), g => g.Shipped);
+            Assert.Empty(StandInStore.pendingPurchases);
+        }
+
+        [Fact]
+        public void AWorkerIsBoughtWithRealMoneyOnlyWhenTheStorePays()
+        {
+            using var session = LoginAtLevel(3);
+            var scene = Module<SceneModule>();
+            var diamond = Module<PlayerModule>().Diamond;
+            session.Click(Home + "PanelTop/ResourcesWorker/Progress/Add");
+            session.Until(() => session.Find("WorkerPanel(Clone)/SafeArea/PanelBG/PanelBuy"), 10f);
+
+            BuyUnpaidThenPaid(session, "WorkerPanel(Clone)/SafeArea/PanelBG/PanelBuy/ButtonBuy",
+                () => scene.CurrentScene.ContainsBuyWorker(out _));
+            // The bought worker comes with the pack's diamonds.
+            Assert.Equal(diamond + 10, Module<PlayerModule>().Diamond);
+        }
+
+        [Fact]
+        public void NoAdsIsBoughtWithRealMoneyOnlyWhenTheStorePays()
+        {
+            using var session = LoginAtLevel(5);
+            var player = Module<PlayerModule>();
+            session.Click(Home + "PanelTop/ButtonContent/ButtonNoAds");
+            session.Until(() => session.Find("NoAdsPanel(Clone)/SafeArea/PanelBG/PanelBuy"), 10f);
+
+            BuyUnpaidThenPaid(session, "NoAdsPanel(Clone)/SafeArea/PanelBG/PanelBuy/ButtonBuy",
+                () => player.HasBuyNoAds(out _));
+            // The panel turns to the countdown of the ad-free week.
+            session.Until(() => session.Find("NoAdsPanel(Clone)/SafeArea/PanelBG/PanelTime"), 10f);
+        }
+    }
+}
