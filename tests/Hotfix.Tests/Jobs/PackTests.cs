@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Hotfix.Common.Constant;
 using Hotfix.Engine.Base.Singletons;
 using Hotfix.Engine.Module;
@@ -94,6 +95,43 @@ namespace Hotfix.Tests.Jobs
                 () => player.HasBuyNoAds(out _));
             // The panel turns to the countdown of the ad-free week.
             session.Until(() => session.Find("NoAdsPanel(Clone)/SafeArea/PanelBG/PanelTime"), 10f);
+        }
+
+        [Fact]
+        public void AnOrderPaidButNotShippedShipsOnTheNextEntryOfItsIsland()
+        {
+            using var session = LoginAtLevel(5);
+            var scene = Module<SceneModule>();
+            var pay = Module<PayModule>();
+            const string goTo = "PanelBG/PanelRightBottom/ImageHorButtonContent/ButtonGoTo";
+            const string travel = "TravelDialog(Clone)/SafeArea/ScrollView/Viewport/Content/";
+
+            // The game's own debug switch: the store pays, then the shipping fails.
+            pay.SetTestCase(5);
+            StandInStore.PayNextPurchase = true;
+            session.Click(Home + "PanelTop/ResourcesWorker/Progress/Add");
+            session.Click("WorkerPanel(Clone)/SafeArea/PanelBG/PanelBuy/ButtonBuy");
+            session.Until(() => session.Screen.Contains("MessageDialog(Clone)/PanelBG/ImageContent/TextContent \"The purchase could not be delivered."), 20f);
+            Assert.False(scene.CurrentScene.ContainsBuyWorker(out _));
+            Assert.Empty(pay.GetPaidGift());
+            pay.SetTestCase(0);
+            session.Click("MessageDialog(Clone)/PanelBG/ButtonGreen");
+            session.Click("WorkerPanel(Clone)/SafeArea/PanelBG/ButtonClose");
+            session.Until(() => !session.Find("WorkerPanel(Clone)"), 10f);
+            session.Run(1f);
+
+            // The home island's worker pack waits on the side island ...
+            session.Click("MainHomePage(Clone)/" + goTo);
+            session.Click(travel + "TravelItem2/Button");
+            session.Until(() => scene.CurrentSceneId == 2 && session.Find("MysteryHomePage(Clone)"), 30f, "side island");
+            session.Run(2f);
+            Assert.DoesNotContain(pay.GetPaidGift(), g => g.Shipped);
+
+            // ... and ships on the way back home.
+            session.Click("MysteryHomePage(Clone)/" + goTo);
+            session.Click(travel + "TravelItem1/Button");
+            session.Until(() => scene.CurrentSceneId == 1 && scene.CurrentScene.ContainsBuyWorker(out _), 30f, "shipped at home");
+            session.Until(() => pay.GetPaidGift().Count == 1 && pay.GetPaidGift().Count(g => g.Shipped) == 1, 10f);
         }
     }
 }
