@@ -133,5 +133,23 @@ namespace Hotfix.Tests.Jobs
             session.Until(() => scene.CurrentSceneId == 1 && scene.CurrentScene.ContainsBuyWorker(out _), 30f, "shipped at home");
             session.Until(() => pay.GetPaidGift().Count == 1 && pay.GetPaidGift().Count(g => g.Shipped) == 1, 10f);
         }
+
+        [Fact]
+        public void TheDailyGiftPackIsBoughtWithRealMoneyOnlyWhenTheStorePays()
+        {
+            using var session = LoginAtLevel(2);
+            var player = Module<PlayerModule>();
+            var diamond = player.Diamond;
+            var gold = player.Gold;
+            session.Click(Home + "PanelGift/DailyGiftContent/ImageBG");
+            session.Until(() => session.Find("DailyGiftWindow(Clone)"), 10f);
+
+            BuyUnpaidThenPaid(session, "DailyGiftWindow(Clone)/SafeArea/SnapView/Viewport/Content/GiftPage1(Clone)/ImageBG/ReceiveButton",
+                () => player.Diamond == diamond + 100 && player.Gold == gold + 500);
+            // Bought once a day: the pack leaves the home island.
+            var daily = Module<Game.Modules.TimeLimitGift.DailyGiftModule>();
+            session.Until(() => !daily.DailyGiftAvailable(), 10f);
+            session.Until(() => !session.Find(Home + "PanelGift/DailyGiftContent"), 10f);
+        }
     }
 }

@@ -465,7 +465,7 @@ namespace Hotfix.Game.UI.Home
         private void StartTimer()
         {
             // SetTime is repeated through this timer to keep the countdown current.
-            _timer = AttachTimer(1, SetTime);
+            _timer = AttachTimer(1, SetTime, null, true);
         }
 
         private void StopTimer()
