@@ -151,5 +151,22 @@ namespace Hotfix.Tests.Jobs
             session.Until(() => !daily.DailyGiftAvailable(), 10f);
             session.Until(() => !session.Find(Home + "PanelGift/DailyGiftContent"), 10f);
         }
+
+        [Fact]
+        public void ReachingLevelSixOffersATimeLimitedPackBoughtOnlyWhenTheStorePays()
+        {
+            using var session = LoginAtLevel(6);
+            var player = Module<PlayerModule>();
+            var gifts = Module<Game.Modules.TimeLimitGift.TimeLimitGiftModule>();
+            var diamond = player.Diamond;
+            // GiftTriggers: level 6 opens gift 1 for an hour; its window pops up and its button
+            // waits on the HUD.
+            session.Until(() => session.Find("TimeLimitGifWindow1(Clone)/SafeArea/GiftPage/ImageBG/ReceiveButton"), 10f);
+            Assert.Equal(Game.Modules.TimeLimitGift.GiftState.Open, gifts.GetGiftState(1));
+            Assert.True(session.Find(Home + "PanelGift/ScrollView/Viewport/ObjectGroup/TimeLimitGiftContent(Clone)"));
+
+            BuyUnpaidThenPaid(session, "TimeLimitGifWindow1(Clone)/SafeArea/GiftPage/ImageBG/ReceiveButton",
+                () => player.Diamond == diamond + 50);
+        }
     }
 }
