@@ -168,5 +168,28 @@ namespace Hotfix.Tests.Jobs
             BuyUnpaidThenPaid(session, "TimeLimitGifWindow1(Clone)/SafeArea/GiftPage/ImageBG/ReceiveButton",
                 () => player.Diamond == diamond + 50);
         }
+
+        [Fact]
+        public void TheEnergyShopSellsEnergyForCoinsAndGivesItForAnAd()
+        {
+            using var session = LoginAtLevel(3);
+            var scene = Module<SceneModule>();
+            var player = Module<PlayerModule>();
+            const string items = "ManualShopPanel(Clone)/SafeArea/ImageBG/PageContainer/ShopPage/Scroll View/Viewport/ObjectGroup/";
+            session.Click(Home + "PanelTop/Head/ResourcesPower/Progress/Add");
+            session.Until(() => session.Find(items + "Item1/GiftContent(Clone)/NormalContent/PurchaseButton"), 10f);
+            var power = scene.CurrentPower;
+            var gold = player.Gold;
+
+            // The energy gift: 50 energy and 10 more for 10 coins (SpiritConf_Spirit).
+            session.Click(items + "Item1/GiftContent(Clone)/NormalContent/PurchaseButton");
+            session.Until(() => scene.CurrentPower == power + 60, 10f);
+            Assert.Equal(gold - 10, player.Gold);
+
+            // From level 3 a rewarded ad (the MAX stand-in) gives 20 energy.
+            session.Click(items + "Item0/AdvertiseContent(Clone)/NormalContent/PurchaseButton");
+            session.Until(() => scene.CurrentPower == power + 80, 10f);
+            Assert.Equal(1, player.PlayAdCount);
+        }
     }
 }
