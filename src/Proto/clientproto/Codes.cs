@@ -69,8 +69,8 @@ namespace Clientproto
         DailyGift = 5,
         TypeDailyGift = 5,
 
-        // Activity gifts (PayConf CommGift).
-        CommonGift = 6,
+        // Activity gifts (PayConf CommGift): the grow fund's table, so its shop type.
+        CommonGift = 8,
 
         // No-ads pass (PayConf NOADS).
         NoAds = 7,

@@ -29,6 +29,8 @@ namespace Hotfix.Tests.Jobs
         {
             var session = new GameSession();
             session.LoginAsGuest();
+            // The home page takes its events once it has settled.
+            session.Run(1f);
             var scene = Module<SceneModule>();
             while (scene.CurrentLevel < level)
             {
@@ -190,6 +192,30 @@ namespace Hotfix.Tests.Jobs
             session.Click(items + "Item0/AdvertiseContent(Clone)/NormalContent/PurchaseButton");
             session.Until(() => scene.CurrentPower == power + 80, 10f);
             Assert.Equal(1, player.PlayAdCount);
+        }
+
+        [Fact]
+        public void TheGrowFundIsBoughtWithRealMoneyOnlyWhenTheStorePaysAndItsTiersAreClaimed()
+        {
+            // ActivityConf: the grow fund opens at level 2, its icon on the home HUD.
+            using var session = LoginAtLevel(2);
+            var activity = Module<Game.Modules.Activity.ActivityModule>();
+            var scene = Module<SceneModule>();
+            session.Until(() => session.Find("ActivityContentGrowFund(Clone)/ImageBG"), 10f);
+            session.Click("ActivityContentGrowFund(Clone)/ImageBG");
+            const string panel = "ActivityGrowFundPanel(Clone)/SafeArea/ImageBG/";
+            session.Until(() => session.Find(panel + "ImageIcon/ButtonBuy"), 10f);
+
+            BuyUnpaidThenPaid(session, panel + "ImageIcon/ButtonBuy", () => activity.CheckGrowFundHasBuy(101));
+
+            // The level-1 tier gives its 50 energy; the level-8 tier waits for its level.
+            var power = scene.CurrentPower;
+            const string tiers = panel + "HorizontalScrollView/Viewport/Content/";
+            session.Click(tiers + "Item0/ImageIcon/Button");
+            session.Until(() => activity.CheckGrowFundHasRecv(101, 0), 10f);
+            Assert.Equal(power + 50, scene.CurrentPower);
+            Assert.Contains(tiers + "Item1/ImageIcon/OverButton/OverRecvText/OverLackLevelTextDesc \"Level too low\"", session.Screen);
+            Assert.False(activity.CheckGrowFundHasRecv(101, 1));
         }
     }
 }

@@ -17,7 +17,7 @@ namespace Hotfix.Game.Modules.Activity
         ActivityElfCollected = EventIdDef.RecycleActivityElf,
         EffectPlay = EventIdDef.UIPlayEffect,
         UIPlayEffectEvent = EventIdDef.UIPlayEffect,
-        CreateActivityTopBtn = 3014,
+        CreateActivityTopBtn = EventIdDef.CreatActivityContent,
         AddActivityLoopEvent = 3015,
         RemoveActTopBtn = 3016,
     }
