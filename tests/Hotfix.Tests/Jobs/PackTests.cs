@@ -29,6 +29,13 @@ namespace Hotfix.Tests.Jobs
         {
             var session = new GameSession();
             session.LoginAsGuest();
+            // A new player's first guide, the welcome talk, is closed as the player does.
+            var guide = Module<Game.Modules.Guide.GuideModule>();
+            session.Until(() =>
+            {
+                UnityEngine.EngineLoop.Click("GuideAwakeTalkPanel(Clone)/SafeArea/ImageBG/ImageTipsBG/Button");
+                return guide.GuideGroupIsComplete(1) && guide.GetDoingGuideIds().Count == 0;
+            }, 30f, "the first guide");
             // The home page takes its events once it has settled.
             session.Run(1f);
             var scene = Module<SceneModule>();
