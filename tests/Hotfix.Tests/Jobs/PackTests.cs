@@ -15,6 +15,7 @@ namespace Hotfix.Tests.Jobs
     public class PackTests
     {
         private const string Home = "MainHomePage(Clone)/PanelBG/";
+        private const string WelcomeTalk = "GuideAwakeTalkPanel(Clone)/SafeArea/ImageBG/ImageTipsBG/Button";
 
         private static T Module<T>() where T : ModuleBase
         {
@@ -25,19 +26,20 @@ namespace Hotfix.Tests.Jobs
         /// Logs in and brings the player to the level (the exp the board would give, one level at a
         /// time), closing each level's popups as the player does.
         /// </summary>
-        private static GameSession LoginAtLevel(int level)
+        private static GameSession LoginAtLevel(int level, bool closeGiftPacks = true)
         {
             var session = new GameSession();
             session.LoginAsGuest();
             // A new player's first guide, the welcome talk, is closed as the player does.
+            // (The home page also takes its events once it has settled.)
+            session.Run(1f);
             var guide = Module<Game.Modules.Guide.GuideModule>();
             session.Until(() =>
             {
-                UnityEngine.EngineLoop.Click("GuideAwakeTalkPanel(Clone)/SafeArea/ImageBG/ImageTipsBG/Button");
-                return guide.GuideGroupIsComplete(1) && guide.GetDoingGuideIds().Count == 0;
+                UnityEngine.EngineLoop.Click(WelcomeTalk);
+                return guide.GuideGroupIsComplete(1) && guide.GetDoingGuideIds().Count == 0
+                    && !session.Find("GuideAwakeTalkPanel(Clone)");
             }, 30f, "the first guide");
-            // The home page takes its events once it has settled.
-            session.Run(1f);
             var scene = Module<SceneModule>();
             while (scene.CurrentLevel < level)
             {
@@ -47,9 +49,15 @@ namespace Hotfix.Tests.Jobs
                 session.Until(() =>
                 {
                     UnityEngine.EngineLoop.Click("NewTaskDialog(Clone)/ButtonClose");
+                    UnityEngine.EngineLoop.Click(WelcomeTalk);
+                    if (closeGiftPacks)
+                    {
+                        UnityEngine.EngineLoop.Click("TimeLimitGifWindow1(Clone)/SafeArea/GiftPage/ImageBG/ButtonClose");
+                    }
                     levelUpShown |= UnityEngine.EngineLoop.Click("LevelUpDialog(Clone)/ButtonClose");
                     session.Run(0.5f);
-                    return levelUpShown && !session.Find("NewTaskDialog(Clone)") && !session.Find("LevelUpDialog(Clone)");
+                    return levelUpShown && !session.Find("NewTaskDialog(Clone)") && !session.Find("LevelUpDialog(Clone)")
+                        && !session.Find("GuideAwakeTalkPanel(Clone)");
                 }, 30f, "close the level's popups");
             }
             session.Run(1f);
@@ -164,7 +172,7 @@ namespace Hotfix.Tests.Jobs
         [Fact]
         public void ReachingLevelSixOffersATimeLimitedPackBoughtOnlyWhenTheStorePays()
         {
-            using var session = LoginAtLevel(6);
+            using var session = LoginAtLevel(6, false);
             var player = Module<PlayerModule>();
             var gifts = Module<Game.Modules.TimeLimitGift.TimeLimitGiftModule>();
             var diamond = player.Diamond;
@@ -176,6 +184,8 @@ namespace Hotfix.Tests.Jobs
 
             BuyUnpaidThenPaid(session, "TimeLimitGifWindow1(Clone)/SafeArea/GiftPage/ImageBG/ReceiveButton",
                 () => player.Diamond == diamond + 50);
+            session.Click("TimeLimitGifWindow1(Clone)/SafeArea/GiftPage/ImageBG/ButtonClose");
+            session.Until(() => !session.Find("TimeLimitGifWindow1(Clone)"), 10f);
         }
 
         [Fact]
