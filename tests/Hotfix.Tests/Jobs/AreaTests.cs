@@ -1,10 +1,10 @@
 using System;
 using System.Linq;
 using Hotfix.Common.Constant;
-using Hotfix.Engine.Base.Singletons;
 using Hotfix.Game.Modules.Scene;
 using Xunit;
 using Xunit.Abstractions;
+using static Hotfix.Tests.Jobs.JobSteps;
 
 namespace Hotfix.Tests.Jobs
 {
@@ -22,11 +22,6 @@ namespace Hotfix.Tests.Jobs
             _out = output;
         }
 
-        private static T Module<T>() where T : Engine.Module.ModuleBase
-        {
-            return Singleton<Engine.HotfixApp>.Instance().GetModuleManager().GetModule<T>();
-        }
-
         /// <summary>
         /// Exp as every source pays it (merge, build, task): the scene module's add.
         /// </summary>
@@ -38,12 +33,6 @@ namespace Hotfix.Tests.Jobs
             session.Until(() => session.Find(task), 10f);
             session.Until(() => UnityEngine.EngineLoop.Click(task) && Gone(session, task), 20f, "close " + task);
             session.Until(() => session.Find("LevelUpDialog(Clone)/SafeArea/ImageBG/TextLevel"), 10f);
-        }
-
-        private static bool Gone(GameSession session, string path)
-        {
-            session.Run(0.5f);
-            return !session.Find(path);
         }
 
         [Fact]

@@ -7,12 +7,12 @@ using Hotfix.Engine;
 using Hotfix.Engine.Base.Singletons;
 using Hotfix.Game.Entities;
 using Hotfix.Game.Modules.Bubble;
-using Hotfix.Game.Modules.Goods;
 using Hotfix.Game.Modules.Material;
 using Hotfix.Game.Modules.Player;
 using Hotfix.Game.Modules.Scene;
 using UnityEngine;
 using Xunit;
+using static Hotfix.Tests.Jobs.JobSteps;
 
 namespace Hotfix.Tests.Jobs
 {
@@ -192,40 +192,10 @@ namespace Hotfix.Tests.Jobs
             Assert.Equal(Vector3.zero, GameObject.Find("Board/UIObject/Bubble(Clone)/Bubble").transform.localScale);
         }
 
-        private static T Module<T>() where T : Engine.Module.ModuleBase
-        {
-            return Singleton<HotfixApp>.Instance().GetModuleManager().GetModule<T>();
-        }
-
         private static GoodsEntity GoodsEntity(ulong entityId)
         {
             return Singleton<HotfixApp>.Instance().GetEntityManager()
                 .GetEntity<GoodsEntity>(EntityDef.EntityType.Goods, entityId);
-        }
-
-        private static GoodsModule Goods =>
-            Singleton<HotfixApp>.Instance().GetModuleManager().GetModule<GoodsModule>();
-
-        private static Transform GoodsLayer => GameObject.Find("Board/GoodsLayer").transform;
-
-        /// <summary>
-        /// The board view of a goods entity: the Goods(Clone) whose movement carries its id.
-        /// </summary>
-        private static GameObject ViewOf(ulong entityId)
-        {
-            return GoodsLayer.GetComponentsInChildren<GoodsMovement>()
-                .Single(m => m.EntityId == entityId).gameObject;
-        }
-
-        /// <summary>
-        /// An empty object standing on a tile of the goods layer, where a drag can end.
-        /// </summary>
-        private static GameObject TileMarker(Vector2Int location)
-        {
-            var marker = new GameObject("TileMarker");
-            marker.transform.SetParent(GoodsLayer, false);
-            marker.transform.localPosition = TilesUtils.GetTileOrigin(location);
-            return marker;
         }
     }
 }

@@ -1,15 +1,13 @@
 using System.Linq;
 using Game.Scenes;
 using Hotfix.Common.Constant;
-using Hotfix.Engine.Base.Singletons;
-using Hotfix.Engine.Module;
 using Hotfix.Game.Entities;
-using Hotfix.Game.Modules.GM;
 using Hotfix.Game.Modules.Goods;
 using Hotfix.Game.Modules.Player;
 using Hotfix.Game.Modules.Scene;
 using UnityEngine;
 using Xunit;
+using static Hotfix.Tests.Jobs.JobSteps;
 
 namespace Hotfix.Tests.Jobs
 {
@@ -115,37 +113,6 @@ namespace Hotfix.Tests.Jobs
             session.Until(() => Goods.FilterByGoodsId(Coins).Count() == coins + 2, 10f, "the coins");
             Assert.Equal(gold + 50, player.Gold);
             Assert.True(hall.GetLongProperty(GoodsProperty.EXHIBITION_LAST_RECV_TIME, 0) > 0);
-        }
-
-        private static T Module<T>() where T : ModuleBase
-        {
-            return Singleton<Engine.HotfixApp>.Instance().GetModuleManager().GetModule<T>();
-        }
-
-        private static GoodsModule Goods => Module<GoodsModule>();
-
-        private static void Gm(GameSession session, string command)
-        {
-            Assert.True(Module<GMModule>().ExecCommand(command), command);
-            session.Run(1f);
-        }
-
-        private static GameObject ViewOf(ulong entityId)
-        {
-            return GameObject.Find("Board/GoodsLayer").GetComponentsInChildren<GoodsMovement>()
-                .Single(m => m.EntityId == entityId).gameObject;
-        }
-
-        // Clicks the close spot until the dialog is gone (dialogs ignore it while they open).
-        private static void Close(GameSession session, string button)
-        {
-            session.Until(() => !session.Find(button) || (EngineLoop.Click(button) && Gone(session, button)), 20f, "close " + button);
-        }
-
-        private static bool Gone(GameSession session, string button)
-        {
-            session.Run(0.5f);
-            return !session.Find(button);
         }
 
         // Taps the board view of a goods entity once it is there.

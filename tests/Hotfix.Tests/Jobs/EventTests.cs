@@ -1,9 +1,9 @@
 using System;
 using Hotfix.Common.Constant;
-using Hotfix.Engine.Base.Singletons;
 using Hotfix.Game.Modules.Activity;
 using Hotfix.Game.Modules.Scene;
 using Xunit;
+using static Hotfix.Tests.Jobs.JobSteps;
 
 namespace Hotfix.Tests.Jobs
 {
@@ -15,11 +15,6 @@ namespace Hotfix.Tests.Jobs
     public class EventTests
     {
         private const string Home = "MainHomePage(Clone)/PanelBG/PanelActivity/ActivityContent(Clone)";
-
-        private static T Module<T>() where T : Engine.Module.ModuleBase
-        {
-            return Singleton<Engine.HotfixApp>.Instance().GetModuleManager().GetModule<T>();
-        }
 
         [Fact]
         public void ANoviceEventOpensAtItsLevelAndItsButtonShowsItsPanel()

@@ -3,9 +3,6 @@ using System.Linq;
 using Game.Scenes;
 using Game.Scenes.Tiles;
 using Hotfix.Common.Constant;
-using Hotfix.Engine;
-using Hotfix.Engine.Base.Singletons;
-using Hotfix.Game.Modules.Goods;
 using Hotfix.Game.Modules.Player;
 using Hotfix.Game.Modules.Scene;
 using Hotfix.Game.Modules.Maintain;
@@ -13,6 +10,7 @@ using Hotfix.Game.Modules.Task;
 using Hotfix.Game.Modules.ViceIsland;
 using UnityEngine;
 using Xunit;
+using static Hotfix.Tests.Jobs.JobSteps;
 
 namespace Hotfix.Tests.Jobs
 {
@@ -131,29 +129,6 @@ namespace Hotfix.Tests.Jobs
             session.Click("TravelDialog(Clone)/SafeArea/ScrollView/Viewport/Content/TravelItem2/Button");
             session.Until(() => session.Find("MysteryHomePage(Clone)"), 30f, "side island");
             session.Run(1f);
-        }
-
-        private static T Module<T>() where T : Engine.Module.ModuleBase
-        {
-            return Singleton<HotfixApp>.Instance().GetModuleManager().GetModule<T>();
-        }
-
-        private static GoodsModule Goods => Module<GoodsModule>();
-
-        private static Transform GoodsLayer => GameObject.Find("Board/GoodsLayer").transform;
-
-        private static GameObject ViewOf(ulong entityId)
-        {
-            return GoodsLayer.GetComponentsInChildren<GoodsMovement>()
-                .Single(m => m.EntityId == entityId).gameObject;
-        }
-
-        private static GameObject TileMarker(Vector2Int location)
-        {
-            var marker = new GameObject("TileMarker");
-            marker.transform.SetParent(GoodsLayer, false);
-            marker.transform.localPosition = TilesUtils.GetTileOrigin(location);
-            return marker;
         }
     }
 }

@@ -3,16 +3,13 @@ using System.Linq;
 using Game.Scenes;
 using Game;
 using Hotfix.Common.Constant;
-using Hotfix.Engine.Base.Singletons;
-using Hotfix.Engine.Module;
-using Hotfix.Game.Modules.GM;
-using Hotfix.Game.Modules.Goods;
 using Hotfix.Game.Modules.Material;
 using Hotfix.Game.Modules.Npc;
 using Hotfix.Game.Modules.Order;
 using Hotfix.Game.Modules.Player;
 using UnityEngine;
 using Xunit;
+using static Hotfix.Tests.Jobs.JobSteps;
 
 namespace Hotfix.Tests.Jobs
 {
@@ -31,29 +28,6 @@ namespace Hotfix.Tests.Jobs
         private const int Chef = 6101;
         private const int Soup = 7001;
         private const int ExpBook = 8001;
-
-        private static T Module<T>() where T : ModuleBase
-        {
-            return Singleton<Engine.HotfixApp>.Instance().GetModuleManager().GetModule<T>();
-        }
-
-        private static void Gm(GameSession session, string command)
-        {
-            Assert.True(Module<GMModule>().ExecCommand(command), command);
-            session.Run(1f);
-        }
-
-        // Clicks the close button until the dialog is gone (dialogs ignore it while they open).
-        private static void Close(GameSession session, string button)
-        {
-            session.Until(() => !session.Find(button) || (UnityEngine.EngineLoop.Click(button) && Gone(session, button)), 20f, "close " + button);
-        }
-
-        private static bool Gone(GameSession session, string button)
-        {
-            session.Run(0.5f);
-            return !session.Find(button);
-        }
 
         [Fact]
         public void AMergedChefTakesAnOrderThatIsCookedSpedUpAndDeliveredAsFoodThatOpensIntoCoins()
@@ -143,8 +117,6 @@ namespace Hotfix.Tests.Jobs
             Assert.Equal(2, Module<HeroModule>().GetHeroProperty(Chef, NpcPropertyType.Level));
             Assert.Equal(1, Module<HeroModule>().GetPropertyCount(NpcPropertyType.Cooking).Level);
         }
-
-        private static GoodsModule Goods => Module<GoodsModule>();
 
         // Levels 2, 3 and 4 take 10, 20 and 35 exp; level 2 opens the first main task's dialog first.
         private static void ReachLevel(GameSession session, int level)

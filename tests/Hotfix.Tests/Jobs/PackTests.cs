@@ -1,13 +1,12 @@
 using System;
 using System.Linq;
 using Hotfix.Common.Constant;
-using Hotfix.Engine.Base.Singletons;
-using Hotfix.Engine.Module;
 using Hotfix.Game.Modules.Pay;
 using Hotfix.Game.Modules.Player;
 using Hotfix.Game.Modules.Scene;
 using UnityEngine.Purchasing;
 using Xunit;
+using static Hotfix.Tests.Jobs.JobSteps;
 
 namespace Hotfix.Tests.Jobs
 {
@@ -16,11 +15,6 @@ namespace Hotfix.Tests.Jobs
     {
         private const string Home = "MainHomePage(Clone)/PanelBG/";
         private const string WelcomeTalk = "GuideAwakeTalkPanel(Clone)/SafeArea/ImageBG/ImageTipsBG/Button";
-
-        private static T Module<T>() where T : ModuleBase
-        {
-            return Singleton<Engine.HotfixApp>.Instance().GetModuleManager().GetModule<T>();
-        }
 
         /// <summary>
         /// Logs in and brings the player to the level (the exp the board would give, one level at a
@@ -62,27 +56,6 @@ namespace Hotfix.Tests.Jobs
             }
             session.Run(1f);
             return session;
-        }
-
-        /// <summary>
-        /// Clicks an IAP buy button while the store stand-in answers unpaid: the failure is shown
-        /// and nothing ships. Then the test itself lets the store pay, and the order ships.
-        /// </summary>
-        private static void BuyUnpaidThenPaid(GameSession session, string buyButton, Func<bool> shipped)
-        {
-            var pay = Module<PayModule>();
-            session.Click(buyButton);
-            session.Until(() => session.Screen.Contains("MessageDialog(Clone)/PanelBG/ImageContent/TextContent \"The purchase failed: PaymentDeclined"), 20f);
-            Assert.False(shipped());
-            Assert.DoesNotContain(pay.GetPaidGift(), g => g.Shipped);
-            session.Click("MessageDialog(Clone)/PanelBG/ButtonGreen");
-            session.Until(() => !session.Find("MessageDialog(Clone)"), 10f);
-
-            StandInStore.PayNextPurchase = true;
-            session.Click(buyButton);
-            session.Until(shipped, 20f);
-            Assert.Contains(pay.GetPaidGift(), g => g.Shipped);
-            Assert.Empty(StandInStore.pendingPurchases);
         }
 
         [Fact]

@@ -8,8 +8,6 @@ using Game.Constant;
 using Game.Scenes;
 using Google.Protobuf;
 using Hotfix.Common.Constant;
-using Hotfix.Engine.Base.Singletons;
-using Hotfix.Engine.Module;
 using Hotfix.Game.Modules.Goods;
 using Hotfix.Game.Modules.Login;
 using Hotfix.Game.Modules.Mail;
@@ -19,6 +17,7 @@ using Hotfix.Game.Modules.Setting;
 using UnityEngine;
 using vFrame.UI;
 using Xunit;
+using static Hotfix.Tests.Jobs.JobSteps;
 
 namespace Hotfix.Tests.Jobs
 {
@@ -34,11 +33,6 @@ namespace Hotfix.Tests.Jobs
         private const string Mail = "MailPanel(Clone)/SafeArea/PanelMail/";
         private const string Setting = "SettingPanel(Clone)/SafeArea/Setting/";
         private const string GmWindow = "GMWindow(Clone)/SafeArea/PanelLeft";
-
-        private static T Module<T>() where T : ModuleBase
-        {
-            return Singleton<Engine.HotfixApp>.Instance().GetModuleManager().GetModule<T>();
-        }
 
         /// <summary>
         /// A guest login, then the player is brought to level 3 through the GM console, where the

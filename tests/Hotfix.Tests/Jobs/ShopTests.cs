@@ -1,13 +1,9 @@
-using System;
 using Hotfix.Common.Constant;
-using Hotfix.Engine.Base.Singletons;
-using Hotfix.Engine.Module;
-using Hotfix.Game.Modules.Pay;
 using Hotfix.Game.Modules.Player;
 using Hotfix.Game.Modules.Scene;
 using Hotfix.Game.Modules.Shop;
-using UnityEngine.Purchasing;
 using Xunit;
+using static Hotfix.Tests.Jobs.JobSteps;
 
 namespace Hotfix.Tests.Jobs
 {
@@ -16,11 +12,6 @@ namespace Hotfix.Tests.Jobs
     {
         private const string Home = "MainHomePage(Clone)/PanelBG/";
         private const string ShopItems = "ShopPanel(Clone)/SafeArea/ImageBG/PageContainer/ShopPage/Scroll View/Viewport/ObjectGroup/";
-
-        private static T Module<T>() where T : ModuleBase
-        {
-            return Singleton<Engine.HotfixApp>.Instance().GetModuleManager().GetModule<T>();
-        }
 
         /// <summary>
         /// Logs in and plays up to the level where the HUD buttons of these jobs are unlocked: the
@@ -92,27 +83,6 @@ namespace Hotfix.Tests.Jobs
             session.Click("ShopPanel(Clone)/SafeArea/ImageBG/ButtonCloseBG/ButtonClose");
             session.Until(() => !session.Find("ShopPanel(Clone)"), 10f);
             Assert.True(session.Find("Board/UIObject/Bubble(Clone)"));
-        }
-
-        /// <summary>
-        /// Clicks an IAP buy button while the store stand-in answers unpaid: the failure is shown
-        /// and nothing ships. Then the test itself lets the store pay, and the order ships.
-        /// </summary>
-        private static void BuyUnpaidThenPaid(GameSession session, string buyButton, Func<bool> shipped)
-        {
-            var pay = Module<PayModule>();
-            session.Click(buyButton);
-            session.Until(() => session.Screen.Contains("MessageDialog(Clone)/PanelBG/ImageContent/TextContent \"The purchase failed: PaymentDeclined"), 20f);
-            Assert.False(shipped());
-            Assert.DoesNotContain(pay.GetPaidGift(), g => g.Shipped);
-            session.Click("MessageDialog(Clone)/PanelBG/ButtonGreen");
-            session.Until(() => !session.Find("MessageDialog(Clone)"), 10f);
-
-            StandInStore.PayNextPurchase = true;
-            session.Click(buyButton);
-            session.Until(shipped, 20f);
-            Assert.Contains(pay.GetPaidGift(), g => g.Shipped);
-            Assert.Empty(StandInStore.pendingPurchases);
         }
 
         [Fact]

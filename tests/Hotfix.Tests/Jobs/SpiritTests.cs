@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using Hotfix.Common.Constant;
 using Hotfix.Engine.Base.Singletons;
-using Game.Scenes;
-using Hotfix.Game.Entities;
 using Hotfix.Game.Modules.BalloonPackage;
 using Hotfix.Game.Modules.Goods;
 using Hotfix.Game.Modules.Player;
@@ -11,6 +9,7 @@ using Hotfix.Game.Modules.Scene;
 using Hotfix.Game.Modules.Spirit;
 using UnityEngine;
 using Xunit;
+using static Hotfix.Tests.Jobs.JobSteps;
 
 namespace Hotfix.Tests.Jobs
 {
@@ -21,17 +20,6 @@ namespace Hotfix.Tests.Jobs
     public class SpiritTests
     {
         private const string AdDialog = "SpiritAdvertising(Clone)/SafeArea/ImageBG/HorizontalScrollView/Viewport/Content/";
-
-        private static T Module<T>() where T : Engine.Module.ModuleBase
-        {
-            return Singleton<Engine.HotfixApp>.Instance().GetModuleManager().GetModule<T>();
-        }
-
-        private static GameObject ViewOf(GoodsEntity goods)
-        {
-            return GameObject.Find("Board/GoodsLayer").GetComponentsInChildren<GoodsMovement>()
-                .Single(m => m.EntityId == goods.EntityId).gameObject;
-        }
 
         private static int OnBoard(int goodsId)
         {

@@ -11,6 +11,7 @@ using Hotfix.Common.Constant;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
+using static Hotfix.Tests.Jobs.JobSteps;
 
 namespace Hotfix.Tests.Jobs
 {
@@ -126,11 +127,6 @@ namespace Hotfix.Tests.Jobs
                 EngineLoop.Click(AwakeTalkButton);
                 return guide.GuideGroupIsComplete(1) && guide.GetDoingGuideIds().Count == 0;
             }, 30f, "the first guide");
-        }
-
-        private static T Module<T>() where T : Engine.Module.ModuleBase
-        {
-            return Singleton<Engine.HotfixApp>.Instance().GetModuleManager().GetModule<T>();
         }
 
         private static int GoodsIdAt(Vector2Int location)

@@ -7,8 +7,6 @@ using System.Text;
 using Clientproto;
 using Game;
 using Google.Protobuf;
-using Hotfix.Engine.Base.Singletons;
-using Hotfix.Engine.Module;
 using Hotfix.Game.Modules.Login;
 using Hotfix.Game.Modules.Player;
 using Hotfix.Game.Modules.Scene;
@@ -17,6 +15,7 @@ using UnityEngine;
 using vFrame.UI;
 using Xunit;
 using static Hotfix.Common.Constant.UIDef;
+using static Hotfix.Tests.Jobs.JobSteps;
 
 namespace Hotfix.Tests.Jobs
 {
@@ -219,11 +218,6 @@ namespace Hotfix.Tests.Jobs
             var list = controller.GetType().GetField("_scheduled", BindingFlags.Instance | BindingFlags.NonPublic)
                 .GetValue(controller);
             return ((System.Collections.ICollection)list).Count;
-        }
-
-        private static T Module<T>() where T : ModuleBase
-        {
-            return Singleton<Engine.HotfixApp>.Instance().GetModuleManager().GetModule<T>();
         }
 
         /// <summary>

@@ -1,12 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
-using Hotfix.Engine.Base.Singletons;
-using Hotfix.Engine.Module;
-using Hotfix.Game.Modules.GM;
 using Hotfix.Game.Modules.Player;
 using Hotfix.Game.Modules.Task;
 using Xunit;
+using static Hotfix.Tests.Jobs.JobSteps;
 
 namespace Hotfix.Tests.Jobs
 {
@@ -18,29 +16,6 @@ namespace Hotfix.Tests.Jobs
     public class TaskTests
     {
         private const string DailyList = "DailyTaskDialog(Clone)/SafeArea/VerticalScrollView/Viewport/Content/";
-
-        private static T Module<T>() where T : ModuleBase
-        {
-            return Singleton<Engine.HotfixApp>.Instance().GetModuleManager().GetModule<T>();
-        }
-
-        private static void Gm(GameSession session, string command)
-        {
-            Assert.True(Module<GMModule>().ExecCommand(command), command);
-            session.Run(1f);
-        }
-
-        // Clicks the close button until the dialog is gone (dialogs ignore it while they open).
-        private static void Close(GameSession session, string button)
-        {
-            session.Until(() => !session.Find(button) || (UnityEngine.EngineLoop.Click(button) && Gone(session, button)), 20f, "close " + button);
-        }
-
-        private static bool Gone(GameSession session, string button)
-        {
-            session.Run(0.5f);
-            return !session.Find(button);
-        }
 
         // The row of the daily list whose text shows the given task name.
         private static string DailyRow(GameSession session, string text)
