@@ -275,7 +275,14 @@ namespace Hotfix.Tests
 
             EngineLoop.Init();
             var start = HotfixApp.Instance().Start();
-            Assert.True(EngineLoop.RunUntil(() => start.GetAwaiter().IsCompleted, 30f));
+            // The start loads through real asynchronous work, so the loop waits for it in real time.
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            while (!start.GetAwaiter().IsCompleted && watch.Elapsed.TotalSeconds < 30)
+            {
+                EngineLoop.Step();
+                System.Threading.Thread.Sleep(1);
+            }
+            Assert.True(start.GetAwaiter().IsCompleted);
         }
 
         /// <summary>
