@@ -2,11 +2,13 @@ using System;
 using System.Linq;
 using Game.Scenes;
 using Game.Scenes.Tiles;
+using Hotfix.Common.Constant;
 using Hotfix.Engine.Base.Singletons;
 using Hotfix.Game.Entities;
 using Hotfix.Game.Modules.GM;
 using Hotfix.Game.Modules.Goods;
 using Hotfix.Game.Modules.Pay;
+using Hotfix.Game.Modules.Scene;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using Xunit;
@@ -90,6 +92,35 @@ namespace Hotfix.Tests.Jobs
             session.Until(shipped, 20f);
             Assert.Contains(pay.GetPaidGift(), g => g.Shipped);
             Assert.Empty(StandInStore.pendingPurchases);
+        }
+
+        public static GameSession LoginAtLevel(int level, bool closeGiftPacks = true)
+        {
+            // One level at a time, as play brings them: each level's unlocks fire on reaching it, and
+            // the level's popups (a new main task, a gift pack, the level-up dialog, which takes its
+            // close click after two seconds) are closed as the player does.
+            var session = new GameSession();
+            session.LoginAsGuest();
+            var scene = Module<SceneModule>();
+            while (scene.CurrentLevel < level)
+            {
+                scene.AddSceneResources(ResourceType.Exp,
+                    Common.Utils.LevelUtils.GetExpMax(1, scene.CurrentLevel) - scene.CurrentExp);
+                var levelUpShown = false;
+                session.Until(() =>
+                {
+                    UnityEngine.EngineLoop.Click("NewTaskDialog(Clone)/ButtonClose");
+                    if (closeGiftPacks)
+                    {
+                        UnityEngine.EngineLoop.Click("TimeLimitGifWindow1(Clone)/SafeArea/GiftPage/ImageBG/ButtonClose");
+                    }
+                    levelUpShown |= UnityEngine.EngineLoop.Click("LevelUpDialog(Clone)/ButtonClose");
+                    session.Run(0.5f);
+                    return levelUpShown && !session.Find("NewTaskDialog(Clone)") && !session.Find("LevelUpDialog(Clone)");
+                }, 30f, "close the level's popups");
+            }
+            session.Run(1f);
+            return session;
         }
     }
 }

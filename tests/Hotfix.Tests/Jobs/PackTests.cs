@@ -14,50 +14,11 @@ namespace Hotfix.Tests.Jobs
     public class PackTests
     {
         private const string Home = "MainHomePage(Clone)/PanelBG/";
-        private const string WelcomeTalk = "GuideAwakeTalkPanel(Clone)/SafeArea/ImageBG/ImageTipsBG/Button";
 
         /// <summary>
         /// Logs in and brings the player to the level (the exp the board would give, one level at a
         /// time), closing each level's popups as the player does.
         /// </summary>
-        private static GameSession LoginAtLevel(int level, bool closeGiftPacks = true)
-        {
-            var session = new GameSession();
-            session.LoginAsGuest();
-            // A new player's first guide, the welcome talk, is closed as the player does.
-            // (The home page also takes its events once it has settled.)
-            session.Run(1f);
-            var guide = Module<Game.Modules.Guide.GuideModule>();
-            session.Until(() =>
-            {
-                UnityEngine.EngineLoop.Click(WelcomeTalk);
-                return guide.GuideGroupIsComplete(1) && guide.GetDoingGuideIds().Count == 0
-                    && !session.Find("GuideAwakeTalkPanel(Clone)");
-            }, 30f, "the first guide");
-            var scene = Module<SceneModule>();
-            while (scene.CurrentLevel < level)
-            {
-                scene.AddSceneResources(ResourceType.Exp,
-                    Common.Utils.LevelUtils.GetExpMax(1, scene.CurrentLevel) - scene.CurrentExp);
-                var levelUpShown = false;
-                session.Until(() =>
-                {
-                    UnityEngine.EngineLoop.Click("NewTaskDialog(Clone)/ButtonClose");
-                    UnityEngine.EngineLoop.Click(WelcomeTalk);
-                    if (closeGiftPacks)
-                    {
-                        UnityEngine.EngineLoop.Click("TimeLimitGifWindow1(Clone)/SafeArea/GiftPage/ImageBG/ButtonClose");
-                    }
-                    levelUpShown |= UnityEngine.EngineLoop.Click("LevelUpDialog(Clone)/ButtonClose");
-                    session.Run(0.5f);
-                    return levelUpShown && !session.Find("NewTaskDialog(Clone)") && !session.Find("LevelUpDialog(Clone)")
-                        && !session.Find("GuideAwakeTalkPanel(Clone)");
-                }, 30f, "close the level's popups");
-            }
-            session.Run(1f);
-            return session;
-        }
-
         [Fact]
         public void AWorkerIsBoughtWithRealMoneyOnlyWhenTheStorePays()
         {

@@ -17,31 +17,6 @@ namespace Hotfix.Tests.Jobs
         /// Logs in and plays up to the level where the HUD buttons of these jobs are unlocked: the
         /// exp the board would give, added the way collecting it does.
         /// </summary>
-        private static GameSession LoginAtLevel(int level)
-        {
-            var session = new GameSession();
-            session.LoginAsGuest();
-            var scene = Module<SceneModule>();
-            while (scene.CurrentLevel < level)
-            {
-                // One level at a time, as play brings them: each level's unlocks fire on reaching it.
-                scene.AddSceneResources(ResourceType.Exp,
-                    Common.Utils.LevelUtils.GetExpMax(1, scene.CurrentLevel) - scene.CurrentExp);
-                // The popups of the new level (a new main task, the level-up dialog, which takes
-                // its close click after two seconds) are closed as the player does.
-                var levelUpShown = false;
-                session.Until(() =>
-                {
-                    UnityEngine.EngineLoop.Click("NewTaskDialog(Clone)/ButtonClose");
-                    levelUpShown |= UnityEngine.EngineLoop.Click("LevelUpDialog(Clone)/ButtonClose");
-                    session.Run(0.5f);
-                    return levelUpShown && !session.Find("NewTaskDialog(Clone)") && !session.Find("LevelUpDialog(Clone)");
-                }, 30f, "close the level's popups");
-            }
-            session.Run(1f);
-            return session;
-        }
-
         [Fact]
         public void ShopSellsForCoinsAndDiamondsRefreshesAndSpeedsUpWithAnAd()
         {
