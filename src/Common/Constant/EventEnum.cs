@@ -1,11 +1,11 @@
 namespace Hotfix.Common.Constant
 {
     /// <summary>
-    /// Event a goods view sends to show a merge preview (context: its entity); numbered apart from
-    /// the other event ids.
+    /// Event a goods view sends on a long press (context: its entity): the one the home page hears to
+    /// show the goods' info, EventIdDef.PressShowHandBookInfo.
     /// </summary>
     public enum EventEnum
     {
-        ShowPreview = 3005,
+        ShowPreview = global::Game.Constant.EventIdDef.PressShowHandBookInfo,
     }
 }
