@@ -188,8 +188,8 @@ namespace Hotfix.Tests.Jobs
             Assert.Null(bubbles.GetBubbleData(bubble));
             Assert.Equal(goodsCount + 2, Goods.GetAllGoods().Count);
             Assert.Equal(Goods.GetAllGoods().Count, GoodsLayer.GetComponentsInChildren<GoodsMovement>().Length);
-            // The popped bubble shrinks away (nothing raises BubbleDropFinish, which would recycle it).
-            Assert.Equal(Vector3.zero, GameObject.Find("Board/UIObject/Bubble(Clone)/Bubble").transform.localScale);
+            // The popped bubble goes (BubbleDropFinish recycles it).
+            Assert.False(session.Find("Board/UIObject/Bubble(Clone)"));
         }
 
         private static GoodsEntity GoodsEntity(ulong entityId)

@@ -212,6 +212,10 @@ namespace Hotfix.Tests.Jobs
             Assert.True(settings.IsGoodsCollectOn());
             Assert.Equal(0, PlayerPrefs.GetInt("sound", 1));
             Assert.Equal(1, PlayerPrefs.GetInt("goods_collect", 0));
+            // Switching it off asks first; the popup's green button switches it off.
+            session.Click(Setting + "MusicSetting/ToggleCollect");
+            session.Click("GoodsCollectPopup(Clone)/SafeArea/PanelBG/GroupButton/ButtonGreen");
+            session.Until(() => !settings.IsGoodsCollectOn(), 10f, "collect off");
 
             session.Click(Setting + "BottomPrivacy/ButtonPrivacyPolicy");
             Assert.Contains(Application.StandInOpenedUrls, u => u.EndsWith("/privacy"));
