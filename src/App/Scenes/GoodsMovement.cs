@@ -92,7 +92,7 @@ namespace Game.Scenes
 
             _dragging = true;
             _pushing = false;
-            _grabOffset = transform.localPosition - PointerLocalPosition(eventData);
+            _grabOffset = transform.localPosition - PointerLocalPosition(eventData, transform.parent);
             _movingLocation = LocationOf(transform.localPosition);
             GameApp.Instance().GetEventDispatcher().DispatchEvent((int)EventIdDef.GoodsViewMovingBegin,
                 new GoodsViewMovingContext(EntityId, _movingLocation));
@@ -122,7 +122,7 @@ namespace Game.Scenes
 
         private void FollowPointer(PointerEventData eventData)
         {
-            var position = PointerLocalPosition(eventData) + _grabOffset;
+            var position = PointerLocalPosition(eventData, transform.parent) + _grabOffset;
             transform.localPosition = new Vector3(position.x, position.y, transform.localPosition.z);
             var location = LocationOf(transform.localPosition);
             if (location == _movingLocation)
@@ -138,23 +138,22 @@ namespace Game.Scenes
         /// <summary>
         /// The tile under the goods: the one whose centre is nearest to the goods' own centre.
         /// </summary>
-        private static Vector2Int LocationOf(Vector3 localPosition)
+        internal static Vector2Int LocationOf(Vector3 localPosition)
         {
             var centerOffset = TilesUtils.GetTileCenter(Vector2Int.zero) - TilesUtils.GetTileOrigin(Vector2Int.zero);
             return TilesUtils.PositionToTileLocation((Vector2)localPosition + centerOffset);
         }
 
         /// <summary>
-        /// The pointer's position in the parent's space.
+        /// The pointer's position in the given layer's space (the goods layer).
         /// </summary>
-        private Vector3 PointerLocalPosition(PointerEventData eventData)
+        internal static Vector3 PointerLocalPosition(PointerEventData eventData, Transform layer)
         {
             var camera = GameApp.Instance().SceneCamera;
             Vector3 world = camera != null
                 ? camera.ScreenToWorldPoint(eventData.position)
                 : (Vector3)eventData.position;
-            var parent = transform.parent;
-            var local = parent != null ? parent.InverseTransformPoint(world) : world;
+            var local = layer != null ? layer.InverseTransformPoint(world) : world;
             return new Vector3(local.x, local.y, 0f);
         }
 

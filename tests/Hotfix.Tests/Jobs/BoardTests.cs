@@ -18,7 +18,7 @@ namespace Hotfix.Tests.Jobs
 {
     /// <summary>
     /// Jobs 4-8, 12 and 13: the goods on the home island's board, through their views as a player
-    /// taps and drags them. The start board is the start area's InitialItem goods (FogConf_Tile.json).
+    /// taps and drags them, and the HUD's shovel and sell tools dragged onto them. The start board is the start area's InitialItem goods (FogConf_Tile.json).
     /// </summary>
     [Collection("EngineLoop")]
     public class BoardTests
@@ -190,6 +190,38 @@ namespace Hotfix.Tests.Jobs
             Assert.Equal(Goods.GetAllGoods().Count, GoodsLayer.GetComponentsInChildren<GoodsMovement>().Length);
             // The popped bubble goes (BubbleDropFinish recycles it).
             Assert.False(session.Find("Board/UIObject/Bubble(Clone)"));
+        }
+
+        [Fact]
+        public void TheShovelDraggedOntoAPlankRemovesItAndTheSellToolSellsATwigOnTheSideIsland()
+        {
+            using var session = new GameSession();
+            session.LoginAsGuest();
+            const string tools = "PanelBG/PanelRightBottom/ImageHorButtonContent/";
+            const string confirm = "SimpleDialog(Clone)/SafeArea/PanelBG/GroupButton/ButtonGreen";
+            var plank = new Vector2Int(4, 1);
+            TileMarker(plank);
+
+            session.Drag("MainHomePage(Clone)/" + tools + "ButtonShovel", "GoodsLayer/TileMarker");
+            session.Click(confirm);
+            session.Until(() => Goods.GetGoodsByLocation(plank) == 0, 10f, "the plank removed");
+            session.Run(1f);
+            Assert.False(session.Find("GoodsLayer/EffShovel(Clone)"));
+            // Onto nothing: no confirm, and the shovel goes back.
+            session.Drag("MainHomePage(Clone)/" + tools + "ButtonShovel", "GoodsLayer/TileMarker");
+            session.Run(1f);
+            Assert.False(session.Find("SimpleDialog(Clone)"));
+            Assert.False(session.Find("GoodsLayer/EffShovel(Clone)"));
+
+            // The side island's twigs sell for a coin (GoodsConf_Goods 1001: ExChange 2_1).
+            IslandTests.TravelToTheSideIsland(session);
+            var gold = Module<PlayerModule>().Gold;
+            var twig = new Vector2Int(1, 1);
+            TileMarker(twig);
+            session.Drag("MysteryHomePage(Clone)/" + tools + "ButtonSell", "GoodsLayer/TileMarker");
+            session.Click(confirm);
+            session.Until(() => Goods.GetGoodsByLocation(twig) == 0, 10f, "the twig sold");
+            Assert.Equal(gold + 1, Module<PlayerModule>().Gold);
         }
 
         private static GoodsEntity GoodsEntity(ulong entityId)

@@ -119,7 +119,7 @@ namespace Hotfix.Tests.Jobs
             Assert.Equal(10, maintain.GetMaintainPointMax());
         }
 
-        private static void TravelToTheSideIsland(GameSession session)
+        internal static void TravelToTheSideIsland(GameSession session)
         {
             var scene = Module<SceneModule>();
             // Uideblocking 107 and SceneConf_Scene: travel and the side island open at level 5.

@@ -290,6 +290,7 @@ namespace Hotfix.Game.UI.Home {
             CheckAndOpenTaskEffect();
             CheckAndOpenGameTaskEffect();
             RegisterGuideElement();
+            global::Game.Scenes.DragSpawning.Attach(ButtonShovel, "Shovel");
             InitOrderComplete();
             InitMainTask();
             // Badges, task text, order state and triggers are prepared before the base open runs.

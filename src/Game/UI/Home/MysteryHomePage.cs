@@ -156,6 +156,8 @@ namespace Hotfix.Game.UI.Home
             await base.OnOpen(context);
             RegisterPopupTriggers();
             RegisterGuideElement();
+            global::Game.Scenes.DragSpawning.Attach(ButtonShovel, "Shovel");
+            global::Game.Scenes.DragSpawning.Attach(ButtonSell, "Sell");
             // The maximum is reset before the first draw so InitMaintainContext shows the current
             // cap rather than an older one.
             _maintainModule.ResetPointMax(false);
