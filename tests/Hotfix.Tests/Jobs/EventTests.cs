@@ -2,6 +2,7 @@ using System;
 using Hotfix.Common.Constant;
 using Hotfix.Game.Modules.Activity;
 using Hotfix.Game.Modules.Scene;
+using UnityEngine;
 using Xunit;
 using static Hotfix.Tests.Jobs.JobSteps;
 
@@ -9,7 +10,7 @@ namespace Hotfix.Tests.Jobs
 {
     /// <summary>
     /// Job 34: timed events. The config's novice event opens at its level, shows its button on the HUD,
-    /// and the button opens the event's panel.
+    /// the button opens the event's panel, and merges add its points.
     /// </summary>
     [Collection("EngineLoop")]
     public class EventTests
@@ -49,6 +50,20 @@ namespace Hotfix.Tests.Jobs
             Assert.Contains("ActivityInfoPanel(Clone)/SafeArea/ImageBG/TextDesc \"Reach each goal before the time runs out.\"",
                 session.Screen);
             Assert.Equal(1, Module<SceneModule>().CurrentSceneId);
+        }
+
+        [Fact]
+        public void AMergeDuringTheMergeContestAddsItsPoints()
+        {
+            using var session = LoginAtLevel(2);
+            Assert.Contains(Home + "/ImageBG/NormalContent/ProgressBG/ProgressNum \"0/10\"", session.Screen);
+
+            // Three twigs make a plank, worth 2 points (GoodsConf_Goods 1002: Activity 2).
+            var twig = Goods.GetGoodsByLocation(new Vector2Int(1, 1));
+            Assert.True(UnityEngine.EngineLoop.Drag(ViewOf(twig), TileMarker(new Vector2Int(2, 2))));
+
+            session.Until(() => session.Screen.Contains(Home + "/ImageBG/NormalContent/ProgressBG/ProgressNum \"2/10\""), 10f);
+            Assert.Equal(2, Module<ActivityModule>().ActDic[1].CurProgress);
         }
     }
 }

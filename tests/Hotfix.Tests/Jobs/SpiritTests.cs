@@ -64,27 +64,31 @@ namespace Hotfix.Tests.Jobs
         }
     
         [Fact]
-        public void ABalloonPackageIsBoughtWithDiamondsAndDropsItsGoods()
+        public void AMergeIntoABeamOffersOneMoreInABalloonThatDiamondsBuy()
         {
             using var session = new GameSession();
             session.LoginAsGuest();
             var player = Module<PlayerModule>();
             var diamond = player.Diamond;
-            const int box = 4001;
-            var onBoard = OnBoard(box);
+            const int plank = 1002;
+            const int beam = 1003;
+            // The start board's plank at (4,1) and two more make a beam.
+            Goods.AddSingleGoods(plank, new Vector2Int(4, 2));
+            Goods.AddSingleGoods(plank, new Vector2Int(2, 2));
+            session.Run(1f);
 
-            // Nothing in the game adds a balloon package (see the report): the module's own add.
-            Module<BalloonPackageModule>().AddPackageToScene(box, new Vector2Int(3, 3));
+            Assert.True(EngineLoop.Drag(ViewOf(Goods.GetGoodsByLocation(new Vector2Int(2, 2))),
+                TileMarker(new Vector2Int(3, 2))));
             session.Click("BalloonPackage(Clone)/Content");
             session.Until(() => session.Find("BalloonPackageDialog(Clone)/SafeArea/ImageBG/ButtonBuy"), 10f);
-            // GoodsConf_Goods 4001: BuyQuantity 10, in diamonds while no currency converter runs.
+            // GoodsConf_Goods 1003: BuyQuantity 10, in diamonds while no currency converter runs.
             Assert.Contains("BalloonPackageDialog(Clone)/SafeArea/ImageBG/ButtonBuy/TextNumber \"10\"", session.Screen);
             session.Click("BalloonPackageDialog(Clone)/SafeArea/ImageBG/ButtonBuy");
 
             session.Until(() => !session.Find("BalloonPackageDialog(Clone)"), 10f);
             Assert.Equal(diamond - 10, player.Diamond);
-            Assert.Equal(onBoard + 1, OnBoard(box));
-            Assert.Null(Module<BalloonPackageModule>().GetBallPackage(box));
+            Assert.Equal(2, OnBoard(beam));
+            Assert.Null(Module<BalloonPackageModule>().GetBallPackage(beam));
         }
 
         [Fact]

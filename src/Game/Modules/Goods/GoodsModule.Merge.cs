@@ -9,6 +9,8 @@ using Hotfix.Common.Utils;
 using Hotfix.Engine.Base.Components;
 using Hotfix.Game.Common.EventContexts;
 using Hotfix.Game.Entities;
+using Hotfix.Game.Modules.Activity;
+using Hotfix.Game.Modules.BalloonPackage;
 using Hotfix.Game.Modules.Npc;
 using Hotfix.Game.Modules.Task;
 using Hotfix.Game.Modules.Utils;
@@ -456,6 +458,7 @@ namespace Hotfix.Game.Modules.Goods
             }
 
             GrantCreationRewards(results);
+            AddMergeContestPoints(results);
             // The sources are still entities while the merge is announced, so listeners can read
             // what was merged; they go right after.
             Dispatch(EventIdDef.GoodsMerged, mergedContext);
@@ -468,6 +471,12 @@ namespace Hotfix.Game.Modules.Goods
             {
                 AfterGoodsAdded(result, true);
                 OnMergedInto(result);
+            }
+
+            if (GoodsUtils.GetGoodsConfig(nextId).BuyQuantity > 0)
+            {
+                // Goods that are sold are offered once more, in a balloon over the merge.
+                GetModule<BalloonPackageModule>()?.AddPackageToScene(nextId, location);
             }
 
             GetModule<MergeTipsModule>()?.MergeCheck(total);
@@ -491,6 +500,28 @@ namespace Hotfix.Game.Modules.Goods
                     OnCropMerged(result);
                     break;
             }
+        }
+
+        /// <summary>
+        /// The event points merged goods are worth (their Activity) go to a running merge contest
+        /// and rise from them.
+        /// </summary>
+        private void AddMergeContestPoints(List<GoodsEntity> results)
+        {
+            var activityModule = GetModule<ActivityModule>();
+            if (activityModule == null)
+            {
+                return;
+            }
+
+            var context = new ResourceAddEventContext(0);
+            foreach (var result in results)
+            {
+                activityModule.CreatResourceAddEventContexts(result, ref context);
+            }
+
+            activityModule.AddActivity(ActivityType.Compound,
+                results.Sum(r => r.GetIntProperty(GoodsProperty.ACTIVITY, 0)), context);
         }
 
         #endregion
