@@ -64,6 +64,8 @@ namespace Hotfix.Tests.Jobs
             // (free under the function-14 threshold, as here).
             const string refresh = "CastleUpLevelDialog(Clone)/SafeArea/ImageBG/PanelButtons/ButtonRefresh";
             session.Until(() => session.Find(refresh), 10f, "the level-up dialog");
+            // The castle's 300 s rest (its MergeTime) leaves time for the ad (shown from 60 s on).
+            Assert.True(session.Find("CastleUpLevelDialog(Clone)/SafeArea/ImageBG/PanelButtons/ButtonAdvance"));
             // Level 2 is the top stage; its production gives three coins.
             Assert.Contains("CastleUpLevelDialog(Clone)/SafeArea/ImageBG/ImageTop/ImageSlider/TextScore \"Max\"", session.Screen);
             Assert.Contains("Content/Item0/ItemIcon/TextNum \"3\"", session.Screen);

@@ -94,7 +94,8 @@ namespace Hotfix.Tests.Jobs
             TravelToTheSideIsland(session);
             var maintain = Module<MaintainModule>();
             var statue = Goods.GetGoodsByLocation(new Vector2Int(5, 5));
-            const string rewardButton = "MysteryHomePage(Clone)/PanelBG/PanelLeftBottom/HomeMaintenanceRewardButton";
+            const string hud = "MysteryHomePage(Clone)/PanelBG/PanelLeftBottom/";
+            const string rewardButton = hud + "HomeMaintenanceRewardButton";
 
             // No points yet: the score button only explains.
             session.Click(rewardButton);
@@ -105,11 +106,15 @@ namespace Hotfix.Tests.Jobs
             Assert.True(EngineLoop.Click(ViewOf(Goods.GetGoodsByLocation(new Vector2Int(5, 3)))));
             session.Until(() => maintain.EntityIsMaintain(statue), 5f);
             Assert.Equal(1, maintain.GetMaintainItemNum());
+            // The polish flies to the HUD, which counts it when it lands.
+            session.Until(() => session.Screen.Contains(hud + "HomeMaintenanceMaterialButton/TextMaterialCount \"1\""), 5f);
             session.Until(() => session.Find("MaintainArtPopup(Clone)/PanelBG"), 5f);
             session.Click("MaintainArtPopup(Clone)/PanelBG");
             session.Until(() => maintain.GetMaintainPoint() == 10, 5f);
             Assert.Equal(0, maintain.GetMaintainItemNum());
             Assert.False(maintain.EntityIsMaintain(statue));
+            session.Until(() => session.Screen.Contains(rewardButton + "/ImageScoreFillBg/TextScore \"2/2\""), 5f);
+            Assert.Contains(hud + "HomeMaintenanceMaterialButton/TextMaterialCount \"0\"", session.Screen);
 
             // The score passes the first goal (2, until the maintenance guide is done): the button
             // drops the reward goods (FunctionConf 1002: coins 2001) on the board and keeps the rest.

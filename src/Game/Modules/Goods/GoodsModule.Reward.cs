@@ -238,6 +238,8 @@ namespace Hotfix.Game.Modules.Goods
                 return false;
             }
 
+            // The item flies to the HUD, which counts the materials again when it lands.
+            Dispatch(EventIdDef.RawFlyItemToUI, entity);
             RemoveGoodsEntity(entity, ViewRemoveMode.None, entity.Location);
             GetModule<MaintainModule>()?.AddMaintainItem(entity);
             return true;
@@ -430,7 +432,8 @@ namespace Hotfix.Game.Modules.Goods
 
         /// <summary>
         /// The castle produces (with the worker its popup took): the goods of its level wait on it to
-        /// be claimed, and it rests for the level's time before it can produce again.
+        /// be claimed, and it rests for its MergeTime (the work time timed goods take from their
+        /// config) before it can produce again.
         /// </summary>
         public void CastleProduct(GoodsEntity entity)
         {
@@ -464,8 +467,7 @@ namespace Hotfix.Game.Modules.Goods
 
             entity.DropItems = new GoodsDrop(goodsIds);
             entity.SetLongProperty(GoodsProperty.CASTLE_RECV_TIME, GetServerStamp());
-            entity.SetIntProperty(GoodsProperty.CASTLE_PRODUCT_INTERVAL,
-                CastleUtils.GetCastleLevelConfig(castleId, level)?.Consume ?? 0);
+            entity.SetIntProperty(GoodsProperty.CASTLE_PRODUCT_INTERVAL, GetConfig(entity)?.MergeTime ?? 0);
             Dispatch(EventIdDef.GoodsCastleProduced, entity);
             Dispatch(EventIdDef.SingleGoodsViewUpdate, entity.EntityId);
         }
@@ -717,6 +719,7 @@ namespace Hotfix.Game.Modules.Goods
 
             entity.SetLongProperty(GoodsProperty.LAST_MAINTAIN_TIME, GetServerStamp());
             GetModule<MaintainModule>()?.ArtGoodsMaintenance(entity.EntityId);
+            Dispatch(EventIdDef.ViceIslandMaintainScoreChanged);
             Dispatch(EventIdDef.SingleGoodsViewUpdate, entity.EntityId);
         }
 
