@@ -179,6 +179,9 @@ namespace Hotfix.Tests.Jobs
             session.Until(() => session.Find("LevelUpDialog(Clone)"), 30f, "level-up dialog");
             Assert.Contains("[EventLog] level_up_2", log.Text);
             Assert.Contains("[EventLog] guide_finish", log.Text);
+            // The action log's 10-second loop sends the queued records (the level's unlocks).
+            session.Until(() => log.Text.Contains("[RECV MSG] ID: Action"), 30f, "the action upload");
+            Assert.Matches("\\[SEND MSG\\] ID: Action, REQ: .*\"unlockFunc\"", log.Text);
         }
 
         [Fact]

@@ -20,6 +20,7 @@ namespace Hotfix.Game.Modules.Player
         /// the same records next time.
         /// </summary>
         private readonly Queue<IPlayerActionRecord> _actionQueue = new Queue<IPlayerActionRecord>();
+        private int _timerHandle;
         
         protected override void OnActivate()
         {
@@ -106,13 +107,34 @@ namespace Hotfix.Game.Modules.Player
             return true;
         }
 
+        private async void OnLoopUpdate()
+        {
+            // As the player sync's loop, only while a scene is there to collect the full data of.
+            if (IsReadyToUpload() && !await UploadActionRecords())
+            {
+                FailOnUpload();
+            }
+        }
+
         private void FailOnUpload()
         {
             Logger.Warning(PlayerSync, "Player action sync failed, stopping loop update..");
+            RemoveTimer(_timerHandle);
+            _timerHandle = 0;
         }
 
 
         #region event callbacks
+
+        [Event(global::Game.Constant.EventIdDef.AfterEnterScene)]
+        public void OnEnterScene(IEvent e)
+        {
+            if (_timerHandle > 0)
+            {
+                RemoveTimer(_timerHandle);
+            }
+            _timerHandle = LoopCall(10f, OnLoopUpdate, false);
+        }
 
         [Event(global::Game.Constant.EventIdDef.UserLogin)]
         public void OnUserLogin(IEvent e)
