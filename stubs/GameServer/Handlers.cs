@@ -295,6 +295,12 @@ namespace GameServer
             var saved = snapshot.Clone();
             if (saved.Scene != null && saved.Scene.SceneId > 0)
             {
+                // The event an island belongs to is the server's: the snapshot leaves it out.
+                if (player.Scenes.TryGetValue(saved.Scene.SceneId, out var stored))
+                {
+                    saved.Scene.ActId = stored.ActId;
+                }
+
                 player.Scenes[saved.Scene.SceneId] = saved.Scene;
             }
 

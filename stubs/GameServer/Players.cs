@@ -173,9 +173,9 @@ namespace GameServer
         }
 
         /// <summary>
-        /// The islands the client fetches later with GetSceneInfoReq (every scene but the activity
-        /// islands) get their starting boards now, so that the item index the entered scene's reply
-        /// carries is past their goods: the client numbers new goods from that index only.
+        /// The islands the client fetches later with GetSceneInfoReq get their starting boards now,
+        /// so that the item index the entered scene's reply carries is past their goods: the client
+        /// numbers new goods from that index only.
         /// </summary>
         public void PrepareIslands(Player player)
         {
@@ -224,8 +224,8 @@ namespace GameServer
     /// <summary>
     /// What a new scene starts with, read from the client's config tables (one JSON array of
     /// records per table): FogConf_Fog (areas), FogConf_Tile (cells and their initial goods),
-    /// SceneConf_Scene (starting workers), LevelConf_Level (stamina cap of level 1) and
-    /// NpcConf_Npc (the default head).
+    /// SceneConf_Scene (starting workers), LevelConf_Level (stamina cap of level 1),
+    /// ActivityConf_Activity (the event of an event island) and NpcConf_Npc (the default head).
     /// </summary>
     public sealed class StartingData
     {
@@ -238,6 +238,7 @@ namespace GameServer
         private readonly List<JsonElement> _scenes;
         private readonly List<JsonElement> _levels;
         private readonly List<JsonElement> _goods;
+        private readonly List<JsonElement> _activities;
         public readonly int DefaultHead;
 
         public StartingData(string configDir)
@@ -247,14 +248,14 @@ namespace GameServer
             _scenes = ReadTable(configDir, "SceneConf_Scene");
             _levels = ReadTable(configDir, "LevelConf_Level");
             _goods = ReadTable(configDir, "GoodsConf_Goods");
+            _activities = ReadTable(configDir, "ActivityConf_Activity");
             DefaultHead = ReadTable(configDir, "NpcConf_Npc").Select(r => Int(r, "NpcId")).FirstOrDefault();
         }
 
         /// <summary>
-        /// SceneConf_Scene's scenes other than the activity islands (Type 3).
+        /// SceneConf_Scene's scenes.
         /// </summary>
-        public IEnumerable<int> IslandSceneIds =>
-            _scenes.Where(r => Int(r, "Type") != ActivitySceneType).Select(r => Int(r, "Scene"));
+        public IEnumerable<int> IslandSceneIds => _scenes.Select(r => Int(r, "Scene"));
 
         public int AreaCount => _areas.Count;
         public int TileCount => _tiles.Count;
@@ -314,6 +315,14 @@ namespace GameServer
                         scene.ItemList.Add(item);
                     }
                 }
+            }
+
+            // An event island (Type 3) belongs to the event whose ActivityScene ids name it.
+            if (sceneRecord.ValueKind == JsonValueKind.Object && Int(sceneRecord, "Type") == ActivitySceneType)
+            {
+                scene.ActId = _activities.Where(r => r.TryGetProperty("ActivityScene", out var ids)
+                        && ids.GetString().Split('_').Contains(sceneId.ToString()))
+                    .Select(r => Int(r, "Id")).FirstOrDefault();
             }
 
             return scene;

@@ -127,11 +127,12 @@ namespace Hotfix.Tests.Jobs
             session.Until(() => scene.CurrentLevel == 5, 5f);
             session.Click(goTo);
 
-            // The event island waits for its event: the tap only tells so.
+            // The island event (open since level 2) opens its island; the side island is reached from there.
             session.Click("TravelDialog(Clone)/SafeArea/ScrollView/Viewport/Content/TravelItem4/Button");
-            session.Until(() => session.Screen.Contains("NotificationPanel(Clone)/TextMessage \"Event Island"), 5f);
-            Assert.Equal(1, scene.CurrentSceneId);
+            session.Until(() => session.Find("ActivityHomePage(Clone)"), 30f, "event island");
+            Assert.Equal(4, scene.CurrentSceneId);
 
+            session.Click("ActivityHomePage(Clone)/PanelBG/PanelRightBottom/ImageHorButtonContent/ButtonGoTo");
             session.Click(sideIsland);
             session.Until(() => session.Find("MysteryHomePage(Clone)"), 30f, "side island");
             Assert.Equal(2, scene.CurrentSceneId);

@@ -2,14 +2,15 @@ using System;
 using Hotfix.Common.Constant;
 using Hotfix.Game.Modules.Activity;
 using Hotfix.Game.Modules.Scene;
+using UnityEngine;
 using Xunit;
 using static Hotfix.Tests.Jobs.JobSteps;
 
 namespace Hotfix.Tests.Jobs
 {
     /// <summary>
-    /// Job 34: timed events. The config's novice event opens at its level, shows its button on the HUD,
-    /// and the button opens the event's panel.
+    /// Jobs 34 and 36: timed events. The config's novice events open at their level and show their
+    /// buttons on the HUD, which open the events' panels; the island event's Start travels to its island.
     /// </summary>
     [Collection("EngineLoop")]
     public class EventTests
@@ -49,6 +50,41 @@ namespace Hotfix.Tests.Jobs
             Assert.Contains("ActivityInfoPanel(Clone)/SafeArea/ImageBG/TextDesc \"Reach each goal before the time runs out.\"",
                 session.Screen);
             Assert.Equal(1, Module<SceneModule>().CurrentSceneId);
+        }
+
+        [Fact]
+        public void TheIslandEventsStartTravelsToItsIslandWhereATentFillsItsFirstAward()
+        {
+            // ActivityConf 2 (type 12, scenes 1 and 4) opens at level 2 with the other novice events.
+            using var session = LoginAtLevel(2);
+            const string panel = "ActivityPanel(Clone)/SafeArea/ImageBG/";
+            session.Click("ActivityContentIsland(Clone)/ImageBG");
+            session.Click(panel + "MainContainer/Bottom/ButtonContent/StartButton");
+            session.Until(() => session.Find("ActivityHomePage(Clone)/PanelBG/PanelActivity/ActivityContentIsland(Clone)"),
+                30f, "the event island");
+            Assert.Equal(4, Module<SceneModule>().CurrentSceneId);
+
+            // The camp tent's build costs 5 energy; a tap finishes its 30 s at once (function 3008:
+            // 60 s), and its activity value (10) comes out as an elf that fills the first tier.
+            var tent = ViewOf(Goods.GetGoodsByLocation(new Vector2Int(2, 2)));
+            Assert.True(UnityEngine.EngineLoop.Click(tent));
+            session.Click("ActivityBuildPopup(Clone)/PanelBG/ButtonSend");
+            session.Run(1f);
+            Assert.Equal(95, Module<SceneModule>().CurrentPower);
+            Assert.True(UnityEngine.EngineLoop.Click(tent));
+            session.Click("ActivityElf(Clone)");
+            session.Until(() => session.Find("ActivityAwardPanel(Clone)"), 10f, "the tier's award");
+            Close(session, "ActivityAwardPanel(Clone)");
+            Assert.Equal(10, Module<ActivityModule>().ActDic[2].CurProgress);
+
+            // The tier's two coins are claimed into a bubble, which drops them on the island.
+            session.Click("ActivityContentIsland(Clone)/ImageBG");
+            session.Click("TopAward/Item0/NormalContent/ButtonReceive");
+            Close(session, panel + "ButtonCloseBG/ButtonClose");
+            var coins = Goods.FilterByGoodsId(2001).Count;
+            session.Click("Bubble(Clone)/Bubble");
+            session.Until(() => Goods.FilterByGoodsId(2001).Count == coins + 2, 10f, "the award's coins");
+            Assert.True(Module<ActivityModule>().ActDic[2].RecvProgresses[0]);
         }
     }
 }

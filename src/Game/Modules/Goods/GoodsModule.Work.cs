@@ -152,6 +152,9 @@ namespace Hotfix.Game.Modules.Goods
             }
 
             GrantCreationRewards(new[] { built });
+            // On an event island the finished building's activity value comes out as an event elf.
+            GetModule<ActivityModule>()?.CreateActivityElf(ActivityType.ActivityIsland,
+                GoodsUtils.GetGoodsConfig(prevGoodsId)?.Activevalue ?? 0, built);
             Dispatch(EventIdDef.GoodsBuildCompleted, new GoodsBuildCompleteEventContext
             {
                 PrevGoodsId = prevGoodsId,
