@@ -71,7 +71,7 @@ namespace Hotfix.Tests
 
             var all = 0;
             _reader.TraverseAllRecord<FogConf_Tile_Record>(_ => all++);
-            Assert.Equal(149, all);
+            Assert.Equal(174, all);
         }
 
         [Fact]
