@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Game.Scenes;
 using Hotfix.Engine.Base.Singletons;
 using Hotfix.Game.Modules.Goods;
@@ -100,6 +101,58 @@ namespace Hotfix.Tests.Jobs
             session.Click(AlbumTwigList + "/Item1/ItemIcon/ImageBG");
             session.Run(1f);
             Assert.Equal(gold + 2, player.Gold);
+        }
+
+        [Fact]
+        public void OpeningTheMeadowRunsTheGuideThroughEachKindOfStep()
+        {
+            // Guide group 2 starts when area 102 opens and plays on the Meadow's goods (FogConf_Tile):
+            // a plot, a drag-merge, a goods click, a button click, a collect, a locked grid, a tap anywhere.
+            using var session = LoginAtLevel(2);
+            var guide = Module<GuideModule>();
+            // Each step's view is shown, and read, before the player acts.
+            void Shown(string view)
+            {
+                session.Until(() => session.Find(view), 10f, view);
+                session.Run(1f);
+            }
+
+            Module<SceneModule>().AddSceneResources(ResourceType.Key, 1);
+            session.Click("KeyPopup(Clone)/PanelBG/ButtonSend");
+            Shown("AreaActivePanel(Clone)");
+            Close(session, "AreaActivePanel(Clone)");
+            session.Until(() => EngineLoop.Click("PlotPanel(Clone)") && Gone(session, "PlotPanel(Clone)"), 30f, "the plot");
+            Assert.Equal(2, guide.GetDoingGuideGroup());
+
+            Shown("GuideHollowPopup(Clone)");
+            Assert.True(EngineLoop.Drag(ViewOf(Goods.GetGoodsByLocation(new Vector2Int(7, 6))),
+                ViewOf(Goods.GetGoodsByLocation(new Vector2Int(7, 5)))));
+            Shown("GuideCollectGoodsPopup(Clone)");
+            Assert.Equal(1202, GoodsIdAt(new Vector2Int(7, 5)));
+            Assert.True(EngineLoop.Click(ViewOf(Goods.GetGoodsByLocation(new Vector2Int(9, 5)))));
+            Shown("GuideButtonClick(Clone)/SafeArea/ButtonGreen(Clone)");
+            session.Click("GuideButtonClick(Clone)/SafeArea/ButtonGreen(Clone)");
+            Shown("GuideCollectGoodsPopup(Clone)");
+            Assert.Empty(Goods.FilterByGoodsId(4001).Where(g => g.Location == new Vector2Int(9, 5)));
+            Assert.True(EngineLoop.Click(ViewOf(Goods.GetGoodsByLocation(new Vector2Int(8, 4)))));
+            Shown("GuideAwakeTalkPanel(Clone)/SafeArea/ImageBG/ImageTipsBG/Button");
+            Assert.Empty(Goods.FilterByGoodsId(1001));
+            session.Click("GuideAwakeTalkPanel(Clone)/SafeArea/ImageBG/ImageTipsBG/Button");
+            Shown("GuideClickAnyPanel(Clone)");
+            session.Click("GuideClickAnyPanel(Clone)");
+            session.Until(() => guide.GuideGroupIsComplete(2) && guide.GetDoingGuideIds().Count == 0, 30f, "the guide's end");
+        }
+
+        [Fact]
+        public void TappingATreeWithoutEnergyPointsTheArrowAtTheEnergyButton()
+        {
+            using var session = new GameSession();
+            session.LoginAsGuest();
+            var scene = Module<SceneModule>();
+            scene.SubtractionResources(ResourceType.Power, scene.CurrentPower);
+            Assert.True(EngineLoop.Click(ViewOf(Goods.GetGoodsByLocation(new Vector2Int(5, 4)))));
+            // GuideConf_GuideArrowTips 4 (or 6 for a new shop): an arrow on the energy bar's "+".
+            session.Until(() => session.Find("ResourcesPower/Progress/Add/GuideTipsArrow(Clone)"), 10f, "the arrow");
         }
 
         /// <summary>
