@@ -270,7 +270,7 @@ namespace Game.Constant
         BalloonPackageAdd = AddBalloonPackage,
         BalloonPackageRemove = RemoveBalloonPackage,
         BubbleCreate = CreateBubble,
-        BubbleCreateScene = CreateOtherSceneBubble,
+        BubbleCreateScene = BubbleMoveToScene,
         BubbleRefresh = BubbleRefreshData,
         FinishMainTask = MainTaskFinished,
         NpcGet = NpcAdd,
