@@ -12,6 +12,6 @@ namespace Hotfix.Common.Constant
         public const int RewardedAdsPopupEnd = FunctionIdDef.BuildHideAdSecond;
         public const int RewardedAdsPopupSpeedUp = FunctionIdDef.BuildAdSpeedUp;
         // 1 opens the recharge shop when diamonds are short.
-        public const int NewRechargeEnable = 3005;
+        public const int NewRechargeEnable = FunctionIdDef.CoinShopBuyEnable;
     }
 }
