@@ -61,6 +61,8 @@ namespace Hotfix.Tests.Jobs
             Assert.False(session.Find("SpiritAdvertising(Clone)"));
             Assert.Equal(onBoard + chosen.GoodsCount, OnBoard(chosen.GoodsId));
             Assert.Equal(1, Module<PlayerModule>().GetPlayAdSpiritCount(1));
+            // The first ad spirit opens its timed gift (PayConf_Gift Trigger 6).
+            session.Until(() => session.Find("TimeLimitGifWindow1(Clone)"), 10f, "the spirit's gift");
         }
     
         [Fact]
