@@ -26,6 +26,11 @@ namespace Hotfix.Tests.Jobs
         private const int Twig = 1001;
         private const int Plank = 1002;
         private const int Pebble = 1101;
+        private const int Sprout = 1201;
+        private const int Coins = 2001;
+        private const int Diamond = 2101;
+        private const int Ore = 3301;
+        private const int Cabbage = 3401;
 
         [Fact]
         public void DraggingATwigNextToTheOtherTwoMergesTheThreeIntoAPlank()
@@ -121,6 +126,25 @@ namespace Hotfix.Tests.Jobs
         }
 
         [Fact]
+        public void FinishingNowWithTooFewDiamondsOpensTheRechargeShop()
+        {
+            using var session = new GameSession();
+            session.LoginAsGuest();
+            var player = Module<PlayerModule>();
+            var hut = Goods.GetGoodsByLocation(new Vector2Int(3, 4));
+            Assert.True(EngineLoop.Click(ViewOf(hut)));
+            session.Click("BuildPopup(Clone)/PanelBG/ButtonSend");
+            session.Run(1f);
+            // The diamonds are spent elsewhere first.
+            Assert.True(player.SubtractionPlayerResources(ResourceType.Diamond, player.Diamond));
+
+            Assert.True(EngineLoop.Click(ViewOf(hut)));
+            session.Click("CompleteImmediately(Clone)/SafeArea/ImageBG/ButtonContent/ButtonComplete");
+            session.Until(() => session.Find("RechargeShopPanel(Clone)"), 10f, "the recharge shop");
+            Assert.True(GoodsEntity(hut).GetLongProperty(GoodsProperty.StartTimestamp) > 0);
+        }
+
+        [Fact]
         public void FellingTheOakTreeSpendsEnergyAndItsDropsComeOntoTheBoard()
         {
             using var session = new GameSession();
@@ -170,6 +194,27 @@ namespace Hotfix.Tests.Jobs
         }
 
         [Fact]
+        public void ASupplyCrateAndAnAdChestFromADailyAdOpenThemselves()
+        {
+            using var session = LoginAtLevel(3);
+            var coins = Goods.FilterByGoodsId(Coins).Count;
+            var diamonds = Goods.FilterByGoodsId(Diamond).Count;
+            // The shop's supply crate (ResourcesConf_Box 4101) drops two coins as it lands.
+            Gm(session, "ag 4101 1");
+            session.Until(() => Goods.FilterByGoodsId(Coins).Count == coins + 2, 10f, "the crate's coins");
+            Assert.Empty(Goods.FilterByGoodsId(4101));
+
+            // The third daily ad gives an ad chest in a bubble; it drops two diamonds.
+            session.Click("MainHomePage(Clone)/PanelBG/PanelTop/ButtonContent/ButtonAd");
+            session.Click("DailyAdDialog(Clone)/SafeArea/VerticalScrollView/Viewport/Content/Item2/ButtonToFinish");
+            session.Until(() => session.Find("Board/UIObject/Bubble(Clone)/Bubble"), 10f, "the bubble");
+            Close(session, "DailyAdDialog(Clone)/SafeArea/ButtonClose");
+            session.Click("Bubble(Clone)/Bubble");
+            session.Until(() => Goods.FilterByGoodsId(Diamond).Count == diamonds + 2, 10f, "the chest's diamonds");
+            Assert.Empty(Goods.FilterByGoodsId(4201));
+        }
+
+        [Fact]
         public void TappingARewardBubbleDropsItsGoodsOntoTheBoard()
         {
             using var session = new GameSession();
@@ -190,6 +235,38 @@ namespace Hotfix.Tests.Jobs
             Assert.Equal(Goods.GetAllGoods().Count, GoodsLayer.GetComponentsInChildren<GoodsMovement>().Length);
             // The popped bubble shrinks away (nothing raises BubbleDropFinish, which would recycle it).
             Assert.Equal(Vector3.zero, GameObject.Find("Board/UIObject/Bubble(Clone)/Bubble").transform.localScale);
+        }
+
+        [Fact]
+        public void AnOreIsDugForItsPebblesAndARipeCropHarvested()
+        {
+            using var session = LoginAtLevel(3);
+            var scene = Module<SceneModule>();
+            Gm(session, "ag 3301 1");
+            var ore = Goods.FilterByGoodsId(Ore).Single();
+            var pebbles = Goods.FilterByGoodsId(Pebble).Count;
+            var power = scene.CurrentPower;
+
+            // ResourcesConf_Mine 3301: a dig costs 5 energy and the ore holds three.
+            Assert.True(EngineLoop.Click(ViewOf(ore)));
+            session.Click("FellingTreePopup(Clone)/PanelBG/ButtonFelling");
+            session.Until(() => session.Find("Board/UIObject/GoodsShowDropPopup(Clone)"), 10f, "dug");
+            Assert.Equal(power - 5, scene.CurrentPower);
+            Assert.Equal(2, ore.GetIntProperty(GoodsProperty.DIG_COUNT));
+            // The dig's effect plays for two seconds; then a tap drops what it gave.
+            session.Run(2.5f);
+            Assert.True(EngineLoop.Click(ViewOf(ore)));
+            session.Until(() => Goods.FilterByGoodsId(Pebble).Count == pebbles + 2, 10f, "the pebbles");
+
+            // A new crop is ripe: a tap harvests its sprout, and it grows again.
+            Gm(session, "ag 3401 1");
+            var crop = Goods.FilterByGoodsId(Cabbage).Single();
+            var sprouts = Goods.FilterByGoodsId(Sprout).Count;
+            session.Run(1f);
+            Assert.True(EngineLoop.Click(ViewOf(crop)));
+            session.Until(() => Goods.FilterByGoodsId(Sprout).Count == sprouts + 1, 10f, "the sprout");
+            Assert.Equal(1, crop.GetIntProperty(GoodsProperty.HARVESTED_TIMES));
+            Assert.True(crop.DropItems == null || crop.DropItems.IsEmpty());
         }
 
         private static GoodsEntity GoodsEntity(ulong entityId)

@@ -22,6 +22,8 @@ namespace Hotfix.Tests.Jobs
         private const int Castle = 3101;
         private const int CastleToken = 3201;
         private const int Hall = 9101;
+        private const int Foundation = 3501;
+        private const int Palace = 3601;
 
         [Fact]
         public void ACastleProducesCoinsThatATapCollectsAndTokensLevelItUp()
@@ -71,6 +73,30 @@ namespace Hotfix.Tests.Jobs
             session.Until(() => !session.Find(refresh), 10f, "the rest ended");
             Tap(session, castle.EntityId);
             session.Until(() => session.Find(send), 10f, "production offered again");
+        }
+
+        [Fact]
+        public void FourPalacesOnItsFoundationBuildTheCastle()
+        {
+            using var session = new GameSession();
+            session.LoginAsGuest();
+            Gm(session, "ag 3501 1");
+            Gm(session, "ag 3601 4");
+            var foundation = Goods.FilterByGoodsId(Foundation).Single();
+
+            // A tapped palace flies onto the foundation.
+            foreach (var palace in Goods.FilterByGoodsId(Palace).ToList())
+            {
+                Tap(session, palace.EntityId);
+                session.Until(() => !Goods.FilterByGoodsId(Palace).Contains(palace), 10f, "the palace placed");
+            }
+
+            // The fourth offers the build.
+            Assert.Equal(4, foundation.GetIntProperty(GoodsProperty.CASTLE_FOUNDATION_PALACE_COUNT));
+            session.Click("BuildPopup(Clone)/PanelBG/ButtonSend");
+            session.Until(() => Goods.FilterByGoodsId(Castle).Count == 1, 10f, "the castle");
+            Assert.Empty(Goods.FilterByGoodsId(Foundation));
+            Assert.Equal(2, Module<SceneModule>().GetCurrentSceneFreeWorkerCount());
         }
 
         [Fact]

@@ -38,8 +38,7 @@ namespace Hotfix.Tests.Jobs
             ReachLevel(session, 3);
             session.Until(() => session.Find(FoodButton), 10f, "food button");
 
-            // Three chef's hats merge into the chef, who takes the order the merge opens.
-            Gm(session, "ag 6001 3");
+            // The start board's three chef's hats merge into the chef, who takes the order the merge opens.
             Gm(session, "mg 3");
             var orders = Module<OrderModule>();
             var order = orders.GetOrderById(1);
@@ -82,7 +81,6 @@ namespace Hotfix.Tests.Jobs
             using var session = new GameSession();
             session.LoginAsGuest();
             ReachLevel(session, 4);
-            Gm(session, "ag 6001 3");
             Gm(session, "mg 3");
             Gm(session, "ag 8001 1");
             Tap(session, Goods.FilterByGoodsId(ExpBook).Single().EntityId);

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Net.Http;
 using Clientproto;
 using Facebook.Unity;
@@ -36,12 +37,12 @@ namespace Hotfix.Tests.Jobs
 
         /// <summary>
         /// A guest login, then the player is brought to level 3 through the GM console, where the
-        /// HUD's top buttons (mail, settings) unlock.
+        /// HUD's top buttons (mail, settings) unlock; then the console's further commands.
         /// </summary>
-        private static void LoginAtLevel3(GameSession session)
+        private static void LoginAtLevel3(GameSession session, params string[] more)
         {
             session.LoginAsGuest();
-            foreach (var command in new[] { "aexp 10", "aexp 20" })
+            foreach (var command in new[] { "aexp 10", "aexp 20" }.Concat(more))
             {
                 session.Click("HomeLayer(Clone)/SafeArea/ButtonGM");
                 Type(session, GmWindow + "/InputField", command);
@@ -192,6 +193,21 @@ namespace Hotfix.Tests.Jobs
 
             session.Until(() => GUIUtility.systemCopyBuffer == player.UID, 10f);
             Assert.Contains("TipDialog(Clone)/SafeArea/PanelBG/TextContent \"ID copied.\"", session.Screen);
+        }
+
+        [Fact]
+        public void TheAvatarIsChangedToAnotherCharacterOfTheIsland()
+        {
+            using var session = new GameSession();
+            // Three gardening gloves merge into the gardener (NpcConf_Npc 6201): his picture is unlocked.
+            LoginAtLevel3(session, "ag 6002 3", "mg 3");
+
+            session.Click(Hud + "ButtonSetting");
+            session.Click(Setting + "ButtonHeadBG");
+            session.Click("SettingIconDialog(Clone)/SafeArea/PanelBG/ScrollIcon/Viewport/Content/Item1");
+            session.Click("SettingIconDialog(Clone)/SafeArea/PanelBG/ButtonClose");
+            var player = Module<PlayerModule>();
+            session.Until(() => player.GetUserHeadId() == 6201, 10f, "the new head");
         }
 
         [Fact]

@@ -22,7 +22,7 @@ namespace Hotfix.Tests.Jobs
 
             var goods = Singleton<Engine.HotfixApp>.Instance().GetModuleManager().GetModule<GoodsModule>().GetAllGoods();
             // The start area's tiles with an initial item in FogConf_Tile.json.
-            Assert.Equal(16, goods.Count());
+            Assert.Equal(20, goods.Count());
             Assert.True(session.Find("Board/GoodsLayer/Goods(Clone)"));
             Assert.True(session.Find("MainHomePage(Clone)/PanelBG/PanelTop/ResourcesGold"));
             Assert.False(session.Find("LoginLayer(Clone)"));

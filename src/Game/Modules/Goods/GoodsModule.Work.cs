@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Cysharp.Threading.Tasks;
 using Game.Constant;
 using Hotfix.Common.Constant;
 using Hotfix.Common.Utils;
@@ -93,7 +94,9 @@ namespace Hotfix.Game.Modules.Goods
         }
 
         /// <summary>
-        /// Starts building the castle on a foundation that holds all its palaces.
+        /// Builds the castle on a foundation that holds all its palaces: the foundation shows no
+        /// countdown of its own, so its next goods (the castle) takes its place once the build popup
+        /// that started it is done (the next frame).
         /// </summary>
         public void StartBuildingCastle(GoodsEntity entity)
         {
@@ -104,6 +107,13 @@ namespace Hotfix.Game.Modules.Goods
             }
 
             StartBuild(entity);
+            CompleteCastleNextFrame(entity).Forget();
+        }
+
+        private async UniTaskVoid CompleteCastleNextFrame(GoodsEntity entity)
+        {
+            await UniTask.NextFrame();
+            BuildComplete(entity);
         }
 
         /// <summary>
