@@ -61,6 +61,23 @@ namespace Hotfix.Tests.Jobs
         }
 
         [Fact]
+        public void TheGoldPlusOpensTheCoinPageWhoseCoinsAreBoughtWithDiamonds()
+        {
+            using var session = LoginAtLevel(2);
+            var player = Module<PlayerModule>();
+            session.Click(Home + "PanelTop/ResourcesGold/Progress/Add");
+            session.Until(() => session.Find(ShopItems + "Item0/PurchaseButton"), 10f);
+            var diamond = player.Diamond;
+
+            // ShopConf_Shop 1: a coin sack for 5 diamonds, through the confirm window.
+            session.Click(ShopItems + "Item0/PurchaseButton");
+            session.Click("ShopConfirmWindow(Clone)/SafeArea/ImageBG/PurchaseButton");
+            session.Run(0.5f);
+            Assert.Equal(diamond - 5, player.Diamond);
+            Assert.Equal(1, Module<ShopModule>().MainShopItemDic[1][1].BuyTimes);
+        }
+
+        [Fact]
         public void DiamondsAreBoughtWithRealMoneyOnlyWhenTheStorePays()
         {
             using var session = LoginAtLevel(2);
