@@ -50,11 +50,8 @@ namespace Hotfix.Tests.Jobs
             session.Until(() => session.Screen.Contains("NotificationPanel(Clone)/TextMessage \"Reach level 2"), 5f);
             Assert.Equal(AreaState.Locked, areas.GetArea(102).State);
 
-            // The area also asks for the chef (FogConf_Fog UnlockNpc): the start board's three
-            // chef's hats merge into him.
-            Assert.True(UnityEngine.EngineLoop.Drag(ViewOf(Goods.GetGoodsByLocation(new UnityEngine.Vector2Int(0, 6))),
-                TileMarker(new UnityEngine.Vector2Int(3, 6))));
-            session.Until(() => Goods.FilterByGoodsId(6101).Count == 1, 10f, "the chef");
+            // The area also asks for the chef.
+            MergeTheChef(session);
 
             // The level reached: the fog turns to the key popup, whose send button waits for a key.
             GainALevel(session);

@@ -74,6 +74,17 @@ namespace Hotfix.Tests.Jobs
         }
 
         /// <summary>
+        /// The Meadow asks for the chef (FogConf_Fog UnlockNpc): the start board's three chef's hats
+        /// merge into him.
+        /// </summary>
+        public static void MergeTheChef(GameSession session)
+        {
+            Assert.True(EngineLoop.Drag(ViewOf(Goods.GetGoodsByLocation(new Vector2Int(0, 6))),
+                TileMarker(new Vector2Int(3, 6))));
+            session.Until(() => Goods.FilterByGoodsId(6101).Count == 1, 10f, "the chef");
+        }
+
+        /// <summary>
         /// Clicks an IAP buy button while the store stand-in answers unpaid: the failure is shown
         /// and nothing ships. Then the test itself lets the store pay, and the order ships.
         /// </summary>

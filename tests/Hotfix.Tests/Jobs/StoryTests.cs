@@ -117,6 +117,7 @@ namespace Hotfix.Tests.Jobs
                 session.Run(1f);
             }
 
+            MergeTheChef(session);
             Module<SceneModule>().AddSceneResources(ResourceType.Key, 1);
             session.Click("KeyPopup(Clone)/PanelBG/ButtonSend");
             Shown("AreaActivePanel(Clone)");
