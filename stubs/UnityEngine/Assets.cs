@@ -1,6 +1,7 @@
 // Stand-in for Unity's assets and Resources: every asset is a blank placeholder (Sprite, Material, AudioClip,
 // AnimationClip, Shader ids). Resources.Load of a prefab gives a placeholder GameObject named after the file
-// whose Transform.Find creates missing children and GetComponent adds missing components.
+// whose Transform.Find creates missing children and GetComponent adds missing components (a SpriteRenderer drawing
+// a blank sprite named after the file, as the prefab's own art).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -42,11 +43,11 @@ namespace UnityEngine
         {
             if (type == typeof(GameObject) || type == typeof(Object))
             {
-                return new GameObject(name, true, true, true);
+                return new GameObject(name, true, true, true) { m_AssetName = name };
             }
             if (typeof(Component).IsAssignableFrom(type))
             {
-                return new GameObject(name, true, true, true).GetComponent(type);
+                return new GameObject(name, true, true, true) { m_AssetName = name }.GetComponent(type);
             }
             if (type.IsAbstract || !typeof(Object).IsAssignableFrom(type))
             {

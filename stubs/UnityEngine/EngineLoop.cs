@@ -1,8 +1,9 @@
 // The engine stand-in's driver (not Unity API): one main thread, a SynchronizationContext that posts to the loop,
 // frames run by Step (Time, Start, Update, LateUpdate, OnFrame hooks, posted actions, deferred Destroy), application
-// focus/pause/quit, and input/screen helpers (Click, Drag, DumpScreen) for hosts and tests.
+// focus/pause/quit, and input/screen helpers (Click, Press, Drag, Type, DumpScreen) for hosts and tests.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using System.Threading;
 using UnityEngine.EventSystems;
@@ -337,22 +338,55 @@ namespace UnityEngine
 
         // ---- input and screen ----
 
+        // Paths name objects as the screen prints them: the first of same-named active siblings by its name, the
+        // others as "Name#2", "Name#3"... A plain name also matches any of its same-named siblings.
+        private static string PrintedName(Transform t, List<Transform> siblings)
+        {
+            int nth = 0;
+            foreach (var s in siblings)
+            {
+                if (s.name == t.name && s.gameObject.activeInHierarchy)
+                {
+                    nth++;
+                }
+                if (s == t)
+                {
+                    break;
+                }
+            }
+            return nth <= 1 ? t.name : t.name + "#" + nth;
+        }
+
+        private static bool NameMatches(Transform t, List<Transform> siblings, string part)
+        {
+            return t.name == part || (part.StartsWith(t.name + "#") && PrintedName(t, siblings) == part);
+        }
+
+        private static List<Transform> RootTransforms()
+        {
+            var roots = new List<Transform>();
+            foreach (var root in s_Roots.ToArray())
+            {
+                roots.Add(root.transform);
+            }
+            return roots;
+        }
+
         private static GameObject FindActive(string path)
         {
             if (string.IsNullOrEmpty(path))
             {
                 return null;
             }
-            path = path.Trim().Trim('/');
-            int slash = path.IndexOf('/');
-            string rootName = slash < 0 ? path : path.Substring(0, slash);
-            foreach (var root in s_Roots.ToArray())
+            var parts = path.Trim().Trim('/').Split('/');
+            var roots = RootTransforms();
+            foreach (var root in roots)
             {
-                if (root.name != rootName || !root.activeInHierarchy)
+                if (!root.gameObject.activeInHierarchy || !NameMatches(root, roots, parts[0]))
                 {
                     continue;
                 }
-                var found = slash < 0 ? root : FindActiveChild(root.transform, path.Substring(slash + 1).Split('/'), 0);
+                var found = FindActiveChild(root, parts, 1);
                 if (found != null)
                 {
                     return found;
@@ -361,21 +395,21 @@ namespace UnityEngine
             // Else the path is the end of an object's path ("SafeArea/PlayBtn"): the last such active object in
             // hierarchy order, the one drawn on top, is taken.
             GameObject last = null;
-            foreach (var root in s_Roots.ToArray())
+            foreach (var root in roots)
             {
-                if (root.activeInHierarchy)
+                if (root.gameObject.activeInHierarchy)
                 {
-                    FindActiveEnd(root.transform, path.Split('/'), ref last);
+                    FindActiveEnd(root, roots, parts, ref last);
                 }
             }
             return last;
         }
 
-        private static void FindActiveEnd(Transform t, string[] parts, ref GameObject last)
+        private static void FindActiveEnd(Transform t, List<Transform> roots, string[] parts, ref GameObject last)
         {
             var at = t;
             int i = parts.Length - 1;
-            while (i >= 0 && at != null && at.name == parts[i])
+            while (i >= 0 && at != null && NameMatches(at, at.parent != null ? at.parent.m_Children : roots, parts[i]))
             {
                 at = at.parent;
                 i--;
@@ -388,7 +422,7 @@ namespace UnityEngine
             {
                 if (child.gameObject.activeInHierarchy)
                 {
-                    FindActiveEnd(child, parts, ref last);
+                    FindActiveEnd(child, roots, parts, ref last);
                 }
             }
         }
@@ -401,7 +435,7 @@ namespace UnityEngine
             }
             foreach (var child in t.m_Children.ToArray())
             {
-                if (child.name == parts[index] && child.gameObject.activeInHierarchy)
+                if (child.gameObject.activeInHierarchy && NameMatches(child, t.m_Children, parts[index]))
                 {
                     var found = FindActiveChild(child, parts, index + 1);
                     if (found != null)
@@ -434,6 +468,23 @@ namespace UnityEngine
         // The same on a given object (one of several with the same path); false if it is null or inactive.
         public static bool Click(GameObject go)
         {
+            return Pointer(go, null, true);
+        }
+
+        // A press held in place: pointer down, then hold (which runs frames on the caller's clock, long enough for
+        // long-press handlers), then pointer up; a held press is no tap, so no click follows.
+        public static bool Press(string path, Action hold)
+        {
+            return Press(FindActive(path), hold);
+        }
+
+        public static bool Press(GameObject go, Action hold)
+        {
+            return Pointer(go, hold, false);
+        }
+
+        private static bool Pointer(GameObject go, Action hold, bool click)
+        {
             if (go == null || !go.activeInHierarchy)
             {
                 return false;
@@ -448,10 +499,11 @@ namespace UnityEngine
             };
             var down = ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerDownHandler);
             data.pointerPress = down;
+            hold?.Invoke();
             var up = ExecuteEvents.ExecuteHierarchy(down ?? go, data, ExecuteEvents.pointerUpHandler);
-            var click = ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerClickHandler);
+            var clicked = click ? ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerClickHandler) : null;
             data.pointerPress = null;
-            return down != null || up != null || click != null;
+            return down != null || up != null || clicked != null;
         }
 
         // Pointer down on the first object, begin drag, five drag steps to the second object's position, pointer up,
@@ -464,11 +516,22 @@ namespace UnityEngine
         // The same between given objects; false if either is null or inactive.
         public static bool Drag(GameObject from, GameObject to)
         {
-            if (from == null || to == null || !from.activeInHierarchy || !to.activeInHierarchy)
+            return to != null && to.activeInHierarchy && Drag(from, ScreenPos(to), to);
+        }
+
+        // The same onto a point (a world position, as the screen prints them), such as an empty tile: no drop.
+        public static bool Drag(string fromPath, Vector2 end)
+        {
+            return Drag(FindActive(fromPath), end, null);
+        }
+
+        private static bool Drag(GameObject from, Vector2 end, GameObject to)
+        {
+            if (from == null || !from.activeInHierarchy)
             {
                 return false;
             }
-            Vector2 start = ScreenPos(from), end = ScreenPos(to);
+            Vector2 start = ScreenPos(from);
             var data = new PointerEventData(EventSystem.current)
             {
                 position = start,
@@ -487,7 +550,7 @@ namespace UnityEngine
                 data.position = p;
                 var under = i == steps ? to : from;
                 data.pointerEnter = under;
-                data.pointerCurrentRaycast = i == steps ? Hit(to, p) : new RaycastResult { gameObject = from, worldPosition = p, screenPosition = p };
+                data.pointerCurrentRaycast = under == to && to != null ? Hit(to, p) : new RaycastResult { gameObject = under, worldPosition = p, screenPosition = p };
                 var handled = ExecuteEvents.ExecuteHierarchy(data.pointerDrag ?? from, data, ExecuteEvents.dragHandler);
                 if (data.pointerDrag == null)
                 {
@@ -495,7 +558,7 @@ namespace UnityEngine
                 }
             }
             ExecuteEvents.ExecuteHierarchy(data.pointerPress ?? from, data, ExecuteEvents.pointerUpHandler);
-            var dropped = ExecuteEvents.ExecuteHierarchy(to, data, ExecuteEvents.dropHandler);
+            var dropped = to != null ? ExecuteEvents.ExecuteHierarchy(to, data, ExecuteEvents.dropHandler) : null;
             data.dragging = false;
             var dragged = data.pointerDrag;
             if (dragged != null)
@@ -507,19 +570,37 @@ namespace UnityEngine
             return dragged != null || dropped != null;
         }
 
-        // The active scene hierarchy, one full path per line, with "text" where a component shows text.
+        // The player types into the active, interactable input field at the path and leaves it: the text is set
+        // (onValueChanged), then the edit ends (onEndEdit). False if there is no such field.
+        public static bool Type(string path, string text)
+        {
+            var go = FindActive(path);
+            var field = go != null ? go.GetComponentNoAdd(typeof(UI.InputField)) as UI.InputField : null;
+            if (field == null || !field.enabled || !field.IsInteractable())
+            {
+                return false;
+            }
+            field.text = text;
+            field.onEndEdit.Invoke(field.text);
+            return true;
+        }
+
+        // The active scene hierarchy, one path a line (same-named siblings told apart as paths name them), with
+        // "text" where a component shows text, then [sprite] for each drawn sprite and where the object stands.
         public static string DumpScreen()
         {
             var sb = new StringBuilder();
-            foreach (var root in s_Roots.ToArray())
+            var roots = RootTransforms();
+            foreach (var root in roots)
             {
-                Dump(root, root.name, sb);
+                Dump(root, PrintedName(root, roots), sb);
             }
             return sb.ToString();
         }
 
-        private static void Dump(GameObject go, string path, StringBuilder sb)
+        private static void Dump(Transform t, string path, StringBuilder sb)
         {
+            var go = t.gameObject;
             if (!go.activeInHierarchy)
             {
                 return;
@@ -528,9 +609,9 @@ namespace UnityEngine
             foreach (var c in go.m_Components)
             {
                 string text = null;
-                if (c is UI.Text t && t.enabled)
+                if (c is UI.Text tx && tx.enabled)
                 {
-                    text = t.text;
+                    text = tx.text;
                 }
                 else if (c is UI.InputField f && f.enabled)
                 {
@@ -541,10 +622,26 @@ namespace UnityEngine
                     sb.Append(" \"").Append(text.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\n", "\\n")).Append('"');
                 }
             }
-            sb.Append('\n');
-            foreach (var child in go.transform.m_Children.ToArray())
+            bool drawn = false;
+            foreach (var c in go.m_Components)
             {
-                Dump(child.gameObject, path + "/" + child.name, sb);
+                var sprite = c is SpriteRenderer r && r.enabled ? r.sprite : c is UI.Image i && i.enabled ? i.sprite : null;
+                if (sprite != null)
+                {
+                    sb.Append(drawn ? ", " : " [").Append(sprite.name);
+                    drawn = true;
+                }
+            }
+            if (drawn)
+            {
+                var p = ScreenPos(go);
+                sb.Append("] at ").Append(p.x.ToString("0.##", CultureInfo.InvariantCulture)).Append(' ')
+                    .Append(p.y.ToString("0.##", CultureInfo.InvariantCulture));
+            }
+            sb.Append('\n');
+            foreach (var child in t.m_Children.ToArray())
+            {
+                Dump(child, path + "/" + PrintedName(child, t.m_Children), sb);
             }
         }
     }

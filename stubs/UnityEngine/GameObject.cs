@@ -11,6 +11,7 @@ namespace UnityEngine
         internal bool m_ActiveSelf = true;
         internal bool m_IsAsset;        // a loaded prefab: not in the scene, no callbacks
         internal bool m_Placeholder;    // a blank loaded asset (or its copy): Find creates, GetComponent adds
+        internal string m_AssetName;    // a placeholder's asset file name: an added SpriteRenderer draws a blank sprite of it
         internal int m_SceneHandle;     // the scene of a top-level object (SceneManager)
 
         public int layer;
@@ -159,6 +160,10 @@ namespace UnityEngine
             if (c == null && CanAdd(type))
             {
                 c = AddComponent(type);
+                if (c is SpriteRenderer r && m_AssetName != null)
+                {
+                    r.sprite = Resources.Load<Sprite>(m_AssetName);
+                }
             }
             return c;
         }

@@ -167,7 +167,7 @@ namespace UnityEngine
                     {
                         return null;
                     }
-                    var go = new GameObject(part, true, t.gameObject.m_IsAsset, true);
+                    var go = new GameObject(part, true, t.gameObject.m_IsAsset, true) { m_AssetName = t.gameObject.m_AssetName };
                     next = go.transform;
                     next.SetParent(t, false);
                 }

@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Game;
 using Hotfix.Engine;
@@ -69,6 +70,11 @@ namespace Hotfix.Tests
             Until(() => EngineLoop.Drag(from, to), seconds, "drag " + from + " " + to);
         }
 
+        public void Type(string path, string text, float seconds = 30f)
+        {
+            Until(() => EngineLoop.Type(path, text), seconds, "type " + path);
+        }
+
         public void Run(float seconds)
         {
             EngineLoop.RunFor(seconds, Step);
@@ -77,16 +83,19 @@ namespace Hotfix.Tests
         public string Screen => EngineLoop.DumpScreen();
 
         /// <summary>
-        /// True when an active object's path ends with the given one.
+        /// True when an active object's path ends with the given one (same-named siblings' "#2"... aside).
         /// </summary>
         public bool Find(string pathEnd)
         {
             foreach (var line in Screen.Split('\n'))
             {
-                var path = line.Split(" \"")[0].TrimEnd();
-                if (path == pathEnd || path.EndsWith("/" + pathEnd))
+                var printed = line.Split(" \"")[0].Split(" [")[0].TrimEnd();
+                foreach (var path in new[] { printed, Regex.Replace(printed, "#[0-9]+(?=/|$)", "") })
                 {
-                    return true;
+                    if (path == pathEnd || path.EndsWith("/" + pathEnd))
+                    {
+                        return true;
+                    }
                 }
             }
             return false;

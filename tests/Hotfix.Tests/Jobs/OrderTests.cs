@@ -136,6 +136,8 @@ namespace Hotfix.Tests.Jobs
             GoodsMovement view = null;
             session.Until(() => (view = GameObject.Find("Board/GoodsLayer").GetComponentsInChildren<GoodsMovement>()
                 .SingleOrDefault(m => m.EntityId == entityId)) != null, 10f, "the view of goods " + entityId);
+            // The player taps it once it has appeared (its content's assets load over some frames).
+            session.Run(1f);
             Assert.True(EngineLoop.Click(view.gameObject));
         }
     }
