@@ -1,7 +1,8 @@
 // Replacement for vFrame's vFrame.UI.UIButtonGroup: tab-like buttons of which one is selected. The buttons are
-// the ones added with AddButtonToGroup (at their index) or, until one is added, the UIButtons of the direct
-// children. Clicking another button, or SelectIndex, selects it and raises onSelectedChanged; setting
-// SelectedIndex only moves the selection.
+// the ones added with AddButtonToGroup (at their index) or, until one is added, the direct children in order (a
+// child without a UIButton, such as a tab the code binds as a plain object, is clicked through the group).
+// Clicking another button, or SelectIndex, selects it and raises onSelectedChanged; setting SelectedIndex only
+// moves the selection.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
@@ -9,7 +10,7 @@ using UnityEngine.EventSystems;
 
 namespace vFrame.UI
 {
-    public class UIButtonGroup : UIBehaviour
+    public class UIButtonGroup : UIBehaviour, IPointerClickHandler
     {
         public class SelectedChangedEvent : UnityEvent<int>
         {
@@ -82,6 +83,28 @@ namespace vFrame.UI
 
         internal void OnButtonClicked(UIButton button)
         {
+            Select(button.transform);
+        }
+
+        /// <summary>
+        /// A click on a child that has no UIButton of its own selects that child.
+        /// </summary>
+        public void OnPointerClick(PointerEventData eventData)
+        {
+            var child = eventData.pointerEnter ? eventData.pointerEnter.transform : null;
+            while (child && child.parent != transform)
+            {
+                child = child.parent;
+            }
+
+            if (child)
+            {
+                Select(child);
+            }
+        }
+
+        private void Select(Transform button)
+        {
             var index = GetButtons().IndexOf(button);
             if (index >= 0 && index != _selectedIndex)
             {
@@ -89,20 +112,22 @@ namespace vFrame.UI
             }
         }
 
-        private List<UIButton> GetButtons()
+        private List<Transform> GetButtons()
         {
+            var buttons = new List<Transform>();
             if (_useAdded)
             {
-                return _added;
+                foreach (var button in _added)
+                {
+                    buttons.Add(button ? button.transform : null);
+                }
+
+                return buttons;
             }
 
-            var buttons = new List<UIButton>();
             for (var i = 0; i < transform.childCount; i++)
             {
-                if (transform.GetChild(i).TryGetComponent<UIButton>(out var button))
-                {
-                    buttons.Add(button);
-                }
+                buttons.Add(transform.GetChild(i));
             }
 
             return buttons;
@@ -113,9 +138,9 @@ namespace vFrame.UI
             var buttons = GetButtons();
             for (var i = 0; i < buttons.Count; i++)
             {
-                if (buttons[i])
+                if (buttons[i] && buttons[i].TryGetComponent<UIButton>(out var button))
                 {
-                    buttons[i].Selected = i == _selectedIndex;
+                    button.Selected = i == _selectedIndex;
                 }
             }
         }

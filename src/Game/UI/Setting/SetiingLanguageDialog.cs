@@ -19,6 +19,8 @@ namespace Hotfix.Game.UI.Setting
 
         [Component("SafeArea/PanelBG/GroupLanguage")]
         public UIButtonGroup ButtonGroup;
+        [Hotfix.Engine.UI.Attributes.GameObject("SafeArea/PanelBG/GroupLanguage/Language${range}", 0, 3)]
+        public System.Collections.Generic.List<UnityEngine.GameObject> LanguageButtons; // in LanguageType order
 
         private bool _isClickClose;
 

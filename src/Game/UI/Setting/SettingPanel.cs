@@ -74,6 +74,8 @@ namespace Hotfix.Game.UI.Setting
 
         [Component("SafeArea/ImageBG")]
         public vFrame.UI.UIButtonGroup SettingGroup;
+        [GameObject("SafeArea/ImageBG/Tab${range}", 0, 1)]
+        public List<GameObject> SettingTabs; // the group's tabs: settings, community
 
         [SubView("SafeArea/Community/ScrollView/Viewport/Content")]
         public UILayoutGroup<CommunityItem> CommunityGroup;
