@@ -1,5 +1,5 @@
-// Stand-in for the Facebook SDK (Facebook.Unity): no network. Init succeeds on the next frame; a login
-// answers "cancelled, not logged in" unless a test has set FB.StandInLoginToken (stand-in's own member).
+// Stand-in for the Facebook SDK (Facebook.Unity): no network. Init succeeds on the next frame; a login signs the
+// player in on the next frame with a stand-in account of this device (there is no sign-in dialog to cancel).
 using System.Collections.Generic;
 using Cysharp.Threading.Tasks;
 
@@ -32,9 +32,6 @@ namespace Facebook.Unity
 
     public static class FB
     {
-        /// <summary>Stand-in's own: when set, the next login succeeds with this token.</summary>
-        public static AccessToken StandInLoginToken { get; set; }
-
         public static string AppId { get; } = "stand-in-facebook-app";
         public static bool IsInitialized { get; private set; }
         public static bool IsLoggedIn => AccessToken.CurrentAccessToken != null;
@@ -57,8 +54,9 @@ namespace Facebook.Unity
         {
             Later(() =>
             {
-                AccessToken.CurrentAccessToken = StandInLoginToken;
-                callback?.Invoke(new LoginResult(StandInLoginToken));
+                var device = UnityEngine.SystemInfo.deviceUniqueIdentifier;
+                AccessToken.CurrentAccessToken = new AccessToken("stand-in-token-" + device, "fb-" + device);
+                callback?.Invoke(new LoginResult(AccessToken.CurrentAccessToken));
             }).Forget();
         }
 

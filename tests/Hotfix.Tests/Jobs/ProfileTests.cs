@@ -4,18 +4,14 @@ using Clientproto;
 using Facebook.Unity;
 using Game;
 using Game.Common;
-using Game.Constant;
-using Game.Scenes;
 using Google.Protobuf;
 using Hotfix.Common.Constant;
-using Hotfix.Game.Modules.Goods;
 using Hotfix.Game.Modules.Login;
 using Hotfix.Game.Modules.Mail;
 using Hotfix.Game.Modules.Player;
 using Hotfix.Game.Modules.Praise;
 using Hotfix.Game.Modules.Setting;
 using UnityEngine;
-using vFrame.UI;
 using Xunit;
 using static Hotfix.Tests.Jobs.JobSteps;
 
@@ -44,51 +40,12 @@ namespace Hotfix.Tests.Jobs
             foreach (var command in new[] { "aexp 10", "aexp 20" })
             {
                 session.Click("HomeLayer(Clone)/SafeArea/ButtonGM");
-                Type(session, GmWindow + "/InputField", command);
+                session.Type(GmWindow + "/InputField", command);
                 session.Click(GmWindow + "/InputField/ButtonSend");
                 session.Click(GmWindow + "/ButtonBack");
             }
 
             session.Until(() => session.Find(Hud + "ButtonSetting"), 30f, "top buttons");
-        }
-
-        /// <summary>
-        /// The player types into an input field and leaves it.
-        /// </summary>
-        private static void Type(GameSession session, string pathEnd, string text)
-        {
-            session.Until(() => session.Find(pathEnd), 30f, "find " + pathEnd);
-            UIInputField field = null;
-            foreach (var line in session.Screen.Split('\n'))
-            {
-                var path = line.Split(" \"")[0].TrimEnd();
-                if (path.EndsWith("/" + pathEnd))
-                {
-                    field = GameObject.Find(path).GetComponent<UIInputField>();
-                    break;
-                }
-            }
-
-            field.text = text;
-            field.onEndEdit.Invoke(text);
-        }
-
-        /// <summary>
-        /// The player taps the tab of the given index in a button group (the blank prefab has no tab
-        /// buttons to click).
-        /// </summary>
-        private static void Select(GameSession session, string pathEnd, int index)
-        {
-            session.Until(() => session.Find(pathEnd), 30f, "find " + pathEnd);
-            foreach (var line in session.Screen.Split('\n'))
-            {
-                var path = line.Split(" \"")[0].TrimEnd();
-                if (path.EndsWith("/" + pathEnd))
-                {
-                    GameObject.Find(path).GetComponent<UIButtonGroup>().onSelectedChanged.Invoke(index);
-                    return;
-                }
-            }
         }
 
         /// <summary>
@@ -111,7 +68,6 @@ namespace Hotfix.Tests.Jobs
         public void AFacebookLoginFromTheOtherWaysReachesTheHomeIsland()
         {
             using var session = new GameSession();
-            FB.StandInLoginToken = new AccessToken("fb-token", "fb-user-1");
             try
             {
                 session.Click("SafeArea/AndroidLoginPannel/OtherLogin");
@@ -120,12 +76,11 @@ namespace Hotfix.Tests.Jobs
 
                 var login = Module<LoginModule>();
                 Assert.True(login.IsThirdLogin());
-                Assert.Equal("fb-user-1", login.GetThirdUserId());
+                Assert.Equal(AccessToken.CurrentAccessToken.UserId, login.GetThirdUserId());
                 Assert.Equal(CLoginWay.FACEBOOK, LoginModule.GetLoginWayInStorage());
             }
             finally
             {
-                FB.StandInLoginToken = null;
                 FB.LogOut();
             }
         }
@@ -159,12 +114,7 @@ namespace Hotfix.Tests.Jobs
             var player = Module<PlayerModule>();
 
             // A twig moved next to the other two merges the three into a plank (CommentConf_Comment 1).
-            var goods = Module<GoodsModule>();
-            var twig = goods.GetGoodsByLocation(new Vector2Int(1, 1));
-            var dispatcher = GameApp.Instance().GetEventDispatcher();
-            dispatcher.DispatchEvent((int)EventIdDef.GoodsViewMovingBegin, new GoodsViewMovingContext(twig, new Vector2Int(1, 1)));
-            dispatcher.DispatchEvent((int)EventIdDef.GoodsViewMoving, new GoodsViewMovingContext(twig, new Vector2Int(2, 2)));
-            dispatcher.DispatchEvent((int)EventIdDef.GoodsViewMovingEnd, twig);
+            Assert.True(EngineLoop.Drag(ViewOf(Goods.GetGoodsByLocation(new Vector2Int(1, 1))), TileMarker(new Vector2Int(2, 2))));
 
             session.Click("PraiseDialog(Clone)/SafeArea/ButtonScore");
             session.Until(() => !session.Find("PraiseDialog(Clone)"), 10f);
@@ -185,7 +135,7 @@ namespace Hotfix.Tests.Jobs
             LoginAtLevel3(session);
 
             session.Click(Hud + "ButtonSetting");
-            Type(session, Setting + "InputName", "Captain Nemo of the Nautilus");
+            session.Type(Setting + "InputName", "Captain Nemo of the Nautilus");
             var player = Module<PlayerModule>();
             session.Until(() => player.GetUserName() == "Captain Nemo", 10f);
             session.Click(Setting + "InputId/ButtonCopy");
@@ -219,7 +169,7 @@ namespace Hotfix.Tests.Jobs
             session.Click(Setting + "ButtonLanguage");
             try
             {
-                Select(session, "SettingLanguageDialog(Clone)/SafeArea/PanelBG/GroupLanguage", (int)LanguageType.ChineseSimplified);
+                session.Click("SettingLanguageDialog(Clone)/SafeArea/PanelBG/GroupLanguage/Language" + (int)LanguageType.ChineseSimplified);
                 Assert.Equal(LanguageType.ChineseSimplified, settings.GetCurrentLanguage());
                 Assert.Contains("/ButtonLanguage/Text \"简体中文\"", session.Screen);
                 session.Click("SettingLanguageDialog(Clone)/SafeArea/PanelBG/ButtonClose");
@@ -231,7 +181,7 @@ namespace Hotfix.Tests.Jobs
             }
 
             // The second tab: the community links.
-            Select(session, "SettingPanel(Clone)/SafeArea/ImageBG", 1);
+            session.Click("SettingPanel(Clone)/SafeArea/ImageBG/Tab1");
             session.Click("SettingPanel(Clone)/SafeArea/Community/ScrollView/Viewport/Content/Item0/ButtonGo");
             Assert.Contains(Application.StandInOpenedUrls, u => u.EndsWith("/community"));
         }
@@ -241,7 +191,6 @@ namespace Hotfix.Tests.Jobs
         {
             using var session = new GameSession();
             LoginAtLevel3(session);
-            FB.StandInLoginToken = new AccessToken("fb-token", "fb-user-2");
             try
             {
                 session.Click(Hud + "ButtonSetting");
@@ -258,7 +207,6 @@ namespace Hotfix.Tests.Jobs
             }
             finally
             {
-                FB.StandInLoginToken = null;
                 FB.LogOut();
             }
         }
@@ -275,7 +223,7 @@ namespace Hotfix.Tests.Jobs
 
             session.Click(Hud + "ButtonSetting");
             session.Click("SettingPanel(Clone)/SafeArea/Setting/ButtonInviteCode");
-            Type(session, "InviteCodeDialog(Clone)/SafeArea/PanelBG/InputField", code);
+            session.Type("InviteCodeDialog(Clone)/SafeArea/PanelBG/InputField", code);
             session.Click("InviteCodeDialog(Clone)/SafeArea/PanelBG/ExchangeButton");
 
             session.Until(() => player.Gold == gold + 100, 10f);
