@@ -260,8 +260,8 @@ namespace GameServer
         public int TileCount => _tiles.Count;
 
         /// <summary>
-        /// Level 1, full stamina, the scene's workers, and the areas without a level limit
-        /// activated, with their cells open and their initial goods placed (indices after
+        /// Level 1, full stamina, the energy shop's free gift, the scene's workers, and the areas
+        /// without a level limit activated, with their cells open and their initial goods placed (indices after
         /// itemIndex, which is moved on). Other areas stay locked: the client builds them from
         /// the same tables when they open.
         /// </summary>
@@ -283,7 +283,7 @@ namespace GameServer
                 DayTask = new DayTask(),
                 GameTaskData = new GameTaskData(),
                 ShopData = new ShopData(),
-                ActionShop = new ActionShop(),
+                ActionShop = new ActionShop { HighActionFreeFlag = true },
                 Sprite = new Sprite(),
                 ViceIsland = new ViceIsland()
             };

@@ -1,9 +1,11 @@
 using System;
 using System.Linq;
 using Hotfix.Common.Constant;
+using Hotfix.Game.Modules.ManualShop;
 using Hotfix.Game.Modules.Pay;
 using Hotfix.Game.Modules.Player;
 using Hotfix.Game.Modules.Scene;
+using UnityEngine;
 using UnityEngine.Purchasing;
 using Xunit;
 using static Hotfix.Tests.Jobs.JobSteps;
@@ -123,16 +125,24 @@ namespace Hotfix.Tests.Jobs
         }
 
         [Fact]
-        public void TheEnergyShopSellsEnergyForCoinsAndGivesItForAnAd()
+        public void TheEnergyShopGivesTheNewPlayerItsFreeGiftThenSellsEnergyForCoinsAndGivesItForAnAd()
         {
             using var session = LoginAtLevel(3);
             var scene = Module<SceneModule>();
             var player = Module<PlayerModule>();
             const string items = "ManualShopPanel(Clone)/SafeArea/ImageBG/PageContainer/ShopPage/Scroll View/Viewport/ObjectGroup/";
-            session.Click(Home + "PanelTop/Head/ResourcesPower/Progress/Add");
+            var gold = player.Gold;
+
+            // Out of energy, felling the oak opens the new player's shop: its free gift only, 20 and 10 more.
+            Gm(session, "sup " + scene.CurrentPower);
+            Assert.True(EngineLoop.Click(ViewOf(Goods.GetGoodsByLocation(new Vector2Int(5, 4)))));
+            session.Click("FellingTreePopup(Clone)/PanelBG/ButtonFelling");
+            session.Click(items + "Item0/GiftContent(Clone)/NormalContent/PurchaseButton");
+            session.Until(() => scene.CurrentPower == 30, 10f);
+            Assert.Equal(gold, player.Gold);
+            Assert.Equal(ManualShopStateType.Normal, Module<ManualShopModule>().GetShopState());
             session.Until(() => session.Find(items + "Item1/GiftContent(Clone)/NormalContent/PurchaseButton"), 10f);
             var power = scene.CurrentPower;
-            var gold = player.Gold;
 
             // The energy gift: 50 energy and 10 more for 10 coins (SpiritConf_Spirit).
             session.Click(items + "Item1/GiftContent(Clone)/NormalContent/PurchaseButton");
