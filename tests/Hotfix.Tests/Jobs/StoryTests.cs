@@ -102,6 +102,20 @@ namespace Hotfix.Tests.Jobs
             Assert.Equal(gold + 2, player.Gold);
         }
 
+        [Fact]
+        public void AGoodsHeldDownShowsItsChainInTheAlbumInfoAndIsNotTapped()
+        {
+            using var session = new GameSession();
+            session.LoginAsGuest();
+            var twig = Goods.GetGoodsByLocation(new Vector2Int(1, 1));
+
+            Assert.True(EngineLoop.Press(ViewOf(twig), () => session.Run(1f)));
+            session.Until(() => session.Find("PhotoGoodsInfoDialog(Clone)/SafeArea/GoodsInfo"), 10f);
+            Assert.Contains("/Item1/GoodsItem/ItemIcon/Container/GoodsIcon(Clone)/IconMask/ImageIcon [1002]", session.Screen);
+            // A held press is no tap: the twig is not collected.
+            Assert.Equal(twig, Goods.GetGoodsByLocation(new Vector2Int(1, 1)));
+        }
+
         /// <summary>
         /// Closes the dialogs that queue up on their own (new task, level up) until the condition holds.
         /// </summary>
