@@ -1,4 +1,5 @@
 using Game.Constant;
+using Game.Scenes.Tiles;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
@@ -8,7 +9,7 @@ namespace Game.Scenes
     /// A HUD button whose drag brings a tool (DragName: "Shovel", "Sell") onto the board: the drag
     /// raises OnDragSpawningStart when it starts, OnDragSpawningMoving as the pointer moves and
     /// OnDragSpawningEnd when it is let go, each with a DragSpawningContext (the pointer's point in
-    /// the goods layer, where the tool stands as a goods does, and the tile under it).
+    /// the goods layer and the tile that holds it).
     /// </summary>
     public class DragSpawning : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
     {
@@ -56,7 +57,7 @@ namespace Game.Scenes
 
             var point = GoodsMovement.PointerLocalPosition(eventData, _goodsLayer);
             GameApp.Instance().GetEventDispatcher().DispatchEvent(eventId,
-                new DragSpawningContext(DragName, point, GoodsMovement.LocationOf(point)));
+                new DragSpawningContext(DragName, point, TilesUtils.PositionToTileLocation(point)));
         }
     }
 }

@@ -247,7 +247,9 @@ namespace Hotfix.Tests.Jobs
             var plank = new Vector2Int(4, 1);
             TileMarker(plank);
 
-            session.Drag("MainHomePage(Clone)/" + tools + "ButtonShovel", "GoodsLayer/TileMarker");
+            // The tool is let go where the goods' picture is drawn, as a player points at it.
+            Vector2 Picture(Vector2Int location) => ViewOf(Goods.GetGoodsByLocation(location)).transform.Find("Content").position;
+            session.Until(() => EngineLoop.Drag("MainHomePage(Clone)/" + tools + "ButtonShovel", Picture(plank)), 10f, "the shovel drag");
             session.Click(confirm);
             session.Until(() => Goods.GetGoodsByLocation(plank) == 0, 10f, "the plank removed");
             session.Run(1f);
@@ -262,8 +264,7 @@ namespace Hotfix.Tests.Jobs
             IslandTests.TravelToTheSideIsland(session);
             var gold = Module<PlayerModule>().Gold;
             var twig = new Vector2Int(1, 1);
-            TileMarker(twig);
-            session.Drag("MysteryHomePage(Clone)/" + tools + "ButtonSell", "GoodsLayer/TileMarker");
+            session.Until(() => EngineLoop.Drag("MysteryHomePage(Clone)/" + tools + "ButtonSell", Picture(twig)), 10f, "the sell drag");
             session.Click(confirm);
             session.Until(() => Goods.GetGoodsByLocation(twig) == 0, 10f, "the twig sold");
             Assert.Equal(gold + 1, Module<PlayerModule>().Gold);
