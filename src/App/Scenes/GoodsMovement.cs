@@ -138,7 +138,7 @@ namespace Game.Scenes
         /// <summary>
         /// The tile under the goods: the one whose centre is nearest to the goods' own centre.
         /// </summary>
-        internal static Vector2Int LocationOf(Vector3 localPosition)
+        private static Vector2Int LocationOf(Vector3 localPosition)
         {
             var centerOffset = TilesUtils.GetTileCenter(Vector2Int.zero) - TilesUtils.GetTileOrigin(Vector2Int.zero);
             return TilesUtils.PositionToTileLocation((Vector2)localPosition + centerOffset);

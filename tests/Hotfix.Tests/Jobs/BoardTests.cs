@@ -261,7 +261,7 @@ namespace Hotfix.Tests.Jobs
             Assert.False(session.Find("GoodsLayer/EffShovel(Clone)"));
 
             // The side island's twigs sell for a coin (GoodsConf_Goods 1001: ExChange 2_1).
-            IslandTests.TravelToTheSideIsland(session);
+            TravelToTheSideIsland(session);
             var gold = Module<PlayerModule>().Gold;
             var twig = new Vector2Int(1, 1);
             session.Until(() => EngineLoop.Drag("MysteryHomePage(Clone)/" + tools + "ButtonSell", Picture(twig)), 10f, "the sell drag");

@@ -123,17 +123,5 @@ namespace Hotfix.Tests.Jobs
             Assert.Equal(8, maintain.GetMaintainPoint());
             Assert.Equal(10, maintain.GetMaintainPointMax());
         }
-
-        internal static void TravelToTheSideIsland(GameSession session)
-        {
-            var scene = Module<SceneModule>();
-            // Uideblocking 107 and SceneConf_Scene: travel and the side island open at level 5.
-            scene.AddSceneResources(ResourceType.Exp, 120);
-            session.Until(() => scene.CurrentLevel == 5, 5f);
-            session.Click("MainHomePage(Clone)/PanelBG/PanelRightBottom/ImageHorButtonContent/ButtonGoTo");
-            session.Click("TravelDialog(Clone)/SafeArea/ScrollView/Viewport/Content/TravelItem2/Button");
-            session.Until(() => session.Find("MysteryHomePage(Clone)"), 30f, "side island");
-            session.Run(1f);
-        }
     }
 }

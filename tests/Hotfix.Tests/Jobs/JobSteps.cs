@@ -85,6 +85,21 @@ namespace Hotfix.Tests.Jobs
         }
 
         /// <summary>
+        /// Plays up to level 5, where travel and the side island open, and travels there.
+        /// </summary>
+        public static void TravelToTheSideIsland(GameSession session)
+        {
+            var scene = Module<SceneModule>();
+            // Uideblocking 107 and SceneConf_Scene: travel and the side island open at level 5.
+            scene.AddSceneResources(ResourceType.Exp, 120);
+            session.Until(() => scene.CurrentLevel == 5, 5f);
+            session.Click("MainHomePage(Clone)/PanelBG/PanelRightBottom/ImageHorButtonContent/ButtonGoTo");
+            session.Click("TravelDialog(Clone)/SafeArea/ScrollView/Viewport/Content/TravelItem2/Button");
+            session.Until(() => session.Find("MysteryHomePage(Clone)"), 30f, "side island");
+            session.Run(1f);
+        }
+
+        /// <summary>
         /// Clicks an IAP buy button while the store stand-in answers unpaid: the failure is shown
         /// and nothing ships. Then the test itself lets the store pay, and the order ships.
         /// </summary>
