@@ -4,7 +4,6 @@ using Game.Scenes;
 using Game.Scenes.Tiles;
 using Hotfix.Common.Constant;
 using Hotfix.Game.Modules.Player;
-using Hotfix.Game.Modules.Scene;
 using Hotfix.Game.Modules.Maintain;
 using Hotfix.Game.Modules.Task;
 using Hotfix.Game.Modules.ViceIsland;
