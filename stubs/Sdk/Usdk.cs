@@ -1,6 +1,6 @@
-// Stand-in for the Usdk platform SDK (sign-in, review, role report): no network. A login answers
-// Login_Cancel on the next frame unless a test has set UsdkApi.StandInAccountData (stand-in's own
-// member: the account JSON, e.g. {"userId":"u1","token":"t1"}), then it answers Login_Completed.
+// Stand-in for the Usdk platform SDK (sign-in, review, role report): no network. A login signs the player in
+// on the next frame with a stand-in account of this device (there is no sign-in dialog to cancel) and answers
+// Login_Completed with the account JSON ({"userId":...,"token":...}).
 using System;
 using Cysharp.Threading.Tasks;
 
@@ -33,9 +33,6 @@ namespace Usdk
     {
         private static readonly UsdkCallBack CallBack = new UsdkCallBack();
         private static string _accountData;
-
-        /// <summary>Stand-in's own: when set, the next login succeeds with this account JSON.</summary>
-        public static string StandInAccountData { get; set; }
 
         public static UsdkCallBack GetCallBack()
         {
@@ -70,15 +67,9 @@ namespace Usdk
         private static async UniTaskVoid AnswerLogin()
         {
             await UniTask.NextFrame();
-            _accountData = StandInAccountData;
-            if (_accountData != null)
-            {
-                CallBack.Raise(UsdkCallBackErrorCode.Login_Completed, _accountData);
-            }
-            else
-            {
-                CallBack.Raise(UsdkCallBackErrorCode.Login_Cancel, string.Empty);
-            }
+            var device = UnityEngine.SystemInfo.deviceUniqueIdentifier;
+            _accountData = "{\"userId\":\"usdk-" + device + "\",\"token\":\"stand-in-token-" + device + "\"}";
+            CallBack.Raise(UsdkCallBackErrorCode.Login_Completed, _accountData);
         }
     }
 }

@@ -13,6 +13,7 @@ using Hotfix.Game.Modules.Player;
 using Hotfix.Game.Modules.Praise;
 using Hotfix.Game.Modules.Setting;
 using UnityEngine;
+using Usdk;
 using Xunit;
 using static Hotfix.Tests.Jobs.JobSteps;
 
@@ -83,6 +84,32 @@ namespace Hotfix.Tests.Jobs
             finally
             {
                 FB.LogOut();
+            }
+        }
+
+        [Fact]
+        public void AStoreChannelLoginWaitsForThePrivacyPolicyThenReachesTheHomeIsland()
+        {
+            using var session = new GameSession();
+            // A store channel signs in through the platform SDK; its login screen has no guest Play.
+            GameApp.Instance().GetGameConfig().channel = "taptap";
+            try
+            {
+                session.Click("Privacy2/ToggleRead");
+                // The notification panel is made while the login screen opens; a refused click can be repeated.
+                session.Until(() => EngineLoop.Click("TapTapLoginPanel/TapTapLogin")
+                    && session.Screen.Contains("Please read and accept the privacy policy first."), 30f);
+                Assert.False(UsdkApi.IsAccountLoggedIn());
+
+                session.Click("Privacy2/ToggleRead");
+                session.Click("TapTapLoginPanel/TapTapLogin");
+                session.Until(() => session.Find("HomeLayer(Clone)/SafeArea/HomePageContainer/MainHomePage(Clone)"), 60f);
+                Assert.True(Module<LoginModule>().IsThirdLogin());
+                Assert.Equal(CLoginWay.TAPTAP, LoginModule.GetLoginWayInStorage());
+            }
+            finally
+            {
+                UsdkApi.Logout(string.Empty);
             }
         }
 

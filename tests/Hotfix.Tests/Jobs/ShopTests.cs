@@ -84,6 +84,7 @@ namespace Hotfix.Tests.Jobs
             var player = Module<PlayerModule>();
             session.Click(Home + "PanelTop/ResourcesDiamond/Progress/Add");
             session.Until(() => session.Find("RechargeShopPanel(Clone)"), 10f);
+            Assert.Contains("\"Pouch of Diamonds\"", session.Screen);
             var diamond = player.Diamond;
 
             BuyUnpaidThenPaid(session, "RechargeShopPanel(Clone)/SafeArea/ImageBG/PageContainer/ShopPage/Scroll View/Viewport/ObjectGroup/Item0/NormalContent/PurchaseButton",
