@@ -1,5 +1,6 @@
 // Stand-in for Unity's Time, Debug, Application, Screen, PlayerPrefs, SystemInfo, GUIUtility and JsonUtility.
-// Time advances only through EngineLoop.Step; settings and the device id live in the data folder
+// Time advances through EngineLoop.Step, but realtimeSinceStartup is the real time since the loop began, as
+// in Unity (the game adds it to the server's clock), also when frames run faster than real time; settings and the device id live in the data folder
 // (HOTFIX_DATA_DIR, else <app>/PlayerData); Debug writes to the console; an opened URL is only logged and kept
 // in Application.StandInOpenedUrls (stand-in's own).
 using System;
@@ -17,18 +18,20 @@ namespace UnityEngine
         public static float unscaledTime { get; private set; }
         public static float realtimeSinceStartup { get; private set; }
         public static int frameCount { get; private set; }
+        private static readonly System.Diagnostics.Stopwatch s_Clock = new System.Diagnostics.Stopwatch();
 
         internal static void Reset()
         {
             time = deltaTime = unscaledTime = realtimeSinceStartup = 0f;
             frameCount = 0;
+            s_Clock.Restart();
         }
 
         internal static void Advance(float dt)
         {
             frameCount++;
             unscaledTime += dt;
-            realtimeSinceStartup += dt;
+            realtimeSinceStartup = (float)s_Clock.Elapsed.TotalSeconds;
             deltaTime = dt;
             time += dt;
         }

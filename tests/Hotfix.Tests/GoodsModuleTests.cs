@@ -167,9 +167,9 @@ namespace Hotfix.Tests
                 goods.StartBuild(frame);
                 Assert.True(goods.CheckBuildComplete(frame));
                 Assert.Equal(30, frame.ExportItemBuilding().Interval);
-                EngineLoop.RunFor(20f, 0.5f);
+                network.SetStampOffset(1_000_020);
                 Assert.Equal(EmBuildingStatus.Building, frame.ExportItemBuilding().Status);
-                EngineLoop.RunFor(11f, 0.5f);
+                network.SetStampOffset(1_000_031);
                 Assert.Equal(EmBuildingStatus.Compo, frame.ExportItemBuilding().Status);
 
                 GoodsBuildCompleteEventContext built = null;
