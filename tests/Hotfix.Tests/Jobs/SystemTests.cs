@@ -32,16 +32,19 @@ namespace Hotfix.Tests.Jobs
         [Fact]
         public void QuittingWaitsForTheLastSyncSoTheChangeIsThereAtTheNextLogin()
         {
+            using var log = new LogCapture();
             using var session = new GameSession();
             session.LoginAsGuest();
             var gold = Module<PlayerModule>().Gold;
             Gm(session, "adr 2 500");
+            var answered = log.Count("[RECV MSG] ID: SetDataReq");
 
             EngineLoop.Quit();
 
-            // The player sync votes against the quit and quits itself once its upload is answered.
-            Assert.False(EngineLoop.HasQuit);
+            // The player sync votes against the quit and quits itself once its upload is answered (within the
+            // vote already, when the answer is there before the upload is awaited, as on a busy machine).
             session.Until(() => EngineLoop.HasQuit, 30f, "quit");
+            Assert.Equal(answered + 1, log.Count("[RECV MSG] ID: SetDataReq"));
             StartAgain(session);
             Assert.Equal(gold + 500, Module<PlayerModule>().Gold);
         }
