@@ -1,8 +1,8 @@
 // Stand-in for Unity's Time, Debug, Application, Screen, PlayerPrefs, SystemInfo, GUIUtility and JsonUtility.
 // Time advances through EngineLoop.Step, but realtimeSinceStartup is the real time since the loop began, as
-// in Unity (the game adds it to the server's clock), also when frames run faster than real time; settings and the device id live in the data folder
-// (HOTFIX_DATA_DIR, else <app>/PlayerData); Debug writes to the console; an opened URL is only logged and kept
-// in Application.StandInOpenedUrls (stand-in's own).
+// in Unity (the game adds it to the server's clock), also when frames run faster than real time; settings and
+// the device id live in the data folder (HOTFIX_DATA_DIR, else <app>/PlayerData); Debug writes to the console;
+// an opened URL is only logged and kept in Application.StandInOpenedUrls (stand-in's own).
 using System;
 using System.Collections.Generic;
 using System.IO;
