@@ -322,7 +322,7 @@ namespace Hotfix.Common.Utils
             else if (rewardType == 2)
             {
                 // With type 2, each roll picks exactly one row by weight.
-                dropIndexs = RandomRelative(rewardValue, dropTimes);
+                dropIndexs = RandomRelative(rewardValue, dropTimes) ?? new List<int>();
             }
 
             Dictionary<int, int> dropItems = new Dictionary<int, int>();
