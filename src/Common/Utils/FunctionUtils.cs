@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using Game;
 using Game.Core.Configs;
-using UnityEngine;
 using vFrame.Core.Singletons;
 
 namespace Hotfix.Common.Utils
@@ -34,28 +33,33 @@ namespace Hotfix.Common.Utils
 
         public static int GetIntValue(int funcId)
         {
-            // Values are parsed as float with the invariant culture so that "1.5" reads the same
+            // Values are parsed as double with the invariant culture so that "1.5" reads the same
             // on any device locale; text that fails to parse yields 0.
-            if (!float.TryParse(GetStringValue(funcId), NumberStyles.Float, CultureInfo.InvariantCulture,
+            if (!double.TryParse(GetStringValue(funcId), NumberStyles.Float, CultureInfo.InvariantCulture,
                     out var value))
             {
                 return 0;
             }
 
             // Rounds to the nearest integer, so a config value of "2.6" gives 3.
-            return Mathf.RoundToInt(value);
+            return (int)System.Math.Round(value);
         }
         
         public static long GetLongValue(int funcId)
         {
-            if (!float.TryParse(GetStringValue(funcId), NumberStyles.Float, CultureInfo.InvariantCulture,
+            var text = GetStringValue(funcId);
+            if (long.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out var whole))
+            {
+                return whole;
+            }
+
+            if (!double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture,
                     out var value))
             {
                 return 0;
             }
 
-            // Truncates toward zero instead of rounding, and passes through float, so large values
-            // lose precision past about seven significant digits.
+            // Fractional text is truncated toward zero instead of rounded.
             return (long)value;
         }
 
