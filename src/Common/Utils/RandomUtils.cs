@@ -129,10 +129,10 @@ namespace Hotfix.Common.Utils
                 return -1;
             }
 
-            // Draws in [0, totalRate] inclusive and picks the first nonzero weight whose running
-            // sum reaches the draw. Weights [1, 3] give index 0 for 0–1 and index 1 for 2–4. Zero
+            // Draws in [0, totalRate - 1] inclusive and picks the first nonzero weight whose running
+            // sum exceeds the draw. Weights [1, 3] give index 0 for 0 and index 1 for 1–3. Zero
             // weights are never chosen.
-            int rate = RangeDropIndex(0, totalRate);
+            int rate = RangeDropIndex(0, totalRate - 1);
             int cur = 0;
             int result = -1;
             for(int i = 0; i < rateList.Count; i++)
@@ -143,7 +143,7 @@ namespace Hotfix.Common.Utils
                 }
 
                 cur += rateList[i];
-                if(rate <= cur)
+                if(rate < cur)
                 {
                     result = i;
                     break;
