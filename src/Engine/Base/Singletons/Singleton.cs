@@ -20,20 +20,29 @@ namespace Hotfix.Engine.Base.Singletons
         }
 
         private static readonly object _lockObject = new object();
-        private static T _instance = null;
+        private static volatile T _instance = null;
+        private static volatile bool _creating = false;
 
         /// <summary>
         /// Double-checked lock creates the instance and calls Create() on it on first use.
         /// </summary>
         public static T Instance()
         {
-            if (_instance == null)
+            if (_instance == null || _creating)
             {
                 lock (_lockObject)
                 {
                     if (_instance == null)
                     {
-                        _instance = NewInstance();
+                        _creating = true;
+                        try
+                        {
+                            _instance = NewInstance();
+                        }
+                        finally
+                        {
+                            _creating = false;
+                        }
                     }
                 }
             }
