@@ -57,8 +57,14 @@ namespace Hotfix.Engine.GameState
             }
 
             _changing = true;
-            await _fsm.ChangeState(stateName, data);
-            _changing = false;
+            try
+            {
+                await _fsm.ChangeState(stateName, data);
+            }
+            finally
+            {
+                _changing = false;
+            }
         }
 
         private async UniTask LoopDequeueAndChangeState()
