@@ -129,6 +129,10 @@ namespace Hotfix.Engine.Module
             var context = new DialogContext(title, message, "ID_BUTTON_CANCLE", "ID_BUTTON_CONFIRM");
             var dialog = await View.CreateTopView<SimpleDialogPanel>(GetDestroyToken(), context);
             var ret = false;
+            if (dialog == null)
+            {
+                return ret;
+            }
             // Returning true from a listener lets the click close the dialog.
             dialog.SetRedButtonClickListener(() =>
             {
@@ -149,6 +153,10 @@ namespace Hotfix.Engine.Module
             title = title ?? LocalizationUtils.GetLocalizedText("ID_DIALOG_TITLE_TIPS");
             var context = new DialogContext(title, message, "ID_BUTTON_CANCLE", "ID_BUTTON_CONFIRM");
             var dialog = await View.CreateTopView<MessageDialog>(GetDestroyToken(), context);
+            if (dialog == null)
+            {
+                return;
+            }
             dialog.SetClickListener(() =>
             {
                 return true;
@@ -167,11 +175,11 @@ namespace Hotfix.Engine.Module
         }
         
         /// <summary>
-        /// Uses the same loop timer as LoopCall.
+        /// Runs the action once after the duration; the handle is recorded like LoopCall's.
         /// </summary>
         protected int DelayCall(float duration, Action action)
         {
-            var ret = TimerUtils.LoopCall(duration, action, false);
+            var ret = TimerUtils.DelayCall(duration, action);
             _timerHandles.Add(ret);
             return ret;
         }
