@@ -103,21 +103,23 @@ namespace Hotfix.Engine.Sdk
 
         public UniTask<ThirdLoginReturn> Login(CancellationToken cancellationToken)
         {
-            _uniLogin = new UniTaskCompletionSource<ThirdLoginReturn>();
+            var uniLogin = new UniTaskCompletionSource<ThirdLoginReturn>();
             // Outside cancellation ends the wait with a cancelled task even if the SDK answers
             // later.
             cancellationToken.Register(() =>
             {
-                _uniLogin.TrySetCanceled(cancellationToken);
+                uniLogin.TrySetCanceled(cancellationToken);
             });
 
             // Refused while init or another login is in progress; the caller gets a failed result,
             // not an exception.
             if (_isProcess)
             {
-                _uniLogin.TrySetResult(new ThirdLoginReturn(false, "Fb login is processing"));
-                return _uniLogin.Task;
+                uniLogin.TrySetResult(new ThirdLoginReturn(false, "Fb login is processing"));
+                return uniLogin.Task;
             }
+
+            _uniLogin = uniLogin;
 
             if (FB.IsInitialized == false)
             {
@@ -138,8 +140,9 @@ namespace Hotfix.Engine.Sdk
                 UnityEngine.Debug.Log("FaceBook已经登录过了，跳过权限检查");
                 _isProcess = false;
                 HotfixApp.Instance().GetUIManager().HideWaitingPanel();
-                // The cached uid and session are not updated on this path; only AuthCallback sets
-                // them.
+                // The cached uid and session are taken from the existing token.
+                _uid = currentToken.UserId;
+                _session = currentToken.TokenString;
                 _uniLogin.TrySetResult(new ThirdLoginReturn(true, "", currentToken.UserId, currentToken.TokenString, FB.AppId));
                 return _uniLogin.Task;
             }
