@@ -142,7 +142,15 @@ namespace Hotfix.Engine.Sdk
             }, null);
             
             var appId = Singleton<GameApp>.Instance().GetGameConfig().appId;
-            var result = await TryLogin();
+            LoginResultData result;
+            try
+            {
+                result = await TryLogin();
+            }
+            finally
+            {
+                _isProcess = false;
+            }
             _loginResult = result;
             // Codes other than completed, cancel or failure fall to "Not supported result."
             switch (_loginResult.result)
