@@ -93,6 +93,17 @@ namespace Hotfix.Engine.UI
                 _panels[i].Recycle();
             }
             _panels.Clear();
+            var eventDispatcher = Singleton<GameApp>.Instance().GetEventDispatcher();
+            if (_inLayerUICount > 0)
+            {
+                _inLayerUICount = 0;
+                eventDispatcher.DispatchEvent(UILayerInternalUIChangeEvent, _inLayerUICount);
+            }
+            if (_fullScreenUICount > 0)
+            {
+                _fullScreenUICount = 0;
+                eventDispatcher.DispatchEvent(FullScreenUICloseEvent);
+            }
 
             return true;
         }
