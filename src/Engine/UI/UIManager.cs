@@ -110,6 +110,8 @@ namespace Hotfix.Engine.UI
             }
 
             RemovePermanentPanels();
+            _layerCache.Clear();
+            _activeLayer = null;
             _canvasMap.Clear();
             Object.Destroy(_uiRoot);
             return UniTask.CompletedTask;
