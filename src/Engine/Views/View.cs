@@ -635,28 +635,36 @@ namespace Hotfix.Engine.Views
 			view.Create(pool);
 			var uiManager = Singleton<HotfixApp>.Instance().GetUIManager();
 			uiManager.ShowWaitingPanel();
-			var loaded = await view.Load(parent, token, args);
-			if (!loaded)
+			try
 			{
-				Logger.Warning(LogTagDef.View, "CreateView Type {0} Load failed", view.GetType());
-				uiManager.HideWaitingPanel();
-				return null;
-			}
+				var loaded = await view.Load(parent, token, args);
+				if (!loaded)
+				{
+					Logger.Warning(LogTagDef.View, "CreateView Type {0} Load failed", view.GetType());
+					uiManager.HideWaitingPanel();
+					return null;
+				}
 
-			var activated = await ActivateView(view);
-			if (!activated)
-			{
-				Logger.Warning(LogTagDef.View, "CreateView Type {0} Activate failed", view.GetType());
-				uiManager.HideWaitingPanel();
-				return null;
-			}
+				var activated = await ActivateView(view);
+				if (!activated)
+				{
+					Logger.Warning(LogTagDef.View, "CreateView Type {0} Activate failed", view.GetType());
+					uiManager.HideWaitingPanel();
+					return null;
+				}
 
-			var opened = await OpenView(view, context);
-			if (!opened)
+				var opened = await OpenView(view, context);
+				if (!opened)
+				{
+					Logger.Warning(LogTagDef.View, "CreateView Type {0} Open failed", view.GetType());
+					uiManager.HideWaitingPanel();
+					return null;
+				}
+			}
+			catch
 			{
-				Logger.Warning(LogTagDef.View, "CreateView Type {0} Open failed", view.GetType());
 				uiManager.HideWaitingPanel();
-				return null;
+				throw;
 			}
 
 			uiManager.HideWaitingPanel();
