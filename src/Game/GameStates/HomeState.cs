@@ -73,7 +73,7 @@ namespace Hotfix.Game.GameStates
             await base.BeforeEnter(context);
             _preloader = await Preload(context, _cts.Token);
             // On a failed or null preload the method only logs and returns. _sceneView then stays
-            // null, and AfterEnter dereferences it without a check.
+            // null, and AfterEnter skips OnEnterScene.
             if (_preloader == null || _preloader.status != global::VEngine.OperationStatus.Success)
             {
                 vFrame.Core.Loggers.Logger.Error(LogTagDef.Game, "Preload error: {0}",
@@ -103,8 +103,8 @@ namespace Hotfix.Game.GameStates
             var uiManager = Singleton<HotfixApp>.Instance().GetUIManager();
             uiManager.HideLoadingPanel();
             uiManager.SetWaitingEnable(true);
-            _sceneView.OnEnterScene();
-            // The after-enter event is dispatched only after OnEnterScene has run on the view.
+            _sceneView?.OnEnterScene();
+            // The after-enter event is dispatched after OnEnterScene has run on the view, if any.
             vFrame.Core.Singletons.Singleton<global::Game.GameApp>.Instance().GetEventDispatcher().DispatchEvent(GameEvent.ON_AFTER_ENTER_SCENE, ctx.GetSceneId());
         }
 
