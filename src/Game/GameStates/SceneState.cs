@@ -70,7 +70,8 @@ namespace Hotfix.Game.GameStates
                 vFrame.Core.Loggers.Logger.Error(LogTagDef.Game, "Preload error: {0}",
                     _preloader != null ? _preloader.error : "preloader is null");
                 // Returning early here leaves _sceneView null and skips nothing else. AfterEnter
-                // still calls OnEnterScene, and uploads stay paused until AfterEnter resumes them.
+                // skips OnEnterScene without a view, and uploads stay paused until AfterEnter
+                // resumes them.
                 return;
             }
             // The `as` cast yields null when the configured type is not a BoardScene.
@@ -90,7 +91,7 @@ namespace Hotfix.Game.GameStates
             var uiManager = Singleton<HotfixApp>.Instance().GetUIManager();
             uiManager.HideLoadingPanel();
             uiManager.SetWaitingEnable(true);
-            _sceneView.OnEnterScene();
+            _sceneView?.OnEnterScene();
             vFrame.Core.Singletons.Singleton<global::Game.GameApp>.Instance().GetEventDispatcher().DispatchEvent(GameEvent.ON_AFTER_ENTER_SCENE, ctx.GetSceneId());
             // Uploads resume only after the scene view and the after-enter listeners have run.
             Singleton<HotfixApp>.Instance().GetModuleManager().GetModule<PlayerSyncModule>().ResumeUpload();
