@@ -119,18 +119,15 @@ namespace Hotfix.Tests.Jobs
         [Fact]
         public void TravelToTheSideIslandOnceItsLevelIsReached()
         {
-            using var session = new GameSession();
-            session.LoginAsGuest();
+            // Uideblocking 107 and SceneConf_Scene: travel and the side island open at level 5.
+            using var session = LoginAtLevel(5);
             var scene = Module<SceneModule>();
             const string goTo = "MainHomePage(Clone)/PanelBG/PanelRightBottom/ImageHorButtonContent/ButtonGoTo";
             const string sideIsland = "TravelDialog(Clone)/SafeArea/ScrollView/Viewport/Content/TravelItem2/Button";
-
-            // Uideblocking 107 and SceneConf_Scene: travel and the side island open at level 5.
-            scene.AddSceneResources(ResourceType.Exp, 120);
-            session.Until(() => scene.CurrentLevel == 5, 5f);
+            OpenTheIslandEvent(session);
             session.Click(goTo);
 
-            // The island event (open since level 2) opens its island; the side island is reached from there.
+            // The island event opens its island; the side island is reached from there.
             session.Click("TravelDialog(Clone)/SafeArea/ScrollView/Viewport/Content/TravelItem4/Button");
             session.Until(() => session.Find("ActivityHomePage(Clone)"), 30f, "event island");
             Assert.Equal(4, scene.CurrentSceneId);

@@ -38,6 +38,8 @@ namespace Hotfix.Tests.Jobs
             }, 30f, "the event's button");
             var act = events.ActDic[1];
             Assert.Equal(ActivityStateType.Open, act.State);
+            // The grow fund, the next novice event of level 2, waits for this one to end.
+            Assert.NotEqual(ActivityStateType.Open, events.ActDic[101].State);
             Assert.Contains(1, events.GetOpenedActivityIds());
             Assert.Contains(Home + "/ImageBG/NormalContent/ProgressBG/ProgressNum \"0/10\"", session.Screen);
 
@@ -70,9 +72,11 @@ namespace Hotfix.Tests.Jobs
         [Fact]
         public void TheIslandEventsStartTravelsToItsIslandWhereATentFillsItsFirstAward()
         {
-            // ActivityConf 2 (type 12, scenes 1 and 4) opens at level 2 with the other novice events.
+            // ActivityConf 2 (type 12, scenes 1 and 4) is the novice event after the merge contest
+            // (three days) and the grow fund (seven).
             using var session = LoginAtLevel(2);
             const string panel = "ActivityPanel(Clone)/SafeArea/ImageBG/";
+            OpenTheIslandEvent(session);
             session.Click("ActivityContentIsland(Clone)/ImageBG");
             session.Click(panel + "MainContainer/Bottom/ButtonContent/StartButton");
             session.Until(() => session.Find("ActivityHomePage(Clone)/PanelBG/PanelActivity/ActivityContentIsland(Clone)"),

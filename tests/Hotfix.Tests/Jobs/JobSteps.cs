@@ -5,6 +5,7 @@ using Game.Scenes.Tiles;
 using Hotfix.Common.Constant;
 using Hotfix.Engine.Base.Singletons;
 using Hotfix.Game.Entities;
+using Hotfix.Game.Modules.Activity;
 using Hotfix.Game.Modules.GM;
 using Hotfix.Game.Modules.Goods;
 using Hotfix.Game.Modules.Pay;
@@ -32,6 +33,33 @@ namespace Hotfix.Tests.Jobs
         {
             Assert.True(Module<GMModule>().ExecCommand(command), command);
             session.Run(1f);
+        }
+
+        // Novice events open one after another. The HUD button's countdown ticks once, a second after
+        // it is shown; once the event's days have passed, a tap on the button refreshes it, which ends
+        // the event and opens the next (unless a tick of its own already did). The tapped event's
+        // panel is closed.
+        public static void EndNoviceEvent(GameSession session, string hudButton, string panelClose, int days, int nextId)
+        {
+            session.Run(1f);
+            Gm(session, "aod " + days);
+            EngineLoop.Click(hudButton);
+            session.Until(() => Module<ActivityModule>().ActDic[nextId].State == ActivityStateType.Open, 10f,
+                "the next novice event");
+            session.Run(1f);
+            Close(session, panelClose);
+        }
+
+        // The island event follows the merge contest (three days) and the grow fund (seven), whose
+        // unpaid end shows its panel once more.
+        public static void OpenTheIslandEvent(GameSession session)
+        {
+            const string panel = "ActivityPanel(Clone)/SafeArea/ImageBG/";
+            EndNoviceEvent(session, "PanelActivity/ActivityContent(Clone)/ImageBG", panel + "ButtonCloseBG/ButtonClose", 3, 101);
+            EndNoviceEvent(session, "ActivityContentGrowFund(Clone)/ImageBG",
+                "ActivityGrowFundPanel(Clone)/SafeArea/ImageBG/ButtonCloseBG/ButtonClose", 7, 2);
+            session.Until(() => session.Screen.Contains(panel + "Title/Text \"Grow Fund\""), 10f, "the grow fund's end");
+            Close(session, panel + "ButtonCloseBG/ButtonClose");
         }
 
         // Clicks the close button until the dialog is gone (dialogs ignore it while they open).

@@ -158,8 +158,10 @@ namespace Hotfix.Tests.Jobs
         [Fact]
         public void TheGrowFundIsBoughtWithRealMoneyOnlyWhenTheStorePaysAndItsTiersAreClaimed()
         {
-            // ActivityConf: the grow fund opens at level 2, its icon on the home HUD.
+            // ActivityConf: the grow fund is the novice event after the merge contest (level 2, three
+            // days); its icon is on the home HUD.
             using var session = LoginAtLevel(2);
+            EndNoviceEvent(session, "ActivityContent(Clone)/ImageBG", "ActivityPanel(Clone)/SafeArea/ImageBG/ButtonCloseBG/ButtonClose", 3, 101);
             var activity = Module<Game.Modules.Activity.ActivityModule>();
             var scene = Module<SceneModule>();
             session.Until(() => session.Find("ActivityContentGrowFund(Clone)/ImageBG"), 10f);

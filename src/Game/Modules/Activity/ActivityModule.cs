@@ -168,7 +168,8 @@ namespace Hotfix.Game.Modules.Activity
                 if (act.State == ActivityStateType.Over && act.CloseTime > 0)
                     continue;
 
-                CreatNewActivityNovice(level, act);
+                if (CreatNewActivityNovice(level, act))
+                    return;
             }
         }
 
@@ -840,8 +841,8 @@ namespace Hotfix.Game.Modules.Activity
             _triggers.Add(_triggerModule.AddTrigger(TriggerTypeDef.ActivityLevelUp,
                 UniversalTriggerArgs.Empty, new UTHCreateNonOverlayableTopView<ActivityAwardPanel>(true,
                     TriggerPriorityDef.Normal)));
-            GetModule<UniversalTriggerModule>().AddTrigger(TriggerTypeDef.SceneLevelUp, new UTASceneLevelUp(1),
-                new UTHFunctorAsync(OnAsyncTrigger, TriggerPriorityDef.ShowGift));
+            _triggers.Add(GetModule<UniversalTriggerModule>().AddTrigger(TriggerTypeDef.SceneLevelUp, new UTASceneLevelUp(1),
+                new UTHFunctorAsync(OnAsyncTrigger, TriggerPriorityDef.ShowGift)));
         }
 
         /// <summary>
