@@ -92,13 +92,13 @@ namespace Hotfix.Game.Modules.Activity
             TextInfo = textInfo;
             ResourceType = resourceType;
             // Scene lists are '_'-separated and parsed as floats, then truncated to int, so "2.0"
-            // gives 2; an empty string throws a FormatException.
-            var arr = scenes.Split(new char[] {'_'});
+            // gives 2; an empty string gives no ids.
+            var arr = scenes.Split(new char[] {'_'}, StringSplitOptions.RemoveEmptyEntries);
             foreach (var t in arr)
             {
                 SceneIds.Add((int) float.Parse(t, CultureInfo.InvariantCulture));
             }
-            var arr2 = activitySceneIds.Split(new char[] {'_'});
+            var arr2 = activitySceneIds.Split(new char[] {'_'}, StringSplitOptions.RemoveEmptyEntries);
             foreach (var t in arr2)
             {
                 ActivitySceneIds.Add((int) float.Parse(t, CultureInfo.InvariantCulture));
@@ -116,7 +116,7 @@ namespace Hotfix.Game.Modules.Activity
             EndLevel = record.LevelMax;
             // The chained constructor already fills ActivitySceneIds, so this adds every id a
             // second time for local activities.
-            var arr2 = record.ActivityScene.Split(new char[] {'_'});
+            var arr2 = record.ActivityScene.Split(new char[] {'_'}, StringSplitOptions.RemoveEmptyEntries);
             foreach (var t in arr2)
             {
                 ActivitySceneIds.Add((int) float.Parse(t, CultureInfo.InvariantCulture));
