@@ -61,7 +61,7 @@ namespace Hotfix.Game.Modules.Badge
 
 		public int GetValue()
 		{
-			if (_children?.Count <= 0)
+			if (_children == null || _children.Count <= 0)
 			{
 				return _value;
 			}
@@ -77,6 +77,10 @@ namespace Hotfix.Game.Modules.Badge
 		{
 			int value    = 0;
 			var children = node.GetChildren();
+			if (children == null)
+			{
+				return node.GetValue();
+			}
 			foreach (var child in children)
 			{
 				value += CalculateRecursive(child);
