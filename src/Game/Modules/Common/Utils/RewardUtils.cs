@@ -318,8 +318,7 @@ namespace Hotfix.Game.Modules.Common.Utils
 
           default:
             // Any type outside the eight handled ones aborts the whole parse. Because the outs are
-            // only totals, nothing has been granted yet when this throws. A blank segment parses
-            // to type 0 and ends up here unless 0 is one of the handled values.
+            // only totals, nothing has been granted yet when this throws.
             throw new ArgumentException("Unhandled reward type: " + rewardType);
         }
       }
@@ -331,7 +330,7 @@ namespace Hotfix.Game.Modules.Common.Utils
     public static IEnumerable<(int rewardType, int amount, int id)> TravelRewards(string rewardStr)
     {
       // 以"|"为分隔符，将奖励字符串分割为数组
-      var rewardStrList = rewardStr.Split('|');
+      var rewardStrList = rewardStr.Split(new[] {'|'}, StringSplitOptions.RemoveEmptyEntries);
 
       // 遍历组数组中的每个奖励字符串
       foreach (var rewardStrItem in rewardStrList)
