@@ -80,10 +80,13 @@ namespace Hotfix.Game.Modules.Common.Utils
                 return itemList;
             }
 
-            // No null check here, so a missing elfin record for this scene and type throws on the
-            // next access.
+            // A missing elfin record for this scene and type yields an empty list.
             ResourcesConf_Elfin_Record record = GetElfinRecord(spiritType);
             List<SpiritGoodsContext> resultList = new List<SpiritGoodsContext>();
+            if (record == null)
+            {
+                return resultList;
+            }
 
             //奖励池ID
             if (record.Reward > 0)
@@ -347,7 +350,7 @@ namespace Hotfix.Game.Modules.Common.Utils
             }
 
             // Results are distinct by goods id, so when allReward holds fewer distinct ids than
-            // count, RandomDiffRewardItem never returns.
+            // count, RandomDiffRewardItem returns an empty result.
             return RandomDiffRewardItem(allReward, count).Values.ToList();
         }
 
@@ -419,7 +422,7 @@ namespace Hotfix.Game.Modules.Common.Utils
                 return resultDic;
             }
 
-            if (allReward.Count < count)
+            if (allReward.Select(r => r.GoodsId).Distinct().Count() < count)
             {
                 // ReSharper disable once PossibleNullReferenceException
                 Logger.Error(LogTagDef.Config, "小精灵奖励总个数小于需要的个数 请检查,总奖励：{0},需要奖励：{1}", allReward.Count, count);
@@ -427,8 +430,7 @@ namespace Hotfix.Game.Modules.Common.Utils
             }
 
             // Draws uniformly with replacement, keeping the first hit per goods id, until count
-            // distinct ids are held. The Count check above counts entries, not distinct ids, so
-            // duplicates can make this loop endless.
+            // distinct ids are held. The check above counts distinct ids, so enough are present.
             while (true)
             {
                 int index = RandomUtils.Range(0, allReward.Count);
