@@ -79,7 +79,7 @@ namespace Hotfix.Game.Modules.Guide
             
             switch (turnOnType)
             {
-                case 1: CreateGetNewTaskTrigger(turnOnType, moduleConfId);
+                case 1: CreateGetNewTaskTrigger(record.Id, moduleConfId);
                     break;
                 // Only type 1 is supported; any other value throws and stops registration of the
                 // remaining rows.
@@ -89,8 +89,7 @@ namespace Hotfix.Game.Modules.Guide
         
         
         /// <summary>
-        /// The turn-on type is passed as the action id, so every type-1 row shares key 1 and only
-        /// the first one registers.
+        /// The row's own id is passed as the action id, so each row registers its trigger once.
         /// </summary>
         public void CreateGetNewTaskTrigger(int actionId, int  taskId)
         {
