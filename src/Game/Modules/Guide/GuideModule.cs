@@ -272,6 +272,8 @@ namespace Hotfix.Game.Modules.Guide
             {
                 var guideGroup = GuideUtils.GetGuideGroup(doingGuideGroupId);
 
+                if (guideGroup == null) continue;
+
                 if (guideGroup.SceneId != data.Scene.SceneId) continue;
 
                 if (GuideGroupIsComplete(doingGuideGroupId)) continue;
