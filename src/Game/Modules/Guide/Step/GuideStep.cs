@@ -193,6 +193,8 @@ namespace Hotfix.Game.Modules.Guide.Step
         private List<Vector2Int> ParseMoveFreeGrid()
         {
             var result = new List<Vector2Int>();
+            if (string.IsNullOrEmpty(GuideStepRecord.MoveFreePoint))
+                return result;
             var split = GuideStepRecord.MoveFreePoint.Split('|');
             foreach (var line in split)
             {
