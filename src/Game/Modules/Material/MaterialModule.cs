@@ -189,10 +189,11 @@ namespace Hotfix.Game.Modules.Material
                 return;
 
             // An amount that reaches exactly zero removes the entry, so GetCount and RefreshList
-            // only see held materials; this path also skips the refresh event.
+            // only see held materials; this path also sends the refresh event.
             if (_materials[materialId].Count - materialCount == 0)
             {
                 _materials.Remove(materialId);
+                GameApp.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.MaterialRoleListRefresh);
                 return;
             }
 
