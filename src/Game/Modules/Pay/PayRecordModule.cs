@@ -25,8 +25,8 @@ namespace Hotfix.Game.Modules.Pay
             if (msg.Records == null)
                 return;
 
-            // Records are added, not replaced, so a second login event carrying a gift already
-            // held makes Dictionary.Add throw.
+            // Records are written by key, so a second login event carrying a gift already
+            // held replaces its count.
             foreach (var record in msg.Records)
             {
                 // The server sends the shop type as a plain int key, so it is cast back to the
@@ -40,7 +40,7 @@ namespace Hotfix.Game.Modules.Pay
                 var shopRecords = _records[shopType];
                 foreach (var buy in record.Value.Buys)
                 {
-                    shopRecords.Add(buy.Key, buy.Value);
+                    shopRecords[buy.Key] = buy.Value;
                 }
             }
         }
