@@ -21,13 +21,14 @@ namespace Hotfix.Game.Modules.Player
         public static ulong ActionIndex;
         private readonly ulong _actionIndex;
         private readonly int _sceneId;
+        private readonly long _actionTime;
         protected PlayerActionRecord()
         {
             // Pre-increment, so the first record after a reset to N gets N+1.
             _actionIndex = ++ActionIndex;
-            // Scene and index are captured when the record is created, while the time is read
-            // again on every Serialize call.
+            // Scene, index and time are captured when the record is created.
             _sceneId = GetCurrentSceneId();
+            _actionTime = GetServerTime();
         }
 
         public abstract PlayerActionType GetActionType();
@@ -41,7 +42,7 @@ namespace Hotfix.Game.Modules.Player
                 // 内容无关的序列化部分
                 ActionIndex = _actionIndex,
                 ActionId = (uint)PlayerActionDef.ClientActionToServerAction(GetActionType()),
-                ActionTime = GetServerTime(),
+                ActionTime = _actionTime,
                 SceneId = _sceneId
             };
             // 子类实现此方法
