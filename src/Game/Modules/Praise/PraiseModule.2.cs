@@ -92,15 +92,17 @@ namespace Hotfix.Game.Modules.Praise
         }
 
         /// <summary>
-        /// Ids in the saved list must exist in the current config, because the indexer throws on an
-        /// unknown key.
+        /// Ids in the saved list that no longer exist in the current config are skipped.
         /// </summary>
         private void SetPraiseInfoByServerData(Clientproto.Praise data)
         {
             SetInitPraiseInfo();
             foreach (var k in data.PraiseList)
             {
-                _praiseInfos[k].State = true;
+                if (_praiseInfos.ContainsKey(k))
+                {
+                    _praiseInfos[k].State = true;
+                }
             }
             // The day is restored after the reset, so the once-per-day limit survives a relog.
             _day = data.LastPraiseDay;
