@@ -61,6 +61,7 @@ namespace Hotfix.Game.Modules.Scene
         public override void RemoveAllAreas()
         {
             Areas.Clear();
+            _areas.Clear();
         }
 
         /// <summary>
