@@ -70,12 +70,12 @@ namespace Hotfix.Game.Modules.Scene
             base.OnActivate();
             _sceneModule = GetModule<SceneModule>();
             _goodsModule = GetModule<GoodsModule>();
-            // Add throws on a duplicate key, so a second OnActivate without a fresh instance would
-            // fail here.
-            firstUnlockAreaIds.Add(102, true);
-            firstUnlockAreaIds.Add(103, true);
-            firstUnlockAreaIds.Add(104, true);
-            firstUnlockAreaIds.Add(105, true);
+            // Indexer assignment keeps a second OnActivate without a fresh instance from failing
+            // here.
+            firstUnlockAreaIds[102] = true;
+            firstUnlockAreaIds[103] = true;
+            firstUnlockAreaIds[104] = true;
+            firstUnlockAreaIds[105] = true;
             RegisterTriggers();
         }
 
