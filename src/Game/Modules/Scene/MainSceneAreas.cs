@@ -141,9 +141,9 @@ namespace Hotfix.Game.Modules.Scene
                     continue;
                 }
                 
-                // A LevelLimit of 0 can never become lastLevelLimit, so every eligible level-0
-                // area is added.
-                if (lastLevelLimit == 0)
+                // The first eligible area sets lastLevelLimit; later areas are added only when
+                // they share it.
+                if (list.Count == 0)
                 {
                     lastLevelLimit = area.LevelLimit;
                     list.Add(area);
