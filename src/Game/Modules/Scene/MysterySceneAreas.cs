@@ -85,9 +85,9 @@ namespace Hotfix.Game.Modules.Scene
         }
 
         /// <summary>
-        /// Only the dictionary is cleared. The center and outer lists keep their old entries.
+        /// Clears the dictionary together with the center and outer lists.
         /// </summary>
-        public override void RemoveAllAreas() { Areas.Clear(); }
+        public override void RemoveAllAreas() { Areas.Clear(); _centerAreas.Clear(); _outerAreas.Clear(); }
 
         /// <summary>
         /// Any type other than Center or Outer returns every area, in dictionary order.
