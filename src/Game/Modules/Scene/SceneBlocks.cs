@@ -88,9 +88,10 @@ namespace Hotfix.Game.Modules.Scene
 
         public void RemoveAllBlocks()
         {
-            // Only the coordinate map is cleared; _areaBlocks keeps its lists, so GetAreaBlocks
-            // still returns them and skips lazy loading.
+            // Both the coordinate map and the area lists are cleared, so GetAreaBlocks loads
+            // again on demand.
             _blocks.Clear();
+            _areaBlocks.Clear();
         }
 
         public Block GetBlock(Vector2Int location)
