@@ -342,7 +342,7 @@ namespace Hotfix.Game.Modules.Scene
                             case ResourceType.Power:
                                 // The stamina reward uses sendEvent set to false, so no
                                 // resource-added event is sent for it.
-                                ExecuteAddResources(item, value, 0, null, false).Forget();
+                                ExecuteAddResources(item, value, 0, entity, false).Forget();
                                 break;
                         }
                     }
@@ -505,10 +505,10 @@ namespace Hotfix.Game.Modules.Scene
                     CurrentScene.SetIntProperty(EntityProperty.SceneDef.Exp, subtractionCount);
                     break;
                 case ResourceType.Power:
-                    if (CurrentPower < resourcesCount) return false;
                     // While unlimited stamina is active, the call succeeds without spending
                     // stamina. The consumed event is still sent, and it carries a new value of 0.
                     if (_network.GetGameServerStamp() < UnlimitedPowerExpireTime) break;
+                    if (CurrentPower < resourcesCount) return false;
                     subtractionCount = CurrentPower.Minus(resourcesCount);
                     CurrentScene.SetIntProperty(EntityProperty.SceneDef.Power, subtractionCount);
                     break;
