@@ -584,6 +584,7 @@ namespace Hotfix.Game.Modules.Shop
             }
 
             // The buy count rises before payment is checked.
+            var prevState = item.StateType;
             item.BuyTimes++;
             if (item.LeftNum == 0)
             {
@@ -626,11 +627,15 @@ namespace Hotfix.Game.Modules.Shop
                 {
                     if (!_sceneModule.SubtractionResources(costType, costValue))
                     {
+                        item.BuyTimes--;
+                        item.StateType = prevState;
                         return;
                     }
                 }
                 else if (!_playerModule.SubtractionPlayerResources(costType, costValue))
                 {
+                    item.BuyTimes--;
+                    item.StateType = prevState;
                     return;
                 }
             }
@@ -732,9 +737,9 @@ namespace Hotfix.Game.Modules.Shop
             foreach (var shopItem in mainDic.Values)
             {
                 var areaData = _areaModule.GetArea(mainScene, shopItem.LimitArea);
-                // Items whose area is Locked get their state recomputed here; an unlocked item
+                // Items whose area is not Locked get their state recomputed here; an unlocked item
                 // whose limit goods is in state 2 is left out of the pages entirely.
-                if (areaData.State == AreaState.Locked)
+                if (areaData.State != AreaState.Locked)
                 {
                     if(_photoAlbumModule.TryGetState(shopItem.LimitItemId) == 2)
                         continue;
