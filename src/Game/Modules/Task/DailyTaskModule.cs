@@ -591,9 +591,13 @@ namespace Hotfix.Game.Modules.Task
                 trigger.RemoveTrigger(universalTrigger);
                 _triggers.Remove(id);
             }
-            // The count is set on the existing TaskInfo object without raising event 1180 or
-            // changing its state; only the summary task update below dispatches.
+            // The count is set on the existing TaskInfo object and a running task becomes
+            // claimable; only the summary task update below dispatches event 1180.
             task.Count = task.Info.Quantity;
+            if (task.State == TaskState.Running)
+            {
+                task.State = TaskState.FinishAndCanGet;
+            }
             // Each completed task adds one to the current day's summary task, the same step the
             // event handlers take.
             var lastOneID = GetLastOneID();
