@@ -200,8 +200,8 @@ namespace Hotfix.Game.Modules.Task
         }
         
         /// <summary>
-        /// A finished task leaves its key in _triggers with a null value, so it is never registered
-        /// again, even after its progress has been reset.
+        /// A finished task leaves its key in _triggers with a null value, so it is not registered
+        /// again until the daily reset clears that key for a Kind 5 task.
         /// </summary>
         private void RegisterTaskCases()
         {
@@ -692,8 +692,10 @@ namespace Hotfix.Game.Modules.Task
                 {
                     if (taskData.Kind == TaskFifthType)
                     {
-                        t.Value.Progress=0;
+                        t.Value.Progress = taskData.Type == 21 ? 1 : 0;
                         t.Value.HasRecv=false;
+                        if (_triggers.TryGetValue(t.Key, out var trigger) && trigger == null)
+                            _triggers.Remove(t.Key);
                     }
                 }
             }
