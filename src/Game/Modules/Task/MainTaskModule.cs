@@ -410,7 +410,7 @@ namespace Hotfix.Game.Modules.Task
                 foreach (var id in linkList)
                 {
                     var goods = _reader.GetRecord<GoodsConf_Goods_Record>("Id", id);
-                    if (goods.GoodType != 20)
+                    if (goods.GoodType == 20)
                     {
                         hadHero = true;
                         npcId = goods.Id;
