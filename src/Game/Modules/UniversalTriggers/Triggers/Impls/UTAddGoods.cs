@@ -29,8 +29,8 @@ namespace Hotfix.Game.Modules.UniversalTriggers.Triggers.Impls
             // unboxing.
             var entityId = (ulong)e.GetContext();
             var entity = Singleton<HotfixApp>.Instance().GetEntityManager().GetEntity(EntityDef.EntityType.Goods, entityId);
-            // The id is read before the type check, so a missing entity would fail here first.
-            var goodsId = entity.GetIntProperty((int)GoodsEntity.PropIndex.Id, 0);
+            // The id is read before the type check; a missing entity yields 0 and is rejected below.
+            var goodsId = entity?.GetIntProperty((int)GoodsEntity.PropIndex.Id, 0) ?? 0;
             // Goods not yet in the Normal appearance state are ignored.
             if (entity is not GoodsEntity goodsEntity || goodsEntity?.State != GoodsEntity.GoodsApperanceState.Normal)
             {
