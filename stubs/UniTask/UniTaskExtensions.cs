@@ -38,6 +38,20 @@ namespace Cysharp.Threading.Tasks
             }
         }
 
+        /// <summary>Awaits the task; true when it was cancelled, instead of throwing.</summary>
+        public static async UniTask<bool> SuppressCancellationThrow(this UniTask task)
+        {
+            try
+            {
+                await task;
+                return false;
+            }
+            catch (OperationCanceledException)
+            {
+                return true;
+            }
+        }
+
         /// <summary>A token cancelled when the object is destroyed (at the latest by the next frame).</summary>
         public static CancellationToken GetCancellationTokenOnDestroy(this GameObject gameObject)
         {

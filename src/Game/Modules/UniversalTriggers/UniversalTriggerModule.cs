@@ -182,7 +182,7 @@ namespace Hotfix.Game.Modules.UniversalTriggers
                     UpdateAsynchronisationQueueInternal(_asyncSource).Forget();
                 }
 
-                await UniTask.WaitForEndOfFrame(moduleToken);
+                await UniTask.WaitForEndOfFrame(moduleToken).SuppressCancellationThrow();
             }
         }
 
@@ -226,13 +226,14 @@ namespace Hotfix.Game.Modules.UniversalTriggers
         #region Internal Call
 
         /// <summary>
-        /// This disposes triggers but does not unregister them from the event tables or remove
-        /// their dispatcher listeners.
+        /// This unregisters triggers from the event tables, removes their dispatcher listeners and
+        /// disposes them.
         /// </summary>
         private void RemoveAllTriggers()
         {
             foreach (var trigger in _triggers)
             {
+                UnregisterTrigger(trigger);
                 trigger.Dispose();
             }
 
@@ -289,6 +290,7 @@ namespace Hotfix.Game.Modules.UniversalTriggers
             _asyncSource?.Cancel();
             _asyncSource = null;
 
+            _asyncTriggeredHandlers.Clear();
             _asyncToProcessHandlers.Clear();
             _waitingTriggers.Clear();
         }
