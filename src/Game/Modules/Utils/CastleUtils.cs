@@ -145,9 +145,8 @@ namespace Hotfix.Game.Modules.Utils
         {
             List<CastleAddGoodsContext> curList = ParseCastleLevelRewardItems(castleId, curLevel);
             ResourcesConf_Castleproduce_Record castleLevelConfig = GetCastleLevelConfig(castleId, curLevel);
-            // Dereferences the level record directly, so a missing current-level config throws
-            // here.
-            if (curLevel >= castleLevelConfig.StageMax)
+            // A missing current-level config returns the current list as is.
+            if (castleLevelConfig == null || curLevel >= castleLevelConfig.StageMax)
             {
                 return curList;
             }
