@@ -37,7 +37,7 @@ namespace Hotfix.Game.Modules.ViceIsland
                 }
             }
 
-            if (Rewards.Length == 0)
+            if (Rewards.Length == 0 || activationReward.Length == 0)
             {
                 return;
             }
