@@ -63,6 +63,7 @@ namespace Game.Network
         public override UniTask Activate()
         {
             _cts = new CancellationTokenSource();
+            _services ??= new Dictionary<string, INetworkService>();
             LoadStampOffset();
             LoadNetworkService();
             return UniTask.CompletedTask;
@@ -281,17 +282,25 @@ namespace Game.Network
             };
 
             var uiManager = Singleton<HotfixApp>.Instance().GetUIManager();
-            // The waiting panel is only hidden when the awaited call returns; if the call throws,
-            // it stays up.
+            // The waiting panel is hidden once the awaited call finishes, whether it returns or
+            // throws.
             if (options.ShowWaiting)
             {
                 uiManager.ShowWaitingPanel();
             }
 
-            var (ok, packResp) = await SendHttpRequest(packReq, cancellationToken, options.ServerType);
-            if (options.ShowWaiting)
+            bool ok;
+            PackResp packResp;
+            try
             {
-                uiManager.HideWaitingPanel();
+                (ok, packResp) = await SendHttpRequest(packReq, cancellationToken, options.ServerType);
+            }
+            finally
+            {
+                if (options.ShowWaiting)
+                {
+                    uiManager.HideWaitingPanel();
+                }
             }
 
             if (!ok)
