@@ -129,14 +129,18 @@ namespace Hotfix.Game.Objects.Goods
         
         protected override bool OnClose()
         {
-            // The base close runs first and its result is ignored; this always returns true, and
-            // the tips popup is not recycled here.
+            // The base close runs first and its result is ignored; this always returns true.
             base.OnClose();
             if (null != _craftsmenSlider)
             {
                 _craftsmenSlider.Recycle();
             }
             _craftsmenSlider = null;
+            if (null != _craftsmenTimeTips)
+            {
+                _craftsmenTimeTips.Recycle();
+            }
+            _craftsmenTimeTips = null;
             
             return true;
         }
