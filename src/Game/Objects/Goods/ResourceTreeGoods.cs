@@ -123,11 +123,15 @@ namespace Hotfix.Game.Objects.Goods
                 await ClaimedDropGoodsCallBack();
                 // Hidden after ClaimedDropGoodsCallBack has already run UpdateView, so this runs
                 // last.
-                _goodsShowDropPopup.SetVisible(false);
+                _goodsShowDropPopup?.SetVisible(false);
             }
             else
             {
-                await _goodsShowDropPopup.Refresh();
+                if (_goodsShowDropPopup != null)
+                {
+                    await _goodsShowDropPopup.Refresh();
+                }
+
                 Singleton<HotfixApp>.Instance().GetUIManager().AddTextNotificationId("ID_NO_SPACE");
             }
         }
