@@ -747,9 +747,13 @@ namespace Hotfix.Game.Scenes.Board
                     Logger.Warning(LogTagDef.View, "OnGoodsViewAdd Try get entity:{0}, entity is not exist", entityId);
                     continue;
                 }
-                // CreateGoods returns null for a duplicate or a failed view type. The
-                // dropped-effect and ShowInfo calls below assume a view was created.
+                // CreateGoods returns null for a duplicate or a failed view type, and such
+                // entities are skipped.
                 var goodsView = await CreateGoods(entity, ctx.PlayAppearAnim ? GoodsViewState.AppearAnim : GoodsViewState.Noraml);
+                if (goodsView == null)
+                {
+                    continue;
+                }
                 if (ctx.DroppedEffect)
                 {
                     goodsView.PlayDroppedEffect().Forget();
