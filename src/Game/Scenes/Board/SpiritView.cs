@@ -451,6 +451,7 @@ namespace Hotfix.Game.Scenes.Board
             _spiritModule.MarkSpiritToComplete(_spiritContext.SpiritId);
             _spiritModule.SpiritComplete();
             GameApp.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.SpiritChanged, _spiritContext.SpiritId);
+            _isFree = true;
         }
 
         private void PauseDoMove()
