@@ -45,9 +45,9 @@ namespace Hotfix.Game.UI.Activity
             // _nextIndex is used as a one-based position: the award shown is AwardList[_nextIndex
             // - 1].
             _nextIndex = ActModule.GetNextIndex(_actObj.ActivityId);
-            // Opening fails when _nextIndex + 1 exceeds the award count; e.g. with 5 awards, an
-            // index up to 4 opens.
-            if (_nextIndex + 1 > _actObj.AwardList.Count) 
+            // Opening fails when _nextIndex is below 1 or _nextIndex + 1 exceeds the award count;
+            // e.g. with 5 awards, an index from 1 to 4 opens.
+            if (_nextIndex < 1 || _nextIndex + 1 > _actObj.AwardList.Count) 
                 return UniTask.FromResult(false);
 
             // The award's Level is shown as the price, and the same value is checked as the
