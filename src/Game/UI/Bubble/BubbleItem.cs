@@ -334,6 +334,7 @@ namespace Hotfix.Game.UI.Bubble
             // any change.
             if (!_bubbleModule.DropBubbleData(_bubbleId, location, false))
             {
+                ChangeDataLocation();
                 RefreshIcon();
                 return;
             }
