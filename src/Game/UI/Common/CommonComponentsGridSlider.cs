@@ -35,7 +35,7 @@ namespace Hotfix.Game.UI.Common
             // refresh with the same total reuses the existing entries.
             if (totalCount != _totalGridCount || _grids == null)
                 await ForceRebuildLayout(totalCount);
-            for (var i = 0; i < _grids.Count; ++i)
+            for (var i = 0; _grids != null && i < _grids.Count; ++i)
             {
                 _grids[i].SetVisible(i < leftCount);
                 if (i == leftCount - 1)
@@ -58,7 +58,13 @@ namespace Hotfix.Game.UI.Common
 
         private async UniTask CreateGrid(int index, float width)
         {
+            var grids = _grids;
             var item = await this.CreateSubView<CommonComponentsGrid>(SliderGridContent, null);
+            if (grids != _grids)
+            {
+                item.Recycle();
+                return;
+            }
             // Each grid starts after index widths plus index gaps. With width 71.5, index 2 sits
             // at x = 147.
             var x = index * width + index * _space;
