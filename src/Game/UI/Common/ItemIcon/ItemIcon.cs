@@ -35,6 +35,7 @@ namespace Hotfix.Game.UI.Common.ItemIcon
         private ItemIconView _viewInst;
         private bool _grayed;
         private ItemIconContext _itemContext;
+        private int _loadVersion;
         
         [Component("ImageBG")] public vFrame.UI.UIImage ImageBG;
         [Component("TextNum")] public vFrame.UI.UIText _textQuantity;
@@ -71,7 +72,7 @@ namespace Hotfix.Game.UI.Common.ItemIcon
 
         public void SetGrayed(bool value)
         {
-            // The value is stored, but no shown code reads _grayed back.
+            // The value is stored and applied to the sub-view once it has been created.
             _grayed = value;
             // There may be no sub-view yet. Reset also sets the stored flag back to false without
             // touching the view.
@@ -148,6 +149,7 @@ namespace Hotfix.Game.UI.Common.ItemIcon
             }
 
             _viewInst = null;
+            _loadVersion++;
             _grayed = false;
             // Only the flag is restored here. ImageBG.raycastTarget keeps whatever SetClickEnabled
             // last set.
@@ -158,16 +160,23 @@ namespace Hotfix.Game.UI.Common.ItemIcon
 
         /// <summary>
         /// Runs as async void, so exceptions here are not observed by the caller. _viewInst stays
-        /// null until creation finishes, and SetGrayed or SetItemMaterial calls made before then
-        /// reach no view.
+        /// null until creation finishes, and SetItemMaterial calls made before then reach no view.
+        /// The stored gray flag is applied once the view exists.
         /// </summary>
         private async void UpdateFromContext(ItemIconContext itemContext)
         {
             _itemContext = itemContext;
             if (!ViewTypeMap.TryGetValue(itemContext.ItemType, out var viewType))
                 return;
+            var version = _loadVersion;
             var iv = await CreateSubView(viewType, _container.transform, itemContext);
+            if (version != _loadVersion)
+            {
+                (iv as ItemIconView)?.Recycle();
+                return;
+            }
             _viewInst = iv as ItemIconView;
+            _viewInst?.SetGray(_grayed);
             // Set only after the sub-view exists. An unmapped ItemType therefore also leaves the
             // quantity text empty after Reset.
             SetQuantity(itemContext.Quantity);
