@@ -229,9 +229,9 @@ namespace Hotfix.Game.UI.Common.UILayoutGroup
                 // The placeholder is created once and then reused by toggling it active.
                 _loadingItem = UnityEngine.Object.Instantiate(_loadingItemPrototype, LayoutGroup.transform, false);
                 _loadingItem.name = "Loading";
-                _loadingItem.SetActive(true);
             }
 
+            _loadingItem.SetActive(true);
             return _loadingItem.transform as RectTransform;
         }
 
@@ -267,6 +267,8 @@ namespace Hotfix.Game.UI.Common.UILayoutGroup
             {
                 item.Recycle();
                 CacheItemInstance(go);
+                if (Time.frameCount - frame > 0)
+                    HideLoading();
                 return null;
             }
 
