@@ -22,6 +22,7 @@ namespace Hotfix.Game.UI.Common.UITabGroups
         private int _currentTabIndex;
         private Transform _parent;
         private bool _pageSoundDisabled;
+        private int _pendingTabIndex;
 
         [Component("TabUIButtonGroup")]
         public UIButtonGroup ButtonGroup;
@@ -87,10 +88,16 @@ namespace Hotfix.Game.UI.Common.UITabGroups
         {
             //这里设置SelectedIndex的意义在于传入的index是非法的时候按钮会自动跳回之前选的那个页签
             ButtonGroup.SelectedIndex = index;
+            _pendingTabIndex = index;
             HidePage();
             var status = await ShowPage(index);
             if (!status)
                 return false;
+            if (index != _pendingTabIndex)
+            {
+                _pages[index].SetVisible(false);
+                return false;
+            }
             SetSelectPageIndex(index);
             return true;
         }
@@ -113,7 +120,10 @@ namespace Hotfix.Game.UI.Common.UITabGroups
 
                 // Pages are created once per index and kept until close. Later visits only call
                 // Refresh again.
-                _pages.Add(index, page);
+                if (_pages.ContainsKey(index))
+                    page.Recycle();
+                else
+                    _pages.Add(index, page);
             }
 
             var i = _pages[index];
