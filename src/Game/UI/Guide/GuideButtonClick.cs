@@ -71,9 +71,12 @@ namespace Hotfix.Game.UI.Guide
             //设置克隆物品
             var result = this.CloneGuideTargetElement();
             // The clone is hidden until DelaySetCloneTarget runs. If CloneGuideTargetElement fails
-            // before instantiating, _cloneTargetTransform keeps its previous value and this line
-            // dereferences it.
-            this._cloneTargetTransform.gameObject.SetActive(false);
+            // before instantiating, _cloneTargetTransform keeps its previous value, which may be
+            // null.
+            if (this._cloneTargetTransform != null)
+            {
+                this._cloneTargetTransform.gameObject.SetActive(false);
+            }
             this.ImageArrow.gameObject.SetActive(false);
             if (!result)
             {
