@@ -74,8 +74,8 @@ namespace Hotfix.Game.UI.Guide
             //设置克隆物品
             var result = this.CloneGuideTargetElement();
             // This runs before the result check, so a failed clone after an earlier one hides the
-            // old copy, and a failed first clone throws here.
-            this._cloneTargetTransform.gameObject.SetActive(false);
+            // old copy, and a failed first clone has no copy to hide.
+            this._cloneTargetTransform?.gameObject.SetActive(false);
             this.ImageArrow.gameObject.SetActive(false);
             if (!result)
             {
