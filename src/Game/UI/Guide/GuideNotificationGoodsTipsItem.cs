@@ -1,3 +1,4 @@
+using System.Globalization;
 using Cysharp.Threading.Tasks;
 using Hotfix.Common.Constant;
 using Hotfix.Common.Utils;
@@ -63,7 +64,7 @@ namespace Hotfix.Game.UI.Guide
 
             // The first parameter is parsed as a double and truncated, so "12.0" gives item 12; an
             // unparsable value returns leaving the icons as they were.
-            if (!double.TryParse(parameters[0], out var firstNumber)) return;
+            if (!double.TryParse(parameters[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var firstNumber)) return;
             var itemId = (int) firstNumber;
             // Zero or a negative id hides both icon slots.
             if (itemId <= 0)
@@ -79,7 +80,7 @@ namespace Hotfix.Game.UI.Guide
                 // parse, neither icon is updated.
                 case NotificationType.MergeTips:
                     var iconPath1 = GoodsUtils.GetGoodsResourcesPath(itemId);
-                    if (!double.TryParse(parameters[1], out var secondNumber)) return;
+                    if (!double.TryParse(parameters[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var secondNumber)) return;
 
                     var iconPath2 = GoodsUtils.GetGoodsResourcesPath((int) secondNumber);
                     var sprite1 = this.LoadAsset<Sprite>(iconPath1);
