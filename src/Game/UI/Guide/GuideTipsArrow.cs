@@ -69,19 +69,19 @@ namespace Hotfix.Game.UI.Guide
             switch (direction)
             {
                 case (int)DirectionType.Left:
-                    Transform.localRotation = new Quaternion(0, 0, 270f, 0);
+                    Transform.localRotation = Quaternion.Euler(0, 0, 270f);
                     Transform.localPosition = new Vector3(localPosition.x - (parentRect.rect.width / 2), localPosition.y, 0);
                     break;
                 case (int)DirectionType.Up:
-                    Transform.localRotation = new Quaternion(0, 0, 180f, 0);
+                    Transform.localRotation = Quaternion.Euler(0, 0, 180f);
                     Transform.localPosition = new Vector3(localPosition.x, localPosition.y + (parentRect.rect.height / 2), 0);
                     break;
                 case (int)DirectionType.Right:
-                    Transform.localRotation = new Quaternion(0, 0, 90f, 0);
+                    Transform.localRotation = Quaternion.Euler(0, 0, 90f);
                     Transform.localPosition = new Vector3(localPosition.x + (parentRect.rect.width / 2), localPosition.y, 0);
                     break;
                 case (int)DirectionType.Down:
-                    Transform.localRotation = new Quaternion(0, 0, 0f, 0);
+                    Transform.localRotation = Quaternion.Euler(0, 0, 0f);
                     Transform.localPosition = new Vector3(localPosition.x, localPosition.y - (parentRect.rect.height / 2), 0);
                     break;
             }
