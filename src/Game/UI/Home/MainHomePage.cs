@@ -465,6 +465,7 @@ namespace Hotfix.Game.UI.Home {
             await View.CreateTopView<DailyTaskDialog>(GetDestroyCancellationToken());
         }
 
+        [ComponentEvent("PanelBG/PanelTop/ButtonContent/ButtonBuddy")]
         public async UniTaskVoid OnBtnBuddyClick() {
             AnimationUtils.ResetAndPlay(ButtonBuddy, true);
             await View.CreateTopView<BuddyPanel>(GetDestroyCancellationToken());
