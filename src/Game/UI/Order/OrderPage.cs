@@ -536,7 +536,7 @@ namespace Hotfix.Game.UI.Order
             {
                 return;
             }
-            if(_orderDetails.Id == _orderId)
+            if(orderState.Id != _orderId)
                 return;
             SetData();
             await OnRefresh();
