@@ -68,6 +68,7 @@ public class PhotoAlbumDialog: UIPanel
     /// </summary>
     private bool _isChangeCharacterPage = false;
     private bool _isClose;
+    private int _tabPageVersion;
 
 
     protected override async UniTask<bool> OnOpen(object context)
@@ -171,6 +172,7 @@ public class PhotoAlbumDialog: UIPanel
 
     private async void UpdateTabPage()
     {
+        int version = ++_tabPageVersion;
         // Old sub views are recycled before new ones are built, and tweens are killed so none
         // targets a recycled list.
         Viewport.GetComponent<RectMask2D>().softness = Vector2Int.zero;
@@ -226,6 +228,11 @@ public class PhotoAlbumDialog: UIPanel
                 Type = type
             };
             var view = await CreateSubView<PhotoGoodsList>(Content.transform, context); 
+            if (version != _tabPageVersion)
+            {
+                view.Recycle();
+                return;
+            }
             view.SetLayoutGroup(PanelContainer.GetComponent<UIScrollRect>(), Viewport.GetComponent<RectTransform>());
             view.UpdateView();
             _lists.Add(view);
@@ -240,6 +247,11 @@ public class PhotoAlbumDialog: UIPanel
                 DataConfig = null,
             };
             var view = await CreateSubView<CharacterCollectionList>(CharacterContainer.transform, context2);
+            if (version != _tabPageVersion)
+            {
+                view.Recycle();
+                return;
+            }
             view.RefreshPage();
             view.UpdateView();
             _character.Add(view);
@@ -248,6 +260,10 @@ public class PhotoAlbumDialog: UIPanel
         // Waits one frame so layout positions are settled before RefreshPage reads
         // anchoredPosition.
         await UniTask.DelayFrame(1, cancellationToken: GetDestroyCancellationToken());
+        if (version != _tabPageVersion)
+        {
+            return;
+        }
 
         RefreshPage();
     }
