@@ -214,10 +214,10 @@ namespace Hotfix.Game.UI.PhotoAlbum
                 // The state is set to 0 before gold is granted, so a second event for the same
                 // goods fails the state check.
                 _photoAlbumModule.SetState(_data.GoodsId, 0);
-                // Only reached in state 1, and UpdateView creates the effect whenever the state is
-                // 1.
-                _effect.ChangeAnim("TuJianJiangLi2");
-                _effect.SetEffect(false);
+                // Only reached in state 1, but the effect may still be loading or not yet created
+                // by UpdateView.
+                _effect?.ChangeAnim("TuJianJiangLi2");
+                _effect?.SetEffect(false);
                 //弹出层动画
                 var c = new UIPlayEffectEventContext(Transform, 500)
                 {
