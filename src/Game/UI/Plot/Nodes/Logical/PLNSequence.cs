@@ -41,6 +41,7 @@ namespace Hotfix.Game.UI.Plot.Nodes.Logical
 
         protected override void OnCancel()
         {
+            base.OnCancel();
         }
 
         protected override void OnForward()
