@@ -227,10 +227,15 @@ public class PlotCharacterGroup : PlotSubView
         CharacterEnter characterEnter)
     {
         // Entering the same character into its current slot is a no-op. A different id replaces
-        // the stored id without removing the old portrait.
+        // the stored id and removes the old portrait.
         if (characterIdRef == characterEnter.CharacterId)
         {
             return;
+        }
+
+        if (characterIdRef > 0)
+        {
+            DestroyChildren(character);
         }
 
         characterIdRef = characterEnter.CharacterId;
@@ -241,6 +246,7 @@ public class PlotCharacterGroup : PlotSubView
 
         var characterInstance = Object.Instantiate(prefab, character, false);
         characterInstance.name = "PlotCharacter";
+        characterInstance.transform.SetAsFirstSibling();
 
         var image = GetComponent<UIImage>(characterInstance.transform);
         image.color = PlotDef.CharacterColorHighlight;
