@@ -267,9 +267,9 @@ namespace Hotfix.Game.UI.Popup
             }
             long stamp = Engine.Base.Singletons.Singleton<HotfixApp>.Instance().GetNetworkManager().GetGameServerStamp();
             long startTime = _entity.GetLongProperty((int)GoodsProperty.StartTimestamp);
-            // Remaining seconds, computed directly from start plus build time. Here no check is
-            // made for a start timestamp of zero.
-            long countdown = _entity.GetIntProperty((int)GoodsProperty.BuildTime) + startTime - stamp;
+            // Remaining seconds, computed from start plus build time. An unstarted build (start of
+            // zero or less) counts its full build time.
+            long countdown = startTime > 0 ? _entity.GetIntProperty((int)GoodsProperty.BuildTime) + startTime - stamp : _entity.GetIntProperty((int)GoodsProperty.BuildTime);
             if (countdown <= _free)
             {
                 return;
@@ -359,7 +359,7 @@ namespace Hotfix.Game.UI.Popup
         {
             long stamp = Engine.Base.Singletons.Singleton<HotfixApp>.Instance().GetNetworkManager().GetGameServerStamp();
             long startTime = _entity.GetLongProperty((int)GoodsProperty.StartTimestamp);
-            long countdown = _entity.GetIntProperty((int)GoodsProperty.BuildTime) + startTime - stamp;
+            long countdown = startTime > 0 ? _entity.GetIntProperty((int)GoodsProperty.BuildTime) + startTime - stamp : _entity.GetIntProperty((int)GoodsProperty.BuildTime);
             if (countdown <= _free)
             {
                 return;
