@@ -137,6 +137,8 @@ namespace Hotfix.Game.UI.Popup
             else
             {
                 _hasAttributes = false;
+                CountdownPro.SetActive(false);
+                Countdown.SetActive(true);
                 Countdown.InitTimeCountdown(endTime, TimerFinish);
                 Countdown.SetTickListener(OnTick);
             }
