@@ -368,6 +368,7 @@ namespace Hotfix.Game.UI.Setting
             // The field is refilled from the module, so it shows whatever name the module holds
             // after the request, not necessarily what was typed.
             InputName.text = _playerModule.GetUserName();
+            InputName.image.raycastTarget = true;
         }
 
         [ComponentEvent("SafeArea/Setting/InputId/ButtonCopy")]
