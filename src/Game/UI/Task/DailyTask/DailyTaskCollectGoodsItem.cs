@@ -52,8 +52,8 @@ namespace Hotfix.Game.UI.Task.DailyTask
 
         public async UniTask UpdateView()
         {
-            // The finish mark shows in every state except TaskReceived.
-            var showFinish = _state != (int)TaskState.TaskReceived;
+            // The finish mark shows only in the TaskReceived state.
+            var showFinish = _state == (int)TaskState.TaskReceived;
             var isAvailable = _state == (int)TaskState.TaskFinish;
             ImageFinish.SetActive(showFinish);
             TextAllCount.text = _allCount.ToString();
