@@ -51,10 +51,9 @@ namespace Hotfix.Game.UI.TimeLimitGift.GiftClass
         #endregion
         #region Field
         /// <summary>
-        /// Static, so every NormalGift shares the most recently opened gift. ItemEnabled reads it
-        /// because it is static too.
+        /// The gift this NormalGift shows. ItemEnabled reads it when building reward entries.
         /// </summary>
-        private static TimeLimitGiftObj _curGift;
+        private TimeLimitGiftObj _curGift;
         #endregion
         #region 属性结构位置声明
         /// <summary>
@@ -81,7 +80,7 @@ namespace Hotfix.Game.UI.TimeLimitGift.GiftClass
             ItemLayout.SetItemEnabledAction(ItemEnabled);
             ItemLayout.ItemCount = _curGift.RewardList.Count;
         }
-        private static async  UniTaskVoid ItemEnabled(TimeLimitGiftItem item, int index)
+        private async  UniTaskVoid ItemEnabled(TimeLimitGiftItem item, int index)
         {
             await item.Open(_curGift.RewardList[index]);
         }
