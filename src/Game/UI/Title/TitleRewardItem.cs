@@ -107,9 +107,9 @@ namespace Hotfix.Game.UI.Title
                 return;
             }
 
-            // Only the Gold, Wood and Power types reach this point. Any of them other than Gold or
-            // Power is taken out of the diamond total.
-            if (type is ResourceType.Gold or ResourceType.Wood or ResourceType.Power)
+            // Only the Gold, Wood, Power and Diamond types reach this point. Each of Gold, Power and
+            // Diamond is taken out of its own total.
+            if (type is ResourceType.Gold or ResourceType.Wood or ResourceType.Power or ResourceType.Diamond)
             {
                 if (type == ResourceType.Gold)
                 {
@@ -119,7 +119,7 @@ namespace Hotfix.Game.UI.Title
                 {
                     power -= value;
                 }
-                else
+                else if (type == ResourceType.Diamond)
                 {
                     diamond -= value;
                 }
