@@ -88,6 +88,25 @@ namespace Hotfix.Tests.Jobs
         }
 
         [Fact]
+        public void AFacebookLoginTappedTwiceStillReachesTheHomeIsland()
+        {
+            using var session = new GameSession();
+            try
+            {
+                session.Click("SafeArea/AndroidLoginPannel/OtherLogin");
+                session.Click("OtherLoginnDialog(Clone)/SafeArea/OterLoginPop/Content/FB");
+                // The second tap comes while the first login is still waiting for the SDK.
+                session.Click("OtherLoginnDialog(Clone)/SafeArea/OterLoginPop/Content/FB");
+                session.Until(() => session.Find("HomeLayer(Clone)/SafeArea/HomePageContainer/MainHomePage(Clone)"), 60f);
+                Assert.Equal(CLoginWay.FACEBOOK, LoginModule.GetLoginWayInStorage());
+            }
+            finally
+            {
+                FB.LogOut();
+            }
+        }
+
+        [Fact]
         public void AStoreChannelLoginWaitsForThePrivacyPolicyThenReachesTheHomeIsland()
         {
             using var session = new GameSession();
