@@ -39,8 +39,7 @@ namespace Hotfix.Game.Modules.Player
         public void AddActionRecord(IPlayerActionRecord record)
         {
             _actionQueue.Enqueue(record);
-            // The record is serialized once here for the file log; the upload serializes it again,
-            // with a newer ActionTime.
+            // The record is serialized once here for the file log; the upload serializes it again.
             LogRecord(record);
         }
 
