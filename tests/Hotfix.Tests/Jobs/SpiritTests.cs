@@ -121,5 +121,23 @@ namespace Hotfix.Tests.Jobs
             Assert.True(scene.SubtractionResources(ResourceType.Power, 1));
             Assert.Equal(power, scene.CurrentPower);
         }
+
+        [Fact]
+        public void WhileUnlimitedEnergyLastsATreeIsFelledWithNoEnergyLeft()
+        {
+            using var session = new GameSession();
+            session.LoginAsGuest();
+            var scene = Module<SceneModule>();
+            Assert.True(scene.SubtractionResources(ResourceType.Power, scene.CurrentPower));
+            Assert.True(scene.AddUnlimitedPowerTime(60));
+            var tree = Goods.GetGoodsByLocation(new Vector2Int(5, 4));
+
+            Assert.True(EngineLoop.Click(ViewOf(tree)));
+            session.Click("FellingTreePopup(Clone)/PanelBG/ButtonFelling");
+            session.Run(1f);
+
+            Assert.Equal(0, scene.CurrentPower);
+            Assert.Equal(1, scene.GetCurrentSceneFreeWorkerCount());
+        }
     }
 }
