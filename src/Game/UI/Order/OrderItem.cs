@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Cysharp.Threading.Tasks;
 using Hotfix.Common.Constant;
 using Hotfix.Common.Utils;
@@ -158,7 +159,7 @@ namespace Hotfix.Game.UI.Order
             foreach (var item in stringS)
             {
                 // A bad entry is logged and skipped so the other rewards still show.
-                if (!double.TryParse(item,out var reward))
+                if (!double.TryParse(item, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var reward))
                 {
                     Logger.Error(LogTagDef.Config,"Recipe Config Error,Please Check Recipe:{0}",_details.Recipe);
                     continue;
