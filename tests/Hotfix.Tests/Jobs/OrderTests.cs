@@ -22,6 +22,7 @@ namespace Hotfix.Tests.Jobs
     {
         private const string HomePage = "HomeLayer(Clone)/SafeArea/HomePageContainer/MainHomePage(Clone)";
         private const string FoodButton = HomePage + "/PanelBG/PanelRightBottom/ImageVecButtonContent/ButtonFood";
+        private const string Page = "TheOrderPanel(Clone)/SafeArea/ImageBG/PageContainer/OrderPage(Clone)/";
         private const string Tip = "TheOrderPanel(Clone)/SafeArea/ImageBG/PageContainer/OrderPage(Clone)/ImageContext/TopPart/ImageBG/Tip/";
         private const int Plank = 1002;
         private const int Coins = 2001;
@@ -73,6 +74,25 @@ namespace Hotfix.Tests.Jobs
             Tap(session, Goods.FilterByGoodsId(Soup).Single().EntityId);
             session.Until(() => Goods.FilterByGoodsId(Coins).Count() == coins + 2, 10f, "coins");
             Assert.Empty(Goods.FilterByGoodsId(Soup));
+        }
+
+        [Fact]
+        public void ADeliveredOrderLeavesThePageEmpty()
+        {
+            using var session = new GameSession();
+            session.LoginAsGuest();
+            ReachLevel(session, 3);
+            Gm(session, "mg 3");
+            Tap(session, Goods.FilterByGoodsId(Plank).First().EntityId);
+            session.Until(() => !Goods.FilterByGoodsId(Plank).Any(), 10f, "the planks gathered");
+            session.Click(FoodButton);
+            session.Click(Tip + "ButtonMake");
+            session.Click(Tip + "ButtonSpeed");
+            session.Click(Tip + "ButtonComplete1");
+
+            // The chef's only order is delivered: the page shows no order and no make button.
+            session.Until(() => session.Find(Page + "ImageNone"), 10f, "the empty page");
+            Assert.False(session.Find(Tip + "ButtonMake"));
         }
 
         [Fact]
