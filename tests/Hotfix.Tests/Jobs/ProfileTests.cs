@@ -20,9 +20,8 @@ using static Hotfix.Tests.Jobs.JobSteps;
 namespace Hotfix.Tests.Jobs
 {
     /// <summary>
-    /// Jobs 2 and 37–46: social login, mail, the review prompt, the profile, the settings, binding a
-    /// social account, invite codes and deleting the account. (Job 47, friends, is unreachable: the HUD's
-    /// buddy button has no click binding.)
+    /// Jobs 2 and 37–47: social login, mail, the review prompt, the profile, the settings, binding a
+    /// social account, invite codes, deleting the account and the friends panel.
     /// </summary>
     [Collection("EngineLoop")]
     public class ProfileTests
@@ -173,6 +172,17 @@ namespace Hotfix.Tests.Jobs
             EngineLoop.SetFocus(true);
             Assert.Equal(diamond + 5, player.Diamond);
             Assert.Contains(1, Module<PraiseModule>().GetPraiseData().PraiseList);
+        }
+
+        [Fact]
+        public void TheBuddyButtonOpensTheFriendsPanel()
+        {
+            // The buddy button unlocks at level 10 (Uideblocking 112).
+            using var session = LoginAtLevel(10);
+
+            session.Click(Hud + "ButtonBuddy");
+            // The friends panel is drawn from the shop's prefab.
+            session.Until(() => session.Find("ShopPanel(Clone)"), 10f, "the friends panel");
         }
 
         [Fact]
