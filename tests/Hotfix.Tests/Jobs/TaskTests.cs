@@ -70,6 +70,9 @@ namespace Hotfix.Tests.Jobs
 
             session.Click("MainHomePage(Clone)/PanelBG/ImageGoodsTaskContent/ButtonTask");
             session.Until(() => session.Find("DailyTaskDialog(Clone)/SafeArea/VerticalScrollView"), 10f);
+            // A task still to do shows no finish mark.
+            var toDo = DailyRow(session, "Deliver an order") + "/TaskInfo/DailyTaskCollectGoodsItem/ImageFinish\n";
+            session.Until(() => !session.Screen.Contains(toDo), 10f, "no finish mark");
             var gold = Module<PlayerModule>().Gold;
             session.Click(DailyRow(session, "Merge twigs into a plank") + "/ButtonRecv");
             session.Run(2f);
