@@ -100,6 +100,12 @@ namespace Hotfix.Game.Objects.Goods
             await Refresh();
         }
 
+        protected override bool OnClose()
+        {
+            _collectConfirmPopup?.Recycle();
+            return base.OnClose();
+        }
+
         protected override int GetBindingDepth()
         {
             return 3;
