@@ -1533,7 +1533,7 @@ namespace Hotfix.Game.Scenes.Board
         protected void MoveSceneToLookUIObject(UIObject uiObject)
         {
             var mousePoint = App.Instance().SceneCamera.ScreenToWorldPoint(
-                new Vector3(Screen.width / 2f, Screen.height / 2f)) - uiObject.GetLocalPosition();
+                new Vector3(Screen.width / 2f, Screen.height / 2f)) - uiObject.GetWorldPosition();
             BoardMovement.SetEndCameraPoint(BoardCamera.transform.position - new Vector3(mousePoint.x, mousePoint.y), 3);
         }
         

@@ -69,9 +69,8 @@ namespace Hotfix.Game.UI.Popup
             GameApp.Instance().GetEventDispatcher().DispatchEvent(1009, panel);
         }
 
-        public Vector3 GetLocalPosition()
+        public Vector3 GetWorldPosition()
         {
-            // Returns the world position despite the name.
             return Transform.position;
         }
     }
