@@ -366,7 +366,7 @@ namespace Hotfix.Game.Modules.Scene
         public Area GetActiveNewArea()
         {
             // The sort below reorders this list in place.
-            var list = TryGetSceneAreas()?.GetActiveAreas();
+            var list = TryGetSceneAreas()?.GetUnactivatedAreas();
             if (list == null || list.Count <= 0)
             {
                 return null;

@@ -41,6 +41,6 @@ namespace Hotfix.Game.Modules.Scene
         /// The areas are returned through the out parameter.
         /// </summary>
         bool SceneAlreadyInitialized(out List<Area> areas);
-        List<Area> GetActiveAreas();
+        List<Area> GetUnactivatedAreas();
     }
 }

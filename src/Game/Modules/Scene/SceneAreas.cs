@@ -54,10 +54,7 @@ namespace Hotfix.Game.Modules.Scene
 
         }
 
-        /// <summary>
-        /// Despite the name, this returns areas in the Unactivated state.
-        /// </summary>
-        public List<Area> GetActiveAreas()
+        public List<Area> GetUnactivatedAreas()
         {
             var result = new List<Area>();
             foreach (var kvPair in Areas)
