@@ -176,13 +176,12 @@ namespace Hotfix.Game.UI.Popup
             {
                 return;
             }
-            // Despite its name, this is the absolute finish time: stop time plus duration.
-            long fellingTimeProperty = _entity.GetLongProperty(216) + _entity.GetIntProperty(215);
+            long finishTime = _entity.GetLongProperty(216) + _entity.GetIntProperty(215);
             long current = Singleton<HotfixApp>.Instance().GetNetworkManager().GetGameServerStamp();
             int fellingFree = FunctionUtils.GetIntValue(14);
             // Example: finish 1100, now 1000, free limit 60 gives 100 remaining, which is over the
             // limit, so the click is refused.
-            if (fellingTimeProperty - current > fellingFree)
+            if (finishTime - current > fellingFree)
             {
                 Logger.Warning(LogTagDef.View, "Felling Tree Not Can Complete!! time Not Arrive");
                 return;
