@@ -88,10 +88,10 @@ namespace Hotfix.Game.UI.LevelUp
         #region 构造/析构/Override
 
         /// <summary>
-        /// Despite its name, this is a busy flag: it blocks the close and ad buttons for the first
-        /// 2 seconds and after either has been pressed.
+        /// Blocks the close and ad buttons for the first 2 seconds and after either has been
+        /// pressed.
         /// </summary>
-        private bool _clickCloseCount = false;
+        private bool _isClickLocked = false;
         protected override async UniTask<bool> OnOpen(object context)
         {
             await base.OnOpen(context);
@@ -218,9 +218,9 @@ namespace Hotfix.Game.UI.LevelUp
         /// </summary>
         private async UniTaskVoid DelayOpenCloseButton()
         {
-            _clickCloseCount = true;
+            _isClickLocked = true;
             await UniTask.Delay(2000, cancellationToken: GetDestroyCancellationToken());
-            _clickCloseCount = false;
+            _isClickLocked = false;
         }
         #endregion
         #region 事件响应/处理函数
@@ -232,13 +232,13 @@ namespace Hotfix.Game.UI.LevelUp
         [ComponentEvent("ButtonClose", ViewDef.ViewEventType.ButtonClick)]
         public async UniTaskVoid OnButtonCloseClick()
         {
-            if (_clickCloseCount)
+            if (_isClickLocked)
             {
                 return;
             }
             // Set before anything awaits so that repeated clicks during the 1 second exit do
             // nothing.
-            _clickCloseCount = true;
+            _isClickLocked = true;
             ReceiveReward().Forget();
             Transform.ResetThenPlayByName("ShengjiXiaoShi", true);
             await UniTask.Delay(1000, cancellationToken: GetDestroyCancellationToken());
@@ -262,20 +262,20 @@ namespace Hotfix.Game.UI.LevelUp
                 return;
             }
 
-            if (_clickCloseCount)
+            if (_isClickLocked)
             {
                 return;
             }
             
             // Locks both buttons while the ad plays; it is released only if the ad fails.
-            _clickCloseCount = true;
+            _isClickLocked = true;
             _playerModule.AdType = AdvertisingType.LevelUpAd;
             int res = await HotfixApp.Instance().GetAdManager().ShowRewardedAd(GetDestroyCancellationToken());
             // A result of 0 means the reward was earned; 2 shows the no-ad notice and every other
             // value the failure notice.
             if (res!=0)
             {
-                _clickCloseCount = false;
+                _isClickLocked = false;
                 if (res == 2)
                 {
                     HotfixApp.Instance().GetUIManager().AddTextNotificationId("ID_ADVERTISING_NOAD");
