@@ -17,7 +17,7 @@ namespace Hotfix.Engine.Ad
         protected override UniTask<bool> OnOpen(object context)
         {
             // Repeating 0.3 second timer that drives the retry countdowns in
-            // MaxAdManager.UpdateLoadSencond.
+            // MaxAdManager.CountDownLoadDelays.
             _timer = AttachTimer(0.3f, TimeComplateFunc, null, true, false);
             GameObject.name = "AdManager";
             // Kept across scene loads so the retry timer keeps running.
@@ -27,7 +27,7 @@ namespace Hotfix.Engine.Ad
 
         private void TimeComplateFunc()
         {
-            Singleton<HotfixApp>.Instance().GetAdManager().UpdateLoadSencond();
+            Singleton<HotfixApp>.Instance().GetAdManager().CountDownLoadDelays();
         }
 
         protected override Transform GetTopViewInitialParent()

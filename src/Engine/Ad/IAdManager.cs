@@ -16,7 +16,7 @@ namespace Hotfix.Engine.Ad
         /// abandoning the wait.
         /// </summary>
         UniTask<int> ShowRewardedAd(CancellationToken cancellationToken);
-        void UpdateLoadSencond();
+        void CountDownLoadDelays();
 
         /// <summary>
         /// The rewardAKey and rewardBKey parameters supply two separate rewarded ad unit keys.

@@ -33,8 +33,8 @@ namespace Hotfix.Engine.Ad
         //Retry logic for ad requests
         private int    retryAttempt;
         private int    _rewardedRetryAttempt;
-        private int    _loadRewardAdDelaySeconds;
-        private int    _loadInterstitialAdDelaySeconds;
+        private int    _loadRewardAdDelayTicks;
+        private int    _loadInterstitialAdDelayTicks;
         private int    _adWatchTimes;
         private double _adRevenue;
         private AdView _adView;
@@ -150,9 +150,9 @@ namespace Hotfix.Engine.Ad
             // Delay doubles per failure and is capped at 2^6: attempts 1, 2, 3 give 2, 4, 8
             // seconds, attempt 6 and later give 64.
             double retryDelay = Math.Pow(2, Math.Min(6, retryAttempt));
-            // Not loaded here; UpdateLoadSencond counts this down and reloads when it reaches
+            // Not loaded here; CountDownLoadDelays counts this down and reloads when it reaches
             // zero.
-            _loadInterstitialAdDelaySeconds = (int)retryDelay;
+            _loadInterstitialAdDelayTicks = (int)retryDelay;
         }
 
         private void OnInterstitialDisplayedEvent(string adUnitId, MaxSdkBase.AdInfo adInfo)
@@ -243,29 +243,29 @@ namespace Hotfix.Engine.Ad
         #endregion
 
         /// <summary>
-        /// Despite the name, this runs on AdView's 0.3 second timer, so each "second" of delay
-        /// lasts about 0.3 real seconds. A 64 count waits about 19 seconds.
+        /// Runs on AdView's 0.3 second timer, so each tick of delay lasts about 0.3 real seconds.
+        /// A 64 count waits about 19 seconds.
         /// </summary>
-        public void UpdateLoadSencond()
+        public void CountDownLoadDelays()
         {
-            if (_loadRewardAdDelaySeconds > 0)
+            if (_loadRewardAdDelayTicks > 0)
             {
-                _loadRewardAdDelaySeconds--;
-                if (_loadRewardAdDelaySeconds <= 0)
+                _loadRewardAdDelayTicks--;
+                if (_loadRewardAdDelayTicks <= 0)
                 {
                     LoadRewardAdAll();
                     // Reset to zero even though the decrement already reached it, so a negative
                     // value can never keep the branch from running.
-                    _loadRewardAdDelaySeconds = 0;
+                    _loadRewardAdDelayTicks = 0;
                 }
             }
-            if (_loadInterstitialAdDelaySeconds > 0)
+            if (_loadInterstitialAdDelayTicks > 0)
             {
-                _loadInterstitialAdDelaySeconds--;
-                if (_loadInterstitialAdDelaySeconds <= 0)
+                _loadInterstitialAdDelayTicks--;
+                if (_loadInterstitialAdDelayTicks <= 0)
                 {
                     LoadInterstitial();
-                    _loadInterstitialAdDelaySeconds = 0;
+                    _loadInterstitialAdDelayTicks = 0;
                 }
             }
         } 
@@ -456,7 +456,7 @@ namespace Hotfix.Engine.Ad
             
             // Uncapped doubling: attempt 1 waits 2, attempt 9 waits 512 counts of the timer.
             double retryDelay = Math.Pow(2, _rewardedRetryAttempt);
-            _loadRewardAdDelaySeconds = (int)retryDelay;
+            _loadRewardAdDelayTicks = (int)retryDelay;
         }
 
         // 已加载的视频显示失败
