@@ -49,7 +49,7 @@ namespace Hotfix.Engine.Resource
         {
             // Progress is sent as totals, e.g. 3 of 8 done gives total 8 and complete 3.
             var loadingContext = new LoadingContext(LoadingType.Prefab, TotalCount, CompleteCount);
-            GameApp.Instance().GetEventDispatcher().DispatchEvent(1006, loadingContext);
+            GameApp.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.UILoadingChange, loadingContext);
         }
         private void Preload(PreloadInfo info)
         {

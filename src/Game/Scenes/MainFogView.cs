@@ -212,7 +212,7 @@ namespace Hotfix.Game.Scenes
                 // animation.
                 if(Area.State == AreaState.Unactivated)
                 {
-                    vFrame.Core.Singletons.Singleton<global::Game.GameApp>.Instance().GetEventDispatcher().DispatchEvent(1241, Area);
+                    vFrame.Core.Singletons.Singleton<global::Game.GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.ClickUnactivatedArea, Area);
                 }
                 await Animation.PlayUntilFinished(Click, AnimationToken.Token);
                 // The view may be destroyed while the click animation plays; then the glow is not

@@ -148,8 +148,8 @@ namespace Hotfix.Game.Scenes
                 MovingTowardsFog(areaId);
                 await UniTask.Delay(1000, cancellationToken: token);
                 var dispatcher = Singleton<GameApp>.Instance().GetEventDispatcher();
-                dispatcher.DispatchEvent(1027);
-                dispatcher.DispatchEvent(1047, area);
+                dispatcher.DispatchEvent(EventIdDef.FogUpdate);
+                dispatcher.DispatchEvent(EventIdDef.AreaActivated, area);
             }
         }
 

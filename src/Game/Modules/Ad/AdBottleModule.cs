@@ -126,8 +126,8 @@ namespace Hotfix.Game.Modules.Ad
 
             var eventDispatcher = Singleton<global::Game.GameApp>.Instance().GetEventDispatcher();
             // The effect event carries the collected resource contexts for the reward animation.
-            eventDispatcher.DispatchEvent(1054, context);
-            eventDispatcher.DispatchEvent(1236);
+            eventDispatcher.DispatchEvent(EventIdDef.UIPlayEffect, context);
+            eventDispatcher.DispatchEvent(EventIdDef.AdBottleReceived);
         }
 
         private void StartTimer()
@@ -177,7 +177,7 @@ namespace Hotfix.Game.Modules.Ad
             // The state is saved before the event is raised, so listeners and a restart see the
             // same state.
             SaveAdBottleState();
-            Singleton<global::Game.GameApp>.Instance().GetEventDispatcher().DispatchEvent(1235);
+            Singleton<global::Game.GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.AdBottleCreated);
         }
 
         private const float TimerInterval = 1f;

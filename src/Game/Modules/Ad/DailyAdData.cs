@@ -3,6 +3,7 @@ using Game.Common;
 using Hotfix.Game.Modules.Common.Utils;
 using vFrame.Core.Singletons;
 using XlsxConvert.Auto.AdCon;
+using Game.Constant;
 
 namespace Hotfix.Game.Modules.Ad
 {
@@ -65,10 +66,10 @@ namespace Hotfix.Game.Modules.Ad
             var eventDispatcher = Singleton<global::Game.GameApp>.Instance().GetEventDispatcher();
             // A change event is always raised, and the completion event is raised again on every
             // add while complete.
-            eventDispatcher.DispatchEvent(1232);
+            eventDispatcher.DispatchEvent(EventIdDef.AdProgressUpdated);
             if (IsCompleted)
             {
-                eventDispatcher.DispatchEvent(1233, this);
+                eventDispatcher.DispatchEvent(EventIdDef.AdCompleted, this);
             }
         }
 

@@ -135,7 +135,7 @@ namespace Hotfix.Game.Modules.Ad
                 dailyAdData.ResetProgress();
             }
 
-            Singleton<global::Game.GameApp>.Instance().GetEventDispatcher().DispatchEvent(1232);
+            Singleton<global::Game.GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.AdProgressUpdated);
         }
     }
 }

@@ -75,7 +75,7 @@ namespace Hotfix.Game.Modules.GM
 
             // The payload is the tuple (sceneId, new level, old level). Listeners get the clamped
             // level, not the typed one.
-            vFrame.Core.Singletons.Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(1025, (sceneId, level, oldLevel));
+            vFrame.Core.Singletons.Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.SceneLevelChange, (sceneId, level, oldLevel));
 
             _message = cmd + " OK";
             return true;
@@ -94,7 +94,7 @@ namespace Hotfix.Game.Modules.GM
                 return false;
             this.GetModule<SceneModule>().CurrentScene.SetIntProperty(107, key);
 
-            vFrame.Core.Singletons.Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(1026);
+            vFrame.Core.Singletons.Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.SceneKeyChange);
             _message = cmd + " OK";
             return true;
         }
@@ -107,7 +107,7 @@ namespace Hotfix.Game.Modules.GM
             if (!TryParseInt(2, out var id, args))
                 return false;
 
-            vFrame.Core.Singletons.Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(1152, new MaterialObj(index, id));
+            vFrame.Core.Singletons.Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.MaterialAdd, new MaterialObj(index, id));
             _message = cmd + " OK";
             return true;
         }
@@ -120,7 +120,7 @@ namespace Hotfix.Game.Modules.GM
             if (!TryParseInt(2, out var id, args))
                 return false;
 
-            vFrame.Core.Singletons.Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(1153, new MaterialObj(index, id));
+            vFrame.Core.Singletons.Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.MaterialSub, new MaterialObj(index, id));
             _message = cmd + " OK";
             return true;
         }
@@ -322,7 +322,7 @@ namespace Hotfix.Game.Modules.GM
         private bool AddSpirit(string cmd, params string[] args)
         {
             vFrame.Core.Singletons.Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(
-                1175, this.GetModule<Spirit.NewSpiritModule>().GetSpirits());
+                EventIdDef.AppearSpirit, this.GetModule<Spirit.NewSpiritModule>().GetSpirits());
             _message = cmd + " OK";
             return true;
         }
@@ -368,7 +368,7 @@ namespace Hotfix.Game.Modules.GM
             
             if (!TryParseInt(3, out var unlockRecipeId, args)) return false ;
             
-            vFrame.Core.Singletons.Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(1173,new List<int>{recipeId,lv,unlockRecipeId});
+            vFrame.Core.Singletons.Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.RecipeUnLocked,new List<int>{recipeId,lv,unlockRecipeId});
             _message = "Success";
             return true;
         }
@@ -657,7 +657,7 @@ namespace Hotfix.Game.Modules.GM
             // If the second argument cannot be parsed, state stays false and the UI is hidden.
             bool.TryParse(args[2], out var state);
 
-            vFrame.Core.Singletons.Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(1014, (uiType, state));
+            vFrame.Core.Singletons.Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.GMSetUiState, (uiType, state));
 
             _message = $"{cmd} ok";
             return true;

@@ -130,7 +130,7 @@ namespace Hotfix.Game.Modules.Guide
             var newGoodsEID = goodsModule.AddSingleGoodsButNoView(newGoodsID, location);
             // The view is created later by the event listener, not here; syncing happens after
             // dispatch so the saved state includes the new item.
-            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(1222, newGoodsEID);
+            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.PlayAddGoodsAnimation, newGoodsEID);
             await GetModule<PlayerSyncModule>().SyncImmediately();
         }
 
@@ -147,11 +147,11 @@ namespace Hotfix.Game.Modules.Guide
             {
                 goodsEntity.EntityId
             };
-            eventDispatcher.DispatchEvent(1066, new GoodsViewAddContext(500, unit));
+            eventDispatcher.DispatchEvent(EventIdDef.GoodsViewAdd, new GoodsViewAddContext(500, unit));
             
             var goodIDs = new List<int>(){ getConfigID };
             var goodLocations = new List<Vector2Int>() {goodsEntity.Location};
-            eventDispatcher.DispatchEvent(1032, new DropGoodsContext(0, goodsEntity.Location, goodIDs, goodLocations));
+            eventDispatcher.DispatchEvent(EventIdDef.DropGoodsEffect, new DropGoodsContext(0, goodsEntity.Location, goodIDs, goodLocations));
 
             // Waits one second so the trigger completes after the animation; cancelled when the
             // module is destroyed.

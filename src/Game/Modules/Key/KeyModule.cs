@@ -46,7 +46,7 @@ namespace Hotfix.Game.Modules.Key
             var index = _idGenerator.CurrendId;
             var key = new Key(index, position);
             _keys.Add(index, key);
-            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(1049,key);
+            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.KeyCreated,key);
         }
 
         public void RemoveKey(ulong keyIndex)
@@ -56,7 +56,7 @@ namespace Hotfix.Game.Modules.Key
                 return;
             }
             _keys.Remove(keyIndex);
-            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(1050,keyIndex);
+            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.KeyRemoved,keyIndex);
         }
 
         public IEnumerable<Key> GetAllKeys()

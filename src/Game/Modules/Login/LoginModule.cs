@@ -384,7 +384,7 @@ namespace Hotfix.Game.Modules.Login
             GetModule<PlayerModule>().InitByUserLogin(res.Name, res.Head, res.Uid, res.RegTime);
             // Event 1020 announces a completed login with the server response, after the player
             // module is initialised.
-            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(1020, response.Data);
+            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.UserLogin, response.Data);
             return response;
         }
         
@@ -562,7 +562,7 @@ namespace Hotfix.Game.Modules.Login
             ReportLoginReg(res.HasReg, platform);
 
             GetModule<PlayerModule>().InitByUserLogin(res.Name, res.Head, res.Uid, res.RegTime);
-            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(1020, response.Data);
+            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.UserLogin, response.Data);
             return response;
         }
 

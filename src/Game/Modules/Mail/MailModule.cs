@@ -103,7 +103,7 @@ namespace Hotfix.Game.Modules.Mail
             // only from the full mails loaded so far.
             var ctx = new MailStateChangeContext(_simpleMails.Count, needReadCount, needRecvCount, _mailList.Count,
                 readCount, recvCount);
-            vFrame.Core.Singletons.Singleton<global::Game.GameApp>.Instance().GetEventDispatcher().DispatchEvent(1015, ctx);
+            vFrame.Core.Singletons.Singleton<global::Game.GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.MailStateChange, ctx);
         }
 
         //云存储的邮件信息数量。

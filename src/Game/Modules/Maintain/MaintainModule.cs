@@ -238,7 +238,7 @@ namespace Hotfix.Game.Modules.Maintain
                 _currentMaintainEntities.Add(artGoods[index].EntityId);
                 // Event 1149 tells listeners an entity became marked. It is raised once per newly
                 // added id.
-                Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(1149, artGoods[index].EntityId);
+                Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.SingleGoodsViewUpdate, artGoods[index].EntityId);
             }
         }
 
@@ -276,7 +276,7 @@ namespace Hotfix.Game.Modules.Maintain
             }
             
             _currentMaintainEntities.Add(gridId);    
-            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(1149, gridId);
+            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.SingleGoodsViewUpdate, gridId);
         }
 
         public void RemoveMaintainGoods(ulong entityId)
@@ -370,7 +370,7 @@ namespace Hotfix.Game.Modules.Maintain
                 {
                     // Event 1215 with the drop cell is raised only while the guide group is
                     // unfinished.
-                    _dispatcher.DispatchEvent(1215, targetPos);
+                    _dispatcher.DispatchEvent(EventIdDef.MoveCameraLookTiles, targetPos);
                 }
             }
             else
@@ -399,7 +399,7 @@ namespace Hotfix.Game.Modules.Maintain
             }
 
             _goodsModule.AddSingleGoods(rewardId, targetPos, false, 0, true);
-            _dispatcher.DispatchEvent(1032, new DropGoodsContext(0, start, new int[] { rewardId }, new[] { targetPos }));
+            _dispatcher.DispatchEvent(EventIdDef.DropGoodsEffect, new DropGoodsContext(0, start, new int[] { rewardId }, new[] { targetPos }));
             return true;
         }
     }

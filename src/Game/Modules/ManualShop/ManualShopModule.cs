@@ -143,7 +143,7 @@ namespace Hotfix.Game.Modules.ManualShop
                 return;
             }
 
-            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(1115);
+            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.ManualShopUpdated);
         }
 
         private bool ShopTimerAction()

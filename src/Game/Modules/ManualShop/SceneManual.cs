@@ -16,6 +16,7 @@ using Hotfix.Game.Scenes.Board;
 using UnityEngine;
 using vFrame.Core.Singletons;
 using XlsxConvert.Auto.SpiritConf;
+using Game.Constant;
 
 namespace Hotfix.Game.Modules.ManualShop
 {
@@ -275,7 +276,7 @@ namespace Hotfix.Game.Modules.ManualShop
             _manualShopList.Add(_manualItemDic[ManualShopItemType.Gift]);
 
             // The event is raised only when the normal list is built.
-            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(1116, null);
+            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.ManualShopInfoChange, null);
         }
 
         private void CheckAdGift()
@@ -692,7 +693,7 @@ namespace Hotfix.Game.Modules.ManualShop
         {
             var eventContext = new UIPlayEffectEventContext(pos, delay);
             eventContext.ResourcesContexts.Add(new ResourcesContext(ResourceType.Power, num));
-            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(1054, eventContext);
+            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.UIPlayEffect, eventContext);
         }
 
         #endregion
@@ -846,7 +847,7 @@ namespace Hotfix.Game.Modules.ManualShop
                 _adPowerCountdownTime = long.MaxValue;
             }
 
-            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(1231);
+            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.AdCountdownFinish);
         }
 
         #endregion

@@ -365,7 +365,7 @@ namespace Hotfix.Game.Modules.Order
             _npcModule.SetNpcOrderId(orderId, entityId);
             Logger.Info(LogTagDef.View, "下单成功,请知悉，OrderId:{0},NpcId:{1}", orderId, entityId);
             PlaySoundById(SoundIdDef.PlaceOrder);
-            GameApp.Instance().GetEventDispatcher().DispatchEvent(1170, details);
+            GameApp.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.PlaceOrderSuccess, details);
 
             //  action report
             PAROrderDispatch placeOrderDispatch = new PAROrderDispatch()

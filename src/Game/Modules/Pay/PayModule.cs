@@ -900,7 +900,7 @@ namespace Hotfix.Game.Modules.Pay
             orderContext.GiftId = returnData.GoodsId;
             orderContext.PayId = PayUtils.GetPayId(app, (EmShopType)returnData.ShopType, returnData.GoodsId);
             orderContext.ProductId = PayUtils.GetProductId(app, orderContext.PayId);
-            app.GetEventDispatcher().DispatchEvent(1237, orderContext);
+            app.GetEventDispatcher().DispatchEvent(EventIdDef.Purchase, orderContext);
 
             // Purchases the server marks as test are not sent to the event log.
             if (!returnData.IsTest)

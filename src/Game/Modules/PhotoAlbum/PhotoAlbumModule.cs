@@ -242,7 +242,7 @@ namespace Hotfix.Game.Modules.PhotoAlbum
                     BeforeState = originState,
                     CurrentState = state
                 };
-                GameApp.Instance().GetEventDispatcher().DispatchEvent(1160, context);
+                GameApp.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.HandBookStateChange, context);
             }
         }
         
@@ -339,7 +339,7 @@ namespace Hotfix.Game.Modules.PhotoAlbum
                 {
                     SetState(id, 1);
                     GameApp.Instance().GetEventDispatcher().DispatchEvent(
-                        1162,guid);
+                        EventIdDef.HandBookUnlockNewGoods,guid);
                 }
             }
             
@@ -366,7 +366,7 @@ namespace Hotfix.Game.Modules.PhotoAlbum
                     {
                         SetState(handbookId, 1);
                         GameApp.Instance().GetEventDispatcher().DispatchEvent(
-                            1162, guid);
+                            EventIdDef.HandBookUnlockNewGoods, guid);
                     }
                 }
             }

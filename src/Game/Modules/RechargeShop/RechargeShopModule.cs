@@ -133,7 +133,7 @@ namespace Hotfix.Game.Modules.RechargeShop
         private void RechargeSuccess()
         {
             Singleton<GameApp>.Instance().GetEventDispatcher()
-                .DispatchEvent(1110, _curRequireObj);
+                .DispatchEvent(EventIdDef.ShowRechargeEffect, _curRequireObj);
         }
     }
 }

@@ -196,7 +196,7 @@ namespace Hotfix.Game.Modules.Scene
             if (isBuy)
             {
                 // The area id is sent so listeners can open that island.
-                Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(1035, land.AreaId);
+                Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.BuyLand, land.AreaId);
             }
             return true;
         }

@@ -13,6 +13,7 @@ using vFrame.Core.Events;
 using vFrame.Core.Extensions;
 using vFrame.Core.Singletons;
 using XlsxConvert.Auto.FogConf;
+using Game.Constant;
 
 namespace Hotfix.Game.Modules.Scene
 {
@@ -183,7 +184,7 @@ namespace Hotfix.Game.Modules.Scene
                 }
 
                 ActiveAreaInternal(area.Id, out _);
-                Singleton<global::Game.GameApp>.Instance().GetEventDispatcher().DispatchEvent(1046, area.Id);
+                Singleton<global::Game.GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.SceneRemoveFog, area.Id);
                 break;
             }
         }
@@ -288,8 +289,8 @@ namespace Hotfix.Game.Modules.Scene
             }
 
             var gameEventDispatcher = Singleton<global::Game.GameApp>.Instance().GetEventDispatcher();
-            gameEventDispatcher.DispatchEvent(1027);
-            gameEventDispatcher.DispatchEvent(1047, area);
+            gameEventDispatcher.DispatchEvent(EventIdDef.FogUpdate);
+            gameEventDispatcher.DispatchEvent(EventIdDef.AreaActivated, area);
             return true;
         }
 
@@ -348,7 +349,7 @@ namespace Hotfix.Game.Modules.Scene
                 // is dispatched.
                 SetAreaUnactivated(area);
                 flag = true;
-                gameEventDispatcher.DispatchEvent(1048, area);
+                gameEventDispatcher.DispatchEvent(EventIdDef.AreaUnlocked, area);
                 if (area.AreaType == AreaType.Outer)
                 {
                     // 提前算出state的目的是防止无物品情况下 自动激活状态不刷新
@@ -358,13 +359,13 @@ namespace Hotfix.Game.Modules.Scene
                     if (npcState == 0 || npcState == 1) // 未解锁或者刚解锁
                     {
                         ActiveAreaInternal(area.Id, out _);
-                        Singleton<global::Game.GameApp>.Instance().GetEventDispatcher().DispatchEvent(1046, area.Id);
+                        Singleton<global::Game.GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.SceneRemoveFog, area.Id);
                     }
                 }
                 else if (isBuy)
                 {
                     ActiveAreaInternal(area.Id, out _);
-                    Singleton<global::Game.GameApp>.Instance().GetEventDispatcher().DispatchEvent(1046, area.Id);
+                    Singleton<global::Game.GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.SceneRemoveFog, area.Id);
                 }
             }
 
@@ -375,7 +376,7 @@ namespace Hotfix.Game.Modules.Scene
             }
 
             // 自动激活区域适合在系列里所有区域都被解锁后统一进行
-            gameEventDispatcher.DispatchEvent(1027);
+            gameEventDispatcher.DispatchEvent(EventIdDef.FogUpdate);
         }
     }
 }

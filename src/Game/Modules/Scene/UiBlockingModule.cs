@@ -281,7 +281,7 @@ namespace Hotfix.Game.Modules.Scene
                  Id = (int)blockType
              };
              _actionReportModule.AddActionRecord(report);
-             _dispatcher.DispatchEvent(1013, blockType);
+             _dispatcher.DispatchEvent(EventIdDef.UiBlockUnlocked, blockType);
          }
 
          public UiLockState GetLockState(UiBlockType blockType)

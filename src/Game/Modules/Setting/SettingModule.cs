@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Game.Common;
 using Hotfix.Engine;
+using Game.Constant;
 using GameApp = global::Game.GameApp;
 
 namespace Hotfix.Game.Modules.Setting
@@ -119,7 +120,7 @@ namespace Hotfix.Game.Modules.Setting
                     }
                 });
             // Event 1016 is sent only after the list is rebuilt.
-            GameApp.Instance().GetEventDispatcher().DispatchEvent(1016);
+            GameApp.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.GameLanguageChange);
         }
 
         public LanguageType GetCurrentLanguage()

@@ -327,7 +327,7 @@ namespace Hotfix.Game.Modules.Spirit
             // out of the leftover count instead of adding to it.
             CreateSpiritContexts(_leftSpiritNumber, false, _isContainerAdSpirit, _isContainerViceIslandSpirit, _isContainerActivitySpirit);
             RandomGeneratePosition();
-            vFrame.Core.Singletons.Singleton<global::Game.GameApp>.Instance().GetEventDispatcher().DispatchEvent(1175, _currentSpirits);
+            vFrame.Core.Singletons.Singleton<global::Game.GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.AppearSpirit, _currentSpirits);
         }
 
         private void RefreshNewBatSpirits()
@@ -361,7 +361,7 @@ namespace Hotfix.Game.Modules.Spirit
             if (_passDayUpdateTime <= 0)
                 _passDayUpdateTime = Singleton<HotfixApp>.Instance().GetNetworkManager().GetGameServerStamp();
             RandomGeneratePosition();
-            vFrame.Core.Singletons.Singleton<global::Game.GameApp>.Instance().GetEventDispatcher().DispatchEvent(1175, _currentSpirits);
+            vFrame.Core.Singletons.Singleton<global::Game.GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.AppearSpirit, _currentSpirits);
         }
 
         private SpiritContext CreateSpiritContext(int spiritId, SpiritType spiritType)

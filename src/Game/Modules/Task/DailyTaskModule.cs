@@ -206,7 +206,7 @@ namespace Hotfix.Game.Modules.Task
             // longer present are removed.
             RegisterTaskCases();
             // Event 1180 is raised after each change to the task set so listeners can refresh.
-            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(1180);
+            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.DailyTaskUpdateState);
 
             return _currentTasks;
         }
@@ -225,7 +225,7 @@ namespace Hotfix.Game.Modules.Task
                 Count = count,
             };
             _currentTasks[id] = taskInfo1;
-            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(1180);
+            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.DailyTaskUpdateState);
         }
         /// <summary>
         /// Dictionary<taskId,TaskInfo>
@@ -247,7 +247,7 @@ namespace Hotfix.Game.Modules.Task
                 Count = count
             };
             _currentTasks[id] = taskInfo1;
-            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(1180);
+            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.DailyTaskUpdateState);
         }
 
         public void SetCurrentTasks(int id, bool isAdd = false, int count = 0)
@@ -279,7 +279,7 @@ namespace Hotfix.Game.Modules.Task
                 taskInfo1.State = _currentTasks[id].State;
             }
             _currentTasks[id] = taskInfo1;
-            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(1180);
+            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.DailyTaskUpdateState);
         }
         
         /// <summary>

@@ -196,7 +196,7 @@ namespace Hotfix.Game.Modules.Task
         {
             GameApp.Instance()
                 .GetEventDispatcher()
-                .DispatchEvent(1244);
+                .DispatchEvent(EventIdDef.GameTaskUpdateState);
         }
         
         /// <summary>

@@ -32,6 +32,7 @@ using Hotfix.Game.UI.TimeLimitGift;
 using Hotfix.Game.UI.TimeLimitGift.GiftClass;
 using UnityEngine;
 using vFrame.Core.Events;
+using Game.Constant;
 using EventIdDef = Game.Constant.EventIdDef;
 
 namespace Hotfix.Game.Modules.TimeLimitGift
@@ -203,7 +204,7 @@ namespace Hotfix.Game.Modules.TimeLimitGift
                 // Unlike ChangeGiftState, this opens the window right away instead of queueing the
                 // gift.
                 SendGiftOpenTimeToSever(gift.GiftId, gift.GiftClass == TimeLimitGiftClass.OnceGift? 0:serverStamp);
-                dispatcher.DispatchEvent(1134, gift);
+                dispatcher.DispatchEvent(EventIdDef.CreatGiftContent, gift);
                 await View.CreateTopView<TimeLimitGiftWindow>(GetDestroyToken(), GetWindowPrefab(gift.Interface), false,
                     gift);
                 break;
@@ -481,7 +482,7 @@ namespace Hotfix.Game.Modules.TimeLimitGift
                 // Once gifts report an open time of 0; all other gifts report the current server
                 // stamp. The same value is written into the saved data.
                 SendGiftOpenTimeToSever(giftObj.GiftId, giftObj.GiftClass == TimeLimitGiftClass.OnceGift? 0:serverStamp);
-                eventDispatcher.DispatchEvent(1134, giftObj);
+                eventDispatcher.DispatchEvent(EventIdDef.CreatGiftContent, giftObj);
             }
         }
         public string GetWindowPrefab(int index)
@@ -647,7 +648,7 @@ namespace Hotfix.Game.Modules.TimeLimitGift
                         GetWindowPrefab(giftObj.Interface)
                         , false, giftObj);
                     GameApp.Instance().GetEventDispatcher()
-                        .DispatchEvent(1134, giftObj);
+                        .DispatchEvent(EventIdDef.CreatGiftContent, giftObj);
                     break;
                 }
             }

@@ -105,7 +105,7 @@ namespace Hotfix.Game.Modules.ViceIsland
                 }
 
                 // 通知解锁状态
-                Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(1223);
+                Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.ViceIslandThemeActivate);
             }
         }
 

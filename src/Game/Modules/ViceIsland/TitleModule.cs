@@ -114,7 +114,7 @@ namespace Hotfix.Game.Modules.ViceIsland
             }
 
             _activateTitles.Add(titleNumber);
-            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(1225);
+            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.ViceIslandTitleStateChange);
             return true;
         }
 
@@ -125,7 +125,7 @@ namespace Hotfix.Game.Modules.ViceIsland
             if (titleNumber < 0 || !_titleDic.ContainsKey(titleNumber))
             {
                 _wearNumber = 0;
-                Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(1224);
+                Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.ViceIslandTitleChange);
                 return;
             }
 
@@ -135,7 +135,7 @@ namespace Hotfix.Game.Modules.ViceIsland
             }
 
             _wearNumber = titleNumber;
-            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(1224);
+            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.ViceIslandTitleChange);
         }
 
         public string GetWearTitleIconPath()
@@ -287,7 +287,7 @@ namespace Hotfix.Game.Modules.ViceIsland
             _wearNumber = scene.ViceIsland.CurTitle;
             LoadTitleList(scene.ViceIsland.TitleList);
             // 称号状态更新
-            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(1225);
+            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.ViceIslandTitleStateChange);
         }
     }
 }

@@ -17,6 +17,7 @@ using Hotfix.Game.UI.Popup;
 using UnityEngine;
 using vFrame.Core.Singletons;
 using XlsxConvert.Auto.GoodsConf;
+using Game.Constant;
 
 namespace Hotfix.Game.Objects.Goods
 {
@@ -72,7 +73,7 @@ namespace Hotfix.Game.Objects.Goods
                 return;
             }
             var dispatcher = Singleton<GameApp>.Instance().GetEventDispatcher();
-            dispatcher.DispatchEvent(1220, Entity.EntityId);
+            dispatcher.DispatchEvent(EventIdDef.GuideClickGoods, Entity.EntityId);
             // Any type not listed throws, so each new goods type needs its own case here.
             switch ((GoodsTypeDef)Entity.GetIntProperty(208))
             {
@@ -80,7 +81,7 @@ namespace Hotfix.Game.Objects.Goods
                     _isCollected = _goodsModule.CollectMaterialGoods(Entity);
                     if (isTheClickOne)
                     {
-                        dispatcher.DispatchEvent(1246, Entity.EntityId);
+                        dispatcher.DispatchEvent(EventIdDef.MaterialCollect, Entity.EntityId);
                     }
                     break;
                 case GoodsTypeDef.MagicWand:

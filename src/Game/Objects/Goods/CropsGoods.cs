@@ -76,7 +76,7 @@ namespace Hotfix.Game.Objects.Goods
             // same test.
             if (Entity.DropItems != null && !Entity.DropItems.IsEmpty())
             {
-                Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(1220, Entity.EntityId);
+                Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.GuideClickGoods, Entity.EntityId);
                 var isSuccess = _goodsModule.DropGoods(Entity.Location, Entity.DropItems);
                 // On success the popup is recycled after the callback, but the field keeps its
                 // reference, so CreateCropDrop reuses that instance instead of building a new one.

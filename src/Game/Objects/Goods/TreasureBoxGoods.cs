@@ -12,6 +12,7 @@ using Hotfix.Game.UI.Box;
 using Hotfix.Game.UI.Popup;
 using UnityEngine;
 using vFrame.Core.Events;
+using Game.Constant;
 using GameApp = global::Game.GameApp;
 using Logger = vFrame.Core.Loggers.Logger;
 
@@ -71,7 +72,7 @@ namespace Hotfix.Game.Objects.Goods
             }
             
             // 隐藏箭头提示
-            GameApp.Instance().GetEventDispatcher().DispatchEvent(1220, Entity);
+            GameApp.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.GuideClickGoods, Entity);
             
             await OpenBoxInfoDialog();
         }

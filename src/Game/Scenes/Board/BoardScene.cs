@@ -461,7 +461,7 @@ namespace Hotfix.Game.Scenes.Board
         protected void SendLoadingEvent(LoadingType type, int loadingCount = 0, int loadingFinishCount = 0)
         {
             var loadingContext = new LoadingContext(type, loadingCount, loadingFinishCount);
-            App.Instance().GetEventDispatcher().DispatchEvent(1006, loadingContext);
+            App.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.UILoadingChange, loadingContext);
         }
 
         /// <summary>
@@ -1583,7 +1583,7 @@ namespace Hotfix.Game.Scenes.Board
             if (findType.FindType.Count <= 1 &&
                 findType.FindType[0] == (int)DailyTaskFindType.FindTypeEnum.FindShop)
             {
-                App.Instance().GetEventDispatcher().DispatchEvent(1182, findType);
+                App.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.AddUIArrow, findType);
                 return;
             }
 
@@ -1650,7 +1650,7 @@ namespace Hotfix.Game.Scenes.Board
             else
             {
                 // When no item is found, the request goes to event 1182 with the same find type.
-                App.Instance().GetEventDispatcher().DispatchEvent(1182, findType);
+                App.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.AddUIArrow, findType);
             }
         }
 
@@ -2550,7 +2550,7 @@ namespace Hotfix.Game.Scenes.Board
             }
             // Event 1091 is sent false when the shovel drag starts and true again in ResetShovel.
             // Event 1093 is used the same way for sell.
-            App.Instance().GetEventDispatcher().DispatchEvent(1091, false);
+            App.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.ShovelUpdated, false);
             _shovelView.PlayIdleAnim();
             // The tool is moved from the inactive cache layer onto the goods layer so it becomes
             // visible while dragging.
@@ -2567,7 +2567,7 @@ namespace Hotfix.Game.Scenes.Board
             {
                 return;
             }
-            App.Instance().GetEventDispatcher().DispatchEvent(1093, false);
+            App.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.SellUpdated, false);
             _sellView.PlayIdleAnim();
             _sellView.PlaceToParent(GoodsLayer, false);
             _sellView.SetLocalPosition(ctx.EndPoint);
@@ -2580,14 +2580,14 @@ namespace Hotfix.Game.Scenes.Board
         {
             _shovelView.StopAnim();
             _shovelView.PlaceToParent(CacheLayer, false);
-            App.Instance().GetEventDispatcher().DispatchEvent(1091, true);
+            App.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.ShovelUpdated, true);
         }
         
         private void ResetSell()
         {
             _sellView.StopAnim();
             _sellView.PlaceToParent(CacheLayer, false);
-            App.Instance().GetEventDispatcher().DispatchEvent(1093, true);
+            App.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.SellUpdated, true);
         }
         
         private static readonly string ShovelDragName = "Shovel";

@@ -173,7 +173,7 @@ namespace Hotfix.Game.UI.Activity
         {
             // Only the activity id is sent, not the tier or row; what gets claimed is decided by
             // the event's handler.
-            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(1123, _activityId);
+            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.ActivityAwardReceiver, _activityId);
         }
         
         [ComponentEvent("ButtonTip", ViewDef.ViewEventType.ButtonClick, 
@@ -216,7 +216,7 @@ namespace Hotfix.Game.UI.Activity
             {
                 var context = new UIMaterialAddEventContext(Transform.position, endPos, 
                     GoodsUtils.GetGoodsResourcesPath(actObj.AwardList[_curIndex].Award), BubbleFromPart.Activity);
-                Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(1007, context);
+                Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.UIMaterialAdd, context);
             }
         }
     }

@@ -88,7 +88,7 @@ namespace Hotfix.Game.UI.Activity
             View.GetModule<SceneModule>().AddSceneResources(ResourceType.Power, num, 1000);
             var playEffectContext = new UIPlayEffectEventContext(ImagePower.transform);
             playEffectContext.ResourcesContexts.Add(new ResourcesContext(ResourceType.Power, num));
-            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(1054, playEffectContext);
+            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.UIPlayEffect, playEffectContext);
         }
         
         [ComponentEvent("/", ViewDef.ViewEventType.ButtonClick, soundId: SoundIdDef.UIClick)]

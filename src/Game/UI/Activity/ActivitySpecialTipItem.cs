@@ -3,6 +3,7 @@ namespace Hotfix.Game.UI.Activity
     using Clientproto;
     using Cysharp.Threading.Tasks;
     using Hotfix.Common.Constant;
+    using global::Game.Constant;
     using Hotfix.Engine.UI.Attributes;
     using Hotfix.Engine.UI;
     using Hotfix.Engine.Views.Attributes;
@@ -80,7 +81,7 @@ namespace Hotfix.Game.UI.Activity
         {
             // Sends event 1097 with the award id; the panel that owns this item is expected to
             // open the detail tip.
-            Singleton<global::Game.GameApp>.Instance().GetEventDispatcher().DispatchEvent(1097, _award);
+            Singleton<global::Game.GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.ShowTipInfo, _award);
         }
     }
 }

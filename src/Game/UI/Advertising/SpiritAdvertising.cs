@@ -15,6 +15,7 @@ using Hotfix.Game.Modules.TimeLimitGift;
 using Hotfix.Game.UI.Common.UILayoutGroup;
 using System;
 using UnityEngine;
+using Game.Constant;
 using static Hotfix.Common.Constant.ViewDef;
 
 namespace Hotfix.Game.UI.Advertising
@@ -104,7 +105,7 @@ namespace Hotfix.Game.UI.Advertising
             // 广告成功
             _playerModule.AddPlayAdCount(1);
             _playerModule.AddPlayAdSpiritCount(_sceneModule.CurrentSceneId, 1);
-            vFrame.Core.Singletons.Singleton<global::Game.GameApp>.Instance().GetEventDispatcher().DispatchEvent(1230);
+            vFrame.Core.Singletons.Singleton<global::Game.GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.PlayAdFinish);
             // The panel closes before the reward callback and the gift run, so the gift opens over
             // the screen beneath this dialog.
             await ClosePanel();

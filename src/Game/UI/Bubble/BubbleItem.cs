@@ -314,7 +314,7 @@ namespace Hotfix.Game.UI.Bubble
             // Bag bubbles only forward their index by event and ignore _canClick.
             if (data.Type == BubbleType.Bag)
             {
-                GameApp.Instance().GetEventDispatcher().DispatchEvent(1107, data.BubbleIndex);
+                GameApp.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.OnUiBubbleClick, data.BubbleIndex);
                 return;
             }
 

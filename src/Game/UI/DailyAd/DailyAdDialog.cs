@@ -151,7 +151,7 @@ namespace Hotfix.Game.UI.DailyAd
                 BubbleFromPart.DailyAd);
             // Event 1007 starts the icon flying from the panel to the bubble; the 1008 passed to
             // CreateBubbleToUI matches the event RawMaterialFlyItem raises on arrival.
-            GameApp.Instance().GetEventDispatcher().DispatchEvent(1007, ctx);
+            GameApp.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.UIMaterialAdd, ctx);
         }
         #region Timer
 

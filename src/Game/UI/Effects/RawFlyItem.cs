@@ -109,7 +109,7 @@ namespace Hotfix.Game.UI.Effects
         /// </summary>
         private void FlyItemFinish()
         {
-            GameApp.Instance().GetEventDispatcher().DispatchEvent(1012, _goodsType);
+            GameApp.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.RawFlyItemToUIComplete, _goodsType);
             Recycle();
         }
     }

@@ -132,13 +132,13 @@ namespace Hotfix.Game.UI.Effects
 
         private void MaterialResourcesAddComplete()
         {
-            GameApp.Instance().GetEventDispatcher().DispatchEvent(1156);
+            GameApp.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.MaterialCollectComplete);
             Recycle();
         }
 
         private void UIMaterialAddComplete(BubbleFromPart from)
         {
-            GameApp.Instance().GetEventDispatcher().DispatchEvent(1008, from);
+            GameApp.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.UIMaterialAddComplete, from);
             Recycle();
         }
     }

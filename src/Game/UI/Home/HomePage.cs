@@ -260,7 +260,7 @@ namespace Hotfix.Game.UI.Home
                 // the Go To icon's screen position.
                 if (!bub.IsOtherSceneFlag) continue;
                 var gotoPosition = Singleton<GameApp>.Instance().UICamera.WorldToScreenPoint(GetGotoPosition());
-                Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(1146,
+                Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.CreateOtherSceneBubble,
                     gotoPosition);
                 break;
             }
@@ -408,7 +408,7 @@ namespace Hotfix.Game.UI.Home
                 if (sceneId == actSceneId)
                 {
                     Singleton<GameApp>.Instance().GetEventDispatcher()
-                        .DispatchEvent(1130, info);
+                        .DispatchEvent(EventIdDef.CreateAllActivityElf, info);
                 }
             }
         }

@@ -497,7 +497,7 @@ namespace Hotfix.Game.UI.Home {
                 return;
             }
             AnimationUtils.ResetAndPlay(ButtonBottle, true);
-            GameApp.Instance().GetEventDispatcher().DispatchEvent(1243);
+            GameApp.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.SceneMoveToBottle);
         }
       
         [ComponentEvent("PanelBG/PanelTop/ButtonGameTask")]
@@ -673,7 +673,7 @@ namespace Hotfix.Game.UI.Home {
                     _arrowItem = await CreateSubView<ArrowItem>(OrderArrow.transform);
                     break;
                 case 7:
-                    GameApp.Instance().GetEventDispatcher().DispatchEvent(1183);
+                    GameApp.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.PointToSceneNextAreaArrow);
                     break;
                 case 11:
                     _arrowItem = await CreateSubView<ArrowItem>(EnergyArrow.transform);
@@ -824,7 +824,7 @@ namespace Hotfix.Game.UI.Home {
             }
             else {
                 RefreshNoAdsTimeUpdate().Forget();
-                GameApp.Instance().GetEventDispatcher().DispatchEvent(1240);
+                GameApp.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.NoAdsEnd);
                 return;
             }
         }

@@ -24,6 +24,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using vFrame.Core.Events;
 using vFrame.UI;
+using Game.Constant;
 
 namespace Hotfix.Game.UI.LevelUp
 {
@@ -198,7 +199,7 @@ namespace Hotfix.Game.UI.LevelUp
             var eventDispatcher = Singleton<GameApp>.Instance().GetEventDispatcher();
             foreach (var context in _rewards)
             {
-                eventDispatcher.DispatchEvent(1057, context);
+                eventDispatcher.DispatchEvent(EventIdDef.ResourcesAddRefresh, context);
             }
         }
 
@@ -209,7 +210,7 @@ namespace Hotfix.Game.UI.LevelUp
             count = count >= MaxEffectCount ? MaxEffectCount : count;
             var eventContext = new UIPlayEffectEventContext(item);
             eventContext.ResourcesContexts.Add(new ResourcesContext(type, count));
-            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(1054,
+            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.UIPlayEffect,
                 eventContext);
         }
 

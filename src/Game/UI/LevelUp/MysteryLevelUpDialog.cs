@@ -18,6 +18,7 @@ using vFrame.Core.Events;
 using vFrame.Core.Extensions;
 using vFrame.Core.Singletons;
 using vFrame.UI;
+using Game.Constant;
 using static Hotfix.Common.Constant.ViewDef;
 
 namespace Hotfix.Game.UI.LevelUp
@@ -150,7 +151,7 @@ namespace Hotfix.Game.UI.LevelUp
             var context = new UIPlayEffectEventContext(startPosition);
             context.ResourcesContexts.Add(new ResourcesContext(type, count));
             Singleton<GameApp>.Instance().GetEventDispatcher()
-                .DispatchEvent(1054, context);
+                .DispatchEvent(EventIdDef.UIPlayEffect, context);
         }
 
         private async UniTaskVoid ReceiveReward()
@@ -177,7 +178,7 @@ namespace Hotfix.Game.UI.LevelUp
             var dispatcher = Singleton<GameApp>.Instance().GetEventDispatcher();
             foreach (var eventContext in _rewards)
             {
-                dispatcher.DispatchEvent(1057, eventContext);
+                dispatcher.DispatchEvent(EventIdDef.ResourcesAddRefresh, eventContext);
             }
         }
 

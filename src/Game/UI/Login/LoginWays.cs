@@ -10,6 +10,7 @@ using Game;
 using UnityEngine;
 using Hotfix.Engine.Sdk;
 using vFrame.UI;
+using Game.Constant;
 
 
 namespace Hotfix.Game.UI.Login
@@ -102,7 +103,7 @@ namespace Hotfix.Game.UI.Login
             // The result is tagged with the way actually used, APPLECN on the "AppStoreCN"
             // channel, before it is dispatched as event 1024.
             result.LoginWay = way;
-            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(1024,result); 
+            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.ThirdLoginSuccess,result); 
             await CloseSelf();
         }
 
@@ -129,7 +130,7 @@ namespace Hotfix.Game.UI.Login
             Debug.Log("FaceBook 登录成功!!!");
             HotfixApp.Instance().GetUIManager().HideWaitingPanel();
             result.LoginWay = CLoginWay.FACEBOOK;
-            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(1024,result);
+            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.ThirdLoginSuccess,result);
             await CloseSelf();
         }
 

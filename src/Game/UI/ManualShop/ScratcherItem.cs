@@ -81,7 +81,7 @@ namespace Hotfix.Game.UI.ManualShop
             CliskEffect.SetActive(true);
             // Dispatches the clicked card's index; ManualShopPanel handles it through
             // ScratcherClick.
-            GameApp.Instance().GetEventDispatcher().DispatchEvent(1114, _curIndex);
+            GameApp.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.ScratcherClick, _curIndex);
         }
     }
 }

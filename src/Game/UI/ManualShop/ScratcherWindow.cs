@@ -91,7 +91,7 @@ namespace Hotfix.Game.UI.ManualShop
         {
             // Dispatches the event that ManualShopPanel.CloseInfoWindow handles; this window does
             // not hide itself directly.
-            GameApp.Instance().GetEventDispatcher().DispatchEvent(1098, null);
+            GameApp.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.CloseSpecialPanel, null);
         }
 
         [ComponentEvent("/", ViewDef.ViewEventType.ButtonClick,

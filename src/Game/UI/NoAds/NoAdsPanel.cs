@@ -176,7 +176,7 @@ namespace Hotfix.Game.UI.NoAds
 
                 if (_playerModule.HasBuyNoAds(out long _))
                 {
-                    Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(1239);
+                    Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.NoAdsBegin);
                 }
 
                 // The diamond effect starts at the reward icon of the offer that was bought.
@@ -206,7 +206,7 @@ namespace Hotfix.Game.UI.NoAds
 
                 if (_playerModule.HasBuyNoAds(out long _))
                 {
-                    Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(1239);
+                    Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.NoAdsBegin);
                 }
 
                 // Same as the first button, but for the second record, with the effect starting at

@@ -514,7 +514,7 @@ namespace Hotfix.Game.UI.Order
             if (_orderModule.CookingComplete(orderId, false, dropTimes: dropTimes))
             {
                 // The event is dispatched only when the module reports a successful completion.
-                vFrame.Core.Singletons.Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(1196);
+                vFrame.Core.Singletons.Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.ClosePanel);
             }
 
             // The buttons are refreshed even when completion fails.

@@ -13,6 +13,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using vFrame.Core.Events;
 using vFrame.Core.Singletons;
+using Game.Constant;
 
 namespace Hotfix.Game.UI.Order
 {
@@ -60,7 +61,7 @@ namespace Hotfix.Game.UI.Order
         {
             Tabs.ChangePage(index).Forget();
             // Dispatched on every tab change, including the initial one.
-            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(1155, null);
+            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.CloseRecipeCostInfo, null);
         }
 
         [ComponentEvent(Path = "/", EventType = ViewEventType.ButtonClick, SoundId = SoundIdDef.UIClick)]

@@ -86,7 +86,7 @@ public class CharacterItem: UIItem
 
         // Event 1158 carries the tile's index in its list, not its goods id.
         Singleton<global::Game.GameApp>.Instance().GetEventDispatcher()
-            .DispatchEvent(1158, _data.Index);
+            .DispatchEvent(EventIdDef.CharacterClick, _data.Index);
     }
 
     [Event(EventIdDef.HandBookTabButtonLock)]

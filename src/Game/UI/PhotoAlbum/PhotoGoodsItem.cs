@@ -198,7 +198,7 @@ namespace Hotfix.Game.UI.PhotoAlbum
         public void OnButtonClick()
         {
             // Raised on every icon click; the claim itself happens in OnGoodsClick.
-            Singleton<global::Game.GameApp>.Instance().GetEventDispatcher().DispatchEvent(1159, _data.GoodsId);
+            Singleton<global::Game.GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.HandBookGoodsClick, _data.GoodsId);
         }
 
         [Event(EventIdDef.HandBookGoodsClick)]
@@ -223,7 +223,7 @@ namespace Hotfix.Game.UI.PhotoAlbum
                 {
                     ResourcesContexts = { new ResourcesContext(ResourceType.Gold, 6) }
                 };
-                Singleton<global::Game.GameApp>.Instance().GetEventDispatcher().DispatchEvent(1054, c);
+                Singleton<global::Game.GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.UIPlayEffect, c);
                 // The gold grant uses the module's award count; the burst context's 6 only sets
                 // the visual effect.
                 View.GetModule<PlayerModule>().AddPlayerResources(ResourceType.Gold, _photoAlbumModule.GetAwardCount(_data.GoodsId), 1400);
@@ -249,7 +249,7 @@ namespace Hotfix.Game.UI.PhotoAlbum
                     // 1158 is raised with -1.
                     if (_data.Type == 0 && _photoAlbumModule.IsGoodsListRecv(_data.GoodsId))
                     {
-                        Singleton<global::Game.GameApp>.Instance().GetEventDispatcher().DispatchEvent(1158, -1);
+                        Singleton<global::Game.GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.CharacterClick, -1);
                     }
                 }
             }

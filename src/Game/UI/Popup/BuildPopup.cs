@@ -108,7 +108,7 @@ namespace Hotfix.Game.UI.Popup
             {
                 _guideTipsArrowModule.OnResponseTime(GuideTipsResponseTime.WorkerNoEnough);
                 Singleton<GameApp>.Instance().GetEventDispatcher()
-                    .DispatchEvent(1185, _entity.EntityId);
+                    .DispatchEvent(EventIdDef.RefreshBuildingToPaymentStatus, _entity.EntityId);
                 //添加飘字提示
                 HotfixApp.Instance().GetUIManager().AddTextNotificationId("ID_NO_WORKER");
                 return;
@@ -119,8 +119,8 @@ namespace Hotfix.Game.UI.Popup
             _sendCallBack?.Invoke();
             PlaySoundById(SoundIdDef.Building);
             var eventDispatcher = Singleton<GameApp>.Instance().GetEventDispatcher();
-            eventDispatcher.DispatchEvent(1059, _entity.EntityId);
-            eventDispatcher.DispatchEvent(1149, _entity.EntityId);
+            eventDispatcher.DispatchEvent(EventIdDef.WorkerResourcesRefresh, _entity.EntityId);
+            eventDispatcher.DispatchEvent(EventIdDef.SingleGoodsViewUpdate, _entity.EntityId);
             CountdownPro.RecyclePopup();
             Recycle();
         }
@@ -129,7 +129,7 @@ namespace Hotfix.Game.UI.Popup
         public void OnBackgroundClick()
         {
             var eventDispatcher = Singleton<GameApp>.Instance().GetEventDispatcher();
-            eventDispatcher.DispatchEvent(1149, _entity.EntityId);
+            eventDispatcher.DispatchEvent(EventIdDef.SingleGoodsViewUpdate, _entity.EntityId);
             CountdownPro.RecyclePopup();
             Recycle();
         }

@@ -126,7 +126,7 @@ namespace Hotfix.Game.UI.Popup
         {
             // Event 1149 carries the entity id before recycling. The craftsmen tips popup sends
             // the same event on background click.
-            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(1149, _entity.EntityId);
+            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.SingleGoodsViewUpdate, _entity.EntityId);
             Recycle();
         }
 

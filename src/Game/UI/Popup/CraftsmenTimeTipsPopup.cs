@@ -64,7 +64,7 @@ namespace Hotfix.Game.UI.Popup
             // Hides first, then sends event 1149 with the entity id, the same event the production
             // popup sends.
             SetVisible(false);
-            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(1149, _goodsEntity.EntityId);
+            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.SingleGoodsViewUpdate, _goodsEntity.EntityId);
         }
 
         public override void SetPanelPosition(Vector3 wp, Vector2 offset)

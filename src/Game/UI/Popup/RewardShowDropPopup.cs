@@ -151,7 +151,7 @@ namespace Hotfix.Game.UI.Popup
         {
             // Announces the tap with the entity id before any drop happens.
             GameApp.Instance().GetEventDispatcher()
-                .DispatchEvent(1220,_entity.EntityId);
+                .DispatchEvent(EventIdDef.GuideClickGoods,_entity.EntityId);
             bool selectSuccess = false;
             if (_entity.DropItems != null && !_entity.DropItems.IsEmpty())
             {

@@ -10,6 +10,7 @@ using vFrame.Core.Singletons;
 using vFrame.UI;
 using UnityEngine;
 using UnityEngine.UI;
+using Game.Constant;
 
 namespace Hotfix.Game.UI.Popup
 {
@@ -66,7 +67,7 @@ namespace Hotfix.Game.UI.Popup
             }
 
             var panel = new UIInScreenContext(GameApp.Instance().SceneCamera.WorldToScreenPoint(trans.position),trans.sizeDelta);
-            GameApp.Instance().GetEventDispatcher().DispatchEvent(1009, panel);
+            GameApp.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.CheckUIInScreen, panel);
         }
 
         public Vector3 GetWorldPosition()

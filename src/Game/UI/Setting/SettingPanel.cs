@@ -497,7 +497,7 @@ namespace Hotfix.Game.UI.Setting
                 // is cleared.
                 thirdLogin.LoginOut();
 
-                GameApp.Instance().GetEventDispatcher().DispatchEvent(1021, null);
+                GameApp.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.UserLogout, null);
                 LoginModule.SetLoginWayInStorage(CLoginWay.GUEST);
                 _loginModule.SetThirdLogin(false);
 

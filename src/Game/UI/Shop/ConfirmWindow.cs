@@ -16,6 +16,7 @@ using vFrame.Core.Utils;
 using vFrame.UI;
 using Hotfix.Common.Constant;
 using UnityEngine;
+using Game.Constant;
 using static Hotfix.Common.Constant.ViewDef;
 
 namespace Hotfix.Game.UI.Shop
@@ -135,12 +136,12 @@ namespace Hotfix.Game.UI.Shop
             {
                 var context = new ShopItemContext(itemObj, _iconPosition);
                 Singleton<GameApp>.Instance().GetEventDispatcher()
-                    .DispatchEvent(1102, context);
+                    .DispatchEvent(EventIdDef.ShopItemPurchase, context);
             }
             else
             {
                 // Event sent when the player lacks diamonds for either item kind.
-                Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(1096, null);
+                Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.ShowRechargePanel, null);
             }
         }
 
@@ -149,11 +150,11 @@ namespace Hotfix.Game.UI.Shop
             if (_shopModule.CouldBuy(ResourceType.Diamond, itemObj.DiamondPrice))
             {
                 Singleton<GameApp>.Instance().GetEventDispatcher()
-                    .DispatchEvent(1111, new Tuple<ManualShopItemObj, bool>(itemObj,true));
+                    .DispatchEvent(EventIdDef.ManualPurchase, new Tuple<ManualShopItemObj, bool>(itemObj,true));
             }
             else
             {
-                Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(1096, null);
+                Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.ShowRechargePanel, null);
             }
         }
 
@@ -169,7 +170,7 @@ namespace Hotfix.Game.UI.Shop
         /// </summary>
         private void CloseSelf()
         {
-            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(1099);
+            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.CloseSpecialTipPanel);
             HideSelf().Forget();
         }
 

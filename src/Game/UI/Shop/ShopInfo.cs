@@ -94,7 +94,7 @@ namespace Hotfix.Game.UI.Shop
         [ComponentEvent("Tip", ViewEventType.ButtonClick, soundId: SoundIdDef.UIOpen2)]
         public void OnBtnTipClick()
         {
-            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(1100, Tip.transform.position);
+            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.ShowSpecialTipPanelTip, Tip.transform.position);
         }
     }
     
@@ -305,7 +305,7 @@ namespace Hotfix.Game.UI.Shop
             SetVisible(false);
             // The close event goes out only after the hide animation finishes. The confirm window
             // sends it first.
-            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(1099);
+            Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.CloseSpecialTipPanel);
         }
 
         private void CloseSelf()

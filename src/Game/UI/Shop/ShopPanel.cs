@@ -387,7 +387,7 @@ namespace Hotfix.Game.UI.Shop
             var context = new CustomUIPlayEffectEventContext(_confirmWindow.PurchaseButton.transform.position,
                 CoinPos.transform.position);
             context.ResourcesContexts.Add(new ResourcesContext(ResourceType.Gold, num));
-            vFrame.Core.Singletons.Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(1055, context);
+            vFrame.Core.Singletons.Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.CustomUIPlayEffect, context);
         }
 
         /// <summary>
@@ -411,7 +411,7 @@ namespace Hotfix.Game.UI.Shop
                 {
                     PlayCoinEffect(shopItemObj.Gap); 
                 }
-                dispatcher.DispatchEvent(1007,
+                dispatcher.DispatchEvent(EventIdDef.UIMaterialAdd,
                     new UIMaterialAddEventContext(itemContext.IconPosition, BubblePos.transform.position,
                         shopItemObj.Path, BubbleFromPart.Common));
             }
@@ -432,7 +432,7 @@ namespace Hotfix.Game.UI.Shop
             var context = new UIPlayEffectEventContext(itemContext.IconPosition);
             context.ResourcesContexts.Add(new ResourcesContext(ResourceType.Power, power));
             _sceneModule.AddSceneResources(ResourceType.Power, power, 800);
-            dispatcher.DispatchEvent(1054, context);
+            dispatcher.DispatchEvent(EventIdDef.UIPlayEffect, context);
         }
 
         /// <summary>

@@ -18,6 +18,7 @@ using UnityEngine.UI;
 using vFrame.Core.Singletons;
 using vFrame.UI;
 using Game;
+using Game.Constant;
 
 namespace Hotfix.Game.UI.Shop
 {
@@ -87,11 +88,11 @@ namespace Hotfix.Game.UI.Shop
                 // The hide runs without being awaited, so event 1105 is sent while the exit
                 // animation is still playing.
                 HideSelf().Forget();
-                Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(1105, null);
+                Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.RefreshShopClick, null);
             }
             else
             {
-                Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(1096, null);
+                Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.ShowRechargePanel, null);
             }
         }
 

@@ -13,6 +13,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using vFrame.Core.Singletons;
 using vFrame.UI;
+using Game.Constant;
 
 namespace Hotfix.Game.UI.ThemeIsland
 {
@@ -120,13 +121,13 @@ namespace Hotfix.Game.UI.ThemeIsland
                     "Assets/Bundles/UI/UIView/ThemeIsLand/Textures/CopyTicket.png", BubbleFromPart.ThemeIsland);
                 // Event 1007 starts the ticket flying to the score icon, which ends in the add
                 // event that the dialog counts.
-                Singleton<global::Game.GameApp>.Instance().GetEventDispatcher().DispatchEvent(1007, uiContext);
+                Singleton<global::Game.GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.UIMaterialAdd, uiContext);
             }
             else
             {
                 // A task that is not ready sends its condition goods with event 1205 and then
                 // closes the dialog when a close handler was set.
-                Singleton<global::Game.GameApp>.Instance().GetEventDispatcher().DispatchEvent(1205, _data.ThemeTaskConfig.Condition);
+                Singleton<global::Game.GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.ThemeMoveCameraToGoods, _data.ThemeTaskConfig.Condition);
                 if (_closeHandler != null)
                     await _closeHandler();
             }

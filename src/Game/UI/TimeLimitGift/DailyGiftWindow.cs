@@ -333,7 +333,7 @@ namespace Hotfix.Game.UI.TimeLimitGift
 
         private static void DailyGiftClose()
         {
-            vFrame.Core.Singletons.Singleton<global::Game.GameApp>.Instance().GetEventDispatcher().DispatchEvent(1137);
+            vFrame.Core.Singletons.Singleton<global::Game.GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.DailyGiftClose);
         }
         
         [ComponentEvent("ImageBG/ReceiveButton", ViewEventType.ButtonClick, 0u, 0u, false, SoundIdDef.UIClick)]
@@ -368,7 +368,7 @@ namespace Hotfix.Game.UI.TimeLimitGift
                     // have built exactly one child per reward in RewardList order.
                     var eventCtx = new UIPlayEffectEventContext(Content.GetChild(i).position);
                     eventCtx.ResourcesContexts.Add(new ResourcesContext(item.GetResourceType(), item.Count));
-                    vFrame.Core.Singletons.Singleton<global::Game.GameApp>.Instance().GetEventDispatcher().DispatchEvent(1054, eventCtx);
+                    vFrame.Core.Singletons.Singleton<global::Game.GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.UIPlayEffect, eventCtx);
                 }
             }
             
@@ -410,7 +410,7 @@ namespace Hotfix.Game.UI.TimeLimitGift
                 var context = new UIMaterialAddEventContext(Content.GetChild(i).position,
                     BubblePos.transform.position, goodsIdList[i], BubbleFromPart.DailyGift);
                 vFrame.Core.Singletons.Singleton<global::Game.GameApp>.Instance().GetEventDispatcher()
-                    .DispatchEvent(1007, context);
+                    .DispatchEvent(EventIdDef.UIMaterialAdd, context);
             }
             
             // Waits one second so the flying icons can reach the bubble before it moves to the
@@ -610,7 +610,7 @@ namespace Hotfix.Game.UI.TimeLimitGift
 
         private static void TimeLimitGiftClose()
         {
-            vFrame.Core.Singletons.Singleton<global::Game.GameApp>.Instance().GetEventDispatcher().DispatchEvent(1138);
+            vFrame.Core.Singletons.Singleton<global::Game.GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.TimeLimitGiftClose);
         }
         
         [ComponentEvent("ImageBG/Content/NormalGift/ImageQuestion", ViewEventType.ButtonClick, 0u, 0u, false, SoundIdDef.UIClick)]
@@ -705,11 +705,11 @@ namespace Hotfix.Game.UI.TimeLimitGift
                         ? GiftItemB1Trans.transform
                         : Content.GetChild(i)).position);
                     eventCtx.ResourcesContexts.Add(new ResourcesContext(reward.GetResourceType(), reward.Count));
-                    vFrame.Core.Singletons.Singleton<global::Game.GameApp>.Instance().GetEventDispatcher().DispatchEvent(1054, eventCtx);
+                    vFrame.Core.Singletons.Singleton<global::Game.GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.UIPlayEffect, eventCtx);
                 }
             }
             // Dispatched for every successful purchase, before the close decision.
-            vFrame.Core.Singletons.Singleton<global::Game.GameApp>.Instance().GetEventDispatcher().DispatchEvent(1135, _item.GiftId);
+            vFrame.Core.Singletons.Singleton<global::Game.GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.GiftPurchaseSuccess, _item.GiftId);
             if (!hasGoods)
             {
                 TimeLimitGiftClose();
@@ -757,7 +757,7 @@ namespace Hotfix.Game.UI.TimeLimitGift
                         : Content.GetChild(i).position,
                     BubblePos.transform.position, goodsIdList[i], BubbleFromPart.TimeLimitGift);
                 vFrame.Core.Singletons.Singleton<global::Game.GameApp>.Instance().GetEventDispatcher()
-                    .DispatchEvent(1007, context);
+                    .DispatchEvent(EventIdDef.UIMaterialAdd, context);
             }
             
             await UniTask.Delay(1000, false, PlayerLoopTiming.Update, GetDestroyCancellationToken());

@@ -314,7 +314,7 @@ namespace Hotfix.Game.UI.TimeLimitGift
                     {
                         ResourcesContexts = { new ResourcesContext(reward.GetResourceType(), reward.Count) }
                     };
-                    vFrame.Core.Singletons.Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(1054, context);
+                    vFrame.Core.Singletons.Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.UIPlayEffect, context);
                 }
                 else
                 {
@@ -322,7 +322,7 @@ namespace Hotfix.Game.UI.TimeLimitGift
                 }
             }
             
-            vFrame.Core.Singletons.Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(1135, _item.GiftId);
+            vFrame.Core.Singletons.Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.GiftPurchaseSuccess, _item.GiftId);
 
             // With no goods rewards the window can close now. Otherwise closing waits for
             // BubbleToScene.
@@ -366,7 +366,7 @@ namespace Hotfix.Game.UI.TimeLimitGift
             {
                 Vector3 fromPos = _item.GiftClass == TimeLimitGiftClass.ActGift ? GiftItemB1Trans.transform.position : Content.GetChild(index).position;
                 UIMaterialAddEventContext context = new UIMaterialAddEventContext(fromPos, BubblePos.transform.position, goodsIds[index], BubbleFromPart.TimeLimitGift);
-                vFrame.Core.Singletons.Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(1007, context);
+                vFrame.Core.Singletons.Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.UIMaterialAdd, context);
             }
         }
         /// <summary>
@@ -473,7 +473,7 @@ namespace Hotfix.Game.UI.TimeLimitGift
         private void RefreshTimeEnd()
         {
             TimerStop();
-            vFrame.Core.Singletons.Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(1133, null);
+            vFrame.Core.Singletons.Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.GiftTimeEnd, null);
         }
         #endregion
 

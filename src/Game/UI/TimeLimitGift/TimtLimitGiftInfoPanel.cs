@@ -65,7 +65,7 @@ namespace Hotfix.Game.UI.TimeLimitGift
         [ComponentEvent("SafeArea/ImageBG/ImageContent/Right", ViewDef.ViewEventType.ButtonClick, 0u, 0u, false, SoundIdDef.UIClick)]
         public void RefreshBtn()
         {
-            vFrame.Core.Singletons.Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(1136, null);
+            vFrame.Core.Singletons.Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.CloseGiftInfoPanel, null);
             CloseSelf();
         }
 

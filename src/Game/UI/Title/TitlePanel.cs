@@ -242,10 +242,10 @@ namespace Hotfix.Game.UI.Title
                 var goodsContext = new UIMaterialAddEventContext(RewardPos.position, BubblePos.position,
                     GoodsUtils.GetGoodsResourcesPath(flyGoodsId), BubbleFromPart.Common);
                 GameApp.Instance().GetEventDispatcher()
-                    .DispatchEvent(1007, goodsContext);
+                    .DispatchEvent(EventIdDef.UIMaterialAdd, goodsContext);
             }
 
-            GameApp.Instance().GetEventDispatcher().DispatchEvent(1054, context);
+            GameApp.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.UIPlayEffect, context);
         }
 
         /// <summary>

@@ -16,6 +16,7 @@ using Hotfix.Game.UI.Setting;
 using UnityEngine;
 using UnityEngine.UI;
 using vFrame.Core.Singletons;
+using Game.Constant;
 using GameApp = Game.GameApp;
 
 namespace Hotfix.Game.UI.Title
@@ -95,7 +96,7 @@ namespace Hotfix.Game.UI.Title
                     var goodsContext = new UIMaterialAddEventContext(Transform.position, bubblePos,
                         GoodsUtils.GetGoodsResourcesPath(heros[0]), BubbleFromPart.Common);
                     GameApp.Instance().GetEventDispatcher()
-                        .DispatchEvent(1007, goodsContext);
+                        .DispatchEvent(EventIdDef.UIMaterialAdd, goodsContext);
                 }
 
                 return;
@@ -129,7 +130,7 @@ namespace Hotfix.Game.UI.Title
                 // The resources are credited here, per item, with the same 800 argument the panel
                 // uses for its own leftover totals.
                 PlayerModule.AddPlayerResources(type, value, 800);
-                GameApp.Instance().GetEventDispatcher().DispatchEvent(1054, resContext);
+                GameApp.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.UIPlayEffect, resContext);
             }
         }
     }

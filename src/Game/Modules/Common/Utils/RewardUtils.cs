@@ -11,6 +11,7 @@ using Hotfix.Game.Modules.Scene;
 using Hotfix.Game.Scenes.Board;
 using UnityEngine;
 using vFrame.Core.Singletons;
+using Game.Constant;
 
 namespace Hotfix.Game.Modules.Common.Utils
 {
@@ -163,7 +164,7 @@ namespace Hotfix.Game.Modules.Common.Utils
 
         // Event 1139 is raised with the new bubble id only when goods were granted, after the
         // bubble exists.
-        Singleton<global::Game.GameApp>.Instance().GetEventDispatcher().DispatchEvent(1139, bubbleId);
+        Singleton<global::Game.GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.CreateShippingBubble, bubbleId);
         var data = new RewardReceivedData() {RewardType = RewardTypeDef.Goods, BubbleId = bubbleId};
         result.Add(data);
       }
@@ -256,7 +257,7 @@ namespace Hotfix.Game.Modules.Common.Utils
       // event.
       if (eventContext.ResourceAddContexts.Count > 0)
       {
-        Singleton<global::Game.GameApp>.Instance().GetEventDispatcher().DispatchEvent(1030, eventContext);
+        Singleton<global::Game.GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.ResourceAddEffect, eventContext);
       }
     }
 

@@ -123,8 +123,8 @@ namespace Hotfix.Game.UI.ManualShop.ItemClass
                     playerModule.AddPlayAdCount(1);
                     AdvertisingUtils.PlayRewardAdFinish(manualShopModule.GetAdvertisingType(), playerModule.UID);
                     var ev = GameApp.Instance().GetEventDispatcher();
-                    ev.DispatchEvent(1230);
-                    ev.DispatchEvent(1111, new Tuple<ManualShopItemObj, bool>(shopItemObj, false));
+                    ev.DispatchEvent(EventIdDef.PlayAdFinish);
+                    ev.DispatchEvent(EventIdDef.ManualPurchase, new Tuple<ManualShopItemObj, bool>(shopItemObj, false));
                     break;
                 // Code 2 gets its own message; every other nonzero code is shown as a failure.
                 case 2:

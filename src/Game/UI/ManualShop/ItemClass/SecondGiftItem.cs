@@ -13,6 +13,7 @@ using Hotfix.Engine.Views;
 using Hotfix.Engine.Views.Attributes;
 using Hotfix.Game.Modules.ManualShop;
 using Hotfix.Game.Modules.Scene;
+using Game.Constant;
 
 namespace Hotfix.Game.UI.ManualShop.ItemClass
 {
@@ -93,7 +94,7 @@ namespace Hotfix.Game.UI.ManualShop.ItemClass
         private void Purchase()
         {
             //创建购买整套礼包弹窗
-            Singleton<global::Game.GameApp>.Instance().GetEventDispatcher().DispatchEvent(1111,
+            Singleton<global::Game.GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.ManualPurchase,
                 new Tuple<ManualShopItemObj,bool>(_shopItemObj,false));
         }
         #endregion

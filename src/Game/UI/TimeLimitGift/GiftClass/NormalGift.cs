@@ -157,7 +157,7 @@ namespace Hotfix.Game.UI.TimeLimitGift.GiftClass
         private void RefreshTimeEnd()
         {
             RemoveTimer();
-            vFrame.Core.Singletons.Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(1133, null);
+            vFrame.Core.Singletons.Singleton<GameApp>.Instance().GetEventDispatcher().DispatchEvent(EventIdDef.GiftTimeEnd, null);
         }
         #endregion
     } // End Class

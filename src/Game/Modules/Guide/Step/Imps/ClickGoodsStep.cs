@@ -38,7 +38,7 @@ namespace Hotfix.Game.Modules.Guide.Step.Imps
             var dispatcher = Singleton<GameApp>.Instance().GetEventDispatcher();
             // The listener handle is stored but this class never removes it, so event 1220 keeps
             // reaching TryToSetResult after the step ends.
-            _handle = dispatcher.AddEventListener(TryToSetResult, 1220);
+            _handle = dispatcher.AddEventListener(TryToSetResult, EventIdDef.GuideClickGoods);
             await WaitGuideClickGoods();
             
             FinishGuideStep();
