@@ -496,13 +496,13 @@ namespace Hotfix.Game.UI.Login
             // results from the SDK appear to depend on this pump, so it has to start before
             // awaiting the login.
             AttachTimer(0.1f, SdkUpdate ,null,true,false); 
-            var obj1 = await obj.Login(GetDestroyCancellationToken());
-            if (!obj1.Success)
+            var loginResult = await obj.Login(GetDestroyCancellationToken());
+            if (!loginResult.Success)
             {
                 Logger.Info("Error Login in obj.Login");
                 // IsProcess marks a login that did not succeed but needs no failure notice, so the
                 // generic "login lost" text is shown only for other failures.
-                if (!obj1.IsProcess)
+                if (!loginResult.IsProcess)
                 {
                     Singleton<HotfixApp>.Instance().GetUIManager()
                         .AddTextNotificationId("ID_LOGIN_LOSE");
@@ -510,7 +510,7 @@ namespace Hotfix.Game.UI.Login
                 return false;
             }
 
-            return await ThirdPartyLogin(loginWay, obj1.UserId, obj1.Token, obj1.Appid);
+            return await ThirdPartyLogin(loginWay, loginResult.UserId, loginResult.Token, loginResult.Appid);
 
         }
 
