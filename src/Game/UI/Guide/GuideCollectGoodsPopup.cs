@@ -100,11 +100,11 @@ namespace Hotfix.Game.UI.Guide
             // The tile origin is taken in the board's local space and moved to world space through
             // the GoodsLayer parent, the same space the board is drawn in.
             var pos = TilesUtils.GetTileOrigin(new Vector2Int(xPos, yPos));
-            var temp1 = this.GoodsLayer.parent.TransformPoint(pos);
+            var worldPos = this.GoodsLayer.parent.TransformPoint(pos);
             // OffsetGridNumber is in tenths of a tile, and 1.6 is the world-space scale applied to
             // it; for example, 5 gives 0.8 world units lower.
             var offset = this.GuideStepRecord.OffsetGridNumber / 10.0f *1.6f;
-            var adjustedPos = new Vector3(temp1.x, temp1.y - offset);
+            var adjustedPos = new Vector3(worldPos.x, worldPos.y - offset);
             var gameApp = GameApp.Instance();
             var screenPos = Singleton<GameApp>.Instance().SceneCamera.WorldToScreenPoint(adjustedPos);
             // The board is rendered by the scene camera, so that camera is used both for
@@ -129,9 +129,9 @@ namespace Hotfix.Game.UI.Guide
                 return;
             }
             var pos = TilesUtils.GetTileCenter(new Vector2Int(xPos, yPos));
-            var temp1 = this.GoodsLayer.parent.TransformPoint(pos);
+            var worldPos = this.GoodsLayer.parent.TransformPoint(pos);
             var gameApp = GameApp.Instance();
-            var screenPos = Singleton<GameApp>.Instance().SceneCamera.WorldToScreenPoint(temp1);
+            var screenPos = Singleton<GameApp>.Instance().SceneCamera.WorldToScreenPoint(worldPos);
             RectTransformUtility.ScreenPointToLocalPointInRectangle(this.Transform as RectTransform,screenPos, gameApp.SceneCamera,out var anchorPos);
             // The arrow is placed 200 UI units above the tile centre so that it sits over the
             // target tile.
