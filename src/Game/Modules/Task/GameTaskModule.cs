@@ -752,30 +752,27 @@ namespace Hotfix.Game.Modules.Task
         /// </summary>
         public List<int> SubSeekString(string seekString)
         {
-            var tmep = new List<int>();
+            var result = new List<int>();
             // With System.Linq imported, Contains('|') here resolves to Enumerable.Contains over
             // the characters.
             if (!seekString.Contains('|'))
             {
                 if (seekString == "")
                 {
-                    int a0 =(int) float.Parse("0", CultureInfo.InvariantCulture); 
-                    tmep.Add(a0);    
+                    result.Add(0);    
                 }
                 else
                 {
-                    int a1 = (int) float.Parse(seekString, CultureInfo.InvariantCulture);  
-                    tmep.Add(a1);
+                    result.Add((int) float.Parse(seekString, CultureInfo.InvariantCulture));
                 }
-                return tmep;
+                return result;
             }
             foreach (var item in seekString.Split('|'))
             {
-                int a = int.Parse(item, CultureInfo.InvariantCulture);
-                tmep.Add(a);
+                result.Add(int.Parse(item, CultureInfo.InvariantCulture));
             }
 
-            return tmep;
+            return result;
         }
 
         /// <summary>
