@@ -47,13 +47,10 @@ namespace Hotfix.Game.Modules.Guide
         public List<ulong> Eids;
         public int ChangeLayerType;
         
-        /// <summary>
-        /// The parameter is named grids, but it fills Eids, which holds entity ids.
-        /// </summary>
-        public GuideChangeGoodsLayerMessage(bool isReset, List<ulong> grids, int changeLayerType)
+        public GuideChangeGoodsLayerMessage(bool isReset, List<ulong> eids, int changeLayerType)
         {
             IsReset = isReset;
-            Eids = grids;
+            Eids = eids;
             ChangeLayerType = changeLayerType;
         }
     }
