@@ -58,7 +58,7 @@ namespace Hotfix.Game.UI.Guide
             }
 
             var textSize = par.rect;
-            var bgPlusH = textSize.height + (float) 40;
+            var bgPlusH = textSize.height + 40;
             // Text up to 100 high keeps the 460 box; taller text grows it one for one, e.g. text
             // 150 gives a strip of 190 and a box of 510.
             var bgSizeH = textSize.height > 100 ? 460 + bgPlusH - 100 : 460;
