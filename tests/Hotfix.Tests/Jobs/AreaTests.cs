@@ -9,7 +9,7 @@ using static Hotfix.Tests.Jobs.JobSteps;
 namespace Hotfix.Tests.Jobs
 {
     /// <summary>
-    /// Jobs 9, 10, 11, 14, 15, 16 and 36: areas, island plots, island levels, balloons, spirits,
+    /// Areas, island plots, island levels, balloons, spirits,
     /// unlimited energy and travel.
     /// </summary>
     [Collection("EngineLoop")]

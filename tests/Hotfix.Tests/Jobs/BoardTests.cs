@@ -17,7 +17,7 @@ using static Hotfix.Tests.Jobs.JobSteps;
 namespace Hotfix.Tests.Jobs
 {
     /// <summary>
-    /// Jobs 4-8, 12 and 13: the goods on the home island's board, through their views as a player
+    /// The goods on the home island's board, through their views as a player
     /// taps and drags them, and the HUD's shovel and sell tools dragged onto them. The start board is the start area's InitialItem goods (FogConf_Tile.json).
     /// </summary>
     [Collection("EngineLoop")]

@@ -12,7 +12,7 @@ using static Hotfix.Tests.Jobs.JobSteps;
 namespace Hotfix.Tests.Jobs
 {
     /// <summary>
-    /// Jobs 17 and 18: a castle's production and levels, and the exhibition hall. The castle, its
+    /// A castle's production and levels, and the exhibition hall. The castle, its
     /// tokens and the hall come onto the board through the developer console (ag).
     /// </summary>
     [Collection("EngineLoop")]

@@ -9,7 +9,7 @@ using static Hotfix.Tests.Jobs.JobSteps;
 namespace Hotfix.Tests.Jobs
 {
     /// <summary>
-    /// Jobs 34 and 36: timed events. The config's novice events open at their level and show their
+    /// Timed events. The config's novice events open at their level and show their
     /// buttons on the HUD, which open the events' panels; merges add the merge contest's points, and the
     /// island event's Start travels to its island.
     /// </summary>

@@ -14,7 +14,7 @@ using static Hotfix.Tests.Jobs.JobSteps;
 namespace Hotfix.Tests.Jobs
 {
     /// <summary>
-    /// Jobs 24, 25 and 26: the side island's theme tasks, titles and artworks. Scene 2 starts with
+    /// The side island's theme tasks, titles and artworks. Scene 2 starts with
     /// area 201 (FogConf_Fog/FogConf_Tile: three twigs at (1,1)-(3,1), polish at (5,3), a statue at
     /// (5,5)), its artwork 11001 (ViceIsland_Statue) and theme 1 (ViceIsland_ThemeActivation, theme
     /// task group 0: the artwork placeholder's task id).

@@ -14,7 +14,7 @@ using static Hotfix.Tests.Jobs.JobSteps;
 namespace Hotfix.Tests.Jobs
 {
     /// <summary>
-    /// Jobs 19 and 20: cooking and delivering the characters' orders, and upgrading heroes with exp
+    /// Cooking and delivering the characters' orders, and upgrading heroes with exp
     /// books. Levels, goods and merges come from the developer console's own commands (aexp, ag, mg).
     /// </summary>
     [Collection("EngineLoop")]

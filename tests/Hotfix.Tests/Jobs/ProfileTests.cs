@@ -20,8 +20,8 @@ using static Hotfix.Tests.Jobs.JobSteps;
 namespace Hotfix.Tests.Jobs
 {
     /// <summary>
-    /// Jobs 2 and 37–47: social login, mail, the review prompt, the profile, the settings, binding a
-    /// social account, invite codes, deleting the account and the friends panel.
+    /// Social login, mail, the review prompt, the profile, the settings, binding a social account,
+    /// invite codes, deleting the account and the friends panel.
     /// </summary>
     [Collection("EngineLoop")]
     public class ProfileTests

@@ -14,7 +14,7 @@ using static Hotfix.Tests.Jobs.JobSteps;
 namespace Hotfix.Tests.Jobs
 {
     /// <summary>
-    /// Jobs 14, 15 and 16: balloon packages, spirits and unlimited energy.
+    /// Balloon packages, spirits and unlimited energy.
     /// </summary>
     [Collection("EngineLoop")]
     public class SpiritTests

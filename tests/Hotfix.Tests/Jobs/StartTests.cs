@@ -7,7 +7,7 @@ using Xunit;
 namespace Hotfix.Tests.Jobs
 {
     /// <summary>
-    /// Jobs H1, 1 and 3: the start, the guest login and the home island.
+    /// The start, the guest login and the home island.
     /// </summary>
     [Collection("EngineLoop")]
     public class StartTests

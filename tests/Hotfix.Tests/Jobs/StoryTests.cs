@@ -17,7 +17,7 @@ using static Hotfix.Tests.Jobs.JobSteps;
 namespace Hotfix.Tests.Jobs
 {
     /// <summary>
-    /// Jobs 39, 40, 38, 34, 17 and 18: the tutorial guide, story plots, the photo album, timed events,
+    /// The tutorial guide, story plots, the photo album, timed events,
     /// the castle and the exhibition hall.
     /// </summary>
     [Collection("EngineLoop")]

@@ -20,8 +20,8 @@ using static Hotfix.Tests.Jobs.JobSteps;
 namespace Hotfix.Tests.Jobs
 {
     /// <summary>
-    /// Jobs H2 (quit), H3 (auto-save), H4 (session loss), H6 (local notifications), H7 (analytics),
-    /// H8 (feature locks, red dots), H9 (trigger popups) and 48 (the GM console).
+    /// Quitting, auto-save, session loss, local notifications, analytics, feature locks and red dots,
+    /// trigger popups and the GM console.
     /// </summary>
     [Collection("EngineLoop")]
     public class SystemTests

@@ -9,7 +9,7 @@ using static Hotfix.Tests.Jobs.JobSteps;
 namespace Hotfix.Tests.Jobs
 {
     /// <summary>
-    /// Jobs 21–23: the main story task, the daily tasks and the game-progress tasks. Levels and
+    /// The main story task, the daily tasks and the game-progress tasks. Levels and
     /// merges come from the developer console's own commands (aexp, mg), as a player would earn them.
     /// </summary>
     [Collection("EngineLoop")]
