@@ -573,24 +573,24 @@ namespace Hotfix.Game.Modules.Player
         /// <summary>
         /// 看完广告
         /// </summary>
-        /// <param name="item1"></param>
-        /// <param name="item2"></param>
-        /// <param name="item3"></param>
-        /// <param name="item4"></param>
+        /// <param name="countFunDefId"></param>
+        /// <param name="cooldownFunDefId"></param>
+        /// <param name="countKey"></param>
+        /// <param name="recoveryTimeKey"></param>
         /// <returns></returns>
-        public void PlayRewardAdFinish(int item1, int item2, string item3, string item4)
+        public void PlayRewardAdFinish(int countFunDefId, int cooldownFunDefId, string countKey, string recoveryTimeKey)
         {
-            // A key not yet tracked starts at the configured limit for item1 minus this view.
-            if (_adCounts.ContainsKey(item3))
+            // A key not yet tracked starts at the configured limit for countFunDefId minus this view.
+            if (_adCounts.ContainsKey(countKey))
             {
-                _adCounts[item3] -= 1;
+                _adCounts[countKey] -= 1;
             }
             else
             {
-                _adCounts[item3] = FunctionUtils.GetIntValue(item1) - 1;
+                _adCounts[countKey] = FunctionUtils.GetIntValue(countFunDefId) - 1;
             }
             // Stored two units before the current server stamp.
-            _adRecoveryTimes[item4] = (HotfixApp.Instance().GetNetworkManager().GetGameServerStamp() - 2).ToString();
+            _adRecoveryTimes[recoveryTimeKey] = (HotfixApp.Instance().GetNetworkManager().GetGameServerStamp() - 2).ToString();
         }
 
         public int GetAdCount(string key, int funDefId)
