@@ -28,7 +28,6 @@ namespace Hotfix.Common.Constant
         /// </summary>
         public ResourceType GetResourceType()
         {
-            // Both Power and ActivityPower rewards map to ResourceType.Power.
             if (ResourceTypeMap.TryGetValue(RewardType, out var resourceType))
             {
                 return resourceType;
@@ -46,7 +45,7 @@ namespace Hotfix.Common.Constant
                         { RewardTypeDef.Diamond, ResourceType.Diamond },
                         { RewardTypeDef.Gold, ResourceType.Gold },
                         { RewardTypeDef.Power, ResourceType.Power },
-                        { RewardTypeDef.ActivityPower, ResourceType.Power },
+                        { RewardTypeDef.ActivityPower, ResourceType.ActivityPower },
                 };
     }
 }

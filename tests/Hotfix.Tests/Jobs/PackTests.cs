@@ -105,6 +105,16 @@ namespace Hotfix.Tests.Jobs
             session.Until(() => !session.Find(Home + "PanelGift/DailyGiftContent"), 10f);
         }
 
+        /// <summary>
+        /// A pack's activity energy is the event's own energy, not the island's.
+        /// </summary>
+        [Fact]
+        public void APacksActivityEnergyRewardIsTheActivityEnergyResource()
+        {
+            Assert.Equal(ResourceType.ActivityPower, new Reward((int)RewardTypeDef.ActivityPower, 0, 5).GetResourceType());
+            Assert.Equal(ResourceType.Power, new Reward((int)RewardTypeDef.Power, 0, 5).GetResourceType());
+        }
+
         [Fact]
         public void ReachingLevelSixOffersATimeLimitedPackBoughtOnlyWhenTheStorePays()
         {
