@@ -154,9 +154,10 @@ namespace Hotfix.Engine.Audio
             {
                 var isDestroy = destroy || _destroyAudioOnFinished;
                 RecycleAudioView(flagGO, isDestroy);
-                CancelAsyncRequest(audioId);
             }
 
+            // Also cancels a request still loading, so a stopped id never starts playing later.
+            CancelAsyncRequest(audioId);
             // Removed even when not found, which makes Stop safe to call twice.
             _audioViews.Remove(audioId);
         }

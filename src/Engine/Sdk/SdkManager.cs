@@ -146,8 +146,7 @@ namespace Hotfix.Engine.Sdk
 
         public int GetIntValue(string moduleName, string keyName, int defaultValue = 0)
         {
-            // Defaults apply only before the config loads; an unknown module or key throws
-            // instead.
+            // Defaults apply before the config loads and for an unknown module or key.
             var jsonData = GetSDKConfigJsonData(moduleName, keyName);
             if (jsonData == null)
             {
@@ -178,13 +177,13 @@ namespace Hotfix.Engine.Sdk
 
             if (!_sdkConfigData.Keys.Contains(moduleName))
             {
-                throw new KeyNotFoundException("Module name not found in sdk config: " + moduleName);
+                return null;
             }
 
             var moduleData = _sdkConfigData[moduleName];
             if (!moduleData.Keys.Contains(keyName))
             {
-                throw new KeyNotFoundException("Key name not found in sdk config, module: " + moduleName + ", key: " + keyName);
+                return null;
             }
 
             return moduleData[keyName];

@@ -7,6 +7,8 @@ using Game;
 using Game.Common;
 using Google.Protobuf;
 using Hotfix.Common.Constant;
+using Hotfix.Engine;
+using Hotfix.Engine.Base.Singletons;
 using Hotfix.Game.Modules.Login;
 using Hotfix.Game.Modules.Mail;
 using Hotfix.Game.Modules.Player;
@@ -241,6 +243,8 @@ namespace Hotfix.Tests.Jobs
 
             session.Click(Setting + "BottomPrivacy/ButtonPrivacyPolicy");
             Assert.Contains(Application.StandInOpenedUrls, u => u.EndsWith("/privacy"));
+            // A key that the SDK settings lack gives the caller's default.
+            Assert.Equal("none", Singleton<HotfixApp>.Instance().GetSdkManager().GetStringValue("privacy", "helpUrl", "none"));
 
             session.Click(Setting + "ButtonLanguage");
             try
@@ -260,6 +264,13 @@ namespace Hotfix.Tests.Jobs
             session.Click("SettingPanel(Clone)/SafeArea/ImageBG/Tab1");
             session.Click("SettingPanel(Clone)/SafeArea/Community/ScrollView/Viewport/Content/Item0/ButtonGo");
             Assert.Contains(Application.StandInOpenedUrls, u => u.EndsWith("/community"));
+
+            // Music switched twice in a row: only the last track plays.
+            var audio = Singleton<HotfixApp>.Instance().GetAudioManager();
+            audio.PlayMusic("Assets/Bundles/Audio/Music/a.mp3", 1f, true);
+            audio.PlayMusic("Assets/Bundles/Audio/Music/b.mp3", 1f, true);
+            session.Run(1f);
+            Assert.Single(GameObject.Find("Audio/MusicGroup").GetComponentsInChildren<AudioSource>(), a => a.isPlaying);
         }
 
         [Fact]
