@@ -31,24 +31,30 @@ namespace Hotfix.Engine.GameState
             }
 
             _preloading = true;
-
-            _stopwatch.Restart();
-            var preloadAssetCalculator = GetPreloadAssetCalculator();
-            var preloadAssets = PreloadAssets.PreloadAssetsAsync(preloadAssetCalculator.CalculatePreloadAssets(context));
-
-            await preloadAssets;
-
-            _stopwatch.Stop();
-            // Pads short loads to at least 300 ms: a 120 ms load waits 180 ms more before
-            // returning.
-            if (_stopwatch.ElapsedMilliseconds < 300)
+            try
             {
-                await UniTask.Delay(TimeSpan.FromMilliseconds(300 - _stopwatch.ElapsedMilliseconds),
-                    false, PlayerLoopTiming.Update, token);
-            }
+                _stopwatch.Restart();
+                var preloadAssetCalculator = GetPreloadAssetCalculator();
+                var preloadAssets = PreloadAssets.PreloadAssetsAsync(preloadAssetCalculator.CalculatePreloadAssets(context));
 
-            _preloading = false;
-            return preloadAssets;
+                await preloadAssets;
+
+                _stopwatch.Stop();
+                // Pads short loads to at least 300 ms: a 120 ms load waits 180 ms more before
+                // returning.
+                if (_stopwatch.ElapsedMilliseconds < 300)
+                {
+                    await UniTask.Delay(TimeSpan.FromMilliseconds(300 - _stopwatch.ElapsedMilliseconds),
+                        false, PlayerLoopTiming.Update, token);
+                }
+
+                return preloadAssets;
+            }
+            finally
+            {
+                // Cleared on every exit, a cancelled delay or a throwing preload too.
+                _preloading = false;
+            }
         }
     }
 }
