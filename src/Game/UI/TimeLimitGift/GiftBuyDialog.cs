@@ -45,11 +45,9 @@ namespace Hotfix.Game.UI.TimeLimitGift
                 return;
             }
 
-            // The flag is reset straight after the fire-and-forget call, so it only guards
-            // re-entry within this one call, not the 1-second close delay.
+            // The flag stays set, so a second click during the 1-second close delay does nothing.
             _isClickClose = true;
             CloseSelf().Forget();
-            _isClickClose = false;
         }
         
         /// <summary>

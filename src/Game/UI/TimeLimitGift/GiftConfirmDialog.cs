@@ -98,11 +98,10 @@ namespace Hotfix.Game.UI.TimeLimitGift
                 return;
             }
 
-            // The guard is cleared right after the fire-and-forget close, so a second click during
-            // the animation closes again and calls _close again.
+            // The guard stays set, so a second click during the animation neither closes again nor
+            // calls _close again.
             _isClickClose = true;
             CloseSelf().Forget();
-            _isClickClose = false;
             // SetHandler must have been called before any close click, or this throws on a null
             // delegate.
             _close();

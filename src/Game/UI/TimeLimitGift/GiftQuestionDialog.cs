@@ -48,11 +48,9 @@ namespace Hotfix.Game.UI.TimeLimitGift
                 return;
             }
 
-            // This flag is cleared straight after the close starts, so it does not block repeated
-            // clicks during the animation.
+            // This flag stays set, so it blocks repeated clicks during the animation.
             _isClickClose = true;
             CloseSelf().Forget();
-            _isClickClose = false;
         }
         
         private async UniTaskVoid CloseSelf()
