@@ -60,15 +60,14 @@ namespace Hotfix.Game.UI.Common.UILayoutGroup
 
         protected override bool OnClose()
         {
-            // Listeners are removed before ItemCount is set to 0 and ClearItems is called, so the
-            // disable handlers do not run during teardown. The caches are then cleared without
-            // recycling their entries.
+            // ItemCount is set to 0 and ClearItems is called before the listeners are removed, so
+            // the disable handlers recycle the cached items and banners during teardown.
+            LayoutGroup.ItemCount = 0;
+            LayoutGroup.ClearItems();
             LayoutGroup.onItemEnabled.RemoveListener(OnItemEnabled);
             LayoutGroup.onItemDisabled.RemoveListener(OnItemDisabled);
             LayoutGroup.onBannerEnabled.RemoveListener(OnBannerEnabled);
             LayoutGroup.onBannerDisabled.RemoveListener(OnBannerDisabled);
-            LayoutGroup.ItemCount = 0;
-            LayoutGroup.ClearItems();
             _cache.Clear();
             _bannerCache.Clear();
             return base.OnClose();
