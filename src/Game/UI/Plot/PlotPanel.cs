@@ -69,8 +69,10 @@ public class PlotPanel : UIPanel
     protected override bool OnClose()
     {
         // Stops a running FadeOut tween so it cannot keep touching the background after the panel
-        // closes.
+        // closes, and a plot still running, whose nodes would act on the closed panel.
         Background.DOKill();
+        _plotContexts?.Cancel();
+        _plotContexts?.RootNode?.Dispose();
 
         return base.OnClose();
     }
